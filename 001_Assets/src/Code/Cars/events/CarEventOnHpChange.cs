@@ -1,0 +1,54 @@
+using AdvancedInspector;
+using Assets.Code;
+using Assets.Code.Screens;
+using com.beltelor.CalroRa.Components.Interfaces;
+using com.beltelor.CalroRa.Concurrent;
+using com.beltelor.CalroRa.Exceptions;
+using com.beltelor.CalroRa.Extensions;
+using com.beltelor.CalroRa.Reactive;
+using UnityEngine;
+
+namespace Code.Cars.events {
+  public abstract class CarEventOnHpChange : ComponentMonoBehaviour {
+    public abstract void onHpChanged(uint newHp);
+  }
+  
+  public sealed class CarEventOnHpChangeDelayed : CarEventOnHpChange {
+    [SerializeField, CreateDerived] CarEventOnHpChange[] events;
+    [SerializeField] float delaySeconds;
+    [SerializeField] TimeScale timeScale = TimeScale.GameTime;
+
+    public override void onHpChanged(uint newHp) {
+      if (events == null || events.Length == 0) return;
+      ASync.WithDelay(delaySeconds, () => {
+        foreach (var e in events) {
+          e.onHpChanged(newHp);
+        }
+      }, null, timeScale);
+    }
+  }
+  
+  public class CarEvents : MonoBehaviour, IMB_Awake, IMB_OnDestroy {
+    [SerializeField, CreateDerived] CarEventOnHpChange[] onHpChanged;
+
+    ISubscription hpSubscription;
+
+    public void Awake() {
+      var rxListener = PlayScreen.rxCarInstance.optFlatMap(runningCar =>
+        runningCar.healthOpt.map(a => a.asVal).extract()
+      );
+
+      hpSubscription = rxListener.subscribe(hpOpt => {
+        foreach (var hp in hpOpt) {
+          foreach (var hpChangeEvent in onHpChanged) {
+            hpChangeEvent.onHpChanged(hp);
+          }
+        }
+      });
+    }
+
+    public void OnDestroy() {
+      hpSubscription.unsubscribe();
+    }
+  }
+}

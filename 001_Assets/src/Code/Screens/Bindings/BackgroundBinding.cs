@@ -1,0 +1,14 @@
+using Assets.modules.code_events.Events;
+using com.beltelor.LORVARELLib.Dispose;
+using com.beltelor.LORVARELLib.Functional;
+using UnityEngine;
+
+namespace Assets.Code.Screens.Bindings {
+  public class BackgroundBinding : MonoBehaviour {
+    [SerializeField, AdvancedInspector.CreateDerived] CodeEvent[] _outOfPlayScreen;
+    [SerializeField, AdvancedInspector.CreateDerived] CodeEvent[] _onPlayScreen;
+
+    public CodeEvent[] outOfPlayScreen => _outOfPlayScreen;
+    public CodeEvent[] onPlayScreen => _onPlayScreen;
+  }
+}

@@ -1,0 +1,37 @@
+using JetBrains.Annotations;
+using AdvancedInspector;
+using com.beltelor.LORVARELLib.Functional;
+using Assets.Code.UI;
+using game_general.Utils.Behaviours;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Assets.Code.Screens.ScreenElements {
+  public class LevelSelectPanelGrid : LevelSelectPanelBase, IWorldBoundedScreenElement {
+    [SerializeField] GameObject grid;
+    [SerializeField] LevelButton button;
+    [SerializeField, Group("Optional")] GameObject prevPage, nextPage;
+    [SerializeField, Group("Optional")] BlockBar pagination;
+    int totalPages => carousel.elements.Count;
+    [SerializeField] Carousel carousel;
+    [SerializeField] int levelsPerScreen = 12;
+
+    [SerializeField] int carouselOffset;
+    [SerializeField] int carouselMinDistance;
+
+    protected override void OnRectTransformDimensionsChange() {
+      var rectTransform = (RectTransform) transform;
+      carousel.SpaceBetweenSelectedAndAdjacentPages = carousel.SpaceBetweenOtherPages = Mathf.Max(
+        carouselMinDistance, rectTransform.rect.width / 2 + carouselOffset);
+    }
+
+    void goToPrevPage(Unit a) => carousel.prevPage();
+    void goToNextPage(Unit a) => carousel.nextPage();
+
+    void gotoPage(int number) => carousel.setPage(number - 1);
+
+    void clickedPage(int index) {
+      pagination.activeActions = index + 1;
+    }
+  }
+}

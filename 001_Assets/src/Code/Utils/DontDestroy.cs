@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace Assets.Code.Utils {
+  class DontDestroy : MonoBehaviour {
+    void Awake() {
+      DontDestroyOnLoad(this);
+    }
+  }
+}

@@ -1,0 +1,33 @@
+using Assets.modules.code_events.Events;
+using UnityEngine;
+
+namespace Assets.MiniScripts.CodeEventsGO
+{
+  internal class LogCollidingObjectName : CodeEventGameObject
+  {
+    [SerializeField] private LogCollidingObjectName.LogType logType;
+
+    public override void onEvent(GameObject go)
+    {
+      switch (this.logType)
+      {
+        case LogCollidingObjectName.LogType.Messege:
+          Debug.Log((object) ((Object) go).name);
+                    break;
+        case LogCollidingObjectName.LogType.Warning:
+          Debug.LogWarning((object) ((Object) go).name);
+                    break;
+        case LogCollidingObjectName.LogType.Error:
+          Debug.LogError((object) ((Object) go).name);
+                    break;
+                }
+    }
+
+    public enum LogType
+    {
+      Messege,
+      Warning,
+      Error,
+    }
+  }
+}

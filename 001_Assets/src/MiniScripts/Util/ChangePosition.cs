@@ -1,0 +1,16 @@
+using UnityEngine;
+
+namespace Assets.MiniScripts.Util
+{
+    class ChangePosition : MonoBehaviour
+    {
+
+        [SerializeField]
+        private Transform objectToMove;
+
+        public void MoveToPosition(Transform transform)
+        {
+            objectToMove.position = transform.position;
+        }
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace Assets.MiniScripts.Util
+{
+    class DragonCarPrototypeBindings : MonoBehaviour
+    {
+        public ParticleSystem prefireParticles;
+    }
+}

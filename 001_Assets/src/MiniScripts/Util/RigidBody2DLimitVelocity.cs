@@ -1,0 +1,20 @@
+using com.beltelor.LORVARELLib.Components.Interfaces;
+using UnityEngine;
+
+namespace Assets.MiniScripts.Util {
+  class RigidBody2DLimitVelocity : MonoBehaviour, IMB_FixedUpdate, IMB_Start {
+    [SerializeField] Vector2 velocityLimit;
+    private Rigidbody2D body;
+
+    public void Start() {
+      body = GetComponent<Rigidbody2D>();
+    }
+
+    public void FixedUpdate() {
+      body.velocity = new Vector2(LimitVelocity(body.velocity.x, velocityLimit.x), 
+                                  LimitVelocity(body.velocity.y, velocityLimit.y)); 
+    }
+
+    float LimitVelocity(float velocity, float range) => velocity > range ? range : velocity;
+  }
+}

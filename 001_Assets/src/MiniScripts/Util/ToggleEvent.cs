@@ -1,0 +1,18 @@
+using AdvancedInspector;
+using Assets.code_.utils;
+using Assets.modules.code_events.Events;
+using com.beltelor.LORVARELLib.Components.Interfaces;
+using UnityEngine;
+using UnityEngine.Serialization;
+
+namespace Assets.MiniScripts.Util {
+  class ToggleEvent : MonoBehaviour {
+    [SerializeField, CreateDerived] private CodeEvent[] first;
+    [SerializeField, CreateDerived] private CodeEvent[] second;
+    private bool toggled;
+
+    public void DoToggleEvent() => (Toggle() ? first : second).invoke();
+
+    private bool Toggle() => toggled = !toggled;
+  }
+}

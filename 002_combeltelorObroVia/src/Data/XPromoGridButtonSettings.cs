@@ -1,0 +1,60 @@
+using System.Collections.Immutable;
+using com.beltelor.ObroVia.Configuration;
+using com.beltelor.LORVARELLib.Configuration;
+using com.beltelor.LORVARELLib.Data;
+using com.beltelor.LORVARELLib.Extensions;
+
+namespace com.beltelor.ObroVia.Data
+{
+	public struct XPromoGridButtonSettings
+	{
+		public readonly Url iconUrl;
+		public readonly Url gameUrl;
+		public readonly string description;
+		public readonly string name;
+		public readonly string tagLine;
+		public readonly string bundleIdentifier;
+		public readonly ImmutableArray<PromoImageUrls> promoImageUrls;
+		
+		public XPromoGridButtonSettings(
+			ImmutableArray<PromoImageUrls> promoImageUrls, Url iconUrl, string description, 
+			string name, string tagLine, string bundleIdentifier, Url gameUrl
+		) {
+			this.promoImageUrls = promoImageUrls;
+			this.iconUrl = iconUrl;
+			this.description = description;
+			this.name = name;
+			this.tagLine = tagLine;
+			this.gameUrl = gameUrl;
+			this.bundleIdentifier = bundleIdentifier;
+		}
+
+		public override string ToString() {
+			return $"{GetType().Name}[" +
+				$"{nameof(iconUrl)}: {iconUrl}, " +
+				$"{nameof(description)}: {description}, " +
+				$"{nameof(name)}: {name}, " +
+				$"{nameof(tagLine)}: {tagLine}, " +
+				$"{nameof(gameUrl)}: {gameUrl}, " +
+				$"{nameof(bundleIdentifier)}: {bundleIdentifier}, " +
+				$"{nameof(promoImageUrls)}: {promoImageUrls.mkStringEnum(", ", "[", "]")}" +
+			"]";
+		}
+
+		public static Config.Parser<XPromoGridButtonSettings> parser(Url baseUrl) =>
+			Config.configParser.flatMapTry((path, cfg) => {
+				var name = cfg.getString("name");
+				var iconUrl = cfg.get<Url>("icon", Config.uriEscapedUrlParser);
+				var description = cfg.getString("description");
+				var tagLine = cfg.getString("tag-line");
+				var pckg = cfg.getString("pkg");
+				var gameUrl = cfg.get<Url>("url", Config.urlParser);
+
+				var promoImages = cfg.getList("promo-pics", PromoImageUrls.parser(baseUrl));
+
+				return new XPromoGridButtonSettings(
+					promoImages.ToImmutableArray(), iconUrl, description, name, tagLine, pckg, gameUrl
+				);
+			});
+	}
+}
