@@ -6,7 +6,6 @@ using com.beltelor.ObroVia.unity_serialization;
 using com.beltelor.LORVARELLib.Concurrent;
 using com.beltelor.LORVARELLib.Extensions;
 using com.beltelor.LORVARELLib.Functional;
-using com.beltelor.LORVARELLib.Validation;
 using com.beltelor.LORVARELLib.validations;
 using JetBrains.Annotations;
 using UnityEngine;

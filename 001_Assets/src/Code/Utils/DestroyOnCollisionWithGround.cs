@@ -1,4 +1,3 @@
-using Anotar.LibLog;
 using com.beltelor.LORVARELLib.Concurrent;
 using UnityEngine;
 

@@ -1,0 +1,22 @@
+// Stand-in for UnityEngine.Events: UnityEvent with runtime listeners.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine.Events {
+  public delegate void UnityAction();
+
+  [Serializable]
+  public abstract class UnityEventBase {
+    [NonSerialized] internal List<Delegate> listeners = new List<Delegate>();
+    public void RemoveAllListeners() => listeners.Clear();
+  }
+
+  [Serializable]
+  public class UnityEvent : UnityEventBase {
+    public void AddListener(UnityAction call) => listeners.Add(call);
+    public void RemoveListener(UnityAction call) => listeners.Remove(call);
+    public void Invoke() {
+      foreach (UnityAction call in listeners.ToArray()) call();
+    }
+  }
+}

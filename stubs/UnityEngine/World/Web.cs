@@ -1,0 +1,51 @@
+// Stand-in for UnityEngine.WWW and WWWForm: a real HTTP request; the texture is a blank one of the image's size.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Net.Http;
+using System.Text;
+using System.Threading.Tasks;
+
+namespace UnityEngine {
+  public class WWWForm {
+    internal readonly List<KeyValuePair<string, string>> fields = new List<KeyValuePair<string, string>>();
+    public void AddField(string fieldName, string value) => fields.Add(new KeyValuePair<string, string>(fieldName, value));
+  }
+
+  public class WWW : IEnumerator, IDisposable {
+    static readonly HttpClient client = new HttpClient();
+    readonly Task<byte[]> request;
+
+    public WWW(string url) : this(url, null) { }
+    public WWW(string url, WWWForm form) {
+      request = fetch(url, form);
+    }
+
+    static async Task<byte[]> fetch(string url, WWWForm form) {
+      var response = form == null
+        ? await client.GetAsync(url).ConfigureAwait(false)
+        : await client.PostAsync(url, new FormUrlEncodedContent(form.fields)).ConfigureAwait(false);
+      if (!response.IsSuccessStatusCode) throw new HttpRequestException($"{(int) response.StatusCode} {response.ReasonPhrase}");
+      return await response.Content.ReadAsByteArrayAsync().ConfigureAwait(false);
+    }
+
+    public bool isDone => request.IsCompleted;
+    public string error => request.IsFaulted ? request.Exception.GetBaseException().Message : request.IsCanceled ? "Cancelled" : null;
+    public byte[] bytes => request.Status == TaskStatus.RanToCompletion ? request.Result : new byte[0];
+    public string text => Encoding.UTF8.GetString(bytes);
+
+    public Texture2D texture {
+      get {
+        var b = bytes;
+        var png = b.Length >= 24 && b[1] == 'P' && b[2] == 'N' && b[3] == 'G';
+        return png ? new Texture2D(bigEndian(b, 16), bigEndian(b, 20)) : new Texture2D(8, 8);
+      }
+    }
+    static int bigEndian(byte[] b, int at) => b[at] << 24 | b[at + 1] << 16 | b[at + 2] << 8 | b[at + 3];
+
+    public void Dispose() { }
+    object IEnumerator.Current => null;
+    bool IEnumerator.MoveNext() => !isDone;
+    void IEnumerator.Reset() { }
+  }
+}
