@@ -4,6 +4,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine.Events {
   public delegate void UnityAction();
+  public delegate void UnityAction<T0>(T0 arg0);
 
   [Serializable]
   public abstract class UnityEventBase {
@@ -17,6 +18,15 @@ namespace UnityEngine.Events {
     public void RemoveListener(UnityAction call) => listeners.Remove(call);
     public void Invoke() {
       foreach (UnityAction call in listeners.ToArray()) call();
+    }
+  }
+
+  [Serializable]
+  public abstract class UnityEvent<T0> : UnityEventBase {
+    public void AddListener(UnityAction<T0> call) => listeners.Add(call);
+    public void RemoveListener(UnityAction<T0> call) => listeners.Remove(call);
+    public void Invoke(T0 arg0) {
+      foreach (UnityAction<T0> call in listeners.ToArray()) call(arg0);
     }
   }
 }
