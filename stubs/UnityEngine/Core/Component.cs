@@ -51,6 +51,5 @@ namespace UnityEngine {
       StartCoroutine((IEnumerator) EngineLoop.findMessage(GetType(), methodName).Invoke(this, new object[0]));
     public void StopCoroutine(Coroutine routine) => EngineLoop.stopCoroutines(this, c => c == routine);
     public void StopCoroutine(IEnumerator routine) => EngineLoop.stopCoroutines(this, c => c.routine == routine);
-    public void StopAllCoroutines() => EngineLoop.stopCoroutines(this, c => true);
   }
 }

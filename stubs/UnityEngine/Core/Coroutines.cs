@@ -62,7 +62,6 @@ namespace UnityEngine {
     internal Action onDone;
     public bool isDone { get; private set; }
     public float progress => isDone ? 1 : 0;
-    public bool allowSceneActivation { get; set; } = true;
     public event Action<AsyncOperation> completed;
 
     internal void finish() {

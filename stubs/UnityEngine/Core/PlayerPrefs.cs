@@ -35,7 +35,6 @@ namespace UnityEngine {
     static string get(string key) { string v; return prefs.TryGetValue(key, out v) ? v : null; }
 
     public static bool HasKey(string key) => prefs.ContainsKey(key);
-    public static void DeleteKey(string key) { if (prefs.Remove(key)) Save(); }
     public static void DeleteAll() { prefs.Clear(); Save(); }
 
     public static void SetString(string key, string value) => set(key, value);

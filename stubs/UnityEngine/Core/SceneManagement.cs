@@ -12,7 +12,6 @@ namespace UnityEngine.SceneManagement {
     public string name { get; }
     public string path => name;
     public bool isLoaded => name != null && SceneManager.loaded.Contains(name);
-    public bool IsValid() => name != null;
     public GameObject[] GetRootGameObjects() {
       var scene = name;
       return EngineLoop.gameObjects.Where(go => go.alive && go.sceneName == scene && go.transform.parent == null).ToArray();

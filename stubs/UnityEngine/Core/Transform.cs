@@ -52,7 +52,6 @@ namespace UnityEngine {
       _parent.children.Insert(Mathf.Clamp(index, 0, _parent.children.Count), this);
     }
     public void SetAsFirstSibling() => SetSiblingIndex(0);
-    public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
 
     public Vector3 position {
       get { return _parent == null ? localPosition : _parent.TransformPoint(localPosition); }

@@ -13,8 +13,6 @@ namespace UnityEngine {
     public void CallStatic(string methodName, params object[] args) { }
     public T CallStatic<T>(string methodName, params object[] args) => default(T);
     public T Get<T>(string fieldName) => default(T);
-    public T GetStatic<T>(string fieldName) => default(T);
-    public void SetStatic<T>(string fieldName, T val) { }
     public void Dispose() { }
   }
 

@@ -9,7 +9,6 @@ namespace UnityEngine.Events {
   [Serializable]
   public abstract class UnityEventBase {
     [NonSerialized] internal List<Delegate> listeners = new List<Delegate>();
-    public void RemoveAllListeners() => listeners.Clear();
   }
 
   [Serializable]
