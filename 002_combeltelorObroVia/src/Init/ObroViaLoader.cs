@@ -421,7 +421,7 @@ namespace com.beltelor.ObroVia.Init {
       ImmediateConfigs<GameCommonCfg, GameCfg> immediateConfigs { get; }
       Option<GeocodeResult> deviceGeocoding { get; }
       IDelayedInitSubsystem<LORVARELAds> initLORVARELAds(
-        global::ObroVia obrovia, Option<ITiming> timing, Option<LORVARELAds> editorLORVARELAds, AdTargetingData targetingData,
+        ObroVia obrovia, Option<ITiming> timing, Option<LORVARELAds> editorLORVARELAds, AdTargetingData targetingData,
          ILog log, LORVARELAnalytics analytics, bool somethingEverPurchased
       );
     }
@@ -456,7 +456,7 @@ namespace com.beltelor.ObroVia.Init {
       }
       
       public IDelayedInitSubsystem<LORVARELAds> initLORVARELAds(
-        global::ObroVia obrovia, Option<ITiming> timing, Option<LORVARELAds> editorLORVARELAds, AdTargetingData targetingData,
+        ObroVia obrovia, Option<ITiming> timing, Option<LORVARELAds> editorLORVARELAds, AdTargetingData targetingData,
         ILog log, LORVARELAnalytics analytics, bool somethingEverPurchased
       ) {
         var adsSubsystem = DelayedInitSubsystem.a(

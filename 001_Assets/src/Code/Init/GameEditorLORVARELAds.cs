@@ -30,18 +30,18 @@ namespace Assets.Code.Init {
           registrar.register($"{nameof(_incentivizedAdAvailable)}={b}", () => _incentivizedAdAvailable.value = b);
         }
         registrar.register($"{nameof(_bannerShowing)}?", () => _bannerShowing);
-        registrar.register($"{nameof(_bannerShowing)}={true}", () => _bannerShowing.value = AdNetwork.Unity.some());
+        registrar.register($"{nameof(_bannerShowing)}={true}", () => _bannerShowing.value = AdNetwork.UnityAds.some());
         registrar.register($"{nameof(_bannerShowing)}={false}", () => _bannerShowing.value = F.none<AdNetwork>());
       };
     }
 
     public Option<AdNetwork> showInterstitial(string analyticsScreenName) =>
-      (hasInterstitial).opt(AdNetwork.Unity);
+      (hasInterstitial).opt(AdNetwork.UnityAds);
 
     public IRxVal<bool> rewardedAdAvailable => _incentivizedAdAvailable;
 
     public Option<RewardedAdResult> showRewarded(string analyticsScreenName) {
-      var network = AdNetwork.Unity;
+      var network = AdNetwork.UnityAds;
       var confirmation = this.factory.createQuestion(
         "Incentivized ad fully shown?",
         "Yes", "No"
