@@ -20,4 +20,28 @@ namespace com.beltelor.ObroVia.AdNetworks {
       s => Enum.GetValues(typeof(AdNetwork)).Cast<AdNetwork>().find(n => n.name() == s)
     );
   }
+
+  public enum AdFormat : byte { Interstitial, Rewarded, Banner }
+
+  public static class AdFormat_ {
+    public static readonly Str<AdFormat> str = new Str.LambdaStr<AdFormat>(f => f.ToString().ToLowerInvariant());
+  }
+
+  public enum AdEvent : byte { Shown, Closed, Clicked }
+
+  public static class AdEvent_ {
+    public static string asStr(this AdEvent evt) => evt.ToString().ToLowerInvariant();
+  }
+
+  public enum AmazonAdSize : byte {
+    SIZE_320x50, SIZE_300x250, SIZE_600x90, SIZE_728x90, SIZE_1024x50, SIZE_AUTO, SIZE_AUTO_NO_SCALE
+  }
+
+  public enum OfferwallMoreExpensiveThanBanner : byte { No, Yes }
+
+  /// <summary>Shows a loaded interstitial, reporting its ad events.</summary>
+  public class ShowInterstitialFn {
+    public readonly Act<Act<AdEvent>> show;
+    public ShowInterstitialFn(Act<Act<AdEvent>> show) { this.show = show; }
+  }
 }

@@ -8,7 +8,7 @@ namespace com.beltelor.ObroVia.Analytics {
     public readonly string openedFromScreenName;
     public readonly Kind kind;
 
-    public AE_XPromo_ListingOpened(string openedFromScreenName, Kind kind) {
+    public AE_XPromo_ListingOpened(string openedFromScreenName, Kind kind = Kind.Normal) {
       this.openedFromScreenName = openedFromScreenName;
       this.kind = kind;
     }

@@ -53,7 +53,7 @@ namespace Assets.Code.UI {
         var border =
           borderScrolling
             .fold<IObservable<BorderScrolling.Direction>>(Observable<BorderScrolling.Direction>.empty, bs => bs.direction)
-            .map(dir => dir == BorderScrolling.Direction.TOP ? InputController.Trigger.UP : InputController.Trigger.DOWN)
+            .map(dir => dir == BorderScrolling.Direction.TOP ? InputController.Trigger.Left : InputController.Trigger.Right)
             .map(a => new Tpl<InputController.Trigger, float>(a, backing.edgeScroll));
 
         scrollObs = key.join(border);

@@ -22,7 +22,7 @@ namespace Assets.Code.UI {
 
     public OnTrigger defaultAction(Option<CustomScrollRect> customScrollRect) =>
       ((trigger, amount) => {
-        var objectScroll = amount * (trigger == InputController.Trigger.UP ? -1 : 1);
+        var objectScroll = amount * (trigger == InputController.Trigger.Left ? -1 : 1);
         var pointerData = new PointerEventData(EventSystem.current) {
           scrollDelta = scrollingDirection == ScrollingDirection.LEFT_RIGHT ? new Vector2(0, objectScroll) : new Vector2(objectScroll, 0)
         };

@@ -33,21 +33,21 @@ namespace com.beltelor.ObroVia.Components.Controller {
         F.t(playerActions.left, DPad.Left)
       );
 
-    static IObservable<A> createStream<A>(IInputControl action, A a, bool holding = true) {
+    static com.beltelor.LORVARELLib.Reactive.IObservable<A> createStream<A>(IInputControl action, A a, bool holding = true) {
       return Observable.everyFrame.collect(
         _ => holding ? action.IsPressed.opt(a) : action.WasPressed.opt(a)
       );
     }
 
-    public static IObservable<A> track<A>(
+    public static com.beltelor.LORVARELLib.Reactive.IObservable<A> track<A>(
       IEnumerable<Tpl<PlayerAction, A>> inputs, Duration timeout
     ) => track(
       inputs, a => a.onceEvery(timeout, TimeScale.Realtime)
     );
 
-    public static IObservable<A> track<A>(
+    public static com.beltelor.LORVARELLib.Reactive.IObservable<A> track<A>(
       IEnumerable<Tpl<PlayerAction, A>> inputs,
-      Fn<IObservable<A>, IObservable<A>> processStream = null,
+      Fn<com.beltelor.LORVARELLib.Reactive.IObservable<A>, com.beltelor.LORVARELLib.Reactive.IObservable<A>> processStream = null,
       bool holding = true
     ) {
       processStream = processStream ?? (a => a);

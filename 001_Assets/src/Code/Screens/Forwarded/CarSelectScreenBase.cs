@@ -47,8 +47,8 @@ namespace Assets.Code.Screens.Forwarded {
                     (trigger, amount) => {
                         if (carousel.isMoving) return;
 
-                        if (trigger == InputController.Trigger.PREV) carousel.prevPage();
-                        else if (trigger == InputController.Trigger.NEXT) carousel.nextPage();
+                        if (trigger == InputController.Trigger.Left) carousel.prevPage();
+                        else if (trigger == InputController.Trigger.Right) carousel.nextPage();
                     }
                 );
                 var subscription = enabled.zip(pageCount).subscribe(t => {

@@ -49,7 +49,7 @@ namespace Assets.Code.Screens.MoreGames {
         report(AE_XPromo_Game.Kind.Opened);
         disposable.Add(instance.downloadButton.onClick.subscribe(_ => {
           var query = GooglePlayTracking.queryStringPart(GeneratedBuildInfo.productShortName, "xpromo_window");
-          report(AE_XPromo_Game.Kind.DownloadClicked);
+          report(AE_XPromo_Game.Kind.ClickedInstall);
           Application.OpenURL($"{Str.s(buttonSetting.gameUrl)}&{query}");
         }));
         instance.gameName.text = buttonSetting.name;

@@ -1,0 +1,4 @@
+namespace com.beltelor.ObroVia.Configuration {
+  /// <summary>Why a fetched config could not be applied.</summary>
+  public abstract class ApplyError { }
+}
