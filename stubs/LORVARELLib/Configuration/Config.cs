@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.Immutable;
+using System.IO;
 using System.Linq;
 using com.beltelor.LORVARELLib.Data;
 using com.beltelor.LORVARELLib.Functional;
@@ -36,7 +37,7 @@ namespace com.beltelor.LORVARELLib.Configuration {
 
     public static Either<ParsingError, A> parse<A>(string json, Parser<A> parser) {
       JToken root;
-      try { root = JToken.Parse(json); }
+      try { root = JToken.Load(new JsonTextReader(new StringReader(json)) { DateParseHandling = DateParseHandling.None }); }
       catch (JsonException e) { return F.left<ParsingError, A>(new ParsingError($"Invalid JSON: {e.Message}")); }
       return parser.parse("", root).map(e => new ParsingError(e.Message), a => a);
     }

@@ -24,7 +24,7 @@ namespace InControl {
     readonly Dictionary<InputControlType, float> values = new Dictionary<InputControlType, float>();
     public InputDevice(string name) { Name = name; }
 
-    public float GetValue(InputControlType control) => values.TryGetValue(control, out var v) ? v : 0;
+    internal float GetValue(InputControlType control) => values.TryGetValue(control, out var v) ? v : 0;
     public void press(InputControlType control, float value = 1) => values[control] = value;
     public void release(InputControlType control) => values.Remove(control);
   }

@@ -10,7 +10,7 @@ namespace com.beltelor.LORVARELLib.Android.Bindings.com.google.firebase.analytic
 
   public static class FirebaseEvent {
     /// <summary>Firebase keeps at most this many characters of a parameter's text.</summary>
-    public const int MAX_PARAM_VALUE_LENGTH = 100;
+    const int MAX_VALUE_LENGTH = 100;
 
     /// <summary>Which part of a too long text to keep.</summary>
     public enum Trim : byte {
@@ -23,20 +23,15 @@ namespace com.beltelor.LORVARELLib.Android.Bindings.com.google.firebase.analytic
 
     public static OneOf<string, long, double> param(long value) => new OneOf<string, long, double>(value);
     public static OneOf<string, long, double> param(double value) => new OneOf<string, long, double>(value);
-  }
 
-  public static class FirebaseEventExts {
-    public static OneOf<string, long, double> firebaseParam(
-      this string value, FirebaseEvent.Trim trim = FirebaseEvent.Trim.KeepLeftSide
-    ) {
-      var max = FirebaseEvent.MAX_PARAM_VALUE_LENGTH;
-      if (value.Length > max) {
-        if (trim == FirebaseEvent.Trim.KeepLeftSide) value = value.Substring(0, max);
-        else if (trim == FirebaseEvent.Trim.KeepRightSide) value = value.Substring(value.Length - max);
+    public static OneOf<string, long, double> firebaseParam(this string value, Trim trim = Trim.KeepLeftSide) {
+      if (value.Length > MAX_VALUE_LENGTH) {
+        if (trim == Trim.KeepLeftSide) value = value.Substring(0, MAX_VALUE_LENGTH);
+        else if (trim == Trim.KeepRightSide) value = value.Substring(value.Length - MAX_VALUE_LENGTH);
       }
       return new OneOf<string, long, double>(value);
     }
 
-    public static OneOf<string, long, double> firebaseParam(this long value) => FirebaseEvent.param(value);
+    public static OneOf<string, long, double> firebaseParam(this long value) => param(value);
   }
 }
