@@ -1,7 +1,6 @@
 using UnityEngine;
 using Spine;
 using Spine.Unity;
-using Spine.Unity.Modules;
 using AtlasRegion = Spine.AtlasRegion;
 using Color32 = UnityEngine.Color32;
 

@@ -1,6 +1,5 @@
 using System.Linq;
 using AdvancedInspector;
-using com.beltelor.ObroVia.Components.Collect;
 using com.beltelor.LORVARELLib.Components.Interfaces;
 using com.beltelor.LORVARELLib.Reactive;
 using JetBrains.Annotations;

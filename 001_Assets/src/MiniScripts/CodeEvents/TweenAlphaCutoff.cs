@@ -9,7 +9,7 @@ namespace Assets.MiniScripts.CodeEvents
     [SerializeField] private Renderer spriteRenderer;
     [SerializeField] private float tweenFrom;
     [SerializeField] private float tweenTo;
-    private Coroutine coroutine;
+    private UnityEngine.Coroutine coroutine;
 
     public void StartTween(float time)
     {

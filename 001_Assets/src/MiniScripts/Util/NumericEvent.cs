@@ -1,6 +1,5 @@
 using System;
 using AdvancedInspector;
-using Assets.code_.utils;
 using Assets.modules.code_events.Events;
 using com.beltelor.LORVARELLib.Components.Interfaces;
 using com.beltelor.LORVARELLib.Extensions;

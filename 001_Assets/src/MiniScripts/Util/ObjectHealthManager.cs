@@ -1,6 +1,5 @@
 using System;
 using AdvancedInspector;
-using Assets.code_.utils;
 using Assets.modules.code_events.Events;
 using com.beltelor.ObroVia.unity_serialization;
 using com.beltelor.LORVARELLib.Components.Interfaces;

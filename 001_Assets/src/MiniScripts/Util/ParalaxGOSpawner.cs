@@ -1,4 +1,3 @@
-using Assets.Code.ParallaxNormal;
 using com.beltelor.LORVARELLib.Components.Interfaces;
 using UnityEngine;
 

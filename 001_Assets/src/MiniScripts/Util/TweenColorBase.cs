@@ -13,7 +13,7 @@ namespace Assets.MiniScripts.Util {
     
     protected T component;
     protected Color originalColor;
-    private Coroutine coroutine;
+    private UnityEngine.Coroutine coroutine;
 
     public abstract Color SetColor(Color color = new Color());
 

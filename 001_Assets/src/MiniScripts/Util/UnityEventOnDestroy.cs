@@ -1,5 +1,4 @@
 using AdvancedInspector;
-using Assets.code_.utils;
 using Assets.modules.code_events.Events;
 using com.beltelor.LORVARELLib.Components.Interfaces;
 using UnityEngine;

@@ -1,4 +1,3 @@
-using Assets.code_.utils;
 using com.beltelor.LORVARELLib.Components.Interfaces;
 using UnityEngine;
 using UnityEngine.Events;
