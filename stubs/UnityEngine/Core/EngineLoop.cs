@@ -179,12 +179,15 @@ namespace UnityEngine {
 
     static void destroyTree(GameObject go) {
       foreach (var child in go.transform.children.ToArray()) destroyTree(child.gameObject);
-      foreach (var c in go.components.ToArray()) destroyComponent(c);
+      var components = go.components.ToArray();
+      foreach (var c in components) destroyComponent(c, false);
+      foreach (var c in components) c.destroyed = true;
       go.destroyed = true;
       gameObjects.Remove(go);
     }
 
-    static void destroyComponent(Component c) {
+    /// <summary>With the whole object going, every OnDestroy still finds the object's other components, as in Unity.</summary>
+    static void destroyComponent(Component c, bool now = true) {
       var mb = c as MonoBehaviour;
       if (mb != null) {
         disable(mb);
@@ -192,7 +195,7 @@ namespace UnityEngine {
         if (mb.awoken) send(mb, "OnDestroy");
         behaviours.Remove(mb);
       }
-      c.destroyed = true;
+      if (now) c.destroyed = true;
     }
 
     internal enum Wait { Frame, FixedUpdate, EndOfFrame }

@@ -23,10 +23,10 @@ namespace Assets.modules.code_events_fkr.Triggers {
     public void OnTriggerEnter2D(Collider2D collision) {
       if (!enabled) return;
       if (onEnterUnityEvent == null && !onEnterCodeEvent.isSet()) return;
-      if (onlyOnce && triggeredEnter) return;
 
       if (collision.gameObject.layer == (int) SRLayers.Body) {
         collidersInside++;
+        if (onlyOnce && triggeredEnter) return;
         triggeredEnter = true;
         if (collidersInside == 1) {
           onEnterCodeEvent.invoke();
@@ -39,12 +39,12 @@ namespace Assets.modules.code_events_fkr.Triggers {
     public void OnTriggerExit2D(Collider2D collision) {
       if (!enabled) return;
       if (onExitUnityEvent == null && !onExitCodeEvent.isSet()) return;
-      if (onlyOnce && triggeredExit) return;
 
       if (collision.gameObject.layer == (int) SRLayers.Body) {
         collidersInside--;
-        triggeredExit = true;
+        if (onlyOnce && triggeredExit) return;
         if (collidersInside == 0) {
+          triggeredExit = true;
           onExitCodeEvent.invoke();
           onExitCodeEventCollision.invoke(collision.gameObject);
           onExitUnityEvent?.Invoke();
