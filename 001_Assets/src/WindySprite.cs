@@ -7,7 +7,7 @@ namespace Assets {
     public enum Type : byte { CIRCULAR, LINEAR }
 
     public Sprite sprite;
-    [SerializeField] Type type = Type.LINEAR;
+    [SerializeField] Type type;
     [SerializeField] byte shift;
 
     void Awake() => regenerate(false);
