@@ -34,7 +34,7 @@ namespace Assets.Code.UI {
 
     public class Init : IDisposable {
       public readonly ControllerScrolling backing;
-      public readonly IObservable<Tpl<InputController.Trigger, float>> scrollObs;
+      public readonly com.beltelor.LORVARELLib.Reactive.IObservable<Tpl<InputController.Trigger, float>> scrollObs;
       readonly Option<BorderScrolling.Init> borderScrolling;
       readonly OnTrigger onTrigger;
 
@@ -52,7 +52,7 @@ namespace Assets.Code.UI {
 
         var border =
           borderScrolling
-            .fold<IObservable<BorderScrolling.Direction>>(Observable<BorderScrolling.Direction>.empty, bs => bs.direction)
+            .fold<com.beltelor.LORVARELLib.Reactive.IObservable<BorderScrolling.Direction>>(Observable<BorderScrolling.Direction>.empty, bs => bs.direction)
             .map(dir => dir == BorderScrolling.Direction.TOP ? InputController.Trigger.Left : InputController.Trigger.Right)
             .map(a => new Tpl<InputController.Trigger, float>(a, backing.edgeScroll));
 
