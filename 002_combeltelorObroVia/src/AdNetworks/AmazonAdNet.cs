@@ -29,7 +29,7 @@ namespace com.beltelor.ObroVia.AdNetworks {
       listener.adFailedToLoad += (error, msg) => log0(NETWORK, $"{prefix} adFailedToLoad | {error} | {msg}");
     }
 
-    private static IObservable<CacheResult> registerListeners(AmazonAdListener adListener) {
+    private static com.beltelor.LORVARELLib.Reactive.IObservable<CacheResult> registerListeners(AmazonAdListener adListener) {
       var cacheResult = new Subject<CacheResult>();
       adListener.adFailedToLoad += (error, msg) => cacheResult.push(CacheResult.Fail);
       adListener.adExpired += () => cacheResult.push(CacheResult.Expired);

@@ -104,7 +104,7 @@ namespace com.beltelor.ObroVia.AdNetworks {
         }
       );
 
-    private static IObservable<CacheResult> createCacheResult(InLocoMediaBannerListener listener) {
+    private static com.beltelor.LORVARELLib.Reactive.IObservable<CacheResult> createCacheResult(InLocoMediaBannerListener listener) {
       var cacheResult = new Subject<CacheResult>();
       listener.adReady += () => cacheResult.push(CacheResult.Ad);
       listener.adError += err => cacheResult.push(CacheResult.Fail);

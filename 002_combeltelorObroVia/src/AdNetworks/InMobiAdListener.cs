@@ -1,7 +1,6 @@
 using System;
 using com.beltelor.LORVARELLib.Android;
 using com.beltelor.LORVARELLib.Android.Ads;
-using com.beltelor.LORVARELLib.Android.ParamBuilder;
 using UnityEngine;
 
 namespace com.beltelor.ObroVia.AdNetworks {

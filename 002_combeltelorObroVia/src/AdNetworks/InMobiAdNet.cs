@@ -141,8 +141,8 @@ namespace com.beltelor.ObroVia.AdNetworks {
 
           rewarded.show();
         });
-        return rewardedFns(AdNetwork.InMobi, load: () => rewarded.load(), showAd: showAd,
-                           resultObservable: cacheResults, canShowProvider: () => rewarded.ready);
+        return rewardedFns(AdNetwork.InMobi, requestAdLoad: () => rewarded.load(), showAd: showAd,
+                           cacheResult: cacheResults, isLoaded: () => rewarded.ready);
       },
       null
     );
@@ -162,7 +162,7 @@ namespace com.beltelor.ObroVia.AdNetworks {
       listener.adWillDisplay += logger0(NETWORK, $"{prefix} {nameof(listener.adWillDisplay)}");
     }
 
-    static IObservable<CacheResult> createCacheResults(InMobiAdListener listener) {
+    static com.beltelor.LORVARELLib.Reactive.IObservable<CacheResult> createCacheResults(InMobiAdListener listener) {
       var onAvailabilityChange = new Subject<CacheResult>();
 
       listener.adLoadSucceeded += () => { onAvailabilityChange.push(CacheResult.Ad); };

@@ -1,5 +1,4 @@
 using com.beltelor.LORVARELLib.Android;
-using com.beltelor.LORVARELLib.Android.ParamBuilder;
 using com.beltelor.LORVARELLib.Android.Ads;
 using com.beltelor.LORVARELLib.Components.DebugConsole;
 using com.beltelor.LORVARELLib.Data;

@@ -1,6 +1,5 @@
 using com.beltelor.LORVARELLib.Android;
 using com.beltelor.LORVARELLib.Android.Ads;
-using com.beltelor.LORVARELLib.Android.ParamBuilder;
 using com.beltelor.LORVARELLib.Data;
 using UnityEngine;
 

@@ -1,5 +1,4 @@
 using com.beltelor.LORVARELLib.Android;
-using com.beltelor.LORVARELLib.Android.ParamBuilder;
 using com.beltelor.LORVARELLib.Android.Ads;
 
 namespace com.beltelor.ObroVia.AdNetworks {

@@ -9,7 +9,6 @@ using com.beltelor.LORVARELLib.Utilities;
 using com.beltelor.ObroVia.Configuration;
 using com.beltelor.ObroVia.AdNetworks.waterfall_controller;
 using com.beltelor.LORVARELLib.Concurrent;
-using Rackspace.Threading;
 using KidozSDK;
 using System.Collections.Immutable;
 using UnityEngine;

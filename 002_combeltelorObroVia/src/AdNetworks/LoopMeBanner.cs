@@ -1,7 +1,6 @@
 using com.beltelor.LORVARELLib.Android;
 using com.beltelor.LORVARELLib.Android.Ads;
 using com.beltelor.LORVARELLib.Android.Bindings.java.lang;
-using com.beltelor.LORVARELLib.Android.Bindings.java.util;
 using com.beltelor.LORVARELLib.Functional;
 using UnityEngine;
 

@@ -1,14 +1,11 @@
 using com.beltelor.ObroVia.Configuration;
 using com.beltelor.LORVARELLib.Android;
-using com.beltelor.LORVARELLib.AttributeExts;
 using com.beltelor.LORVARELLib.Components.DebugConsole;
 using com.beltelor.LORVARELLib.Concurrent;
 using com.beltelor.LORVARELLib.Extensions;
 using com.beltelor.LORVARELLib.Functional;
 using com.beltelor.LORVARELLib.Logger;
 using com.beltelor.LORVARELLib.Reactive;
-using com.beltelor.LORVARELLib.Rendering;
-using RSG;
 using UnityEngine;
 
 namespace com.beltelor.ObroVia.AdNetworks {

@@ -1,3 +1,4 @@
+using System;
 using com.beltelor.LORVARELLib.Android;
 using com.beltelor.LORVARELLib.Android.Ads;
 using com.beltelor.LORVARELLib.Android.Bindings.android.app;

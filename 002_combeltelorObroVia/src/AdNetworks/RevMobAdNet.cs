@@ -224,7 +224,7 @@ namespace com.beltelor.ObroVia.AdNetworks {
         )
       );
 
-    static IObservable<CacheResult> createCacheResults(IAdListener listener) {
+    static com.beltelor.LORVARELLib.Reactive.IObservable<CacheResult> createCacheResults(IAdListener listener) {
       var sub = new Subject<CacheResult>();
       listener.adReceived += () => sub.push(CacheResult.Ad);
       listener.adNotReceived += _ => sub.push(CacheResult.Fail);

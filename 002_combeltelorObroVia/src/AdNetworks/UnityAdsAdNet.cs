@@ -73,7 +73,7 @@ namespace com.beltelor.ObroVia.AdNetworks {
                 null
             );
 
-        static IObservable<CacheResult> initStateChecker(Fn<PlacementState> checkState, string type) {
+        static com.beltelor.LORVARELLib.Reactive.IObservable<CacheResult> initStateChecker(Fn<PlacementState> checkState, string type) {
             var adState = new Subject<PlacementState>();
             var cacheResult = new Subject<CacheResult>();
 
@@ -296,9 +296,9 @@ namespace com.beltelor.ObroVia.AdNetworks {
 
         public static void registerBaseListener(AdNetwork network, string prefix, YouAPPiBaseAdListener listener) {
             listener.initSuccess += logger0(network, $"{prefix}|{nameof(listener.initSuccess)}");
-            listener.loadFailed += loggerAct(network, $"{prefix}|{nameof(listener.loadFailed)}");
-            listener.preloadFailed += loggerAct(network, $"{prefix}|{nameof(listener.preloadFailed)}");
-            listener.availabilityChange += loggerAct(network, $"{prefix}|{nameof(listener.availabilityChange)}");
+            listener.loadFailed += loggerAct<Throwable>(network, $"{prefix}|{nameof(listener.loadFailed)}");
+            listener.preloadFailed += loggerAct<Throwable>(network, $"{prefix}|{nameof(listener.preloadFailed)}");
+            listener.availabilityChange += loggerAct<bool>(network, $"{prefix}|{nameof(listener.availabilityChange)}");
         }
 
         public static void registerInterstitialListener(
@@ -316,7 +316,7 @@ namespace com.beltelor.ObroVia.AdNetworks {
             registerInterstitialListener(network, prefix, listener);
             listener.videoStart += logger0(network, $"{prefix}|{nameof(listener.videoStart)}");
             listener.videoEnd += logger0(network, $"{prefix}|{nameof(listener.videoEnd)}");
-            listener.videoSkipped += loggerAct(network, $"{prefix}|{nameof(listener.videoSkipped)}");
+            listener.videoSkipped += loggerAct<int>(network, $"{prefix}|{nameof(listener.videoSkipped)}");
         }
 
         public static void registerRewardedListener(AdNetwork network, string prefix, RewardedListener listener) {
@@ -329,14 +329,14 @@ namespace com.beltelor.ObroVia.AdNetworks {
         }
 
 
-        public static IObservable<CacheResult> createCacheResults(YouAPPiBaseAdListener listener) {
+        public static com.beltelor.LORVARELLib.Reactive.IObservable<CacheResult> createCacheResults(YouAPPiBaseAdListener listener) {
             var sub = new Subject<CacheResult>();
             listener.availabilityChange += isAvailable => sub.push(isAvailable ? CacheResult.Ad : CacheResult.Fail);
             return sub;
         }
 
         public static InterstitialFns createYouAPPiInterstitialFns(
-            YouAPPiAdNet.BaseAd ad, SingleSubscriberAdEventListeners events, IObservable<CacheResult> cache
+            YouAPPiAdNet.BaseAd ad, SingleSubscriberAdEventListeners events, com.beltelor.LORVARELLib.Reactive.IObservable<CacheResult> cache
         ) {
             return interstitialFns(
                 NETWORK, // Android ads don't have preloads

@@ -148,6 +148,8 @@ namespace com.beltelor.LORVARELLib.Configuration {
     public static string getString(this IConfig cfg, string key) => cfg.get(key, Config.stringParser);
     public static Option<string> optString(this IConfig cfg, string key) => cfg.optGet(key, Config.stringParser);
     public static int getInt(this IConfig cfg, string key) => cfg.get(key, Config.intParser);
+    public static long getLong(this IConfig cfg, string key) =>
+      cfg.get(key, Config.node("an integer", j => j.Type == JTokenType.Integer, (_, j) => (long) j));
     public static uint getUInt(this IConfig cfg, string key) => cfg.get(key, Config.uintParser);
     public static float getFloat(this IConfig cfg, string key) => cfg.get(key, Config.floatParser);
     public static bool getBool(this IConfig cfg, string key) => cfg.get(key, Config.boolParser);

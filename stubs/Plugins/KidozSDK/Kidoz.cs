@@ -1,4 +1,5 @@
 // Stand-in for the Kidoz SDK: an SDK with no fill; load requests answer "no offers"/"error" next frame, shows do nothing.
+// Its events are plain delegates, so a test can send them as the SDK would.
 using System;
 using UnityEngine;
 
@@ -8,7 +9,7 @@ namespace KidozSDK {
     public enum HANDLE_POSITION { START, CENTER, END, NONE }
     public enum BANNER_POSITION { CENTER_TOP, CENTER_BOTTOM }
 
-    public static event Action<string> viewOpened, viewClosed, feedReady, panelExpand, panelCollapse, panelReady,
+    public static Action<string> viewOpened, viewClosed, feedReady, panelExpand, panelCollapse, panelReady,
       bannerReady, bannerClose, bannerError, bannerContentLoaded, bannerContentLoadFailed,
       interstitialOpen, interstitialReady, interstitialClose, interstitialOnLoadFail, interstitialOnNoOffers,
       rewardedReady, rewardedClose, rewardedOnLoadFail, rewardedOnNoOffers, onRewardedDone, onRewardedVideoStarted,

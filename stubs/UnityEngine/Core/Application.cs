@@ -8,7 +8,7 @@ namespace UnityEngine {
   public static class Application {
     public static bool isEditor => false;
     public static bool isPlaying => true;
-    public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
+    public static RuntimePlatform platform { get; set; } = RuntimePlatform.LinuxPlayer;
     public static int targetFrameRate { get; set; } = -1;
     public static string lastOpenedUrl { get; private set; }
     public static void OpenURL(string url) => lastOpenedUrl = url;

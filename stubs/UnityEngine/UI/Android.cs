@@ -1,4 +1,4 @@
-// Stand-in for Unity's Android Java bridge: there is no Android here, so every call answers as a device without the Java class would.
+// Stand-in for Unity's Android Java bridge: there is no Android here, so every call answers as a device without the Java class would, unless a test plays the device.
 using System;
 using System.Linq;
 using System.Reflection;
@@ -6,14 +6,29 @@ using System.Runtime.ExceptionServices;
 
 namespace UnityEngine {
   public class AndroidJavaObject : IDisposable {
-    public AndroidJavaObject(string className, params object[] args) { }
+    /// <summary>A test playing a device that has the Java classes answers each call (object, method or field, args).</summary>
+    public static Func<AndroidJavaObject, string, object[], object> device;
 
-    public void Call(string methodName, params object[] args) { }
-    public T Call<T>(string methodName, params object[] args) => default(T);
-    public void CallStatic(string methodName, params object[] args) { }
-    public T CallStatic<T>(string methodName, params object[] args) => default(T);
-    public T Get<T>(string fieldName) => default(T);
+    public readonly string className;
+    public readonly object[] args;
+
+    public AndroidJavaObject(string className, params object[] args) {
+      this.className = className;
+      this.args = args;
+    }
+
+    public void Call(string methodName, params object[] args) => answer<object>(methodName, args);
+    public T Call<T>(string methodName, params object[] args) => answer<T>(methodName, args);
+    public void CallStatic(string methodName, params object[] args) => answer<object>(methodName, args);
+    public T CallStatic<T>(string methodName, params object[] args) => answer<T>(methodName, args);
+    public T Get<T>(string fieldName) => answer<T>(fieldName, new object[0]);
+    public T GetStatic<T>(string fieldName) => answer<T>(fieldName, new object[0]);
     public void Dispose() { }
+
+    T answer<T>(string name, object[] args) {
+      var result = device?.Invoke(this, name, args);
+      return result is T ? (T) result : default(T);
+    }
   }
 
   public class AndroidJavaClass : AndroidJavaObject {
