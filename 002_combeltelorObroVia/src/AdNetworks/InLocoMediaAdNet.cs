@@ -86,7 +86,7 @@ namespace com.beltelor.ObroVia.AdNetworks {
 
           var cacheResult = new Subject<IAdStatus<ShowInterstitialFn>>();
           Action createIntertitial = () => {
-            var interstitial = new InLocoMediaInterstitial(listener);
+            var interstitial = new InLocoMediaInterstitial(new InLocoMediaInterstitialListener());
             registerInterstitialLogging(interstitial.listener);
             interstitial.listener.adError += _ => {
               cacheResult.push(AdStatus<ShowInterstitialFn>.Failure.generalInstance);
