@@ -82,10 +82,6 @@ namespace com.beltelor.ObroVia.AdNetworks {
       this.show = show;
       this.hide = hide;
     }
-
-    public void setEnabled(bool enabled) {
-      if (enabled) show(); else hide();
-    }
   }
 
   public class LorvarelOfferwall {
