@@ -86,7 +86,7 @@ namespace com.beltelor.ObroVia.AdNetworks {
 
           var cacheResult = new Subject<IAdStatus<ShowInterstitialFn>>();
           Action createIntertitial = () => {
-            var interstitial = new InLocoMediaInterstitial(listener);
+            var interstitial = new InLocoMediaInterstitial(new InLocoMediaInterstitialListener());
             registerInterstitialLogging(interstitial.listener);
             interstitial.listener.adError += _ => {
               cacheResult.push(AdStatus<ShowInterstitialFn>.Failure.generalInstance);
@@ -104,7 +104,7 @@ namespace com.beltelor.ObroVia.AdNetworks {
         }
       );
 
-    private static IObservable<CacheResult> createCacheResult(InLocoMediaBannerListener listener) {
+    private static com.beltelor.LORVARELLib.Reactive.IObservable<CacheResult> createCacheResult(InLocoMediaBannerListener listener) {
       var cacheResult = new Subject<CacheResult>();
       listener.adReady += () => cacheResult.push(CacheResult.Ad);
       listener.adError += err => cacheResult.push(CacheResult.Fail);
