@@ -8,6 +8,8 @@ namespace com.beltelor.ObroVia {
   public static class LORVARELSettings {
     /// <summary>The config server: a server on this machine.</summary>
     public static Url configServerUrl = new Url("http://127.0.0.1:8731/");
+    /// <summary>The crunchy analytics server: a server on this machine.</summary>
+    public static Url crunchyUrl = new Url("http://127.0.0.1:8731/crunchy");
     public static string appName = "Kids Racing";
     public static Option<string> currentScreen = Option<string>.None;
     public static bool portrait => Screen.height > Screen.width;

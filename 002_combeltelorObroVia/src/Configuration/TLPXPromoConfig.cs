@@ -1,0 +1,60 @@
+using System.Collections.Immutable;
+using System.Linq;
+using com.beltelor.LORVARELLib.Configuration;
+using com.beltelor.LORVARELLib.Data;
+using com.beltelor.LORVARELLib.Extensions;
+using com.beltelor.LORVARELLib.Functional;
+using com.beltelor.LORVARELLib.Reactive;
+using com.beltelor.ObroVia.Data;
+
+namespace com.beltelor.ObroVia.Configuration {
+  /// <summary>The cross-promotion config: the maker's other games, this one left out.</summary>
+  public class TLPXPromoConfig {
+    public readonly TLPXPromoSharedConfig shared;
+    public readonly ImmutableArray<XPromoGridButtonSettings> apps;
+
+    public TLPXPromoConfig(TLPXPromoSharedConfig shared, ImmutableArray<XPromoGridButtonSettings> apps) {
+      this.shared = shared;
+      this.apps = apps;
+    }
+
+    public override string ToString() => $"{nameof(TLPXPromoConfig)}[{shared.baseUrl}, {apps.mkStringEnum()}]";
+
+    public static Config.Parser<TLPXPromoConfig> parser(Url baseUrl, Option<string> selfBundleIdentifier) =>
+      Config.configParser.flatMapTry((path, cfg) => new TLPXPromoConfig(
+        new TLPXPromoSharedConfig(baseUrl),
+        cfg.getList("apps", XPromoGridButtonSettings.parser(baseUrl))
+          .Where(app => !selfBundleIdentifier.exists(app.bundleIdentifier))
+          .ToImmutableArray()
+      ));
+  }
+
+  public struct TLPXPromoSharedConfig {
+    /// <summary>The folder the config was fetched from; the games' icons are under it.</summary>
+    public readonly Url baseUrl;
+    public TLPXPromoSharedConfig(Url baseUrl) { this.baseUrl = baseUrl; }
+  }
+
+  /// <summary>The cross-promotion config with what the player has seen of it: each game is new until opened.</summary>
+  public class TLPXPromoStatefulConfig {
+    public readonly TLPXPromoSharedConfig shared;
+    public readonly ImmutableArray<XPromoGridButtonStatefulSettings> apps;
+
+    public TLPXPromoStatefulConfig(TLPXPromoConfig config) {
+      shared = config.shared;
+      apps = config.apps.map(app => new XPromoGridButtonStatefulSettings(
+        app, PrefVal.player.boolean($"xpromo-new-{app.bundleIdentifier}", true).toRxRef()
+      ));
+    }
+  }
+
+  public struct XPromoGridButtonStatefulSettings {
+    public readonly XPromoGridButtonSettings gridButtonSettings;
+    public readonly IRxRef<bool> isNew;
+
+    public XPromoGridButtonStatefulSettings(XPromoGridButtonSettings gridButtonSettings, IRxRef<bool> isNew) {
+      this.gridButtonSettings = gridButtonSettings;
+      this.isNew = isNew;
+    }
+  }
+}
