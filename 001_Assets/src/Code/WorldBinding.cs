@@ -149,7 +149,7 @@ namespace Assets.Code {
           return
             String.Format(
               "Complete level in {0}",
-              LevelFinishedScreenAdvanced.Init.timeFormat(value)
+              LevelFinishedScreenAdvanced.Init.timeFormat(value, false)
             );
         case AchievementType.STAR:
           return "Find special star";

@@ -2,17 +2,16 @@ using System;
 using System.Collections.Generic;
 using System.Collections.Immutable;
 using System.Linq;
-using Assets.Code.Model;
 using Assets.Code.Screens.enums;
 using com.beltelor.ObroVia.AdNetworks;
 using com.beltelor.ObroVia.Init;
-using com.beltelor.ObroVia.Registry;
 using com.beltelor.LORVARELLib.Configuration;
 using com.beltelor.LORVARELLib.Data;
 using com.beltelor.LORVARELLib.Extensions;
 using com.beltelor.LORVARELLib.Functional;
 using com.beltelor.LORVARELLib.Logger;
 using DG.Tweening;
+using JetBrains.Annotations;
 using UnityEngine;
 using static com.beltelor.LORVARELLib.Configuration.ConfigExts;
 using static com.beltelor.LORVARELLib.Configuration.Config;
@@ -45,18 +44,18 @@ namespace Assets.Code.Configuration {
     static readonly InitGameSettings initGameSettings = new InitGameSettings(
       // We want additional sdks/abtesting/other services to be configured as soon
       // as possible, out of caution we set it up at first level load
-      nthLevelLoadAtWhichToLoadLORVARELLibConfig: 1,
+      initLorvarelConfigAtNthLevelLoad: 1,
       // We initialize ads as soon as possible: 2nd level load is the name of the game
-      nthLevelLoadAtWhichToLoadLORVARELLibAds: 2
+      initLorvarelAdsAtNthLevelLoad: 2
     );
     public static readonly GameConfigCommon common = new GameConfigCommon(
       rateUs, generalGameSettings, initGameSettings, 60, new AnalyticsData(Option<string>.None), true
     );
     public static readonly AdvancedMotoGameConfig advanced = new AdvancedMotoGameConfig(
       new AdvancedSettings(
-        allowedFailuresBeforeNonTechnicalFailure: 5,
-        allowedSuccessesBeforeFailureCounterDecrement: 5.minutes(),
-        contentUnlocked: Defines.ALL_CONTENT_UNLOCKED
+        maxFuel: 5,
+        fuelWait: 5.minutes(),
+        freeRefills: Defines.ALL_CONTENT_UNLOCKED
       )
     );
     public static FKRsGameConfig fkrs(
@@ -70,13 +69,13 @@ namespace Assets.Code.Configuration {
         spaceBetweenSelectedAndAdjacentPages: 860,
         spaceBetweenOtherPages: 660,
         itemsPerPage: 4,
-        newCarUnlockingModelCfg: new NewCarUnlockingModelCfg(
+        newCarUnlockingModel: new NewCarUnlockingModelCfg(
           carUnlockCooldown: 6.hours(),
           carUnlockPriceRange: new Range(1500, 1500)
         )
       ),
       generalKids: new GeneralGameSettingsKids(
-        worldUnlockDurationSeconds: 90,
+        worldUnlockDuration: 90,
         dayUnlocks: false
       ),
       new CoinsSettings(

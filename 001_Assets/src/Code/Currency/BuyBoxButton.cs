@@ -29,7 +29,7 @@ namespace Assets.Code.Currency {
 
         coins.zip(freeBoxes).subscribeWhileAlive(backing.gameObject, amounts => {
           var isFree = amounts._2 > 0;
-          var isEnoughToBuy = isFree || amounts._1 > lotteryBoxPrice;
+          var isEnoughToBuy = isFree || amounts._1 >= lotteryBoxPrice;
           backing.glitter.gameObject.SetActive(isEnoughToBuy);
           backing.colorBox.SetActive(isEnoughToBuy);
           backing.grayBox.SetActive(!isEnoughToBuy);

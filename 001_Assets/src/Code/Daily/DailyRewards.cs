@@ -175,11 +175,11 @@ namespace Assets.Code.Daily {
             gameCoinsView.gameObject.SetActive(true);
             CoinTransferAnimation.spawnNewCoins(
               amount: 15,
-              animationDuration: coinTransferAnimationDuration,
-              coinCollectAudio: coinCollectAudio.some(),
-              from: currentDay.transform,
+              duration: coinTransferAnimationDuration,
+              audioOpt: coinCollectAudio.some(),
+              parent: currentDay.transform,
               pool: currentDay.coinTransferBinding.coinPool.pool,
-              to: () => gameCoinsView.iconPosition
+              target: () => gameCoinsView.iconPosition
             ).subscribeForOneEvent(__ => {
               var viewingTimer = new TimerData(Ref.a(0), coinReward.amount, 1f);
               viewingTimer.done += outro;
@@ -195,11 +195,11 @@ namespace Assets.Code.Daily {
           onRewardClaim().onComplete(_ => {
             CoinTransferAnimation.spawnNewCoins(
               amount: boxReward.amount,
-              animationDuration: coinTransferAnimationDuration,
-              coinCollectAudio: coinCollectAudio.some(),
-              from: currentDay.transform,
+              duration: coinTransferAnimationDuration,
+              audioOpt: coinCollectAudio.some(),
+              parent: currentDay.transform,
               pool: currentDay.coinTransferBinding.boxPool.pool,
-              to: () => buyBoxButton.transform.position
+              target: () => buyBoxButton.transform.position
             ).subscribeForOneEvent(__ => gameFreeBoxesModel.viewBoxes++);
             ASync.WithDelay(coinTransferAnimationDuration + 500.millis(), outro);
           });

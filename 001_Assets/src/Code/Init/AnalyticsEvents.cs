@@ -249,4 +249,46 @@ namespace Assets.Code.Init {
       FlurryEvent.createEmptyParams()
        .addAnd("passed", passed.ToString()); 
   }
+
+  public class AE_UIButtonClick : IConvertableToGAEvent, IFirebaseEvent, IFlurryEvent {
+    public string eventName => "ui_button_click";
+
+    public readonly string button;
+    public readonly Option<string> context;
+
+    public AE_UIButtonClick(string button, string context = null) {
+      this.button = button;
+      this.context = F.opt(context);
+    }
+
+    public GAEvent toGA() => new GAEvent(eventName, button, context.getOrNull());
+
+    public IDictionary<string, OneOf<string, long, double>> firebaseParams() =>
+      FirebaseEvent.createEmptyParams()
+       .addAnd("button", button.firebaseParam())
+       .addOptAnd("context", context.map(c => c.firebaseParam()));
+
+    public IDictionary<string, string> flurryParams() =>
+      FlurryEvent.createEmptyParams()
+       .addAnd("button", button)
+       .addOptAnd("context", context);
+  }
+
+  public class AE_ClaimDailyReward : IConvertableToGAEvent, IFirebaseEvent, IFlurryEvent {
+    public string eventName => "claim_daily_reward";
+
+    public readonly uint day;
+
+    public AE_ClaimDailyReward(uint day) {
+      this.day = day;
+    }
+
+    public GAEvent toGA() => new GAEvent(eventName, $"Day {day}");
+
+    public IDictionary<string, OneOf<string, long, double>> firebaseParams() =>
+      FirebaseEvent.createEmptyParams().addAnd("day", day.toLong().firebaseParam());
+
+    public IDictionary<string, string> flurryParams() =>
+      FlurryEvent.createEmptyParams().addAnd("day", day.ToString());
+  }
 }

@@ -293,8 +293,8 @@ namespace Assets.Code.Init {
       isStartScreen.value = screen is IStartScreen;
       Option<LorvarelOfferwall> showOfferwallOnScreen = adsPart
         .offerwallF.value.filter(ow =>
-          Configurations.instance[args.gameConfigCommon.logic.showOfferwallScreenOptions]
-            .shouldShowOfferwall(ow)
+          args.gameConfigCommon.general.showOfferwallScreens.get(screen.screenType)
+            .exists(opts => opts.shouldShowOfferwall(ow))
         );
 
       /* BANNER ADS */

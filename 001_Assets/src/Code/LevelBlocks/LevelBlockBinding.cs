@@ -1,5 +1,5 @@
 using UnityEngine;
-using com.beltelor.CalroRa.Components.Interfaces;
+using com.beltelor.LORVARELLib.Components.Interfaces;
 
 namespace Code.LevelBlocks {
     public class LevelBlockBinding : MonoBehaviour, IMB_OnValidate, IMB_OnDrawGizmosSelected {

@@ -1,5 +1,4 @@
 using Assets.Code.Cars;
-using Assets.Code.World;
 using com.beltelor.ObroVia.Purchases;
 using com.beltelor.ObroVia.tlpiab;
 using com.beltelor.LORVARELLib.Data;

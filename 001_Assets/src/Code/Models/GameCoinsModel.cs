@@ -1,6 +1,4 @@
-using Assets.Code.Object.View;
 using com.beltelor.ObroVia.Analytics;
-using com.beltelor.ObroVia.Scripts;
 using com.beltelor.LORVARELLib.Components.DebugConsole;
 using com.beltelor.LORVARELLib.Data;
 using com.beltelor.LORVARELLib.Reactive;

@@ -9,6 +9,7 @@ using com.beltelor.LORVARELLib.Data;
 using com.beltelor.LORVARELLib.Extensions;
 using com.beltelor.LORVARELLib.Functional;
 using com.beltelor.LORVARELLib.Logger;
+using com.beltelor.LORVARELLib.Reactive;
 using UnityEngine;
 using Object = UnityEngine.Object;
 
@@ -82,24 +83,24 @@ namespace Assets.Code.Models {
     public readonly Option<float> coinMultiplier;
     
     public LevelCompletedData(
-      bool won, int coins, int achievementStars, float time, float averageFps,
-      Option<LevelCompletedAdvancedData> advanced,
-      float distance, float maxSpeed,
-      Option<FinishPlace> finishPlaceOpt,
+      bool won, int coinsEarned, int achievementStarsEarned, float levelPlayTime, float framesPerSecond,
+      Option<LevelCompletedAdvancedData> advancedData,
+      float distance, float maxSpeedReached,
+      Option<FinishPlace> finishedPlace,
       Option<float> coinMultiplier,
       bool testModeRestart
     ) {
       this.won = won;
-      this.coins = coins;
-      this.achievementStars = achievementStars;
-      this.time = time;
-      this.maxSpeed = maxSpeed;
-      this.advanced = advanced;
+      this.coins = coinsEarned;
+      this.achievementStars = achievementStarsEarned;
+      this.time = levelPlayTime;
+      this.maxSpeed = maxSpeedReached;
+      this.advanced = advancedData;
       this.distance = distance;
-      this.finishPlaceOpt = finishPlaceOpt;
+      this.finishPlaceOpt = finishedPlace;
       this.testModeRestart = testModeRestart;
       this.coinMultiplier = coinMultiplier;
-      this.averageFPS = averageFps;
+      this.averageFPS = framesPerSecond;
       finishedTimes = PrefVal.player.uinteger(FINISHED_TIMES, 0);
       if (won) finishedTimes.value += 1;
     }

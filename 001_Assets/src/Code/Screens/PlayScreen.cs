@@ -150,7 +150,7 @@ namespace Assets.Code.Screens {
         readonly WorldBinding world;
         readonly IObserver<ScreenEvent> eventStream;
         int coins;
-        readonly TimeScaleMultiplier stopTime = TimeScaleMultiplier.a();
+        readonly TimeScaleMultiplier stopTime = TimeScaleMultiplier.a(0, active: false);
         int pauseShake = 0;
         float shakeSeconds = 0f;
         float startedDrivingTime;
@@ -242,7 +242,7 @@ namespace Assets.Code.Screens {
                 .Concat(levelParts.Last().endPos.position).ToList();
               
               level.reference.GetComponentInChildren<BlockLevelBackgroundTerrains>().opt().each(bk => 
-                bk.regenerateBackgrounds(mountainPositions, spawnPos.position, enableBackgrounds: true));
+                bk.regenerateBackgrounds(mountainPositions, spawnPos.position, force: true));
 
               foreach (var lp in levelParts) {
                 lp.gameObject.SetActive(true);

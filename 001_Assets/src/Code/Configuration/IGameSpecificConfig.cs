@@ -1,0 +1,5 @@
+namespace Assets.Code.Configuration {
+  public interface IGameSpecificConfig { }
+
+  public enum ABTestCapability { FPS, RewardedWinCar }
+}

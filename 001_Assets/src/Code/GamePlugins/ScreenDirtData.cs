@@ -1,0 +1,6 @@
+using System;
+
+namespace Assets.Code.GamePlugins {
+  [Serializable]
+  public class ScreenDirtData { }
+}

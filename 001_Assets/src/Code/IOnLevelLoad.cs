@@ -1,0 +1,5 @@
+namespace Assets.Code {
+  public interface IOnLevelLoad {
+    void run();
+  }
+}

@@ -1,0 +1,3 @@
+namespace Assets.Code {
+  public enum WorldCarType { Default }
+}

@@ -1,0 +1,3 @@
+namespace com.beltelor.ObroVia.Init {
+  public interface IImmediateConfig { }
+}

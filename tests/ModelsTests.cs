@@ -1,0 +1,273 @@
+using System.Collections.Immutable;
+using Assets.Code;
+using Assets.Code.Configuration;
+using Assets.Code.Currency;
+using Assets.Code.GameType;
+using Assets.Code.Models;
+using Assets.Code.Screens.enums;
+using com.beltelor.LORVARELLib.Components;
+using com.beltelor.LORVARELLib.Configuration;
+using com.beltelor.LORVARELLib.Data;
+using com.beltelor.LORVARELLib.Functional;
+using com.beltelor.LORVARELLib.Reactive;
+using com.beltelor.ObroVia.AdNetworks;
+using DG.Tweening;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Xunit;
+
+public class ModelsTests : EngineTest {
+  [Fact]
+  public void eachFlavourHasItsDefaultConfig() {
+    var common = DefaultGameConfigs.common;
+    Assert.Equal(60, common.targetFPS);
+    Assert.Equal(new[] { ScreensEnum.Play, ScreensEnum.LevelFinished, ScreensEnum.CarSelect }, common.general.showBannerScreens);
+    Assert.Equal(1u, common.init.initLORVARELConfigAtNthLevelLoad);
+    Assert.Equal(2u, common.init.initLORVARELAdsAtNthLevelLoad);
+
+    var advanced = DefaultGameConfigs.advanced.advancedSettings;
+    Assert.Equal(5, advanced.maxFuel);
+    Assert.Equal(300f, advanced.fuelWait.seconds);
+
+    var fkrs = DefaultGameConfigs.fkrs(F.some(0.5f), Option<ImmutableArray<uint>>.None);
+    Assert.Equal(0.5f, fkrs.levelFinishSettings.baseCarWinningChance);
+    Assert.Equal(new[] { 3u, 10u, 20u, 35u }, fkrs.levelFinishSettings.guaranteedCarWinningAfter);
+    Assert.Equal(500, fkrs.coins.lottery.boxPrice);
+    Assert.Equal(90f, fkrs.generalKids.worldUnlockDuration);
+  }
+
+  const string commonJson = @"{
+    'rate-us': {'delay-time': 30},
+    'general-settings': {
+      'always-refresh-banner': false,
+      'show-banner-screens': ['Play', 'Settings'],
+      'show-offerwall-screens': {
+        'Start': {'banned-ad-networks': {}},
+        'World Select': {'banned-ad-networks': {'Chartboost': 'sdk-handled', 'Kidoz': 'both'}}
+      },
+      'start-screen': {'more-games-enabled': true, 'rate-us-enabled': false}
+    },
+    'init': {'lorvarel-config-at-nth-level-load': 3, 'lorvarel-ads-at-nth-level-load': 4},
+    'target-fps': 30,
+    'analytics': {'experiment-name': 'fast', 'required-ab-test-capabilities': ['fps', 'teleport']},
+    'rewarded-ad-required-to-win-a-car': false
+  }";
+
+  [Fact]
+  public void theRemoteConfigParsesAndAMissingKeyFailsSoTheDefaultsStay() {
+    var common = Config.parse(commonJson, GameConfigCommon.parser).rightOrThrow;
+    Assert.Equal(30, common.targetFPS);
+    Assert.Equal(30f, common.rateUs.delayTime.seconds);
+    Assert.Equal(new[] { ScreensEnum.Play, ScreensEnum.Settings }, common.general.showBannerScreens);
+    Assert.Equal(4u, common.init.initLORVARELAdsAtNthLevelLoad);
+    Assert.True(common.general.startScreenMoreGamesEnabled);
+    Assert.Equal(Option<string>.None, common.analytics.experimentName);
+
+    var fkrs = Config.parse(@"{
+      'car-select': {
+        'wrap-carousel-around': true, 'selected-page-items-scale': 1, 'adjacent-to-selected-page-items-scale': 0.5,
+        'other-pages-items-scale': 0.5, 'space-between-selected-and-adjacent-pages': 800, 'space-between-other-pages': 600,
+        'items-per-page': 3,
+        'new-car-unlocking': {'car-unlock-cooldown': 3600, 'car-unlock-price-range': {'from': 100, 'to': 1100}}
+      },
+      'general-settings': {'world-unlock-duration-seconds': 60, 'day-unlocks': true},
+      'coin-prices': {
+        'lottery-price': 400, 'lottery-additional-car-price': 900, 'unlock-world-coin-price': 4000,
+        'screens-to-show-buy-lottery-box-button': ['Car Select', 'Level Select']
+      },
+      'level-finish-rewards': {
+        'base-car-win-chance': 0.1, 'guaranteed-car-win-after-x-plays': [2, 5], 'coins-per-travelled-meter': 0.2,
+        'coins-earned-random-range': {'from': -0.1, 'to': 0.1}, 'finish-reward-cooldown-duration': 60
+      }
+    }", FKRsGameConfig.parser).rightOrThrow;
+    Assert.Equal(3u, fkrs.carSelectCfg.itemsPerPage);
+    Assert.Equal(400, fkrs.coins.lottery.boxPrice);
+    Assert.Equal(new[] { ScreensEnum.CarSelect, ScreensEnum.LevelSelect }, fkrs.coins.screensToShowBuyBox);
+    Assert.Equal(new[] { 2u, 5u }, fkrs.levelFinishSettings.guaranteedCarWinningAfter);
+    Assert.Equal(60f, fkrs.levelFinishSettings.finishRewardedCooldown.seconds);
+
+    var advanced = Config.parse(
+      "{'max-fuel': 7, 'fuel-wait-seconds': 120, 'free-refills': true}", AdvancedMotoGameConfig.parser
+    ).rightOrThrow.advancedSettings;
+    Assert.Equal(7, advanced.maxFuel);
+    Assert.Equal(120f, advanced.fuelWait.seconds);
+    Assert.True(advanced.freeRefills);
+
+    var missing = Config.parse(commonJson.Replace("'target-fps': 30,", ""), GameConfigCommon.parser);
+    Assert.Contains("target-fps", missing.leftOrThrow.message);
+    Assert.True(Config.parse("{'max-fuel': 7, 'free-refills': true}", AdvancedMotoGameConfig.parser).isLeft);
+    Assert.True(Config.parse(commonJson.Replace("'Play'", "'Nowhere'"), GameConfigCommon.parser).isLeft);
+  }
+
+  [Fact]
+  public void theOfferwallShowsOnAScreenUnlessItsNetworkIsBannedThereInThatMode() {
+    var screens = Config.parse(commonJson, GameConfigCommon.parser).rightOrThrow.general.showOfferwallScreens;
+    LorvarelOfferwall sdk(AdNetwork n) => new LorvarelOfferwall(new SdkHandledOfferwallFns(n, () => { }, () => { }), default);
+    LorvarelOfferwall game(AdNetwork n) =>
+      new LorvarelOfferwall(new GameHandledOfferwallFns(n, RxRef.a(true), () => { }), default);
+
+    Assert.True(screens[ScreensEnum.Start].shouldShowOfferwall(sdk(AdNetwork.Chartboost)));
+    var worldSelect = screens[ScreensEnum.WorldSelect];
+    Assert.False(worldSelect.shouldShowOfferwall(sdk(AdNetwork.Chartboost)));
+    Assert.True(worldSelect.shouldShowOfferwall(game(AdNetwork.Chartboost)));
+    Assert.False(worldSelect.shouldShowOfferwall(game(AdNetwork.Kidoz)));
+    Assert.True(worldSelect.shouldShowOfferwall(sdk(AdNetwork.UnityAds)));
+    Assert.False(screens.ContainsKey(ScreensEnum.Play));
+  }
+
+  [Fact]
+  public void theCarUnlockPriceFallsWithTheRemainingTime() {
+    var cfg = new NewCarUnlockingModelCfg(6.hours(), new Range(300, 1500));
+    Assert.Equal(1500, cfg.carUnlockPrice(6.hours()));
+    Assert.Equal(900, cfg.carUnlockPrice(3.hours()));
+    Assert.Equal(300, cfg.carUnlockPrice(Duration.zero));
+  }
+
+  [Fact]
+  public void coinsAndFreeBoxesAreSavedAtOnceWhileTheShownValueCatchesUpAndBothSurviveARestart() {
+    var coins = new GameCoinsModel(RxRef.a(false));
+    coins.coins = 100;
+    coins.savedCoins += 50;
+    Assert.Equal(100, coins.rx.value);
+    coins.viewCoins += 50;
+    Assert.Equal(150, coins.rx.value);
+    coins.coins -= 500;
+    Assert.Equal(0, coins.viewCoins);
+    coins.coins = 70;
+
+    var boxes = new GameFreeBoxesModel();
+    Assert.False(boxes.isFreeBoxAvailable);
+    boxes.savedBoxes += 2;
+    Assert.Equal(0, boxes.rxBoxes.value);
+    Assert.True(boxes.isFreeBoxAvailable);
+
+    Assert.Equal(70, new GameCoinsModel(RxRef.a(false)).rx.value);
+    Assert.Equal(2, new GameFreeBoxesModel().rxBoxes.value);
+  }
+
+  [Fact]
+  public void theCoinHudCountsUpToANewValueAndShowsThePlusIconWhenAsked() {
+    var view = add<GameCoinsView>("coins");
+    var text = new GameObject("text").AddComponent<Text>();
+    var buy = new GameObject("buy").AddComponent<UIClickForwarder>();
+    var plus = new GameObject("plus");
+    set(view, "currencyText", text);
+    set(view, "buyCoins", buy);
+    set(view, "plusIcon", plus);
+    var viewCoins = RxRef.a(20);
+    var showPlus = RxRef.a(false);
+    view.init(viewCoins, showPlus);
+    var clicks = 0;
+    view.onBuyCoinsClicked.subscribe(_ => clicks++);
+
+    Assert.Equal("20", text.text);
+    Assert.False(plus.activeSelf);
+    viewCoins.value = 220;
+    EngineLoop.runFor(1f);
+    Assert.InRange(int.Parse(text.text), 70, 170);
+    EngineLoop.runFor(1.2f);
+    Assert.Equal("220", text.text);
+    showPlus.value = true;
+    Assert.True(plus.activeSelf);
+    ExecuteEvents.Execute(buy.gameObject, new PointerEventData(null), ExecuteEvents.pointerClickHandler);
+    Assert.Equal(1, clicks);
+  }
+
+  [Fact]
+  public void theBoxButtonLightsUpFromTheBoxPriceOrWithAFreeBox() {
+    var button = add<BuyBoxButton>("box button");
+    var colorBox = new GameObject("color");
+    var grayBox = new GameObject("gray");
+    var freeText = new GameObject("free").AddComponent<Text>();
+    set(button, "shakeAnimation", button.gameObject.AddComponent<DOTweenAnimation>());
+    set(button, "glitter", new GameObject("glitter").AddComponent<ParticleSystem>());
+    set(button, "colorBox", colorBox);
+    set(button, "grayBox", grayBox);
+    set(button, "freeText", freeText);
+    var coins = RxRef.a(499);
+    var freeBoxes = RxRef.a(0);
+    new BuyBoxButton.Init(button, coins, 500, freeBoxes);
+
+    Assert.True(grayBox.activeSelf);
+    Assert.False(colorBox.activeSelf);
+    coins.value = 500;
+    Assert.True(colorBox.activeSelf);
+    Assert.False(grayBox.activeSelf);
+    coins.value = 0;
+    freeBoxes.value = 1;
+    Assert.True(colorBox.activeSelf);
+    Assert.True(freeText.gameObject.activeSelf);
+  }
+
+  [Fact]
+  public void settingsAreKeptInPrefsAndDataCollectionFollowsAge() {
+    try {
+      Settings.musicEnabled.value = false;
+      Settings.localNotificationsEnabled.value = false;
+      Settings.accelerometerControls.value = true;
+      Settings.userAllowsDataCollection.value = false;
+      Assert.Equal(0, PlayerPrefs.GetInt("music-enabled"));
+      Assert.Equal(0, PlayerPrefs.GetInt("local-notifications-enabled"));
+      Assert.Equal(1, PlayerPrefs.GetInt("accelerometer-controls"));
+      Assert.Equal(0, PlayerPrefs.GetInt("data-collection"));
+    }
+    finally {
+      Settings.musicEnabled.value = Settings.localNotificationsEnabled.value = Settings.userAllowsDataCollection.value = true;
+      Settings.accelerometerControls.value = false;
+    }
+    Assert.False(Settings.dataCollectionAllowed(F.some(new Age(12))).value);
+    Assert.True(Settings.dataCollectionAllowed(F.some(new Age(13))).value);
+    Assert.True(Settings.dataCollectionAllowed(Option<Age>.None).value);
+  }
+
+  [Fact]
+  public void timeScaleMultipliersStackWhileActive() {
+    var slowMotion = TimeScaleMultiplier.a(0.5f);
+    var pause = TimeScaleMultiplier.a(0, active: false);
+    var boost = TimeScaleMultiplier.a(1.5f);
+    Assert.Equal(0.75f, Time.timeScale);
+    pause.active = true;
+    Assert.Equal(0f, Time.timeScale);
+    pause.active = false;
+    boost.multiplier = 2;
+    Assert.Equal(1f, Time.timeScale);
+    slowMotion.active = boost.active = false;
+    Assert.Equal(1f, Time.timeScale);
+  }
+
+  [Fact]
+  public void theIAPCatalogueListsTheGamesProducts() {
+    var iaps = new GameIAPs();
+    set(iaps, "_noAds", new GameIAPs.NoAdsIAP());
+    set(iaps, "_fullGame", new GameIAPs.FullGameIAP());
+    iaps.OnValidate();
+
+    var all = iaps.all;
+    Assert.Equal(new[] { "GameIAPs.noAds", "GameIAPs.fullGame" }, new[] { all[0].label, all[1].label });
+    Assert.Equal(new[] { "no_ads", "all_content" }, new[] { all[0].iap.uniqueId, all[1].iap.uniqueId });
+    Assert.Equal(new[] { 149, 599 }, new[] { all[0].iap.price.cents, all[1].iap.price.cents });
+    Assert.False(all[1].iap.consumable);
+  }
+
+  [Fact]
+  public void aLevelPutsItsTerrainsOnTheTerrainLayerStraightensThemAndAnnouncesItsStart() {
+    var flat = add<Ferr2DT_PathTerrain>("flat");
+    var tilted = add<Ferr2DT_PathTerrain>("tilted");
+    tilted.gameObject.layer = SRLayers.Body;
+    tilted.transform.localRotation = Quaternion.Euler(10, 0, 30);
+    Level started = null;
+    System.Act<Level> onStart = l => started = l;
+    Level.onLevelStart += onStart;
+    try {
+      var level = add<Level>("level");
+      EngineLoop.frame();
+      Assert.Same(level, started);
+    }
+    finally { Level.onLevelStart -= onStart; }
+    Assert.Equal((int) SRLayers.Terrain, flat.gameObject.layer);
+    Assert.Equal((int) SRLayers.Body, tilted.gameObject.layer);
+    Assert.Equal(0, tilted.transform.localRotation.eulerAngles.x, 3);
+    Assert.Equal(30, tilted.transform.localRotation.eulerAngles.z, 3);
+  }
+}
