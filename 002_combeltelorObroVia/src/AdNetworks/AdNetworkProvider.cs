@@ -72,28 +72,6 @@ namespace com.beltelor.ObroVia.AdNetworks {
     }
   }
 
-  /// <summary>An offerwall whose button the SDK draws itself.</summary>
-  public class SdkHandledOfferwallFns {
-    public readonly AdNetwork network;
-    public readonly Action show, hide;
-
-    public SdkHandledOfferwallFns(AdNetwork network, Action show, Action hide) {
-      this.network = network;
-      this.show = show;
-      this.hide = hide;
-    }
-  }
-
-  public class LorvarelOfferwall {
-    public readonly SdkHandledOfferwallFns fns;
-    public readonly OfferwallMoreExpensiveThanBanner moreExpensiveThanBanner;
-
-    public LorvarelOfferwall(SdkHandledOfferwallFns fns, OfferwallMoreExpensiveThanBanner moreExpensiveThanBanner) {
-      this.fns = fns;
-      this.moreExpensiveThanBanner = moreExpensiveThanBanner;
-    }
-  }
-
   public abstract class AdNetworkProvider {
     public interface IFactory {
       AdNetwork network { get; }
