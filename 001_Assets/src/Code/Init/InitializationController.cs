@@ -3,7 +3,7 @@ using System.Collections.Immutable;
 using com.beltelor.ObroVia.Analytics;
 using com.beltelor.ObroVia.Configuration;
 using com.beltelor.ObroVia.Purchases;
-using com.beltelor.ObroVia.sweet_pricing;
+using com.beltelor.ObroVia.Purchases.sweet_pricing;
 using com.beltelor.LORVARELLib.Components.DebugConsole;
 using com.beltelor.LORVARELLib.Concurrent;
 using com.beltelor.LORVARELLib.Extensions;

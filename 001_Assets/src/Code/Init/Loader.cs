@@ -18,7 +18,7 @@ using com.beltelor.ObroVia.Data;
 using com.beltelor.ObroVia.FallbackAds;
 using com.beltelor.ObroVia.Init;
 using com.beltelor.ObroVia.Services;
-using com.beltelor.ObroVia.sweet_pricing;
+using com.beltelor.ObroVia.Purchases.sweet_pricing;
 using com.beltelor.ObroVia.utilities.packetzoom;
 using com.beltelor.LORVARELLib.Components;
 using com.beltelor.LORVARELLib.Components.DebugConsole;

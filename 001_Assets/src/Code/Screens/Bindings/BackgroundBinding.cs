@@ -1,5 +1,5 @@
 using Assets.modules.code_events.Events;
-using com.beltelor.LORVARELLib.Dispose;
+using com.beltelor.LORVARELLib.dispose;
 using com.beltelor.LORVARELLib.Functional;
 using UnityEngine;
 

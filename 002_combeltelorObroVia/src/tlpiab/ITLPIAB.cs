@@ -1,0 +1,30 @@
+using System;
+using com.beltelor.ObroVia.Purchases;
+using com.beltelor.LORVARELLib.Concurrent;
+using com.beltelor.LORVARELLib.Functional;
+
+namespace com.beltelor.ObroVia.tlpiab {
+  public interface ITLPIAB : IAPStateProvider {
+    /// <summary>The store to buy from, None where there is no billing.</summary>
+    Future<Option<ITLPSupportedIAB>> billingSupported { get; }
+  }
+
+  public interface ITLPSupportedIAB : IAPStateProvider {
+    /// <summary>None when the purchase failed or was cancelled.</summary>
+    Future<Option<Purchase>> purchase(IAP iap);
+    void trackStoreView();
+    void restorePurchases();
+  }
+
+  public class Purchase {
+    public readonly IAP iap;
+    readonly Action _consume;
+
+    public Purchase(IAP iap, Action consume) {
+      this.iap = iap;
+      _consume = consume;
+    }
+
+    public void consume() => _consume();
+  }
+}
