@@ -15,4 +15,8 @@ namespace com.beltelor.ObroVia.Configuration {
 
     public override string ToString() => $"{nameof(LORVARELConfigFetcherUrls)}[{urls.mkStringEnum()}, {nameof(checkServerHeaders)}: {checkServerHeaders}]";
   }
+
+  public static class LORVARELConfigFetcherUrlsExts {
+    public static string asDebugString(this LORVARELConfigFetcherUrls urls) => urls.ToString();
+  }
 }
