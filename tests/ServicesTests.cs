@@ -11,6 +11,7 @@ using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Web;
+using Assets.Code.GameType;
 using Assets.Code.Init;
 using com.beltelor.GoogleAnalytics;
 using com.beltelor.LORVARELLib.Android.Bindings.com.google.firebase.analytics;
@@ -19,13 +20,22 @@ using com.beltelor.LORVARELLib.Configuration;
 using com.beltelor.LORVARELLib.Data;
 using com.beltelor.LORVARELLib.Functional;
 using com.beltelor.LORVARELLib.Logger;
+using com.beltelor.LORVARELLib.Reactive;
+using com.beltelor.LORVARELLib.Utilities;
 using com.beltelor.ObroVia;
+using com.beltelor.ObroVia.AdNetworks;
+using com.beltelor.ObroVia.AdNetworks.waterfall_controller;
 using com.beltelor.ObroVia.Analytics;
 using com.beltelor.ObroVia.Configuration;
 using com.beltelor.ObroVia.Data;
 using com.beltelor.ObroVia.Init;
+using com.beltelor.ObroVia.Purchases;
+using com.beltelor.ObroVia.Purchases.sweet_pricing;
 using com.beltelor.ObroVia.Services;
+using com.beltelor.ObroVia.tlpiab;
 using FlurrySDK;
+using KidozSDK;
+using PlatformStore;
 using UnityEngine;
 using Xunit;
 
@@ -33,7 +43,7 @@ using Xunit;
 public class ServicesTests : EngineTest {
   /// <summary>The config and crunchy servers: serves tests/data, keeps what is posted to it.</summary>
   class Server : IDisposable {
-    static string dataDir([CallerFilePath] string file = "") => Path.Combine(Path.GetDirectoryName(file), "data");
+    internal static string dataDir([CallerFilePath] string file = "") => Path.Combine(Path.GetDirectoryName(file), "data");
 
     public static int freePort() {
       var l = new TcpListener(IPAddress.Loopback, 0);
@@ -60,9 +70,10 @@ public class ServicesTests : EngineTest {
       await Task.Delay(delayMs);
       var file = Path.Combine(dataDir(), ctx.Request.Url.AbsolutePath.TrimStart('/'));
       try {
-        if (ctx.Request.HttpMethod == "POST") posts.Enqueue(new StreamReader(ctx.Request.InputStream).ReadToEnd());
-        else if (File.Exists(file)) ctx.Response.OutputStream.Write(File.ReadAllBytes(file));
-        else ctx.Response.StatusCode = 404;
+        var post = ctx.Request.HttpMethod == "POST";
+        if (post) posts.Enqueue(new StreamReader(ctx.Request.InputStream).ReadToEnd());
+        if (File.Exists(file)) ctx.Response.OutputStream.Write(File.ReadAllBytes(file));
+        else if (!post) ctx.Response.StatusCode = 404;
         ctx.Response.Close();
       }
       catch (Exception e) when (e is HttpListenerException || e is ObjectDisposedException) { }
@@ -200,5 +211,173 @@ public class ServicesTests : EngineTest {
     var geocoded = LORVARELGeocoder.instance.geocode().timeout(Duration.fromSeconds(0.5f), TimeContext.realTime);
     EngineLoop.runFor(0.5f);
     Assert.Equal(F.some(F.none<GeocodeResult>()), geocoded.value.map(e => e.rightValue.flatten()));
+  }
+
+  public override void Dispose() {
+    Application.platform = RuntimePlatform.LinuxPlayer;
+    Store.paying = false;
+    Store.owned.Clear();
+    base.Dispose();
+  }
+
+  static Url configUrl(Url server, string file) => server + new Url($"config/{file}.json");
+
+  [Fact]
+  public void theLoadersConfigStageUsesServedConfigsThenTheCachedCopyThenTheDefaults() {
+    var cacheDir = Path.Combine(Application.persistentDataPath, "cache");
+    if (Directory.Exists(cacheDir)) Directory.Delete(cacheDir, true);
+    var analytics = new Recorded();
+    Func<Url, Tpl<uint, bool>> load = server => {
+      var stage = ObroViaLoader.startFetchConfigs(
+        new ImmediateConfigsData<ImmediateConfigData>(
+          F.some(new ImmediateConfigData("game-common", urls(configUrl(server, "game-common")), new CfgVer("1"))),
+          F.none<ImmediateConfigData>()
+        ),
+        F.none<LORVARELConfigFetcherUrls>(), F.none<GeocodeResult>(), F.none<Age>(), F.some(urls(configUrl(server, "obrovia"))),
+        analytics, Log.defaultLogger
+      );
+      runUntil(() => stage.immediateCfgsData.gameCommon.get.future.isCompleted && stage.obroViaConfigJsonF.isCompleted);
+      var parsed = stage.parseConfigs(
+        Config.configPathedParser("game.target-fps", Config.uintParser), 60u, Config.constantParser(0), 0, "bundle",
+        analytics, Log.defaultLogger, F.none<FallbackAdsCfg>()
+      );
+      return F.t(parsed.immediateConfigs.gameCommon, parsed.lorvarelCfgSubsystem.tryInit().exists(c => c.links.rate == "market://rate"));
+    };
+    Func<AE_Loader_Config.Kind[]> inits = () => analytics.events.OfType<AE_Loader_Config>()
+      .Where(e => e.kind >= AE_Loader_Config.Kind.InitFromNet).Select(e => e.kind).ToArray();
+
+    using (var server = new Server()) Assert.Equal(F.t(30u, true), load(server.url));
+    Assert.Equal(new[] { AE_Loader_Config.Kind.InitFromNet, AE_Loader_Config.Kind.InitFromNet }, inits());
+    analytics.events.Clear();
+    Assert.Equal(F.t(30u, true), load(nobody));
+    Assert.Equal(new[] { AE_Loader_Config.Kind.InitFromCache, AE_Loader_Config.Kind.InitFromCache }, inits());
+    Directory.Delete(cacheDir, true);
+    Assert.Equal(F.t(60u, false), load(nobody));
+  }
+
+  static LORVARELAds startAds(LORVARELAnalytics analytics, bool somethingEverPurchased = false) {
+    Application.platform = RuntimePlatform.Android;
+    var cfg = Config.parse(
+      File.ReadAllText(Path.Combine(Server.dataDir(), "config/obrovia.json")),
+      Config.configParser.map(c => new LORVARELConfig(c, F.none<GeocodeResult>(), F.none<FallbackAdsCfg>(), TimingNoOp.instance))
+    ).rightValue.get;
+    return LORVARELAdsInitializer.initialize(
+      cfg, analytics, F.none<ITiming>(), Log.defaultLogger, somethingEverPurchased,
+      new AdTargetingData(F.none<Age>(), F.none<Gender>()), F.none<LORVARELAds>()
+    );
+  }
+
+  [Fact]
+  public void theFirstNetworkWithAnAdShowsTheInterstitialAfterOneWithoutIsSkipped() {
+    var analytics = new Recorded();
+    var ads = startAds(analytics);
+    EngineLoop.frame();
+    Assert.True(ads.interstitialLoading.value);
+    Kidoz.interstitialReady("");
+
+    Assert.Equal(F.some(AdNetwork.Kidoz), ads.showInterstitial("Level finished"));
+    Kidoz.interstitialOpen("");
+    Assert.Equal(
+      F.t(F.some(AdNetwork.Kidoz), AdEvent.Shown),
+      F.t(analytics.events.OfType<AE_LORVARELAds_TryShowAd>().Single().filledWith, analytics.events.OfType<AE_LORVARELAds_InterstitialDisplayed>().Single().evt)
+    );
+    Assert.Equal(F.none<AdNetwork>(), ads.showInterstitial("Level finished"));
+  }
+
+  [Fact]
+  public void aRewardedAdCompletesWatchedOrNotWatched() {
+    var ads = startAds(new Recorded());
+    runUntil(() => { Kidoz.rewardedReady(""); return ads.rewardedAdAvailable.value; });
+    var watched = ads.showRewarded("Car select").get.videoWatched;
+    Kidoz.onRewardedDone("");
+    Assert.False(ads.rewardedAdAvailable.value);
+
+    EngineLoop.runFor(30);
+    runUntil(() => { Kidoz.rewardedReady(""); return ads.rewardedAdAvailable.value; });
+    var skipped = ads.showRewarded("Car select").get.videoWatched;
+    Kidoz.rewardedClose("");
+    Assert.Equal(F.t(F.some(true), F.some(false)), F.t(watched.value, skipped.value));
+  }
+
+  [Fact]
+  public void aBannerShowsOnceLoadedUntilHiddenAndNoneAfterTheAdsAreStopped() {
+    var ads = startAds(new Recorded());
+    Assert.Equal(F.none<AdNetwork>(), ads.showBanner("Start"));
+    Kidoz.bannerReady("");
+    Assert.Equal(F.some(AdNetwork.Kidoz), ads.bannerShowing.value);
+    ads.hideBanner();
+    Assert.Equal(F.none<AdNetwork>(), ads.bannerShowing.value);
+    Assert.Equal(F.some(AdNetwork.Kidoz), ads.showBanner("World select"));
+
+    ads.suicide();
+    Assert.Equal(F.t(F.none<AdNetwork>(), F.none<AdNetwork>()), F.t(ads.bannerShowing.value, ads.showBanner("Start")));
+  }
+
+  [Fact]
+  public void aNetworkSilentPastTheFetchTimeoutIsSkippedAndTheWalkStartsOverNoSoonerThanTheResetPeriod() {
+    var loads = new List<AdNetwork>();
+    var filling = new Subject<IAdStatus<int>>();
+    var waterfall = new AdWaterfallController<int>(ImmutableList.Create(
+      AdWaterfallInit.a(AdNetwork.Epom, () => loads.Add(AdNetwork.Epom), new Subject<IAdStatus<int>>()),
+      AdWaterfallInit.a(AdNetwork.Kidoz, () => { loads.Add(AdNetwork.Kidoz); filling.push(AdStatus<int>.GotAd.a(7)); }, filling)
+    ), new AdWaterfallControllerConfig(Duration.fromSeconds(5), Duration.fromSeconds(30)));
+
+    waterfall.fetch();
+    EngineLoop.runFor(4.9f);
+    Assert.True(waterfall.ready.value.isNone);
+    EngineLoop.runFor(0.2f);
+    Assert.Equal(F.some(F.t(AdNetwork.Kidoz, 7)), waterfall.take());
+    EngineLoop.runFor(24.8f);
+    Assert.Equal(2, loads.Count);
+    EngineLoop.runFor(0.2f);
+    Assert.Equal(new[] { AdNetwork.Epom, AdNetwork.Kidoz, AdNetwork.Epom }, loads);
+  }
+
+  static readonly TLPIAB.InitData appStore = new TLPIAB.InitData(TLPIAB.IOSInitData.instance);
+
+  [Fact]
+  public void aPurchaseOnTheUnpaidStoreFailsAndNothingIsOwned() {
+    var noAds = new GameIAPs.NoAdsIAP();
+    var iab = new TLPIAB(F.some(appStore), F.none<SweetPricingInitialized>());
+    var purchase = iab.billingSupported.value.get.get.purchase(noAds);
+
+    Assert.Equal(F.some(F.none<Purchase>()), purchase.value);
+    Assert.False(iab.purchaseState(noAds).value || iab.getState(noAds).everBeenPurchased.value);
+    Assert.True(new TLPIAB(F.none<TLPIAB.InitData>(), F.none<SweetPricingInitialized>()).billingSupported.value.get.isNone);
+  }
+
+  [Fact]
+  public void aPaidConsumableIsOwnedUntilConsumedAndRestoringFindsWhatTheStoreHolds() {
+    Store.paying = true;
+    var coins = new VirtualCurrencyIAP(new IAPListing(), new Price(99), "coins_100", 100, 0);
+    var fullGame = new GameIAPs.FullGameIAP();
+    var iab = new TLPIAB(F.some(appStore), F.none<SweetPricingInitialized>());
+
+    iab.purchase(coins).value.get.get.consume();
+    Assert.Equal(F.t(false, true), F.t(iab.purchaseState(coins).value, iab.getState(coins).everBeenPurchased.value));
+    Assert.False(iab.purchaseState(fullGame).value);
+    Store.owned.Add(fullGame.uniqueId);
+    iab.restorePurchases();
+    Assert.True(iab.purchaseState(fullGame).value);
+  }
+
+  [Fact]
+  public void sweetPricingFetchesThePlayersVariantAndTellsItsServerOfStoreViewsWithThePrices() {
+    using (var server = new Server()) {
+      LORVARELSettings.sweetPricingUrl = server.url + new Url("sweet-pricing/");
+      var agent = SweetPricing.create(Log.defaultLogger, new AppKey("app"), new Dictionary<string, string> { { "country", "LT" } });
+      var variant = agent.fetch(new StoreId("itunes"));
+      runUntil(() => variant.isCompleted);
+      Assert.Equal("B", variant.value.get.name);
+
+      var iaps = new IAP[] { new GameIAPs.NoAdsIAP(), new GameIAPs.FullGameIAP() };
+      new TLPIAB(F.some(appStore), F.some(new SweetPricingInitialized(agent, variant.value.get, iaps.toSweetPricingProperties(variant.value.get))))
+        .trackStoreView();
+      runUntil(() => server.posts.Count == 2);
+      Assert.Equal(
+        new[] { "app_key=app&country=LT&store_id=itunes", "app_key=app&no_ads=149&all_content=599&variant=B&event=store_view" },
+        server.posts
+      );
+    }
   }
 }
