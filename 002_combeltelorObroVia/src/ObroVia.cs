@@ -12,14 +12,12 @@ namespace com.beltelor.ObroVia {
       adNetworkLogging = PrefVal.player.boolean("obrovia-ad-network-logging"),
       adNetworkTestMode = PrefVal.player.boolean("obrovia-ad-network-test-mode");
 
-    public readonly Future<LORVARELConfig> config;
     public readonly LORVARELAnalytics analytics;
 
     public ObroVia(
       bool testMode, Future<LORVARELConfig> config, LORVARELAnalytics analytics,
       LORVARELAnalyticsSettings analyticsSettings, Option<ITiming> timing, int forcedSegment
     ) {
-      this.config = config;
       this.analytics = analytics;
     }
 

@@ -17,13 +17,8 @@ namespace com.beltelor.ObroVia.tlpiab {
   }
 
   public class Purchase {
-    public readonly IAP iap;
     readonly Action _consume;
-
-    public Purchase(IAP iap, Action consume) {
-      this.iap = iap;
-      _consume = consume;
-    }
+    public Purchase(Action consume) { _consume = consume; }
 
     public void consume() => _consume();
   }

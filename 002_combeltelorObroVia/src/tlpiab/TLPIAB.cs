@@ -73,7 +73,7 @@ namespace com.beltelor.ObroVia.tlpiab {
       }
       s.owned.value = s.ever.value = true;
       track("purchase");
-      return Future.successful(F.some(new Purchase(iap, () => {
+      return Future.successful(F.some(new Purchase(() => {
         Store.consume(iap.uniqueId);
         s.owned.value = false;
       })));
