@@ -14,6 +14,16 @@ namespace Assets.Code.Init.LocalNotification {
     private readonly ReplaySubject<UTNotifications.ReceivedNotification> _receivedNotifications;
     public IObservable<UTNotifications.ReceivedNotification> receivedNotifications => _receivedNotifications;
 
+    public LocalNotifications() {
+      instance = UTNotifications.Manager.Instance;
+      _receivedNotifications = new ReplaySubject<UTNotifications.ReceivedNotification>();
+      instance.OnNotificationsReceived += received => {
+        foreach (var n in received) _receivedNotifications.push(n);
+      };
+      instance.Initialize(true);
+      DConsole.instance.onShow += registerDebugCommands;
+    }
+
     public void post(
       string title, string text, 
       Option<LocalNotificationId> id = default(Option<LocalNotificationId>), 
