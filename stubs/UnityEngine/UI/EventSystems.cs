@@ -65,6 +65,7 @@ namespace UnityEngine.EventSystems {
     public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
     public Vector2 position { get; set; }
     public Vector2 scrollDelta { get; set; }
+    public Vector2 delta { get; set; }
     public InputButton button { get; set; }
   }
 
@@ -73,6 +74,8 @@ namespace UnityEngine.EventSystems {
   public interface IPointerUpHandler : IEventSystemHandler { void OnPointerUp(PointerEventData eventData); }
   public interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData eventData); }
   public interface IScrollHandler : IEventSystemHandler { void OnScroll(PointerEventData eventData); }
+  public interface IDragHandler : IEventSystemHandler { void OnDrag(PointerEventData eventData); }
+  public interface IEndDragHandler : IEventSystemHandler { void OnEndDrag(PointerEventData eventData); }
 
   public static class ExecuteEvents {
     public delegate void EventFunction<T1>(T1 handler, BaseEventData eventData);
