@@ -25,8 +25,8 @@ namespace com.beltelor.LORVARELLib.Extensions {
       s.EndsWith(suffix, StringComparison.Ordinal) ? s.Substring(0, s.Length - suffix.Length) : s;
     public static bool StartsWithFast(this string s, string prefix, bool ignoreCase = false) =>
       s.StartsWith(prefix, ignoreCase ? StringComparison.OrdinalIgnoreCase : StringComparison.Ordinal);
-    public static string joinOpt(this string s, Option<string> other, string separator) =>
-      other.fold(s, o => s + separator + o);
+    public static string joinOpt(this string s, string other, string separator) =>
+      string.IsNullOrEmpty(other) ? s : s + separator + other;
     public static Either<string, int> parseInt(this string s) {
       int i;
       return int.TryParse(s, NumberStyles.Integer, CultureInfo.InvariantCulture, out i)

@@ -28,7 +28,7 @@ namespace Assets.Code.Screens {
       public override GameObject gameObject => backing.gameObject;
 
       public Init(
-        AboutScreen backing, IObserver<ScreenEvent> eventStream,
+        AboutScreen backing, com.beltelor.LORVARELLib.Reactive.IObserver<ScreenEvent> eventStream,
         DataCollectionAllowed enableDataCollection,
         Factories.DialogFactory dialogFactory
       ) : base(ScreensEnum.About) {

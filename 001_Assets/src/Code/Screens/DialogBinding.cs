@@ -1,6 +1,6 @@
 using System;
 using Assets.Code.Screens.Dialog;
-using Assets.Code.Screens.Dialog.ModalDialog;
+using static Assets.Code.Screens.Dialog.ModalDialog;
 using JetBrains.Annotations;
 using com.beltelor.LORVARELLib.Extensions;
 using com.beltelor.LORVARELLib.Functional;
@@ -36,7 +36,7 @@ namespace Assets.Code.Screens {
       input.gameObject.SetActive(false);
     }
 
-    public IObservable<ButtonAction> setupForModalDialog(
+    public com.beltelor.LORVARELLib.Reactive.IObservable<ButtonAction> setupForModalDialog(
       string body, 
       These<ButtonData, ButtonData> buttons, bool showClose, ButtonAction closeAction
     ) {
@@ -45,7 +45,7 @@ namespace Assets.Code.Screens {
       ); 
     }
 
-    public IObservable<ButtonAction> setupForModalInputDialog(
+    public com.beltelor.LORVARELLib.Reactive.IObservable<ButtonAction> setupForModalInputDialog(
       string body, string inputPlaceholder,
       These<Dialog.ModalInputDialog.ButtonData, Dialog.ModalInputDialog.ButtonData> buttons, bool showClose,
       ButtonAction buttonAction
@@ -58,7 +58,7 @@ namespace Assets.Code.Screens {
       );
     }
     
-    public IObservable<ButtonAction> setupForModalDialog<BtnData>(
+    public com.beltelor.LORVARELLib.Reactive.IObservable<ButtonAction> setupForModalDialog<BtnData>(
       string body, 
       These<BtnData, BtnData> buttons, bool showClose, ButtonAction closeAction, 
       bool showInput, Fn<BtnData, ButtonCommonData> extractCommonData,
@@ -88,8 +88,8 @@ namespace Assets.Code.Screens {
     void setupButton(GameObject button, ButtonCommonData data) {
       var text = button.GetComponentInChildren<Text>();
       text.text = data.text;
-      text.color = data.color == ButtonColor.Green ? greenColor : orangeColor;
-      button.GetComponent<Image>().sprite = data.color == ButtonColor.Green ? greenSprite : orangeSprite;
+      text.color = data.color == ButtonColor.GREEN ? greenColor : orangeColor;
+      button.GetComponent<Image>().sprite = data.color == ButtonColor.GREEN ? greenSprite : orangeSprite;
     }
   }
 }

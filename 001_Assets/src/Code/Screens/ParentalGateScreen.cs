@@ -31,13 +31,13 @@ namespace Assets.Code.Screens {
       readonly LORVARELAnalytics analytics;
       readonly DialogFactory dialogFactory;
       readonly ISubject<int> buttonClickIdx = new Subject<int>();
-      readonly IObserver<ScreenEvent> eventStream;
+      readonly com.beltelor.LORVARELLib.Reactive.IObserver<ScreenEvent> eventStream;
       readonly List<ParentalButton> buttons = new List<ParentalButton>();
       readonly DisposableTracker disposableTracker = new DisposableTracker();
 
       public Init(
         ParentalGateScreen backing, LORVARELAnalytics analytics,
-        DialogFactory dialogFactory, IObserver<ScreenEvent> eventStream
+        DialogFactory dialogFactory, com.beltelor.LORVARELLib.Reactive.IObserver<ScreenEvent> eventStream
       ) : base(enums.ScreensEnum.ParentalGate)
       {
         this.backing = backing;
@@ -80,7 +80,7 @@ namespace Assets.Code.Screens {
             if (correctAnswer)
               onSuccess();
             else
-              dialogFactory.createShortInfo("Wrong answer", button: "Close");
+              dialogFactory.createShortInfo("Wrong answer", buttonText: "Close");
           })
         );
         return this;

@@ -2,7 +2,7 @@ using System;
 using Assets.Code.Screens.Dialog;
 using Assets.Code.Screens.enums;
 using Assets.Code.Utils;
-using Assets.Code.Utils.serialization;
+using com.beltelor.LORVARELLib.Collection;
 using com.beltelor.ObroVia;
 using com.beltelor.LORVARELLib.Concurrent;
 using com.beltelor.LORVARELLib.Data;
@@ -13,8 +13,6 @@ using com.beltelor.LORVARELLib.Reactive;
 using UnityEngine;
 using DG.Tweening;
 using Assets.Code.Configuration;
-using Assets.Code.Screens.Dialog.RateUs;
-using com.beltelor.LORVARELLib.IO;
 using com.beltelor.LORVARELLib.Logger;
 using com.beltelor.ObroVia.Configuration;
 
@@ -139,7 +137,7 @@ namespace Assets.Code.Screens
 
         FloatingWindow makeMascotInfoWindow(string text)
         {
-            var win = FloatingWindow.create(text, pool, Vector2.zero);
+            var win = FloatingWindow.a(text, pool, Vector2.zero);
             var winGo = win.gameObject;
             var winRt = winGo.GetComponent<RectTransform>();
             winRt.SetParent(dialogPosSmall, false);
@@ -247,7 +245,7 @@ namespace Assets.Code.Screens
                 form.AddField("auth_key", "<FEEDBACK_AUTH_KEY>");
                 form.AddField("client_id", ObroViaAnalytics.clientId.value);
                 form.AddField("data", $"[{LORVARELSettings.appName}] {text}");
-                new WWW("http://feedback.example:9000/feedback/create", form)
+                new WWW(LORVARELSettings.feedbackUrl, form)
                     .forSideEffects();
             }
             createThanksDialog();

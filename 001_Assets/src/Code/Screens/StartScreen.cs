@@ -72,7 +72,7 @@ namespace Assets.Code.Screens {
       public Init(
         StartScreen backing, IDelayedInitSubsystem<TLPXPromoStatefulConfig> lorvarelXPromoConfig,
         Option<LogoUIBinding> logoUiPrefab, Sprite playIcon, LORVARELAnalytics analytics,
-        IObserver<ScreenEvent> eventStream, Option<GreedyGamePromotion.Init> ggPromotion
+        com.beltelor.LORVARELLib.Reactive.IObserver<ScreenEvent> eventStream, Option<GreedyGamePromotion.Init> ggPromotion
       ) : base(ScreensEnum.Start) {
         this.backing = backing;
         this.lorvarelXPromoConfig = lorvarelXPromoConfig;

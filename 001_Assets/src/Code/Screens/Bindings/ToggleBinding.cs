@@ -22,6 +22,6 @@ namespace Assets.Code.Screens.Bindings {
       }
     }
 
-    public IObservable<Unit> uiClick => gameObject.uiClick();
+    public com.beltelor.LORVARELLib.Reactive.IObservable<Unit> uiClick => gameObject.uiClick();
   }
 }

@@ -1,5 +1,5 @@
 using System;
-using Assets.Code.Utils;
+using com.beltelor.LORVARELLib.Collection;
 using UnityEngine;
 using UnityEngine.UI;
 

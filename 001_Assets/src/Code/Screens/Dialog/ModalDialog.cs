@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Assets.Code.Utils;
+using com.beltelor.LORVARELLib.Collection;
 using DG.Tweening;
 using TypeSafe;
 using com.beltelor.LORVARELLib.Extensions;
@@ -54,6 +54,8 @@ namespace Assets.Code.Screens.Dialog {
       ) {}
     }
 
+    public abstract class ButtonAction {}
+
     /// <summary>
     /// A non-abstract action that does not do anything.
     /// </summary>
@@ -85,7 +87,7 @@ namespace Assets.Code.Screens.Dialog {
     readonly Subject<ButtonAction> onBack = new Subject<ButtonAction>();
     readonly ButtonAction closeAction;
 
-    public IObservable<ButtonAction> onButton { get; private set; }
+    public com.beltelor.LORVARELLib.Reactive.IObservable<ButtonAction> onButton { get; private set; }
 
     protected ModalDialog(
       GameObjectPool<DialogBinding> pool, Vector2 size, ButtonAction closeAction
@@ -103,7 +105,7 @@ namespace Assets.Code.Screens.Dialog {
     }
     
     protected static void setup(
-      ModalDialog md, IObservable<ButtonAction> onButton
+      ModalDialog md, com.beltelor.LORVARELLib.Reactive.IObservable<ButtonAction> onButton
     ) {
       md.onButton = onButton;
       md.subscription = onButton.join(md.onBack).subscribe(action => {

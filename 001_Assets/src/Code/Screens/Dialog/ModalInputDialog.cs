@@ -1,4 +1,5 @@
-using Assets.Code.Utils;
+using System;
+using com.beltelor.LORVARELLib.Collection;
 using com.beltelor.LORVARELLib.Functional;
 using UnityEngine;
 

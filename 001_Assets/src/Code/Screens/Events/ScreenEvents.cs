@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Immutable;
 using com.beltelor.ObroVia.Data;
 using com.beltelor.LORVARELLib.Concurrent;

@@ -1,6 +1,6 @@
 using System;
 using Assets.Code.Screens.Dialog;
-using Assets.Code.Utils;
+using com.beltelor.LORVARELLib.Collection;
 using com.beltelor.LORVARELLib.Concurrent;
 using com.beltelor.LORVARELLib.Functional;
 using UnityEngine;

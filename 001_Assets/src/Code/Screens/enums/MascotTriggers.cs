@@ -1,0 +1,3 @@
+namespace Assets.Code.Screens.enums {
+  public enum MascotTriggers { eyes, jump, sad, scale, talk }
+}

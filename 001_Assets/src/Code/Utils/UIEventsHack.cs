@@ -1,0 +1,6 @@
+using UnityEngine.UI;
+
+namespace Assets.Code.Utils {
+  /// <summary>An invisible graphic: lets an object without one be hit by UI clicks.</summary>
+  public class UIEventsHack : Graphic {}
+}
