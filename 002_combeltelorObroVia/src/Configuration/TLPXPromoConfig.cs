@@ -1,11 +1,13 @@
 using System.Collections.Immutable;
 using System.Linq;
+using com.beltelor.LORVARELLib.Concurrent;
 using com.beltelor.LORVARELLib.Configuration;
 using com.beltelor.LORVARELLib.Data;
 using com.beltelor.LORVARELLib.Extensions;
 using com.beltelor.LORVARELLib.Functional;
 using com.beltelor.LORVARELLib.Reactive;
 using com.beltelor.ObroVia.Data;
+using UnityEngine;
 
 namespace com.beltelor.ObroVia.Configuration {
   /// <summary>The cross-promotion config: the maker's other games, this one left out.</summary>
@@ -42,10 +44,14 @@ namespace com.beltelor.ObroVia.Configuration {
 
     public TLPXPromoStatefulConfig(TLPXPromoConfig config) {
       shared = config.shared;
-      apps = config.apps.map(app => new XPromoGridButtonStatefulSettings(
-        app, PrefVal.player.boolean($"xpromo-new-{app.bundleIdentifier}", true).toRxRef()
-      ));
+      apps = config.apps.Select((app, idx) => new XPromoGridButtonStatefulSettings(
+        app.placed(idx, icon(config.shared.baseUrl + app.iconUrl)),
+        PrefVal.player.boolean($"xpromo-new-{app.bundleIdentifier}", true).toRxRef()
+      )).ToImmutableArray();
     }
+
+    static Future<Texture2D> icon(Url url) =>
+      ASync.asTexture(ASync.wwwFuture(new WWW(url))).asNonCancellable().dropError();
   }
 
   public struct XPromoGridButtonStatefulSettings {

@@ -1,8 +1,10 @@
 using System.Collections.Immutable;
 using com.beltelor.ObroVia.Configuration;
+using com.beltelor.LORVARELLib.Concurrent;
 using com.beltelor.LORVARELLib.Configuration;
 using com.beltelor.LORVARELLib.Data;
 using com.beltelor.LORVARELLib.Extensions;
+using UnityEngine;
 
 namespace com.beltelor.ObroVia.Data
 {
@@ -15,6 +17,9 @@ namespace com.beltelor.ObroVia.Data
 		public readonly string tagLine;
 		public readonly string bundleIdentifier;
 		public readonly ImmutableArray<PromoImageUrls> promoImageUrls;
+		/// <summary>The game's slot on the start screen and its icon, once the config is in use.</summary>
+		public int positionIndex { get; private set; }
+		public Future<Texture2D> imageFtr { get; private set; }
 		
 		public XPromoGridButtonSettings(
 			ImmutableArray<PromoImageUrls> promoImageUrls, Url iconUrl, string description, 
@@ -27,6 +32,15 @@ namespace com.beltelor.ObroVia.Data
 			this.tagLine = tagLine;
 			this.gameUrl = gameUrl;
 			this.bundleIdentifier = bundleIdentifier;
+			positionIndex = 0;
+			imageFtr = null;
+		}
+
+		public XPromoGridButtonSettings placed(int positionIndex, Future<Texture2D> imageFtr) {
+			var placed = this;
+			placed.positionIndex = positionIndex;
+			placed.imageFtr = imageFtr;
+			return placed;
 		}
 
 		public override string ToString() {

@@ -89,6 +89,7 @@ namespace com.beltelor.LORVARELLib.Extensions {
       return b.MoveToImmutable();
     }
 
+    public static ImmutableArray<A> filter<A>(this ImmutableArray<A> arr, Fn<A, bool> p) => arr.Where(a => p(a)).ToImmutableArray();
     public static ImmutableArray<A> createByMove<A>(this A[] arr) => ImmutableArray.Create(arr);
 
     public static void removeAt<A>(this A[] arr, int idx, A fillLast) {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Immutable;
 using Assets.Code.Screens.Bindings;
 using Assets.Code.Screens.Events;
+using Assets.Code.Screens.enums;
 using Code.Init;
 using JetBrains.Annotations;
 using com.beltelor.LORVARELLib.Components;

@@ -9,7 +9,7 @@ using com.beltelor.LORVARELLib.Reactive;
 using DG.Tweening;
 using UnityEngine;
 using UnityEngine.UI;
-using com.beltelor.ObroVia.Utils;
+using Assets.Code.Utils;
 using Assets.Code.Screens;
 using Color = UnityEngine.Color;
 
@@ -115,7 +115,7 @@ namespace Assets.Code.UI {
 
       static Sequence scale(Transform transform, AnimParams animParams) {
         transform.localScale = animParams.initialValue;
-        return DOTweenUtils.sequence(
+        return DoTweenUtils.sequence(
           animParams.tweens.Select(t => transform.DOScale(t.endValue, t.duration))
         );
       }

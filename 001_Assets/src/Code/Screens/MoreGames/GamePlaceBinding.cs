@@ -1,10 +1,8 @@
 namespace Assets.Code.Screens.MoreGames {
   using System;
-  using Controllers.Interfaces;
   using JetBrains.Annotations;
   using com.beltelor.LORVARELLib.dispose;
   using com.beltelor.LORVARELLib.Extensions;
-  using com.beltelor.LORVARELLib.Extensions.DisposableExts.subs;
   using com.beltelor.LORVARELLib.Functional;
   using com.beltelor.LORVARELLib.Reactive;
   using com.beltelor.ObroVia.unity_serialization;
@@ -41,6 +39,17 @@ namespace Assets.Code.Screens.MoreGames {
         tracker.track(gameLogo);
         tracker.track(newGameRx.subscribe(binding.newGameBadge.SetActive));
         tracker.track(onClick.subscribe(_ => newGameRx.value = false));
+      }
+
+      public Init(
+        GamePlaceBinding binding, Future<Texture2D> textureFtr,
+        com.beltelor.LORVARELLib.Reactive.IObserver<ScreenEvent> eventStream, Fn<Init, ScreenEvent> clickEvent
+      ) {
+        backing = binding;
+        gameLogo = new ImageFromWWW.Init(binding.image, textureFtr);
+        onClick = binding.click.onClick.map(_ => this);
+        tracker.track(gameLogo);
+        tracker.track(onClick.subscribe(init => eventStream.push(clickEvent(init))));
       }
 
       public void Dispose() => tracker.Dispose();

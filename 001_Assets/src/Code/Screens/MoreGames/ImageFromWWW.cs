@@ -4,7 +4,6 @@ namespace Assets.Code.Screens.MoreGames {
   using com.beltelor.LORVARELLib.Concurrent;
   using com.beltelor.LORVARELLib.dispose;
   using com.beltelor.LORVARELLib.Extensions;
-  using com.beltelor.LORVARELLib.Extensions.DisposableExts.subs;
   using com.beltelor.LORVARELLib.Functional;
   using com.beltelor.LORVARELLib.Components;
   using UnityEngine;
