@@ -52,7 +52,7 @@ public class AdsTests : EngineTest {
   static Either<Config.ParsingError, LORVARELConfig> parse(string cfgJson) =>
     Config.parse(cfgJson.Replace("WF", waterfall).Replace("LM", loopMe).Replace('\'', '"'), parser);
 
-  static readonly LORVARELConfig cfg = parse(json).rightValue.get;
+  internal static readonly LORVARELConfig cfg = parse(json).rightValue.get;
 
   readonly List<Tpl<AndroidJavaObject, string, object[]>> calls = new List<Tpl<AndroidJavaObject, string, object[]>>();
   Fn<string, object> answer = _ => null;
