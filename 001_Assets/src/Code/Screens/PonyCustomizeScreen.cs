@@ -34,7 +34,7 @@ public class PonyCustomizeScreen : ScreenBehaviour {
     private readonly LORVARELAnalytics analytics;
     private readonly IRxVal<Option<LORVARELAds>> adsRx;
     private readonly Action refreshSelection;
-    public readonly IObservable<Unit> onLockedItemClick;
+    public readonly com.beltelor.LORVARELLib.Reactive.IObservable<Unit> onLockedItemClick;
     public override bool useBackground => false;
     private const int ITEMS_PER_PANEL = 6;
 
