@@ -32,7 +32,7 @@ using Xunit;
 /// <summary>The framework's services: config fetching, analytics, sub-systems. Servers are stand-ins on this machine.</summary>
 public class ServicesTests : EngineTest {
   /// <summary>The config and crunchy servers: serves tests/data, keeps what is posted to it.</summary>
-  class Server : IDisposable {
+  internal class Server : IDisposable {
     static string dataDir([CallerFilePath] string file = "") => Path.Combine(Path.GetDirectoryName(file), "data");
 
     public static int freePort() {
@@ -71,12 +71,12 @@ public class ServicesTests : EngineTest {
     public void Dispose() => listener.Close();
   }
 
-  class Recorded : LORVARELAnalytics {
+  internal class Recorded : LORVARELAnalytics {
     public readonly List<IAnalyticsEvent> events = new List<IAnalyticsEvent>();
     public void report(IAnalyticsEvent evt) => events.Add(evt);
   }
 
-  static void runUntil(Func<bool> done) {
+  internal static void runUntil(Func<bool> done) {
     var time = Stopwatch.StartNew();
     while (!done() && time.Elapsed.TotalSeconds < 10) { EngineLoop.frame(); Thread.Sleep(1); }
   }
