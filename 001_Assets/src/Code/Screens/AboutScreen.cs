@@ -2,6 +2,7 @@ using System;
 using System.Collections.Immutable;
 using Assets.Code.Screens.Bindings;
 using Assets.Code.Screens.Events;
+using Assets.Code.Screens.enums;
 using Code.Init;
 using JetBrains.Annotations;
 using com.beltelor.LORVARELLib.Components;
@@ -28,7 +29,7 @@ namespace Assets.Code.Screens {
       public override GameObject gameObject => backing.gameObject;
 
       public Init(
-        AboutScreen backing, IObserver<ScreenEvent> eventStream,
+        AboutScreen backing, com.beltelor.LORVARELLib.Reactive.IObserver<ScreenEvent> eventStream,
         DataCollectionAllowed enableDataCollection,
         Factories.DialogFactory dialogFactory
       ) : base(ScreensEnum.About) {
