@@ -37,17 +37,17 @@ namespace Assets.Code {
         [AdvancedInspector.Group(MAX_SPEED), Inspect("useIncrementalMaxSpeed"), SerializeField] 
         private float maxSpeedIncreasePerSecond = 5;
 
-        private IObservable<Collider2D> _finishTrigger = new Subject<Collider2D>();
-        public IObservable<Collider2D> finishTrigger => _finishTrigger;
+        private com.beltelor.LORVARELLib.Reactive.IObservable<Collider2D> _finishTrigger = new Subject<Collider2D>();
+        public com.beltelor.LORVARELLib.Reactive.IObservable<Collider2D> finishTrigger => _finishTrigger;
 
-        private IObservable<Collider2D> _carTrigger = new Subject<Collider2D>();
-        public IObservable<Collider2D> carTrigger => _carTrigger;
+        private com.beltelor.LORVARELLib.Reactive.IObservable<Collider2D> _carTrigger = new Subject<Collider2D>();
+        public com.beltelor.LORVARELLib.Reactive.IObservable<Collider2D> carTrigger => _carTrigger;
 
         protected readonly Subject<Collision2D> _collisions = new Subject<Collision2D>();
-        public IObservable<Collision2D> collisions => _collisions;
+        public com.beltelor.LORVARELLib.Reactive.IObservable<Collision2D> collisions => _collisions;
 
         private readonly Subject<Unit> _onFixedUpdate = new Subject<Unit>();
-        public IObservable<Unit> onFixedUpdate => _onFixedUpdate;
+        public com.beltelor.LORVARELLib.Reactive.IObservable<Unit> onFixedUpdate => _onFixedUpdate;
 
         public bool startedDriving { get; private set; }
         [UnityEngine.Serialization.FormerlySerializedAs("body"), NotNull, SerializeField] 
@@ -153,6 +153,21 @@ namespace Assets.Code {
         public Option<IRxRef<uint>> healthOpt { get; private set; }
         public Option<uint> maxHealthOpt { get; private set; }
 
+        public virtual void init(
+            bool realPlayer, Option<WorldBinding.PlayerHp> startingHealth,
+            Option<Tpl<CarBinding, CarSprites, AudioMixerGroup>> carSpritesOpt, LevelNumber levelNumber
+        ) {
+            this.realPlayer = realPlayer;
+            healthOpt = startingHealth.map(hp => RxRef.a(hp.hp));
+            maxHealthOpt = startingHealth.flatMap(hp => hp.maxHP);
+            foreach (var t in carSpritesOpt) carSprites = createSprites(t._1, t._2, t._3);
+            body.centerOfMass = body.transform.InverseTransformPoint(centerOfMass.position);
+
+            _carTrigger = body.gameObject.EnsureComponent<TriggerEnter2D>().triggerEnter;
+            _finishTrigger = _carTrigger.filter(c => c.CompareTag("Finish"));
+            body.gameObject.EnsureComponent<Collision2DObs>().collisionEnter.subscribe(_collisions);
+        }
+
         protected virtual CarSprites createSprites(CarBinding carBinding, CarSprites carSpritesPrefab, AudioMixerGroup carAudioGroup) {
             var carSpritesObj = Instantiate(carSpritesPrefab);
             carSpritesObj.init(this, carAudioGroup);
@@ -216,16 +231,30 @@ namespace Assets.Code {
         private float wheelieStart;
 
         private readonly Subject<Unit> _headHit = new Subject<Unit>();
-        public IObservable<Unit> headHit => _headHit;
+        public com.beltelor.LORVARELLib.Reactive.IObservable<Unit> headHit => _headHit;
 
         private void onWheelCollision(Collision2D c) => lastWheelCollision = 0;
+
+        public override void init(
+            bool realPlayer, Option<WorldBinding.PlayerHp> startingHealth,
+            Option<Tpl<CarBinding, CarSprites, AudioMixerGroup>> carSpritesOpt, LevelNumber levelNumber
+        ) {
+            var left = leftWheel.gameObject.EnsureComponent<Collision2DObs>().collisionEnterStay;
+            var right = rightWheel.gameObject.EnsureComponent<Collision2DObs>().collisionEnterStay;
+            left.subscribe(onWheelCollision);
+            right.subscribe(onWheelCollision);
+            left.subscribe(onLeftWheelCollision);
+            right.subscribe(onRightWheelCollision);
+            (isMotorcycle ? bikerHead : body).gameObject.EnsureComponent<Collision2DObs>().collisionEnterStay.subscribe(onBodyCollision);
+            base.init(realPlayer, startingHealth, carSpritesOpt, levelNumber);
+        }
 
         private readonly RxRef<int> _backflips = new RxRef<int>(0);
         public IRxVal<int> backflips => _backflips;
         private readonly RxRef<int> _frontflips = new RxRef<int>(0);
         public IRxVal<int> frontflips => _frontflips;
         private readonly Subject<Tpl<bool, int>> _flipPerformed = new Subject<Tpl<bool, int>>();
-        public IObservable<Tpl<bool, int>> flipPerformed => _flipPerformed;
+        public com.beltelor.LORVARELLib.Reactive.IObservable<Tpl<bool, int>> flipPerformed => _flipPerformed;
         private readonly RxRef<WheelieState> _wheelieState = new RxRef<WheelieState>(WheelieState.NONE);
         public IRxVal<WheelieState> wheelieState => _wheelieState;
         public bool wheelsInAir { get; private set; }

@@ -1,3 +1,4 @@
+using System;
 using AdvancedInspector;
 using com.beltelor.LORVARELLib.Functional;
 using DG.Tweening;

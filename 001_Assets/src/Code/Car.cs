@@ -175,7 +175,7 @@ namespace Assets.Code {
                 lastMoveTime = Time.fixedTime;
             }
 
-            if(flippedOver && Time.time - Math.Max((float) lastWheelCollision, lastMoveTime) > cantMoveDelaySeconds) {
+            if(flippedOver && Time.time - Math.Max(Time.time - lastWheelCollision * Time.fixedDeltaTime, lastMoveTime) > cantMoveDelaySeconds) {
                 lost = true;
             }
 

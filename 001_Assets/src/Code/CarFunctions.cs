@@ -163,7 +163,7 @@ namespace Assets.Code {
         }
         
         public void setDragonActive(bool active) {
-            var dCarOpt = carOpt.map(car => car as DragonCar);
+            var dCarOpt = carOpt.flatMap(car => F.opt(car as DragonCar));
             if (dCarOpt.isNone) logNoCarError($"{nameof(setDragonActive)}({active})");
             foreach (var dCar in dCarOpt) {
                 dCar.setMovingActive(active);
@@ -171,7 +171,7 @@ namespace Assets.Code {
         }
 
         public void setDragonShootingActive(bool active) {
-            var dCarOpt = carOpt.map(car => car as DragonCar);
+            var dCarOpt = carOpt.flatMap(car => F.opt(car as DragonCar));
             if (dCarOpt.isNone) logNoCarError($"{nameof(setDragonShootingActive)}({active})");
             foreach (var dCar in dCarOpt) {
                 dCar.setShootingActive(active);

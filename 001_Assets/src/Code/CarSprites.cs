@@ -1,3 +1,4 @@
+using System;
 using System.Collections;
 using System.Linq;
 using Assets.Code.CarVisuals;
@@ -12,7 +13,7 @@ using UnityEngine.Serialization;
 using com.beltelor.LORVARELLib.Utilities;
 using UnityEngine.Events;
 using com.beltelor.LORVARELLib.Functional;
-using Rotorz.ReorderableList;
+using com.beltelor.LORVARELLib.Reactive;
 using Assets.Code.Sounds;
 using Spine.Unity;
 
@@ -57,7 +58,7 @@ namespace Assets.Code {
         // Internal.
         Option<WheelSprite> leftWheelSprite;
         Option<WheelSprite> rightWheelSprite;
-        Option<Coroutine> fadingCoroutine;
+        Option<UnityEngine.Coroutine> fadingCoroutine;
 
         public enum AnimatorClampType : byte {
             NonClamped = 0,
@@ -214,5 +215,187 @@ namespace Assets.Code {
                 iconOffset = (Vector2) (transform.position - bounds.center);
             }
         }
+    }
+
+    public class WheelPistonSprite : WheelSprite {
+        public Transform anchor;
+        private Vector3 direction;
+
+        public override WheelSprite init(Rigidbody2D carWheel, BaseCarWithWheels car) {
+            base.init(carWheel, car);
+            this.direction = (this.anchor.localPosition - this.initialPos).normalized;
+            return this;
+        }
+
+        public override void rotateWheelsInMenu(float ammount) {
+
+        }
+
+        public override void onLateUpdate(bool wheelPositionsLocked) {
+            Matrix4x4 mat = this.car.body.transform.worldToLocalMatrix;
+            var rotatedWheelPos = mat.MultiplyVector(this.currentWheelRelativePos());
+
+            var projection = Vector2.Dot(rotatedWheelPos - this.initialPhysicsPos, this.direction);
+            transform.localPosition = this.initialPos + this.direction * projection;
+        }
+    }
+    
+    public class WheelSprite : MonoBehaviour {
+        protected Rigidbody2D carWheel;
+        protected Vector3 spriteToRealDiff;
+        protected Vector3 initialPos;
+        protected Vector3 initialPhysicsPos;
+
+        protected BaseCar car;
+
+        public float maxWheelDist = 0.8f;
+
+        public virtual WheelSprite init(Rigidbody2D carWheel, BaseCarWithWheels car) {
+            this.carWheel = carWheel;
+            this.car = car;
+            this.initialPos = this.transform.localPosition;
+            this.initialPhysicsPos = this.currentWheelRelativePos();
+            this.spriteToRealDiff = this.transform.localPosition - this.currentWheelRelativePos();
+            return this;
+        }
+
+        public virtual void rotateWheelsInMenu(float ammount) {
+            transform.Rotate(new Vector3(0, 0, ammount));
+        }
+
+        protected Vector3 currentWheelRelativePos() {
+            return this.carWheel.transform.position - this.car.body.transform.position;
+        }
+
+        public virtual void onLateUpdate(bool wheelPositionsLocked) {
+            this.transform.localRotation = this.carWheel.transform.localRotation;
+
+            Matrix4x4 mat = this.car.body.transform.worldToLocalMatrix;
+            this.transform.localPosition = this.spriteToRealDiff + mat.MultiplyVector(this.currentWheelRelativePos());
+            
+            this.transform.localPosition = this.initialPos + Vector3.ClampMagnitude(this.transform.localPosition - this.initialPos, wheelPositionsLocked ? 0 : this.maxWheelDist);
+        }
+    }
+
+    [AdvancedInspector.AdvancedInspector(true)]
+    public class AdvancedCar : BaseCarWithWheels {
+        [SerializeField] private float wheelSpeed = 1500f;
+        [SerializeField] private float wheelForce = 50f;
+        [SerializeField] private bool disableMotorOnHighSpeed = false;
+        
+        private static void changeMaterialFriction(float newFriction, Rigidbody2D wheel) {
+            var collider = wheel.GetComponent<Collider2D>();
+            var material = Instantiate(collider.sharedMaterial);
+            material.friction = newFriction;
+            collider.sharedMaterial = material;
+        }
+
+        private HingeJoint2D[] hingeJoints;
+
+        //Extra options
+
+        [System.NonSerialized]
+        public readonly RxRef<bool> perfectRun = new RxRef<bool>(true);
+
+        [SerializeField]
+        private Advanced.BikerJointSettings jointSettings;
+        
+        [System.NonSerialized]
+        public readonly RxRef<float> tilt = new RxRef<float>(0f);
+
+        public override void updatePhysicsInner(DriveMode driveMode, float tilt, bool wheelsInAir) {
+            var currentVel = body.velocity.magnitude;
+            if (body.velocity.x > 0 && currentVel > this.calculatedMaxSpeed) {
+                driveMode = DriveMode.Nothing;
+            }
+            
+            bool motorsOn = (driveMode != DriveMode.Nothing);
+            float velocity = -wheelSpeed * calculatedBoost;
+            if (driveMode == DriveMode.AccelerateBackward) velocity *= -1;
+            if (!motorsOn) velocity = 0;
+
+            if (startedDriving) {
+                if(tilt > 0) {
+                    if(body.angularVelocity < this.maxTiltSpeed) {
+                        body.AddTorque(tilt * this.tiltStrength);
+                    }
+                } else if(tilt < 0) {
+                    if(body.angularVelocity > -this.maxTiltSpeed) {
+                        body.AddTorque(tilt * this.tiltStrength);
+                    }
+                }
+
+                if (jointSettings) {
+                    if(tilt > 0.3f) {
+                        this.jointSettings.setJointTarget(Advanced.BikerJointSettings.TargetType.BACK);
+                    } else if(tilt < -0.3f) {
+                        this.jointSettings.setJointTarget(Advanced.BikerJointSettings.TargetType.FORWARD);
+                    } else {
+                        this.jointSettings.setJointTarget(Advanced.BikerJointSettings.TargetType.NORMAL);
+                    }
+                }
+            }
+            
+            bool leaveMotorsToMatchWheels = !startedDriving;
+            
+            for (int i = 0; i < hingeJoints.Length; ++i) {
+                var hj = hingeJoints[i];
+                var motor = hj.motor;
+                motor.motorSpeed = -velocity;
+                motor.maxMotorTorque = this.wheelForce;
+                var newMotorState = motorsOn;
+                if (this.disableMotorOnHighSpeed && hj.jointSpeed > -velocity) {
+                    newMotorState = false;
+                }
+
+                if (leaveMotorsToMatchWheels) {
+                    newMotorState = true;
+                    motor.motorSpeed = 0;
+                }
+
+                hj.motor = motor;
+                hj.useMotor = newMotorState;
+            }
+
+            this.tilt.value = tilt;
+        }
+
+        public override void init(bool realPlayer, Option<WorldBinding.PlayerHp> startingHealth, Option<Tpl<Cars.CarBinding, CarSprites, AudioMixerGroup>> carSpritesOpt, Models.LevelNumber levelNumber) {
+            hingeJoints = gameObject.GetComponentsInChildren<HingeJoint2D>().Where(c => c.useMotor).ToArray();
+            this.headHit.subscribeWhileAlive(gameObject, _ => {
+                if (this.playState != null && this.playState.value == Screens.PlayScreen.PlayState.PLAYING) {
+                    this.perfectRun.value = false;
+                }
+            });
+            
+            base.init(realPlayer, startingHealth, carSpritesOpt, levelNumber);
+        }
+
+        protected override CarSprites createSprites(Cars.CarBinding carBinding, CarSprites carSpritesPrefab, AudioMixerGroup carAudioGroup) {
+            var sprites = base.createSprites(carBinding, carSpritesPrefab, carAudioGroup);
+            var opt = F.opt(carBinding as Cars.AdvancedCarBinding);
+            if (opt.isNone) {
+                com.beltelor.LORVARELLib.Logger.Log.error($"Car {carBinding.name} should be {nameof(Cars.AdvancedCarBinding)}");
+            }
+            foreach (var acb in opt) {
+                var stats = acb.stats;
+                this.wheelForce = stats.acceleration;
+                this.maxTiltSpeed = stats.maxSpeed;
+                this.tiltStrength = stats.tilt;
+                changeMaterialFriction(stats.wheelsFriction, leftWheel);
+                changeMaterialFriction(stats.wheelsFriction, rightWheel);
+            }
+
+            return sprites;
+        }
+
+        private IRxVal<Screens.PlayScreen.PlayState> playState;
+
+        public void initAdvanced(IRxVal<Screens.PlayScreen.PlayState> state) {
+            this.playState = state;
+        }
+
+        public Models.LevelCompletedAdvancedData toLevelCompletedData() =>
+            new Models.LevelCompletedAdvancedData(backflips.value, frontflips.value, perfectRun.value);
     }
 }

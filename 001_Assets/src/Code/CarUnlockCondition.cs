@@ -1,4 +1,3 @@
-using Assets.Code.Localization;
 using JetBrains.Annotations;
 using UnityEngine;
 using UnityEngine.UI;

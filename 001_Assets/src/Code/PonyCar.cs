@@ -1,3 +1,4 @@
+using System;
 using AdvancedInspector;
 using Spine.Unity;
 using UnityEngine;

@@ -88,6 +88,10 @@ namespace UnityEngine {
       collectInChildren(includeInactive, result);
       return result.ToArray();
     }
+    public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) {
+      results.Clear();
+      collectInChildren(includeInactive, results);
+    }
     void collectInChildren<T>(bool includeInactive, List<T> result) {
       if (!includeInactive && !activeInHierarchy) return;
       result.AddRange(GetComponents<T>());

@@ -11,6 +11,7 @@ namespace UnityEngine {
   public sealed class Rigidbody2D : Component {
     public Vector2 velocity { get; set; }
     public float angularVelocity { get; set; }
+    public Vector2 centerOfMass { get; set; }
     public float mass { get; set; } = 1;
     public float gravityScale { get; set; } = 1;
     public RigidbodyType2D bodyType { get; set; }

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using static Assets.Code.WorldBindingLevelPart;
-using com.beltelor.CalroRa.Extensions;
+using com.beltelor.LORVARELLib.Extensions;
 using UnityEngine;
 
 namespace Code.AssetSwappers {

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using Assets.Code;
 using static Assets.Code.WorldBindingLevelPart;
-using com.beltelor.CalroRa.Extensions;
+using com.beltelor.LORVARELLib.Extensions;
 using JetBrains.Annotations;
 using UnityEngine;
 using UnityEngine.UI;

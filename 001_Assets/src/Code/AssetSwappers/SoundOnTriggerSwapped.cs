@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using Assets.Code;
 using Assets.Code.Sounds;
 using static Assets.Code.WorldBindingLevelPart;
-using com.beltelor.CalroRa.Extensions;
+using com.beltelor.LORVARELLib.Extensions;
 using UnityEngine;
 
 namespace Code.AssetSwappers {

@@ -1,11 +1,11 @@
 using System.Collections.Generic;
 using AdvancedInspector;
 using Assets.Code;
-using com.beltelor.CalroRa.Components.Interfaces;
-using com.beltelor.CalroRa.Data;
-using com.beltelor.CalroRa.Extensions;
-using com.beltelor.CalroRa.Functional;
-using com.beltelor.CalroRa.Logger;
+using com.beltelor.LORVARELLib.Components.Interfaces;
+using com.beltelor.LORVARELLib.Data;
+using com.beltelor.LORVARELLib.Extensions;
+using com.beltelor.LORVARELLib.Functional;
+using com.beltelor.LORVARELLib.Logger;
 using JetBrains.Annotations;
 using UnityEngine;
 

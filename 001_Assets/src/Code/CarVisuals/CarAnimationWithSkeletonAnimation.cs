@@ -4,7 +4,7 @@ using UnityEngine;
 namespace Assets.Code.CarVisuals {
   public class CarAnimationWithSkeletonAnimation : CarAnimationSimple {
 
-    public Spine.Unity.SkeletonAnimation skeletonAnimation;    
+    public global::Spine.Unity.SkeletonAnimation skeletonAnimation;    
 
     public override void inMenuUpdate() {
       

@@ -70,7 +70,7 @@ namespace Assets.Code.Cars {
       public UIClickForwarder unlockAll => backing._unlockAll;
       public CarSpritesDisplay nextUnlockableCar => backing._nextUnlockableCar;
       public Transform fingerAnim => backing.fingerPointer;
-      public IObservable<Unit> unlockClicked => _unlockClicked;
+      public com.beltelor.LORVARELLib.Reactive.IObservable<Unit> unlockClicked => _unlockClicked;
 
       #region Interface to connect ready to unlock car view components
 

@@ -151,13 +151,13 @@ namespace Assets.Code.Cars {
 
       body.velocity = new Vector2(isAutoMoving ? currentForwardSpeed : 0f, verticalsVelocity);
 
-      if (currentCooldown < 0f) {
+      if (isAutoShooting && currentCooldown < 0f) {
         var projectile = projectiles[(int) currentProjectileIndex.value];
         shootProjectile(projectile, this);
 
         var speedRatio = 1.0f - currentForwardSpeed / (forwardSpeedMax - forwardSpeedMin);
         currentCooldown = projectile.fireCooldown * speedRatio > fireCooldownBySpeedCap
-          ? speedRatio
+          ? projectile.fireCooldown * speedRatio
           : fireCooldownBySpeedCap;
       }
 

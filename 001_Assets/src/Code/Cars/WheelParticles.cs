@@ -1,4 +1,3 @@
-using CielaSpike;
 using com.beltelor.LORVARELLib.Extensions;
 using com.beltelor.LORVARELLib.Functional;
 using JetBrains.Annotations;

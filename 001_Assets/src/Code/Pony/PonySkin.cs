@@ -47,7 +47,7 @@ namespace Assets.Code.Pony {
 
     public Dictionary<string, PonyItemData> activeItems = new Dictionary<string, PonyItemData>();
 
-    private readonly List<Spine.Slot> inactiveEyes = new List<Spine.Slot>();
+    private readonly List<global::Spine.Slot> inactiveEyes = new List<global::Spine.Slot>();
 
     private readonly List<ColorTabData> colorList;
 

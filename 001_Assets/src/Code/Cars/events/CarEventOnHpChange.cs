@@ -1,11 +1,10 @@
 using AdvancedInspector;
 using Assets.Code;
 using Assets.Code.Screens;
-using com.beltelor.CalroRa.Components.Interfaces;
-using com.beltelor.CalroRa.Concurrent;
-using com.beltelor.CalroRa.Exceptions;
-using com.beltelor.CalroRa.Extensions;
-using com.beltelor.CalroRa.Reactive;
+using com.beltelor.LORVARELLib.Components.Interfaces;
+using com.beltelor.LORVARELLib.Concurrent;
+using com.beltelor.LORVARELLib.Extensions;
+using com.beltelor.LORVARELLib.Reactive;
 using UnityEngine;
 
 namespace Code.Cars.events {
