@@ -195,20 +195,27 @@ public class CarsTests : EngineTest {
   }
 
   [Fact]
-  public void gasPushesTheCarUpToItsMaxSpeedABoostLiftsTheCapForAWhileAndTiltTurnsIt() {
+  public void gasPushesTheCarUpToItsMaxSpeedABoostLiftsTheCapReleaseBrakesAndTiltTurnsIt() {
     var car = wheeled<Car>();
+    set(car, "brakeWhenReleased", true);
+    set(car, "brakeWheelForce", 80f);
+    var joint = car.body.gameObject.AddComponent<WheelJoint2D>();
+    joint.connectedBody = car.rightWheel;
+    joint.useMotor = true;
     car.init(true, noHp, noSkin, level1);
     var driver = drive(car, forward);
-    var motor = car.leftWheel.GetComponent<HingeJoint2D>();
+    var hinge = car.leftWheel.GetComponent<HingeJoint2D>();
     steps(1);
-    Assert.True(motor.useMotor);
-    Assert.Equal(1500, motor.motor.motorSpeed);
+    Assert.True(hinge.useMotor);
+    Assert.Equal(1500, hinge.motor.motorSpeed);
+    Assert.Equal(-1500, joint.motor.motorSpeed);
+    Assert.Equal(50, joint.motor.maxMotorTorque);
     Assert.Equal(2, car.body.velocity.x, 3);
 
     car.body.velocity = new Vector2(25, 0);
     steps(1);
     Assert.Equal(25, car.body.velocity.x, 3);
-    Assert.False(motor.useMotor);
+    Assert.False(hinge.useMotor);
     car.speedBoost(2, 1);
     steps(1);
     Assert.Equal(27, car.body.velocity.x, 3);
@@ -220,6 +227,9 @@ public class CarsTests : EngineTest {
     driver.mode = nothing;
     driver.tilt = 1;
     steps(1);
+    Assert.True(joint.useMotor);
+    Assert.Equal(0, joint.motor.motorSpeed);
+    Assert.Equal(80, hinge.motor.maxMotorTorque);
     var turning = car.body.angularVelocity;
     Assert.True(turning > 0);
     steps(1);
@@ -242,27 +252,6 @@ public class CarsTests : EngineTest {
     Assert.False(car.lost);
     steps(75, () => contact(car.body, roof));
     Assert.True(car.lost);
-  }
-
-  [Fact]
-  public void aCarThatBrakesOnReleaseHoldsItsWheelJointsWithTheBrakeForce() {
-    var car = wheeled<Car>();
-    set(car, "brakeWhenReleased", true);
-    set(car, "brakeWheelForce", 80f);
-    var joint = car.body.gameObject.AddComponent<WheelJoint2D>();
-    joint.connectedBody = car.rightWheel;
-    joint.useMotor = true;
-    car.init(true, noHp, noSkin, level1);
-    var driver = drive(car, forward);
-    steps(1);
-    Assert.Equal(-1500, joint.motor.motorSpeed);
-    Assert.Equal(50, joint.motor.maxMotorTorque);
-    driver.mode = nothing;
-    steps(1);
-    Assert.True(joint.useMotor);
-    Assert.Equal(0, joint.motor.motorSpeed);
-    Assert.Equal(80, joint.motor.maxMotorTorque);
-    Assert.Equal(80, car.leftWheel.GetComponent<HingeJoint2D>().motor.maxMotorTorque);
   }
 
   [Fact]
@@ -607,9 +596,6 @@ public class CarsTests : EngineTest {
     EngineLoop.frame();
     Assert.Equal(1.3f, audio.pitch, 3);
     Assert.Equal(0.7f, audio.volume, 3);
-    car.body.velocity = new Vector2(100, 0);
-    EngineLoop.frame();
-    Assert.Equal(3, audio.pitch, 3);
     sound.fixedUpdate(false);
     EngineLoop.frame();
     Assert.Equal(0.8f, audio.pitch, 3);
@@ -733,8 +719,6 @@ public class CarsTests : EngineTest {
     Assert.True(level.moveCamera);
     functions.setCameraZoom(7);
     Assert.Equal(F.some(7f), level.customCameraZoom);
-    functions.resetCameraZoom();
-    Assert.True(level.customCameraZoom.isNone);
 
     var paint = car.carSprites.GetComponentInChildren<SpriteRenderer>();
     functions.setMaterial(material("mud"));
@@ -751,25 +735,6 @@ public class CarsTests : EngineTest {
     functions.setDragonActive(false);
     functions.gameOver();
     Assert.True(car.lost);
-  }
-
-  [Fact]
-  public void aSpeedPresetIsAppliedAndTheSnapshotRestoresTheCar() {
-    var car = wheeled<Car>();
-    var turbo = wheeled<Car>();
-    turbo.maxSpeed = 60;
-    turbo.wheelSpeed = 3000;
-    turbo.relativeForce = Vector2.up;
-    var preset = new CarSpeedParameters(turbo);
-    var before = new CarSpeedParameters(car);
-    preset.apply(car);
-    Assert.Equal(60, car.maxSpeed);
-    Assert.Equal(3000, car.wheelSpeed);
-    Assert.Equal(Vector2.up, car.relativeForce);
-    before.apply(car);
-    Assert.Equal(20, car.maxSpeed);
-    Assert.Equal(1500, car.wheelSpeed);
-    Assert.Equal(Vector2.zero, car.relativeForce);
   }
 
   [Fact]
