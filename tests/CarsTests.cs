@@ -738,6 +738,22 @@ public class CarsTests : EngineTest {
   }
 
   [Fact]
+  public void aSpeedPresetChangesHowTheCarDrivesUntilItsSnapshotIsPutBack() {
+    var car = wheeled<Car>();
+    var turbo = wheeled<Car>();
+    turbo.forceRight = 300;
+    car.init(true, noHp, noSkin, level1);
+    drive(car, forward);
+    var before = new CarSpeedParameters(car);
+    new CarSpeedParameters(turbo).apply(car);
+    steps(1);
+    Assert.Equal(6, car.body.velocity.x, 3);
+    before.apply(car);
+    steps(1);
+    Assert.Equal(8, car.body.velocity.x, 3);
+  }
+
+  [Fact]
   public void theSkaterKicksRidesGrindsJumpsAndFallsOverAfterAnObstacleUnlessInvulnerable() {
     var board = wheeled<SkateboardCar>();
     var rolling = child<AudioSource>(board, "rolling");
