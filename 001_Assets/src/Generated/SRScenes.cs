@@ -1,6 +1,4 @@
-using TypeSafe;
-
-/// <summary>The project's scenes in build order and its sorting layers, as the TypeSafe generator writes them.</summary>
+/// <summary>The project's scenes in build order, as the TypeSafe generator writes them.</summary>
 public static class SRScenes {
   public struct Scene {
     public readonly string name;
@@ -10,9 +8,4 @@ public static class SRScenes {
   }
 
   public static readonly Scene Loader = new Scene("Loader", 0), Main = new Scene("Main", 1), Empty = new Scene("Empty", 2);
-}
-
-public static class SRSortingLayers {
-  public static readonly SortingLayer Default = new SortingLayer("Default", 0), Car = new SortingLayer("Car", 1),
-    Foreground = new SortingLayer("Foreground", 2);
 }
