@@ -3,7 +3,6 @@ using Assets.Code.Performance;
 using Assets.Code.Screens;
 using Assets.Code.UI;
 using Assets.Code.Utils;
-using Com.ForbiddenByte.OSA.CoreSystem;
 using com.beltelor.ObroVia.Analytics;
 using com.beltelor.LORVARELLib.Components.Interfaces;
 using com.beltelor.LORVARELLib.Data;

@@ -22,4 +22,5 @@ namespace com.beltelor.ObroVia.unity_serialization {
   [Serializable] public class UnityOptionRigidbody2D : UnityOption<Rigidbody2D> { }
   [Serializable] public class UnityOptionAudioClip : UnityOption<AudioClip> { }
   [Serializable] public class UnityOptionText : UnityOption<UnityEngine.UI.Text> { }
+  [Serializable] public class UnityOptionGraphicStyle : UnityOption<com.beltelor.LORVARELLib.Utilities.GraphicStyle> { }
 }

@@ -100,6 +100,7 @@ namespace com.beltelor.LORVARELLib.Reactive {
     public static IRxVal<B> flatMap<A, B>(this IRxVal<A> src, Fn<A, IRxVal<B>> f) {
       var inner = memo(() => src.value, f);
       return new RxVal<B>(() => inner().value, cb => {
+        f(src.value);
         ISubscription innerSub = null;
         var outer = src.subscribe(_ => {
           innerSub?.unsubscribe();

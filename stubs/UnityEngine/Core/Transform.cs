@@ -91,6 +91,7 @@ namespace UnityEngine {
     public void Rotate(float x, float y, float z) => Rotate(new Vector3(x, y, z));
     public void Rotate(float x, float y, float z, Space relativeTo) => Rotate(new Vector3(x, y, z), relativeTo);
     public void Rotate(Vector3 axis, float angle) => localRotation = localRotation * Quaternion.AngleAxis(angle, axis);
+    public void LookAt(Transform target) => LookAt(target.position, Vector3.up);
     public void LookAt(Vector3 worldPosition, Vector3 worldUp) {
       var d = worldPosition - position;
       if (d != Vector3.zero) rotation = Quaternion.LookRotation(d, worldUp);

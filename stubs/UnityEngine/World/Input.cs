@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine {
   public enum KeyCode {
-    Escape = 27, A = 97, F = 102, R = 114, Keypad0 = 256, UpArrow = 273, DownArrow = 274,
+    Escape = 27, A = 97, F = 102, R = 114, S = 115, Keypad0 = 256, UpArrow = 273, DownArrow = 274,
     Mouse0 = 323, Mouse1 = 324, Mouse2 = 325
   }
 

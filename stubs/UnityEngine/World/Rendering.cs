@@ -251,6 +251,11 @@ namespace UnityEngine {
     }
   }
 
+  public static class ScreenCapture {
+    public static string lastScreenshot { get; private set; }
+    public static void CaptureScreenshot(string filename) => lastScreenshot = filename;
+  }
+
   public static class QualitySettings {
     static int level = 5;
     public static void SetQualityLevel(int index) => level = index;

@@ -100,7 +100,7 @@ namespace Assets.Code.Screens {
         backing.locked.SetActive(!isCarUnlocked);
         
         backing.requiredStars.gameObject.SetActive(!isCarUnlocked);
-        backing.requiredStars.text = $"{s(world.totalStars.value)}/{s(currentCar.unlockStars)}";
+        backing.requiredStars.text = $"{world.totalStars.value.s()}/{currentCar.unlockStars.s()}";
 
         setSlider(backing.stat1, currentCar, st => st.acceleration);
         setSlider(backing.stat2, currentCar, st => st.maxSpeed);

@@ -8,7 +8,7 @@ using Assets.Code.Endless;
 using Assets.Code.GamePlugins;
 using Code.LevelBlocks;
 using Assets.Code.Models;
-using Assets.Code.Models.WorldModel;
+using static Assets.Code.Models.WorldModel;
 using Assets.Code.Screens.Bindings;
 using Assets.Code.Screens.enums;
 using Assets.Code.Screens.Events;
@@ -17,16 +17,16 @@ using Assets.Code.Sounds;
 using Assets.Code.Utils;
 using Assets.MiniScripts.CodeEvents;
 using com.beltelor.ObroVia.unity_serialization;
-using com.beltelor.CalroRa.Components.DebugConsole;
-using com.beltelor.CalroRa.Components.Interfaces;
-using com.beltelor.CalroRa.Concurrent;
-using com.beltelor.CalroRa.Data;
-using com.beltelor.CalroRa.dispose;
-using com.beltelor.CalroRa.Extensions;
-using com.beltelor.CalroRa.Functional;
-using com.beltelor.CalroRa.Logger;
-using com.beltelor.CalroRa.Reactive;
-using com.beltelor.CalroRa.Utilities;
+using com.beltelor.LORVARELLib.Components.DebugConsole;
+using com.beltelor.LORVARELLib.Components.Interfaces;
+using com.beltelor.LORVARELLib.Concurrent;
+using com.beltelor.LORVARELLib.Data;
+using com.beltelor.LORVARELLib.dispose;
+using com.beltelor.LORVARELLib.Extensions;
+using com.beltelor.LORVARELLib.Functional;
+using com.beltelor.LORVARELLib.Logger;
+using com.beltelor.LORVARELLib.Reactive;
+using com.beltelor.LORVARELLib.Utilities;
 using DG.Tweening;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -148,7 +148,7 @@ namespace Assets.Code.Screens {
         readonly Dictionary<int, int> activeCollisionSounds = new Dictionary<int, int>();
 
         readonly WorldBinding world;
-        readonly IObserver<ScreenEvent> eventStream;
+        readonly com.beltelor.LORVARELLib.Reactive.IObserver<ScreenEvent> eventStream;
         int coins;
         readonly TimeScaleMultiplier stopTime = TimeScaleMultiplier.a(0, active: false);
         int pauseShake = 0;
@@ -176,7 +176,7 @@ namespace Assets.Code.Screens {
         public LevelInit(
           Init backing, BaseCar carPrefab, Option<Tpl<CarBinding, CarSprites>> carSprites,
           WorldBinding world, string label, LevelId levelId, IRxVal<bool> moveGUIUp,
-          IObserver<ScreenEvent> eventStream, Option<BlockLevelData> levelLoadData
+          com.beltelor.LORVARELLib.Reactive.IObserver<ScreenEvent> eventStream, Option<BlockLevelData> levelLoadData
         ) : base(backing) {
           nameSuffix = label;
           this.world = world;
@@ -343,7 +343,7 @@ namespace Assets.Code.Screens {
               
               var instanceId = data.sprite.GetInstanceID();
               var sp = car.body.gameObject.AddComponent<ContinuousSoundPlayer>();
-              sp.init(data.sound, loop: false);
+              sp.init(data.sound, playOnEnable: false);
               driveSounds[instanceId] = sp;
             }
 
@@ -439,6 +439,7 @@ namespace Assets.Code.Screens {
           _actionsEnabled.value = actions;
         }
         public void setControlsActive(Tpl<bool, bool, bool> tpl) => setControlsActive(tpl._1, tpl._2, tpl._3);
+        public void setControlsActive(bool active) => setControlsActive(active, active, active);
 
         public Tpl<bool, bool, bool> getActiveControls => F.t(_goEnabled.value, _tiltEnabled.value, _actionsEnabled.value);
 
@@ -640,7 +641,7 @@ namespace Assets.Code.Screens {
             );
 
             var targetCameraPos = currentCameraPos + currentCameraOffset;
-            var finalCameraPos = chaseController.state == CameraChaseController.State.Normal ? targetCameraPos :
+            var finalCameraPos = chaseController.state == CameraChaseController.ChaseState.None ? targetCameraPos :
               chaseController.getCameraPos(camera.transform.position, targetCameraPos);
             camera.transform.position = finalCameraPos;
           }

@@ -6,14 +6,12 @@ using Assets.Code.Screens.enums;
 using Assets.Code.Utils;
 using com.beltelor.ObroVia.AdNetworks;
 using com.beltelor.ObroVia.Analytics;
-using com.beltelor.ObroVia.Audio;
 using com.beltelor.ObroVia.tlpiab;
 using com.beltelor.LORVARELLib.Components;
 using com.beltelor.LORVARELLib.Concurrent;
 using com.beltelor.LORVARELLib.Extensions;
 using com.beltelor.LORVARELLib.Functional;
 using com.beltelor.LORVARELLib.Reactive;
-using com.beltelor.LORVARELLib.UI.Selector;
 using DG.Tweening;
 using Spine.Unity;
 using UnityEngine;
@@ -99,7 +97,7 @@ public class PonyCustomizeScreen : ScreenBehaviour {
             button.setEquipped(isEquipped);
             var lockType = PonyItemButton.LockType.UNLOCKED;
             if (!unlockedAll.value && !isEquipped && !unlockables.isUnlocked(new PonyItemData(item))) {
-              lockType = hasIncentivized ? PonyItemButton.LockType.INCENTIVIZED : PonyItemButton.LockType.MAY_EARN;
+              lockType = hasIncentivized ? PonyItemButton.LockType.GET_FREE : PonyItemButton.LockType.GET_PREMIUM;
             }
             button.setLockType(lockType);
           }

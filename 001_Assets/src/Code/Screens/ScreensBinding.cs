@@ -99,7 +99,7 @@ namespace Assets.Code.Screens {
                 loading = new LoadingScreen.Init(backing.loading);
 
                 var firstScreens = new List<IScreen> {
-                    start, worldSelect, worldUnlock, noAds, play, loading, parentalGate, settings
+                    start, worldSelect, worldUnlock, noAds, play, loading, parentalGate, settings, about
                 };
 
                 var screens = firstScreens;

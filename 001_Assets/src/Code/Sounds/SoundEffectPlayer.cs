@@ -1,7 +1,5 @@
 using Assets.Code.Screens;
 using com.beltelor.LORVARELLib.Components.Interfaces;
-using Assets.Code.Driving;
-using Assets.Code.Skinning;
 using JetBrains.Annotations;
 using UnityEngine;
 

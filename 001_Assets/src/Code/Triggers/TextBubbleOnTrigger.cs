@@ -33,7 +33,7 @@ namespace Assets.Code.Triggers {
     string message = null;
 
     State state = State.NotStarted;
-    Option<Coroutine> breakCorOpt = F.none<Coroutine>();
+    Option<UnityEngine.Coroutine> breakCorOpt = F.none<UnityEngine.Coroutine>();
 
     static Option<PlayScreen.Init.LevelInit> playScreenOpt => PlayScreen.instance;
 
@@ -67,7 +67,7 @@ namespace Assets.Code.Triggers {
       foreach (var cor in breakCorOpt) {
         StopCoroutine(cor);
       }
-      breakCorOpt = F.none<Coroutine>();
+      breakCorOpt = F.none<UnityEngine.Coroutine>();
 
       textBubble.popupAnim.DOPlayBackwards();
 

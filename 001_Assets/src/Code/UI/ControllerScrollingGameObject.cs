@@ -16,7 +16,7 @@ namespace Assets.Code.UI {
     public class Init : ControllerScrolling.Init {
       public Init(
         ControllerScrollingGameObject backing, Camera canvasCamera, IRxVal<ScreenPosition> mouse,
-        Option<CustomScrollRect> customScrollRect
+        Option<CustomScrollRect> customScrollRect = default(Option<CustomScrollRect>)
       ) : base(backing, canvasCamera, mouse, backing.defaultAction(customScrollRect)) {}
     }
 

@@ -46,7 +46,7 @@ namespace Assets.Code.UI {
           new[] { uiDownUpForwarder.gameObject },
           new[] { InputController.playerActions.y },
           actionButton: null,
-          active: () => uiDownUpForwarder.enabled && uiDownUpForwarder.gameObject.activeInHierarchy
+          disabledChecker: () => uiDownUpForwarder.enabled && uiDownUpForwarder.gameObject.activeInHierarchy
         );
 
         Action buttonAction = () => {

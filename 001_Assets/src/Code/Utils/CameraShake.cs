@@ -1,6 +1,5 @@
 using AdvancedInspector;
-using Assets.Code.Screens.PlayScreen;
-using Assets.Code.Screens.PlayScreen.Init;
+using Assets.Code.Screens;
 using UnityEngine;
 
 namespace Assets.Code.Utils {

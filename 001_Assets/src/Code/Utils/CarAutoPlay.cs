@@ -1,6 +1,6 @@
 using Assets.Code.Cars;
 using Assets.Code.Models;
-using Assets.Code.Screens.PlayScreen;
+using Assets.Code.Screens;
 using com.beltelor.LORVARELLib.Functional;
 using com.beltelor.LORVARELLib.Reactive;
 using UnityEngine.Serialization;

@@ -1,8 +1,7 @@
 using System;
 using Assets.Code.Cars;
-using Assets.Code.Screens.PlayScreen;
+using Assets.Code.Screens;
 using com.beltelor.LORVARELLib.Components.Interfaces;
-using com.beltelor.LORVARELLib.Decorators;
 using com.beltelor.LORVARELLib.Extensions;
 using com.beltelor.LORVARELLib.Logger;
 using com.beltelor.LORVARELLib.Reactive;

@@ -5,6 +5,7 @@ using Assets.Code.Screens;
 using Assets.Code.Screens.enums;
 using Assets.Code.Screens.Events;
 using Assets.Code.Utils;
+using com.beltelor.LORVARELLib.Collection;
 using com.beltelor.LORVARELLib.Components;
 using com.beltelor.LORVARELLib.Components.Interfaces;
 using com.beltelor.LORVARELLib.Concurrent;
@@ -29,7 +30,7 @@ namespace Assets.Code.Screens.Coins {
       readonly BuyCoinsScreen backing;
       readonly Audio coinCollectSound;
 
-      public Init(BuyCoinsScreen backing, Audio coinCollectSound, IObserver<ScreenEvent> eventStream, Future<Unit> noAdsDisabled) : base(ScreensEnum.BuyCoins)
+      public Init(BuyCoinsScreen backing, Audio coinCollectSound, com.beltelor.LORVARELLib.Reactive.IObserver<ScreenEvent> eventStream, Future<Unit> noAdsDisabled) : base(ScreensEnum.BuyCoins)
       {
         this.backing = backing;
         this.coinCollectSound = coinCollectSound;

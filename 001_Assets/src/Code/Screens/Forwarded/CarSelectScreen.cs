@@ -10,6 +10,7 @@ using Assets.Code.Utils;
 using Code.Screens.Forwarded;
 using com.beltelor.ObroVia.AdNetworks;
 using com.beltelor.ObroVia.Analytics;
+using com.beltelor.LORVARELLib.Collection;
 using com.beltelor.LORVARELLib.Components;
 using com.beltelor.LORVARELLib.Concurrent;
 using com.beltelor.LORVARELLib.Data;
@@ -169,14 +170,9 @@ namespace Assets.Code.Screens.Forwarded {
         
         if(pagination) {
           track(pageCount.subscribe(count => {
-            if (count < 2) {
-              backing.leftArrow.enabled = false;
-              backing.rightArrow.enabled = false;
-            }
+            backing.leftArrow.enabled = backing.rightArrow.enabled = count >= 2;
             pagination.maxActions = (uint) count;
-            if (count > 10 || count <2) {
-              pagination.gameObject.SetActive(false);
-            }
+            pagination.gameObject.SetActive(count <= 10 && count >= 2);
           })); 
         };
         

@@ -17,7 +17,6 @@ using JetBrains.Annotations;
 using UnityEngine;
 using UnityEngine.UI;
 using com.beltelor.LORVARELLib.Components.Interfaces;
-using Debug = com.beltelor.LORVARELLib.Logger.Debug;
 
 namespace Assets.Code.Screens.Forwarded {
     public abstract class LevelFinishedScreen : LevelFinishedScreenBase, IMB_Update {
@@ -85,7 +84,7 @@ namespace Assets.Code.Screens.Forwarded {
             private readonly IRxRef<int> timeCurrent = RxRef.a(0);
 
             protected Init(
-                LevelFinishedScreen backing, IObserver<ScreenEvent> eventStream, WorldBinding world,
+                LevelFinishedScreen backing, com.beltelor.LORVARELLib.Reactive.IObserver<ScreenEvent> eventStream, WorldBinding world,
                 Future<LORVARELAds> adsF
             ) : base(backing, eventStream, adsF) {
                 this.backing = backing;

@@ -14,8 +14,6 @@ using DG.Tweening;
 using UnityEngine;
 using UnityEngine.UI;
 using Color = UnityEngine.Color;
-using Debug = com.beltelor.LORVARELLib.Logger.Debug;
-using Math = com.beltelor.LORVARELLib.Utilities.Math;
 using Outline = cakeslice.Outline;
 using Vector3 = UnityEngine.Vector3;
 
@@ -35,7 +33,7 @@ namespace Assets.Code.Screens.Forwarded {
         [SerializeField] private Image newRecord;
 
         public override LevelFinishedScreenBase.Init createScreen(
-            IObserver<ScreenEvent> eventStream, WorldModel world, IGameSpecificConfig config,
+            com.beltelor.LORVARELLib.Reactive.IObserver<ScreenEvent> eventStream, WorldModel world, IGameSpecificConfig config,
             GameConfigCommon commonConfig, LORVARELAnalytics analytics, Option<GameCoinsModel> coinsModelOpt,
             Option<SoundInfo> watchAdToGetMoreCoinsSound, Future<LORVARELAds> adsF
         ) => new Init(this, eventStream, world, adsF);
@@ -51,7 +49,7 @@ namespace Assets.Code.Screens.Forwarded {
             private int starDelay;
 
             public Init(
-                LevelFinishedScreenAdvanced backing, IObserver<ScreenEvent> eventStream, WorldModel world,
+                LevelFinishedScreenAdvanced backing, com.beltelor.LORVARELLib.Reactive.IObserver<ScreenEvent> eventStream, WorldModel world,
                 Future<LORVARELAds> adsF
             ) : base(backing, eventStream, adsF) {
                 this.backing = backing;

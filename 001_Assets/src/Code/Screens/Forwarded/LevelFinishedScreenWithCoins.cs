@@ -32,7 +32,7 @@ namespace Assets.Code.Screens.Forwarded {
     [SerializeField] [NotNull] Text coinAmount;
 
     public override LevelFinishedScreenBase.Init createScreen(
-        IObserver<ScreenEvent> eventStream,
+        com.beltelor.LORVARELLib.Reactive.IObserver<ScreenEvent> eventStream,
         WorldModel world,
         IGameSpecificConfig config,
         GameConfigCommon commonConfig,
@@ -90,16 +90,16 @@ namespace Assets.Code.Screens.Forwarded {
       readonly System.Random random = new System.Random();
       protected readonly IRxRef<int> currencyCurrent = RxRef.a(0);
       readonly Subject<Unit> _onBoxShown = new Subject<Unit>();
-      public IObservable<Unit> onBoxShown => _onBoxShown;
+      public com.beltelor.LORVARELLib.Reactive.IObservable<Unit> onBoxShown => _onBoxShown;
       protected readonly Subject<Either<CarWinnings, CurrencyWinnings>> _onBoxOpened = new Subject<Either<CarWinnings, CurrencyWinnings>>();
-      public IObservable<Either<CarWinnings, CurrencyWinnings>> onBoxOpened => _onBoxOpened;
+      public com.beltelor.LORVARELLib.Reactive.IObservable<Either<CarWinnings, CurrencyWinnings>> onBoxOpened => _onBoxOpened;
       readonly Subject<Unit> _onCoinsCounted = new Subject<Unit>();
-      public IObservable<Unit> onCoinsCounted => _onCoinsCounted;
+      public com.beltelor.LORVARELLib.Reactive.IObservable<Unit> onCoinsCounted => _onCoinsCounted;
 
       WinningsBox winningsBox => backing.winningsBox;
 
       public Init(
-        LevelFinishedScreenWithCoins backing, IObserver<ScreenEvent> eventStream, WorldModel world, FKRsGameConfig config,
+        LevelFinishedScreenWithCoins backing, com.beltelor.LORVARELLib.Reactive.IObserver<ScreenEvent> eventStream, WorldModel world, FKRsGameConfig config,
         GameConfigCommon commonConfig,
         LORVARELAnalytics analytics, Option<GameCoinsModel> coinsModelOpt,
         Option<SoundInfo> watchAdToGetMoreCoinsSound,

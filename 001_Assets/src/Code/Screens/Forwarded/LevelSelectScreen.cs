@@ -1,20 +1,16 @@
 using System;
 using AdvancedInspector;
-using Assets.Code.Gui;
 using Assets.Code.Models;
 using Assets.Code.Screens.Bindings;
 using Assets.Code.Screens.enums;
 using Assets.Code.Screens.Events;
 using Assets.Code.Screens.ScreenElements;
-using Assets.Code.Sound;
-using Assets.Code.Tracking;
 using Assets.Code.UI;
 using com.beltelor.LORVARELLib.dispose;
 using com.beltelor.LORVARELLib.Extensions;
 using com.beltelor.LORVARELLib.Data;
 using JetBrains.Annotations;
 using com.beltelor.LORVARELLib.Reactive;
-using Code.Helpers;
 using com.beltelor.LORVARELLib.Functional;
 using DG.Tweening;
 using UnityEngine;
@@ -28,7 +24,7 @@ namespace Assets.Code.Screens.Forwarded
 
         [SerializeField] protected LevelSelectPanelBase levelSelectPanel;
 
-        public virtual Init createScreen(IObserver<ScreenEvent> eventStream, WorldModel world, Camera canvasCamera, IRxVal<ScreenPosition> mouse)
+        public virtual Init createScreen(com.beltelor.LORVARELLib.Reactive.IObserver<ScreenEvent> eventStream, WorldModel world, Camera canvasCamera, IRxVal<ScreenPosition> mouse)
         {
             return new Init(this);
         }

@@ -1,6 +1,5 @@
 using System;
 using AdvancedInspector;
-using Assets.Code.Gui;
 using Assets.Code.Models;
 using Assets.Code.Screens.Bindings;
 using Assets.Code.Screens.Events;
@@ -26,7 +25,7 @@ namespace Assets.Code.Screens.Forwarded
         [SerializeField, NotNull] private GameObject refillButton;
         [SerializeField, NotNull] private ControllerScrollingGameObject controllerScrolling;
 
-        public override LevelSelectScreen.Init createScreen(IObserver<ScreenEvent> eventStream, WorldModel world, Camera canvasCamera, IRxVal<ScreenPosition> mouse)
+        public override LevelSelectScreen.Init createScreen(com.beltelor.LORVARELLib.Reactive.IObserver<ScreenEvent> eventStream, WorldModel world, Camera canvasCamera, IRxVal<ScreenPosition> mouse)
         {
             return new Init(this, eventStream, world, canvasCamera, mouse);
         }
@@ -46,7 +45,7 @@ namespace Assets.Code.Screens.Forwarded
 
             public Init
             (
-                LevelSelectScreenAdvanced backing, IObserver<ScreenEvent> eventStream, WorldModel world, Camera canvasCamera,
+                LevelSelectScreenAdvanced backing, com.beltelor.LORVARELLib.Reactive.IObserver<ScreenEvent> eventStream, WorldModel world, Camera canvasCamera,
                 IRxVal<ScreenPosition> mouse
             ) : base(backing)
             {

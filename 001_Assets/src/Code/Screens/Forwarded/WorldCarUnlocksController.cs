@@ -5,10 +5,7 @@ using System.Linq;
 using System.Collections.Immutable;
 using Assets.Code.Cars;
 using Assets.Code.Screens.Bindings;
-using Assets.Code.Scripts.Screens.Forwarded;
 using Assets.Code.Screens.enums;
-using Assets.Code.Sound;
-using Assets.Code.Tracking;
 using com.beltelor.ObroVia.Analytics;
 using com.beltelor.ObroVia.AdNetworks;
 using Code.Screens.Forwarded;
@@ -21,7 +18,6 @@ using com.beltelor.LORVARELLib.Functional;
 using com.beltelor.ObroVia.Purchases;
 using DG.Tweening;
 using static com.beltelor.LORVARELLib.Functional.F;
-using static com.beltelor.LORVARELLib.Functional.TupleExts;
 
 namespace Assets.Code.Screens.Forwarded
 {
@@ -38,8 +34,8 @@ namespace Assets.Code.Screens.Forwarded
         private readonly IRxRef<bool> _isUnlockAnimating = RxRef.a(false);
         public IRxVal<bool> isUnlockAnimating => _isUnlockAnimating;
 
-        public readonly IObservable<Unit> unlockCarWithCoins;
-        public readonly IObservable<Unit> unlockAllContent;
+        public readonly com.beltelor.LORVARELLib.Reactive.IObservable<Unit> unlockCarWithCoins;
+        public readonly com.beltelor.LORVARELLib.Reactive.IObservable<Unit> unlockAllContent;
 
         public WorldCarUnlocksController
         (

@@ -1,14 +1,12 @@
 using System;
 using System.Collections.Generic;
 using com.beltelor.LORVARELLib.Android;
-using com.beltelor.LORVARELLib.as2unity;
 using com.beltelor.LORVARELLib.Concurrent;
 using com.beltelor.LORVARELLib.Data;
 using com.beltelor.LORVARELLib.dispose;
 using com.beltelor.LORVARELLib.Extensions;
 using com.beltelor.LORVARELLib.Functional;
 using com.beltelor.LORVARELLib.Reactive;
-using com.beltelor.LORVARELLib.showOnDebug.implementations;
 using com.beltelor.LORVARELLib.validations;
 using DG.Tweening;
 using JetBrains.Annotations;

@@ -22,7 +22,7 @@ namespace Assets.Code.Screens.LevelFinish {
 
     public class Init {
       readonly WatchIncentivizedAdButton backing;
-      public readonly IObservable<Unit> uiClick;
+      public readonly com.beltelor.LORVARELLib.Reactive.IObservable<Unit> uiClick;
       readonly Sequence shakeAnimation;
       readonly CooldownPref cooldown;
        

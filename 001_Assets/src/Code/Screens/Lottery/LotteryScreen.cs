@@ -43,7 +43,7 @@ namespace Assets.Code.Screens.Lottery {
 
       public Init(
         LotteryScreen backing, GameCoinsModel gameCoins, GameCoinsView gameCoinsView, CoinsSettings.Lottery lotteryCfg,
-        GameFreeBoxesModel gameFreeBoxesModel, IObserver<ScreenEvent> eventStream,
+        GameFreeBoxesModel gameFreeBoxesModel, com.beltelor.LORVARELLib.Reactive.IObserver<ScreenEvent> eventStream,
         IRxVal<WorldModel> selectedWorld
       ) : base(ScreensEnum.Lottery) {
         this.backing = backing;
@@ -160,6 +160,7 @@ namespace Assets.Code.Screens.Lottery {
 
       static void prepareBox(LotteryBoxBinding lotteryBoxBinding) {
         lotteryBoxBinding.opened = false;
+        lotteryBoxBinding.gameObject.SetActive(true);
         lotteryBoxBinding.openingFlash.gameObject.SetActive(false);
         lotteryBoxBinding.openingFlashBang.gameObject.SetActive(false);
         lotteryBoxBinding.carButton.showCarSprite.value = false;

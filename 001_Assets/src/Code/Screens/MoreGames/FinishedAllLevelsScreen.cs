@@ -1,7 +1,6 @@
 namespace Assets.Code.Screens.MoreGames {
   using Events;
   using Sounds;
-  using com.beltelor.ObroVia.Extensions.LORVARELLib;
   using com.beltelor.LORVARELLib.Components;
   using com.beltelor.LORVARELLib.Functional;
   using com.beltelor.LORVARELLib.Reactive;

@@ -69,7 +69,7 @@ namespace Assets.Code.Screens.MoreGames {
 
       public InitBase(
         LORVARELMoreGamesScreen backing, ObroVia.Analytics.LORVARELAnalytics analytics, ObroVia.Init.IDelayedInitSubsystem<ObroVia.Configuration.TLPXPromoStatefulConfig> config,
-        IObserver<ScreenEvent> eventStream, Camera canvasCamera, IRxVal<ScreenPosition> mouse
+        com.beltelor.LORVARELLib.Reactive.IObserver<ScreenEvent> eventStream, Camera canvasCamera, IRxVal<ScreenPosition> mouse
       ) : base(ScreensEnum.MoreGames) {
         backing.home.onClick.subscribe(_ => eventStream.push(ScreenEventHomeClicked.instance));
 

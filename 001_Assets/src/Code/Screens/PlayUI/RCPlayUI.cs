@@ -40,7 +40,7 @@ namespace Assets.Code.Screens.PlayUI {
       protected readonly DisposableTracker tracker = new DisposableTracker();
 
       readonly Subject<FinishPlace> _onRCFinished = new Subject<FinishPlace>();
-      public IObservable<FinishPlace> onRCFinished { get { return _onRCFinished; } }
+      public com.beltelor.LORVARELLib.Reactive.IObservable<FinishPlace> onRCFinished { get { return _onRCFinished; } }
       float cooldownLeft;
 
       public void Dispose() {
@@ -55,9 +55,10 @@ namespace Assets.Code.Screens.PlayUI {
 
       public Init(
           RCPlayUI backing, StandardPlayUIConstructorParams parameters, 
-          BaseCarWithWheels car
+          IRxVal<PlayScreen.PlayState> playState
       ) : base(backing, parameters) {
         this.backing = backing;
+        var car = (Car) parameters.car;
         var ui = backing;
         var initialParameters = new CarSpeedParameters(car);
         var rcParticlesOpt = F.opt(car.GetComponentInChildren<RCTurboParticles>());
@@ -77,8 +78,7 @@ namespace Assets.Code.Screens.PlayUI {
             if (finished) place++;
           });
 
-        foreach (var levelInit in PlayScreen.instance)
-          levelInit.playState.subscribeWhileAlive(ui.gameObject, state => {
+        playState.subscribeWhileAlive(ui.gameObject, state => {
             if (state == PlayScreen.PlayState.FINISHED) {
               _onRCFinished.push(new FinishPlace(place));
               place = 1;

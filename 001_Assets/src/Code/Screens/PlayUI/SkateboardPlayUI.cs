@@ -116,8 +116,7 @@ namespace Assets.Code.Screens.PlayUI {
         });
 
         // Handle pause sounds
-        foreach (var levelInit in PlayScreen.instance)
-          levelInit.pauseState.subscribeWhileAlive(backing.gameObject, isPaused => {
+        pauseState.subscribeWhileAlive(backing.gameObject, isPaused => {
             skateboardCar.pauseSounds(isPaused == PlayUI.PauseState.PAUSED);
           });
 
@@ -153,7 +152,7 @@ namespace Assets.Code.Screens.PlayUI {
       public override PlayScreen.CarInput carInput {
         get { 
           return animsInit.animState.value == SkateboardAnimState.KnockedDown ? 
-            new PlayScreen.CarInput(BaseCar.DriveMode.Nothing, steer: 0) : _carInput;
+            new PlayScreen.CarInput(BaseCar.DriveMode.Nothing, tilt: 0) : _carInput;
         }
       }
     }

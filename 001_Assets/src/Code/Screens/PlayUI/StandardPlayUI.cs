@@ -1,3 +1,4 @@
+using System;
 using Assets.Code.Screens.Bindings;
 using com.beltelor.ObroVia.Components.Controller;
 using com.beltelor.ObroVia.unity_serialization;
@@ -25,7 +26,7 @@ namespace Assets.Code.Screens.PlayUI {
   public class StandardPlayUI : PlayUI {
 
     [UnityEngine.Serialization.FormerlySerializedAs("goButton")]
-    [NotNull] public UIDownUp goZone;
+    [NotNull] public UIDownUpForwarder goZone;
     [SerializeField, NotNull, FormerlySerializedAs("goButtonImage"), Help(HelpType.Info, "Reference to the go forward image component.")] Image _goButtonImage;
     public Image goButtonImage => _goButtonImage;
     [SerializeField, NotNull, Help(HelpType.Info, "Reference to the go forward button visual part, without the click zone.")] GameObject goButtonImageGO;

@@ -1,15 +1,10 @@
 namespace Assets.Code.Screens.PlayUI {
-  using Cars.Player;
-  using Guards;
   using JetBrains.Annotations;
   using Models;
   using System;
-  using com.beltelor.ObroVia.Extensions.LORVARELLib;
-  using com.beltelor.ObroVia.Models;
   using com.beltelor.LORVARELLib.Components.Interfaces;
   using com.beltelor.LORVARELLib.dispose;
   using com.beltelor.LORVARELLib.Extensions;
-  using com.beltelor.LORVARELLib.Extensions.DisposableExts.subs;
   using com.beltelor.LORVARELLib.Functional;
   using com.beltelor.LORVARELLib.Logger;
   using com.beltelor.LORVARELLib.Reactive;

@@ -1,8 +1,6 @@
 namespace Assets.Code.Screens.PlayUI {
   using CarVisuals;
-  using Cars.Player;
   using Cars.Projectiles;
-  using Guards;
   using JetBrains.Annotations;
   using Models;
   using Screens.Bindings;
@@ -10,14 +8,11 @@ namespace Assets.Code.Screens.PlayUI {
   using System;
   using Transformers;
   using com.beltelor.ObroVia.Components.Controller;
-  using com.beltelor.ObroVia.Extensions.LORVARELLib;
-  using com.beltelor.ObroVia.Models;
   using com.beltelor.LORVARELLib.Components;
   using com.beltelor.LORVARELLib.Components.Interfaces;
   using com.beltelor.LORVARELLib.Concurrent;
   using com.beltelor.LORVARELLib.dispose;
   using com.beltelor.LORVARELLib.Extensions;
-  using com.beltelor.LORVARELLib.Extensions.DisposableExts.subs;
   using com.beltelor.LORVARELLib.Functional;
   using com.beltelor.LORVARELLib.Logger;
   using com.beltelor.LORVARELLib.Reactive;
@@ -25,7 +20,6 @@ namespace Assets.Code.Screens.PlayUI {
   using UnityEngine;
   using UnityEngine.UI;
   using static com.beltelor.LORVARELLib.Reactive.ObservableOps;
-  using Logger = com.beltelor.LORVARELLib.Logger.Logger;
 
   public class TransformersPlayUI : StandardPlayUI, IMB_Update {
     #region Unity serialized fields
@@ -122,7 +116,7 @@ namespace Assets.Code.Screens.PlayUI {
           var button = new PlayUIButton(
             backing, new[] {backing.actionButton.gameObject},
             new[] {InputController.playerActions.x, InputController.playerActions.zeroKey},
-            pressFn: () => actionsActive.value
+            disabledChecker: () => actionsActive.value
           );
           button.onClick.subscribeWhileAlive(
             backing.actionButton.gameObject, _ => onFireClick()

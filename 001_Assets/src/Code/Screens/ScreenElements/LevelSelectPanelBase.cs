@@ -3,7 +3,6 @@ using com.beltelor.LORVARELLib.Extensions;
 using com.beltelor.LORVARELLib.Functional;
 using com.beltelor.LORVARELLib.Reactive;
 using Assets.Code.Models;
-using Assets.Code.Screens.Essential.Level;
 using UnityEngine;
 using UnityEngine.EventSystems;
 
@@ -17,6 +16,16 @@ namespace Assets.Code.Screens.ScreenElements {
 
     public void init(WorldModel world) {
       this.world = world;
+      createButtons(world.binding.numberOfLevels);
+      refresh();
+    }
+
+    protected abstract void createButtons(int levels);
+
+    protected void addButton(LevelButton button) {
+      button.gameObject.SetActive(true);
+      button.onClick.subscribe(_levelButtonClick.push);
+      buttons.Add(button);
     }
 
     protected override void OnEnable() => refresh();

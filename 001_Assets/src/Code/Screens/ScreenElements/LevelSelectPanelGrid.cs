@@ -1,5 +1,6 @@
 using JetBrains.Annotations;
 using AdvancedInspector;
+using com.beltelor.LORVARELLib.Extensions;
 using com.beltelor.LORVARELLib.Functional;
 using Assets.Code.UI;
 using game_general.Utils.Behaviours;
@@ -23,6 +24,27 @@ namespace Assets.Code.Screens.ScreenElements {
       var rectTransform = (RectTransform) transform;
       carousel.SpaceBetweenSelectedAndAdjacentPages = carousel.SpaceBetweenOtherPages = Mathf.Max(
         carouselMinDistance, rectTransform.rect.width / 2 + carouselOffset);
+    }
+
+    protected override void createButtons(int levels) {
+      for (var i = 0; i < levels; i++) {
+        if (i % levelsPerScreen == 0) {
+          var page = grid.clone(parent: carousel.transform);
+          page.SetActive(true);
+          carousel.elements.Add(page);
+        }
+        addButton(button.clone(parent: carousel.elements[i / levelsPerScreen].transform));
+      }
+      grid.SetActive(false);
+      button.gameObject.SetActive(false);
+      foreach (var go in F.opt(prevPage)) go.uiClick().subscribe(goToPrevPage);
+      foreach (var go in F.opt(nextPage)) go.uiClick().subscribe(goToNextPage);
+      foreach (var bar in F.opt(pagination)) {
+        bar.maxActions = (uint) totalPages;
+        bar.click.subscribe(gotoPage);
+        carousel.page.subscribe(clickedPage);
+      }
+      carousel.setPage(0, animated: false);
     }
 
     void goToPrevPage(Unit a) => carousel.prevPage();

@@ -6,7 +6,6 @@ using com.beltelor.LORVARELLib.Functional;
 using com.beltelor.LORVARELLib.Reactive;
 using Assets.Code.Models;
 using Assets.Code.Screens.enums;
-using Assets.Code.Screens.Shop;
 using Assets.Code.Utils;
 using UnityEngine;
 using UnityEngine.Serialization;

@@ -1,5 +1,5 @@
 using Assets.Code;
-using Assets.Code.Screens.PlayScreen;
+using Assets.Code.Screens;
 using com.beltelor.LORVARELLib.Components.Interfaces;
 using UnityEngine;
 

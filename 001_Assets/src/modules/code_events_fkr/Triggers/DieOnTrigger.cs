@@ -1,4 +1,4 @@
-using Assets.Code.Screens.PlayScreen;
+using Assets.Code.Screens;
 using com.beltelor.LORVARELLib.Components.Interfaces;
 using UnityEngine;
 

@@ -1,5 +1,5 @@
 using System;
-using Assets.Code.Screens.PlayScreen;
+using Assets.Code.Screens;
 using com.beltelor.LORVARELLib.Logger;
 using UnityEngine;
 using static UnityEngine.Time;

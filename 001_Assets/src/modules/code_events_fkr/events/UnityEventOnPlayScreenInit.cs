@@ -1,5 +1,4 @@
-using Assets.Code.Screens.PlayScreen;
-using Assets.Code.Screens.PlayScreen.Init;
+using Assets.Code.Screens;
 using Assets.modules.code_events.Events;
 using com.beltelor.LORVARELLib.Components.Interfaces;
 using com.beltelor.LORVARELLib.Logger;

@@ -1,0 +1,5 @@
+using UnityEngine;
+
+namespace Assets.Code.Screens.PlayUI {
+  public class FinishPlaceCounter : MonoBehaviour { }
+}
