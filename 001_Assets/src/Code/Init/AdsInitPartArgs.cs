@@ -1,4 +1,4 @@
-using Assets.Code.Ads.GreedyGame.GreedyGamePromotion;
+using Assets.Code.Ads.GreedyGame;
 using Assets.Code.Configuration;
 using com.beltelor.ObroVia.AdNetworks;
 using com.beltelor.ObroVia.Analytics;

@@ -291,4 +291,114 @@ namespace Assets.Code.Init {
     public IDictionary<string, string> flurryParams() =>
       FlurryEvent.createEmptyParams().addAnd("day", day.ToString());
   }
+
+  public class AE_Generic : IConvertableToGAEvent, IFirebaseEvent, IFlurryEvent {
+    public enum Kind { consent_seen, consent_complete, age_gate_complete }
+
+    public readonly Kind kind;
+
+    public AE_Generic(Kind kind) {
+      this.kind = kind;
+    }
+
+    public string eventName => kind.ToString();
+
+    public GAEvent toGA() => new GAEvent("generic", eventName);
+
+    public IDictionary<string, OneOf<string, long, double>> firebaseParams() => FirebaseEvent.createEmptyParams();
+
+    public IDictionary<string, string> flurryParams() => FlurryEvent.createEmptyParams();
+  }
+
+  public class AE_CarSelected : IConvertableToGAEvent, IFirebaseEvent, IFlurryEvent {
+    public string eventName => "car_selected";
+
+    public readonly string carId;
+
+    public AE_CarSelected(string carId) {
+      this.carId = carId;
+    }
+
+    public GAEvent toGA() => new GAEvent(eventName, carId);
+
+    public IDictionary<string, OneOf<string, long, double>> firebaseParams() =>
+      FirebaseEvent.createEmptyParams().addAnd("car", carId.firebaseParam());
+
+    public IDictionary<string, string> flurryParams() => FlurryEvent.createEmptyParams().addAnd("car", carId);
+  }
+
+  public class AE_WorldSelected : IConvertableToGAEvent, IFirebaseEvent, IFlurryEvent {
+    public string eventName => "world_selected";
+
+    public readonly string world;
+    public readonly bool locked;
+
+    public AE_WorldSelected(string world, bool locked) {
+      this.world = world;
+      this.locked = locked;
+    }
+
+    public GAEvent toGA() => new GAEvent(eventName, world, locked ? "Locked" : "Unlocked");
+
+    public IDictionary<string, OneOf<string, long, double>> firebaseParams() =>
+      FirebaseEvent.createEmptyParams()
+       .addAnd("world", world.firebaseParam())
+       .addAnd("locked", locked.ToString().firebaseParam());
+
+    public IDictionary<string, string> flurryParams() =>
+      FlurryEvent.createEmptyParams().addAnd("world", world).addAnd("locked", locked.ToString());
+  }
+
+  public class AE_NotEnoughCoins : IConvertableToGAEvent, IFirebaseEvent, IFlurryEvent {
+    public string eventName => "not_enough_coins";
+
+    public readonly string context, item;
+
+    public AE_NotEnoughCoins(string context, string item) {
+      this.context = context;
+      this.item = item;
+    }
+
+    public GAEvent toGA() => new GAEvent(eventName, context, item);
+
+    public IDictionary<string, OneOf<string, long, double>> firebaseParams() =>
+      FirebaseEvent.createEmptyParams()
+       .addAnd("context", context.firebaseParam())
+       .addAnd("item", item.firebaseParam());
+
+    public IDictionary<string, string> flurryParams() =>
+      FlurryEvent.createEmptyParams().addAnd("context", context).addAnd("item", item);
+  }
+
+  public class AE_WorldUnlockConfirmation : IConvertableToGAEvent, IFirebaseEvent, IFlurryEvent {
+    public enum Method { Coins }
+
+    public string eventName => "world_unlock_confirmation";
+
+    public readonly string world;
+    public readonly Method method;
+    public readonly bool success;
+    public readonly int price;
+
+    public AE_WorldUnlockConfirmation(string world, Method method, bool success, int price) {
+      this.world = world;
+      this.method = method;
+      this.success = success;
+      this.price = price;
+    }
+
+    public GAEvent toGA() => new GAEvent(eventName, $"{world}|{method}", success ? "Success" : "Failed");
+
+    public IDictionary<string, OneOf<string, long, double>> firebaseParams() =>
+      FirebaseEvent.createEmptyParams()
+       .addAnd("world", world.firebaseParam())
+       .addAnd("method", method.ToString().firebaseParam())
+       .addAnd("success", success.ToString().firebaseParam())
+       .addAnd("price", ((long) price).firebaseParam());
+
+    public IDictionary<string, string> flurryParams() =>
+      FlurryEvent.createEmptyParams()
+       .addAnd("world", world).addAnd("method", method.ToString())
+       .addAnd("success", success.ToString()).addAnd("price", price.ToString());
+  }
 }

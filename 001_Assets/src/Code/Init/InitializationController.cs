@@ -1,4 +1,17 @@
 using System;
+using System.Collections;
+using System.Linq;
+using Assets.Code.Ads.GreedyGame;
+using Assets.Code.Configuration;
+using Assets.Code.GameType;
+using Assets.Code.Screens;
+using Assets.Code.Screens.Events;
+using com.beltelor.ObroVia.AdNetworks;
+using com.beltelor.ObroVia.Components.MouseCursor;
+using com.beltelor.ObroVia.Init;
+using com.beltelor.ObroVia.tlpiab;
+using com.beltelor.LORVARELLib.Data;
+using com.beltelor.LORVARELLib.Reactive;
 using System.Collections.Immutable;
 using com.beltelor.ObroVia.Analytics;
 using com.beltelor.ObroVia.Configuration;
@@ -17,6 +30,57 @@ using UnityEngine;
 
 namespace Assets.Code.Init {
   public static class InitializationController {
+    public static IEnumerator init(
+      StageReporting<InitStageName> stageReporting, Main main,
+      ObroViaLoader.IParseConfigsStageResult<GameConfigCommon, IImmediateConfig> parsed,
+      LORVARELAnalytics analytics, LORVARELAnalyticsSettings analyticsSettings, ITiming timing, ILog log,
+      Camera canvasCamera, ControllerMouseCursor.Init controllerMouseCursor, IRxRef<bool> cmcInScreens,
+      Option<Age> age, Option<Gender> gender, DataCollectionAllowed dataCollectionAllowed,
+      ScreenController.IgnoreBackClicks ignoreBackPresses, Option<SweetPricingInit> sweetPricing,
+      Option<GreedyGamePromotion.Init> ggPromotion
+    ) {
+      var gameData = main.gameData;
+      var obroVia = initObroVia(parsed.lorvarelCfgSubsystem.future, analytics, analyticsSettings, timing);
+      var dialogFactory = new DialogFactory(main.canvasForeground, gameData.gamePrefabs.dialogPrefab);
+      registerToDConsole(main, log, dialogFactory);
+
+      var iaps = gameData.allIAPs().Select(_ => _.iap).ToImmutableArray();
+      ITLPIAB iab = new TLPIAB(PurchasesInitPart.iabOptions(), sweetPricingToInitialized(sweetPricing, iaps));
+      var unlockedAll = iab.purchaseState(gameData.gameIAPs.fullGame);
+      var models = new ModelsInitPart(gameData, iab, unlockedAll, analytics, timing, ggPromotion);
+
+      var ads = parsed.initLORVARELAds(
+        obroVia, timing.some(),
+        Application.isEditor ? new GameEditorLORVARELAds(dialogFactory).some<LORVARELAds>() : Option<LORVARELAds>.None,
+        new AdTargetingData(age, gender), log, analytics, models.somethingEverPurchased.value
+      );
+      var xPromo = DelayedInitSubsystem.a<TLPXPromoConfig, TLPXPromoStatefulConfig>(
+        parsed.lorvarelXPromoCfgSubsystem.tryInit, cfg => new TLPXPromoStatefulConfig(cfg).some(),
+        nameof(TLPXPromoStatefulConfig), log, analytics
+      );
+      var noAdsDisabled = Parts.obrovia_ads ? Future<Unit>.unfulfilled : Future.successful(F.unit);
+
+      var commonArgs = new MainControllerCommonArgs(
+        stageReporting, gameData, main.background, main.menuTerrain, main.backgroundAudio, models, canvasCamera,
+        controllerMouseCursor, cmcInScreens, dataCollectionAllowed, main.gyroBackgroundParent
+      );
+      var args = new MainControllerInitArgs(
+        main.screens, iab, main.rateUs, main.additionalButtonsPanel, main.offerwallButtonPositions, unlockedAll,
+        analytics, ads, parsed.lorvarelCfgSubsystem, parsed.immediateConfigs.gameCommon, dialogFactory,
+        noAdsDisabled, xPromo, main.coinCollectSound, new Subject<ScreenEvent>(), commonArgs,
+        models.somethingEverPurchased, ignoreBackPresses, main.adNetIdentifierFields, ggPromotion
+      );
+
+      var gameConfig = parsed.immediateConfigs.game;
+      var fkr = gameData as DataForGameTypeFKR;
+      var advanced = gameData as DataForGameTypeAdvanced;
+      var pony = gameData as DataForGameTypePony;
+      if (fkr) yield return MainControllerFKRs.init(args, (FKRsGameConfig) gameConfig, fkr);
+      else if (advanced) yield return MainControllerAdvanced.init(args, (AdvancedMotoGameConfig) gameConfig, advanced);
+      else if (pony) yield return MainControllerPony.init(args, pony);
+      else log.error($"Unknown game data type: {gameData.GetType()}");
+    }
+
     private static Option<SweetPricingInitialized> sweetPricingToInitialized(
       Option<SweetPricingInit> sweetPricingInitOpt,
       ImmutableArray<IAP> iaps

@@ -8,6 +8,8 @@ using Assets.Code.Init.LocalNotification;
 using Assets.Code.Models;
 using Assets.Code.Screens;
 using Assets.Code.Screens.Bindings;
+using Assets.Code.Screens.Coins;
+using Assets.Code.Screens.Lottery;
 using Assets.Code.Screens.enums;
 using Assets.Code.UI;
 using Assets.Code.Utils;
@@ -240,9 +242,18 @@ namespace Assets.Code.Init {
                 ),
                 (selectedWorld, ads) => new ScreensInitPartFKR(new ScreensInitPartArgs(
                     args, gameData, selectedWorld, ads, gameConfig, carUnlocksController.some(), true, true
-                ), gameData, gameConfig, gameState, gameCoinsView, lotteryScreen, buyCoinsScreen,
-                    buyBoxScreen, dailyRewardsPopup, inBuyCoinsScreenPromise,
-                    buyBoxButton, args.noAdsDisabled),
+                ), gameData, gameConfig, gameState, gameCoinsView,
+                    new LotteryScreen.Init(
+                        lotteryScreen, gameState.gameCoins, gameCoinsView, gameConfig.coins.lottery,
+                        gameState.gameFreeBoxes, args.eventStream, selectedWorld
+                    ),
+                    new BuyCoinsScreen.Init(buyCoinsScreen, args.coinCollectSound, args.eventStream, args.noAdsDisabled),
+                    new BuyBoxScreen.Init(buyBoxScreen, gameConfig.coins.lottery.boxPrice, args.eventStream),
+                    new DailyRewards.Init(
+                        dailyRewardsPopup, gameState, gameCoinsView, buyBoxButton, args.coinCollectSound,
+                        args.eventStream, Option<Sounds.SoundInfo>.None
+                    ),
+                    inBuyCoinsScreenPromise, buyBoxButton),
                 (screensPart) => new PurchasesInitPartFKRs(
                     new PurchasesInitPartArgs(args, gameData.gameIAPs, screensPart),
                     gameConfig, gameState.gameCoins, gameCoinsView, screensPart.buyCoinsScreen, coinIAPs

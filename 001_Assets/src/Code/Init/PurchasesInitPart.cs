@@ -6,7 +6,6 @@ using Assets.Code.Screens;
 using Assets.Code.Screens.Dialog;
 using Assets.Code.Screens.Factories;
 using Assets.Code.Screens.Forwarded;
-using Assets.Code.Screens.ParentalGate;
 using com.beltelor.ObroVia.Analytics;
 using com.beltelor.ObroVia.Purchases;
 using com.beltelor.ObroVia.tlpiab;

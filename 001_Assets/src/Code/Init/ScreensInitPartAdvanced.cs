@@ -1,6 +1,5 @@
 using System.Collections.Immutable;
 using com.beltelor.ObroVia.AdNetworks;
-using com.beltelor.ObroVia.LORVARELLib.Extensions.InputExts;
 using Assets.Code.Cars;
 using Assets.Code.GameType;
 using Assets.Code.Models;
@@ -8,14 +7,9 @@ using Assets.Code.Screens;
 using Assets.Code.Screens.Dialog;
 using Assets.Code.Screens.Events;
 using Assets.Code.Screens.Forwarded;
-using Assets.Code.Service;
 using Assets.Code.Sounds;
-using Assets.Code.Sounds.Impl;
 using com.beltelor.ObroVia.Components.MouseCursor;
-using com.beltelor.ObroVia.Computations;
-using com.beltelor.ObroVia.sweet_pricing.ranges;
 using com.beltelor.ObroVia.tlpiab;
-using com.beltelor.ObroVia.LORVARELLib;
 using com.beltelor.LORVARELLib.Components.DebugConsole;
 using com.beltelor.LORVARELLib.Data;
 using com.beltelor.LORVARELLib.Extensions;
@@ -23,7 +17,6 @@ using com.beltelor.LORVARELLib.Functional;
 using com.beltelor.LORVARELLib.Logger;
 using com.beltelor.LORVARELLib.Reactive;
 using UnityEngine;
-using BMBlurScript = com.beltelor.LORVARELLib.Components.BMBlurScript;
 
 namespace Assets.Code.Init {
   // ReSharper disable once InconsistentNaming

@@ -4,7 +4,6 @@ using System.Linq;
 using Assets.Code.Cars;
 using Assets.Code.Currency;
 using Assets.Code.Daily;
-using Assets.Code.Data;
 using Assets.Code.GameType;
 using Assets.Code.Models;
 using Assets.Code.Screens;
@@ -13,9 +12,7 @@ using Assets.Code.Screens.enums;
 using Assets.Code.Screens.Events;
 using Assets.Code.Screens.Forwarded;
 using Assets.Code.Screens.Lottery;
-using Assets.Code.Service;
 using Assets.Code.Sounds;
-using BMBlurScript = com.beltelor.LORVARELLib.Components.BMBlurScript;
 using com.beltelor.ObroVia.Components.MouseCursor;
 using com.beltelor.LORVARELLib.Components.DebugConsole;
 using com.beltelor.LORVARELLib.Data;
@@ -24,10 +21,8 @@ using com.beltelor.LORVARELLib.Extensions;
 using com.beltelor.LORVARELLib.Functional;
 using com.beltelor.LORVARELLib.Logger;
 using com.beltelor.LORVARELLib.Reactive;
-using com.beltelor.LORVARELLib.Unity.Reactive;
 using UnityEngine;
 using Rnd = System.Random;
-using Sound = com.beltelor.LORVARELLib.Sound;
 
 namespace Assets.Code.Init {
   /**
