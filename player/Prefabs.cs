@@ -28,13 +28,22 @@ public static class Prefabs {
   }
 
   /// <summary>A scene object: built whole, then woken as a loaded scene is.</summary>
-  public static T scene<T>(string name = null, Transform parent = null) where T : Component {
+  public static T scene<T>(string name = null, Action<T> setUp = null) where T : Component {
     var root = new GameObject(name ?? typeof(T).Name, typeof(RectTransform));
     root.SetActive(false);
-    if (parent) root.transform.SetParent(parent, false);
     var component = (T) add(root, typeof(T), 0);
+    setUp?.Invoke(component);
     root.SetActive(true);
     return component;
+  }
+
+  /// <summary>Sets a serialized field as the inspector would.</summary>
+  public static void set(object target, string field, object value) {
+    for (var t = target.GetType(); t != null; t = t.BaseType) {
+      var f = t.GetField(field, fields);
+      if (f != null) { f.SetValue(target, value); return; }
+    }
+    throw new ArgumentException($"{target.GetType()} has no field {field}");
   }
 
   public static T scriptable<T>() where T : ScriptableObject => (T) fill(ScriptableObject.CreateInstance(typeof(T)), null, 0);
@@ -60,6 +69,11 @@ public static class Prefabs {
       foreach (var f in t.GetFields(fields)) {
         if (f.IsInitOnly || f.IsNotSerialized || !(f.IsPublic || f.IsDefined(typeof(SerializeField), false))) continue;
         var current = f.GetValue(target);
+        if (f.FieldType.IsValueType && f.FieldType.IsSerializable && !f.FieldType.IsPrimitive && !f.FieldType.IsEnum
+            && f.FieldType.Assembly != engine) {
+          f.SetValue(target, fill(current, owner, depth + 1));
+          continue;
+        }
         if (current != null && !(current is UnityEngine.Object && !(UnityEngine.Object) current)) {
           if (!f.FieldType.IsValueType && f.FieldType.IsSerializable && !(current is IEnumerable)) fill(current, owner, depth + 1);
           continue;

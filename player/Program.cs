@@ -1,0 +1,112 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using com.beltelor.LORVARELLib.Logger;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
+
+/// <summary>
+/// The start: stands in for the Unity player. Makes the first scene, runs the frame loop and takes typed commands,
+/// so a person can act as a player would. Prints the log and every change of what is on screen.
+/// </summary>
+public static class Program {
+  const string help =
+    "commands: screen | buttons | press <name> | hold <name> <seconds> | key <KeyCode> | wait <seconds> | frames <n> | quit";
+
+  static string shown = "";
+
+  public static void Main(string[] args) {
+    EngineLoop.rethrow = false;
+    if (args.Contains("--debug")) Log.defaultLogger.level = Log.Level.DEBUG;
+    Scenes.register();
+    SceneManager.LoadScene("Loader");
+    run(3);
+    Console.WriteLine(help);
+    while (true) {
+      Console.Write("> ");
+      var line = Console.ReadLine();
+      if (line == null) break;
+      var words = line.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+      if (words.Length == 0) continue;
+      if (words[0] == "quit") break;
+      try { command(words); }
+      catch (Exception e) { Console.WriteLine($"! {e.Message}"); }
+    }
+  }
+
+  static void command(string[] words) {
+    var arg = words.Length > 1 ? words[1] : "";
+    switch (words[0]) {
+      case "screen": Console.WriteLine(onScreen()); break;
+      case "buttons": foreach (var b in buttons()) Console.WriteLine("  " + path(b)); break;
+      case "press": click(find(arg)); run(1); break;
+      case "hold": {
+        var target = find(arg);
+        send(target, ExecuteEvents.pointerDownHandler);
+        run(words.Length > 2 ? float.Parse(words[2], CultureInfo.InvariantCulture) : 1);
+        send(target, ExecuteEvents.pointerUpHandler);
+        run(0.5f);
+        break;
+      }
+      case "key": {
+        var key = (KeyCode) Enum.Parse(typeof(KeyCode), arg, true);
+        Input.press(key);
+        run(0.1f);
+        Input.release(key);
+        run(1);
+        break;
+      }
+      case "wait": run(float.Parse(arg, CultureInfo.InvariantCulture)); break;
+      case "frames": for (var i = int.Parse(arg); i > 0; i--) { EngineLoop.frame(); report(); } break;
+      default: Console.WriteLine(help); break;
+    }
+  }
+
+  /// <summary>Runs the frame loop for a while of game time, printing what changes on screen.</summary>
+  static void run(float seconds) {
+    var end = Time.unscaledTime + seconds;
+    while (Time.unscaledTime < end) { EngineLoop.frame(); report(); }
+  }
+
+  static void report() {
+    var now = onScreen();
+    if (now != shown) Console.WriteLine($"[screen] {now}");
+    shown = now;
+  }
+
+  /// <summary>The top-level panels that are showing: screens, dialogs and gates, by name.</summary>
+  static string onScreen() => string.Join(", ", buttons()
+    .Select(b => panelOf(b.transform)).Where(p => p != null).Select(p => p.name).Distinct().OrderBy(n => n));
+
+  static Transform panelOf(Transform t) {
+    var panel = t;
+    while (panel.parent != null && panel.parent.parent != null) panel = panel.parent;
+    return panel.parent == null ? null : panel;
+  }
+
+  static IEnumerable<GameObject> buttons() =>
+    UnityEngine.Object.FindObjectsOfType<MonoBehaviour>()
+      .Where(b => b is IPointerClickHandler || b is IPointerDownHandler)
+      .Select(b => b.gameObject).Distinct();
+
+  static string path(GameObject go) {
+    var names = new List<string>();
+    for (var t = go.transform; t != null; t = t.parent) names.Insert(0, t.name);
+    return string.Join("/", names);
+  }
+
+  static GameObject find(string name) =>
+    buttons().FirstOrDefault(b => path(b) == name || path(b).EndsWith("/" + name))
+    ?? throw new ArgumentException($"no button '{name}' on screen; try 'buttons'");
+
+  static void click(GameObject target) {
+    send(target, ExecuteEvents.pointerDownHandler);
+    send(target, ExecuteEvents.pointerUpHandler);
+    send(target, ExecuteEvents.pointerClickHandler);
+  }
+
+  static void send<T>(GameObject target, ExecuteEvents.EventFunction<T> handler) where T : IEventSystemHandler =>
+    ExecuteEvents.Execute(target, new PointerEventData(EventSystem.current), handler);
+}
