@@ -59,12 +59,12 @@ public class CarsTests : EngineTest {
   readonly List<string> log = new List<string>();
   GameObject holder;
 
-  static IRxRef<Option<PlayScreen.Init.LevelInit>> playScreen =>
+  internal static IRxRef<Option<PlayScreen.Init.LevelInit>> playScreen =>
     (IRxRef<Option<PlayScreen.Init.LevelInit>>) typeof(PlayScreen)
       .GetProperty("_instance", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
 
   /// <summary>Makes the car the playing level's car, as a started level does.</summary>
-  static PlayScreen.Init.LevelInit playing(BaseCar car) {
+  internal static PlayScreen.Init.LevelInit playing(BaseCar car) {
     var level = (PlayScreen.Init.LevelInit) FormatterServices.GetUninitializedObject(typeof(PlayScreen.Init.LevelInit));
     set(level, "car", car);
     playScreen.value = F.some(level);
@@ -76,7 +76,7 @@ public class CarsTests : EngineTest {
     base.Dispose();
   }
 
-  static A get<A>(object target, string field) =>
+  internal static A get<A>(object target, string field) =>
     (A) target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(target);
 
   /// <summary>A prefab asset: out of the scene until instantiated.</summary>
@@ -126,7 +126,7 @@ public class CarsTests : EngineTest {
   }
 
   /// <summary>A car as its prefab holds it: the script on the root, a body, two wheels on motor hinges.</summary>
-  static T wheeled<T>() where T : BaseCarWithWheels {
+  internal static T wheeled<T>() where T : BaseCarWithWheels {
     var car = add<T>("car");
     var b = body(car);
     set(car, "_leftWheel", wheel(car, b, "wheel_left", -1));
@@ -159,7 +159,7 @@ public class CarsTests : EngineTest {
     return g;
   }
 
-  static CarBinding carBinding(string id, string title) {
+  internal static CarBinding carBinding(string id, string title) {
     var binding = ScriptableObject.CreateInstance<CarBinding>();
     set(binding, "_iapData", new PermanentIAP(new IAPListing { title = title }, new Price(99), id, F.none<SweetPricingGroup>()));
     return binding;
@@ -174,7 +174,7 @@ public class CarsTests : EngineTest {
     return opt;
   }
 
-  static void near(Vector3 expected, Vector3 actual) => Assert.True(expected == actual, $"expected {expected}, got {actual}");
+  internal static void near(Vector3 expected, Vector3 actual) => Assert.True(expected == actual, $"expected {expected}, got {actual}");
 
   static Material material(string name) => new Material(Shader.Find("Sprites/Default")) { name = name };
 

@@ -1,8 +1,11 @@
+using System.Collections.Generic;
 using System.Collections.Immutable;
+using System.Linq;
 using Assets.Code;
 using Assets.Code.Configuration;
 using Assets.Code.Currency;
 using Assets.Code.GameType;
+using Assets.Code.Init;
 using Assets.Code.Models;
 using Assets.Code.Screens.enums;
 using com.beltelor.LORVARELLib.Components;
@@ -11,7 +14,11 @@ using com.beltelor.LORVARELLib.Data;
 using com.beltelor.LORVARELLib.Functional;
 using com.beltelor.LORVARELLib.Reactive;
 using com.beltelor.ObroVia.AdNetworks;
+using com.beltelor.ObroVia.Purchases;
+using com.beltelor.ObroVia.Purchases.sweet_pricing;
+using com.beltelor.ObroVia.tlpiab;
 using DG.Tweening;
+using PlatformStore;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -269,5 +276,129 @@ public class ModelsTests : EngineTest {
     Assert.Equal((int) SRLayers.Body, tilted.gameObject.layer);
     Assert.Equal(0, tilted.transform.localRotation.eulerAngles.x, 3);
     Assert.Equal(30, tilted.transform.localRotation.eulerAngles.z, 3);
+  }
+
+  static LevelCompletedData run(bool won, float time, int backflips = 0) => new LevelCompletedData(
+    won, 0, 0, time, 60, F.some(new LevelCompletedAdvancedData(backflips, 0, false)), 100, 20,
+    F.none<FinishPlace>(), F.none<float>(), false
+  );
+
+  static readonly TLPIAB.InitData appStore = new TLPIAB.InitData(TLPIAB.IOSInitData.instance);
+
+  [Fact]
+  public void worldProgressUnlocksLevelsInOrderKeepsBestTimesStarsAndUnlocksAndCountsWinsAcrossARestart() {
+    var world = Prefabs.asset<WorldBinding>();
+    set(world, "_prefix", "Forest");
+    set(world, "_numberOfLevels", 3);
+    set(world, "levelIndexOffset", 12);
+    world.advancedMode = true;
+    world.iapData = new PermanentIAP(new IAPListing { title = "Forest" }, new Price(199), "forest", F.none<SweetPricingGroup>());
+    set(world, "achievements", new List<WorldBinding.LevelAchievments> { new WorldBinding.LevelAchievments {
+      sceneRef = new RuntimeSceneRef("Assets/Scenes/Forest Level 13.unity"),
+      achievement1 = new WorldBinding.Achievment { type = WorldBinding.AchievementType.TIME, value = 30 },
+      achievement2 = new WorldBinding.Achievment { type = WorldBinding.AchievementType.BACKFLIPS, value = 2 }
+    } });
+    var analytics = new ServicesTests.Recorded();
+    System.Func<WorldModel> load = () => new WorldModel(
+      new TLPIAB(F.none<TLPIAB.InitData>(), F.none<SweetPricingInitialized>()), world,
+      ImmutableArray<CarsSkinModel>.Empty, ImmutableArray<CarsSkinModel>.Empty, analytics
+    );
+    var forest = load();
+    LevelId first = new LevelId(0), second = new LevelId(1);
+
+    Assert.True(forest.canPlayLevel(first));
+    Assert.False(forest.canPlayLevel(second));
+    forest.levelStarted(first);
+    forest.levelStarted(first);
+    Assert.True(forest.levelCompleted(first, run(false, 20)).isNone);
+    Assert.False(forest.canPlayLevel(second));
+    var slow = forest.levelCompleted(first, run(true, 40, backflips: 3)).get;
+    var fast = forest.levelCompleted(first, run(true, 25)).get;
+    forest.unlockTimed(System.DateTime.Now.AddHours(1));
+    forest.unlockPermanently();
+
+    Assert.Equal(new[] { F.none<int>(), F.some(2), F.none<int>() }, analytics.events.Cast<AE_LevelFinished>().Select(e => e.triesUntilFirstCompletion));
+    var never = AdvancedLevelResult.StarState.NEVER_GOT;
+    var now = AdvancedLevelResult.StarState.GOT_NOW;
+    Assert.Equal(new[] { now, never, now, never }, new[] { slow.star1, slow.star2, slow.star3, slow.specialStar });
+    Assert.Equal(new[] { now, now, AdvancedLevelResult.StarState.GOT_BEFORE }, new[] { fast.star1, fast.star2, fast.star3 });
+    Assert.True(slow.newRecord && fast.newRecord);
+    var restarted = load();
+    Assert.True(restarted.canPlayLevel(second));
+    Assert.False(restarted.canPlayLevel(new LevelId(2)));
+    Assert.Equal(25, restarted.bestTime(first));
+    Assert.Equal(F.t(true, true, true, false), restarted.getCompletedAchievements(first));
+    Assert.Equal(3, restarted.totalStars.value);
+    Assert.True(restarted.isUnlocked && restarted.isUnlockedTimed);
+    Assert.Equal(2u, run(false, 0).finishedTimes.value);
+  }
+
+  [Fact]
+  public void aCarSkinUnlockedForGoodOrBoughtStaysUnlockedAfterARestartWhileATemporaryUnlockDoesNot() {
+    System.Func<TLPIAB, string, CarsSkinModel> skin = (iab, id) => CarsSkinModel.a(iab, CarsTests.carBinding(id, id));
+    var store = new TLPIAB(F.some(appStore), F.none<SweetPricingInitialized>());
+    var skins = new[] { "jeep", "bus", "taxi" }.Select(id => skin(store, id)).ToArray();
+    Assert.DoesNotContain(skins, s => s.isUnlocked.value);
+
+    skins[0].unlockTemporary();
+    skins[1].unlockPermanently();
+    Store.paying = true;
+    try {
+      store.purchase(skins[2].iapData);
+      Assert.True(skins.All(s => s.isUnlocked.value));
+      var restarted = new TLPIAB(F.some(appStore), F.none<SweetPricingInitialized>());
+      Assert.Equal(new[] { false, true, true }, new[] { "jeep", "bus", "taxi" }.Select(id => skin(restarted, id).isUnlocked.value));
+    }
+    finally {
+      Store.paying = false;
+      Store.owned.Clear();
+    }
+  }
+
+  [Fact]
+  public void theDailyRewardStreakGrowsOnConsecutiveDaysAndBreaksAfterAGapWhileTheClaimIsKeptForTheDay() {
+    var analytics = new ServicesTests.Recorded();
+    System.Action<int> lastPlayed = days => PrefVal.player.dateTime("last-play-day", System.DateTime.Now).value = System.DateTime.Now.AddDays(-days);
+    var today = new DailyRewardsModel(analytics);
+    Assert.Equal((0u, true), (today.streakLength, today.isDailyRewardAvailable));
+    today.claimReward();
+    Assert.False(new DailyRewardsModel(analytics).isDailyRewardAvailable);
+
+    lastPlayed(1);
+    var tomorrow = new DailyRewardsModel(analytics);
+    Assert.Equal((1u, true), (tomorrow.streakLength, tomorrow.isDailyRewardAvailable));
+    tomorrow.claimReward();
+    lastPlayed(1);
+    Assert.Equal(2u, new DailyRewardsModel(analytics).streakLength);
+    lastPlayed(2);
+    var afterAGap = new DailyRewardsModel(analytics);
+
+    Assert.Equal((0u, true), (afterAGap.streakLength, afterAGap.isDailyRewardAvailable));
+    Assert.Equal(System.DateTime.Today.AddDays(1), afterAGap.nextRewardAvailableAt);
+    Assert.Equal(new[] { 1u, 2u }, analytics.events.Cast<AE_ClaimDailyReward>().Select(e => e.day));
+    Assert.Equal(F.some(75 * 3), new DailyRewardsModel(analytics).getDailyRewardByDay(3).reward.leftValue.map(c => c.amount));
+    Assert.Equal(F.some(2), new DailyRewardsModel(analytics).getDailyRewardByDay(10).reward.rightValue.map(b => b.amount));
+  }
+
+  [Fact]
+  public void fuelIsUsedRefillsAUnitPerWaitSinceTheLastRefillFillsUpAtOnceAndIsKeptAcrossARestart() {
+    var settings = DefaultGameConfigs.advanced.advancedSettings;
+    PrefVal.player.integer("advanced|fuel", 0).value = 1;
+    PrefVal.player.dateTime("advanced|lastRefill", System.DateTime.Now).value = System.DateTime.Now.AddSeconds(-610);
+    var fuel = new AdvancedGameModel(settings, null);
+    Assert.Equal(1, fuel.currentFuel.value);
+    EngineLoop.runFor(1.1f);
+    Assert.Equal(3, fuel.currentFuel.value);
+    Assert.InRange(fuel.timeTillRefill().TotalSeconds, 285, 290);
+
+    fuel.gotFuel();
+    Assert.Equal(4, fuel.currentFuel.value);
+    fuel.fullRefill();
+    fuel.gotFuel();
+    Assert.Equal(5, fuel.currentFuel.value);
+    fuel.useFuel();
+    Assert.InRange(fuel.timeTillRefill().TotalSeconds, 295, 300);
+    EngineLoop.runFor(1.1f);
+    Assert.Equal(4, new AdvancedGameModel(settings, null).currentFuel.value);
   }
 }

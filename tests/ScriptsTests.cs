@@ -2,30 +2,48 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using Assets;
+using Assets.Code;
+using Assets.Code.Cars;
+using Assets.Code.Init;
+using Assets.Code.Models;
+using Assets.Code.Screens;
+using Assets.Code.Sounds;
 using Assets.Code.Spine;
 using Assets.Code.UI;
 using Assets.Code.Utils;
+using Assets.MiniScripts;
 using Assets.MiniScripts.BikerSpriteChange;
 using Assets.MiniScripts.CodeEvents;
 using Assets.MiniScripts.CodeEventsGO;
 using Assets.MiniScripts.MadMax;
 using Assets.MiniScripts.MagicForfest;
+using Assets.MiniScripts.PlayerCarEffects;
 using Assets.MiniScripts.Util;
 using Assets.modules.code_events.Events;
 using Assets.modules.code_events.Triggers;
+using Assets.modules.code_events_fkr.events;
 using Assets.modules.code_events_fkr.Triggers;
 using Assets.Textures.Props.Prehistoric.miniScripts;
 using Assets.Textures.Props.Zombie_Race.miniScripts;
 using Assets.Textures.Props.Zombie_Race.miniScripts.Health_manager;
+using Code.Cars.events;
 using Code.Extensions;
+using com.beltelor.LORVARELLib.Components;
 using com.beltelor.LORVARELLib.Data;
+using com.beltelor.LORVARELLib.Functional;
 using com.beltelor.LORVARELLib.Reactive;
+using com.beltelor.LORVARELLib.Utilities;
+using com.beltelor.ObroVia.Components.Controller;
 using com.beltelor.ObroVia.unity_serialization;
+using InControl;
 using Spine;
 using Spine.Unity;
 using UnityEngine;
+using UnityEngine.Audio;
 using UnityEngine.Events;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 using Object = UnityEngine.Object;
@@ -83,10 +101,33 @@ public class ScriptsTests : EngineTest {
     set(target, field, value);
   }
 
+  public override void Dispose() {
+    CarsTests.playScreen.value = F.none<PlayScreen.Init.LevelInit>();
+    base.Dispose();
+  }
+
+  /// <summary>A started level as the play screen holds it: the player's car, and the screen's main camera at the origin.</summary>
+  static PlayScreen.Init.LevelInit playing(BaseCar car = null) {
+    var level = CarsTests.playing(car);
+    var screen = add<PlayScreen>("play screen");
+    screen.camera = add<Camera>("camera");
+    screen.camera.tag = "MainCamera";
+    var init = (PlayScreen.Init) RuntimeHelpers.GetUninitializedObject(typeof(PlayScreen.Init));
+    set(init, "backing", screen);
+    set(level, "backing", init);
+    return level;
+  }
+
   static Collider2D body(string name, int layer) {
     var c = new GameObject(name, typeof(Rigidbody2D)).AddComponent<BoxCollider2D>();
     c.gameObject.layer = layer;
     return c;
+  }
+
+  static O some<O>(O option, object value) {
+    set(option, "_isSome", true);
+    set(option, "_value", value);
+    return option;
   }
 
   static LayerMask mask(SRLayers.Layer layer) => layer.mask;
@@ -337,11 +378,8 @@ public class ScriptsTests : EngineTest {
   [Fact]
   public void codeEventsDamageAnObjectFiringItsThresholdEventsAndScalingItsHealthBar() {
     var bar = new GameObject("bar").transform;
-    var healthBar = new UnityOptionTransform();
-    set(healthBar, "_isSome", true);
-    set(healthBar, "_value", bar);
     var boss = make<ObjectHealthManager>(new GameObject("boss", typeof(BoxCollider2D)) { layer = SRLayers.Body }, "maxHp", 4,
-      "healthBar", healthBar, "onHit", code("hit"), "onDeath", code("dead"),
+      "healthBar", some(new UnityOptionTransform(), bar), "onHit", code("hit"), "onDeath", code("dead"),
       "atHealthEvents", new[] { new object[] { "evt", code("half"), "atHealth", 2, "onlyOnce", true } });
     var sword = make<UnityEventOnTrigger>("sword", "unityEvent", new UnityEvent(), "onlyOnce", false,
       "codeEventCollision", new CodeEventGameObject[] { make<DealDamageObjectHealthManager>("deal 2", "damageToDeal", 2) });
@@ -609,9 +647,8 @@ public class ScriptsTests : EngineTest {
     Assert.InRange(needle.localEulerAngles.z, 220, 225.01f);
   }
 
-  [Fact]
-  public void pointerHoverZonesAtTheEdgesScrollTheWayOfTheZoneAndFadeInTheirImages() {
-    var images = new List<Image>();
+  /// <summary>Hover zones along the top (y 100) and bottom (y -100) edges, 100 wide and 20 high.</summary>
+  static BorderScrolling borders(List<Image> images) {
     PointerHoverZoneBinding zone(string name, float y) {
       var rect = (RectTransform) new GameObject(name, typeof(RectTransform)).transform;
       rect.position = new Vector3(0, y);
@@ -620,7 +657,13 @@ public class ScriptsTests : EngineTest {
       images.Add(add<Image>(name + " image"));
       return make<PointerHoverZoneBinding>(name, "image", images.Last(), "hoverZone", rect);
     }
-    var border = make<BorderScrolling>("border", "top", zone("top", 100), "bottom", zone("bottom", -100));
+    return make<BorderScrolling>("border", "top", zone("top", 100), "bottom", zone("bottom", -100));
+  }
+
+  [Fact]
+  public void pointerHoverZonesAtTheEdgesScrollTheWayOfTheZoneAndFadeInTheirImages() {
+    var images = new List<Image>();
+    var border = borders(images);
     var mouse = RxRef.a(new ScreenPosition(Vector2.zero));
     var init = new BorderScrolling.Init(border, null, mouse);
     var directions = new List<BorderScrolling.Direction>();
@@ -637,5 +680,286 @@ public class ScriptsTests : EngineTest {
 
     Assert.Equal(new[] { BorderScrolling.Direction.TOP, BorderScrolling.Direction.TOP, BorderScrolling.Direction.BOTTOM }, directions);
     Assert.Equal(new[] { 0, 0.5f }, images.Select(i => i.color.a));
+  }
+
+  [Fact]
+  public void triggersAndCollisionsPushWhatTheirFiltersLetThroughOncePerCooldownAndACarPushPausesTheCameraShake() {
+    var level = playing();
+    set(level, "pauseShake", -1);
+    var car = body("car", SRLayers.Body);
+    var wheel = body("wheel", SRLayers.Wheel);
+    wheel.transform.SetParent(car.transform);
+    var rock = body("rock", SRLayers.Terrain);
+    var ball = body("ball", SRLayers.Default);
+    ball.tag = "Ball";
+    var jump = make<ForceOnTrigger>("jump", "torque", 2f);
+    var wind = make<ForceOnTriggerLayer>("wind", "force", new Vector2(5, 0), "layerMask", mask(SRLayers.Terrain));
+    var magnet = make<ForceOnTriggerTag>("magnet", "force", new Vector2(0, 3), "tag", "Ball");
+    var bumper = make<ForceOnCollision>("bumper", "force", new Vector2(-4, 0));
+    var lift = make<VelocityOnTrigger>("lift", "velocity", new Vector2(1, 20), "onlyCarBody", false);
+
+    enter(jump, rock);
+    Assert.False(level.shakeIsPaused);
+    enter(jump, car);
+    enter(jump, car);
+    Assert.True(level.shakeIsPaused);
+    Assert.True(car.attachedRigidbody.angularVelocity > 0);
+    foreach (var c in new[] { car, rock, ball }) {
+      enter(wind, c);
+      enter(magnet, c);
+    }
+    Assert.Equal(new Vector2(0, 3), ball.attachedRigidbody.velocity);
+    hit(bumper, wheel);
+    enter(lift, ball);
+
+    Assert.Equal(new Vector2(-4, 10), car.attachedRigidbody.velocity);
+    Assert.Equal(Vector2.zero, wheel.attachedRigidbody.velocity);
+    Assert.Equal(new Vector2(5, 0), rock.attachedRigidbody.velocity);
+    Assert.Equal(new Vector2(1, 20), ball.attachedRigidbody.velocity);
+  }
+
+  [Fact]
+  public void aTriggerBoostsThePlayersCarOnceForAWhileAndAnotherMakesItLose() {
+    var car = CarsTests.wheeled<Car>();
+    playing(car);
+    var chassis = car.body.GetComponent<Collider2D>();
+    var wheel = car.leftWheel.GetComponent<Collider2D>();
+    var boost = make<CarBoostOnTrigger>("boost", "speedMultiplier", 2f, "boostDuration", 1f);
+    var pit = add<DieOnTrigger>("pit");
+
+    enter(boost, wheel);
+    Assert.Equal(1, car.calculatedBoost);
+    enter(boost, chassis);
+    Assert.Equal(2, car.calculatedBoost);
+    EngineLoop.runFor(1.1f);
+    enter(boost, chassis);
+    Assert.Equal(1, car.calculatedBoost);
+    enter(pit, wheel);
+    Assert.False(car.lost);
+    enter(pit, chassis);
+    Assert.True(car.lost);
+  }
+
+  [Fact]
+  public void levelEventsFireWhenThePlayScreenStartsAndAsThePlayersCarGainsLosesOrReachesHp() {
+    var car = CarsTests.wheeled<Car>();
+    car.init(true, F.some(new WorldBinding.PlayerHp(3, F.none<uint>())), F.none<Tpl<CarBinding, CarSprites, AudioMixerGroup>>(), new LevelNumber(1));
+    playing(car);
+    make<UnityEventOnPlayScreenInit>("intro code", "codeEvent", code("intro code"), "unityEvent", ev("intro"));
+    var events = new GameObject("hp events");
+    var gained = make<CarEventOnHpGain>(events, "events", code("gained"), "notOnHp", new int[0]);
+    var lost = make<CarEventOnHpLoss>(events, "events", code("lost"), "notOnHp", new[] { 1 });
+    var five = make<DoUnityEventOnHp>(events, "onHp", 5, "evt", ev("five"));
+    make<CarEvents>(events, "onHpChanged", new CarEventOnHpChange[] { gained, lost, five });
+    var ouch = make<UnityEventWithCooldownAndHp>("ouch", "notOnHp", new[] { 1, 2 }, "evt", ev("ouch"));
+    var hp = car.healthOpt.get;
+
+    foreach (var value in new uint[] { 2, 1, 5, 4 }) hp.value = value;
+    EngineLoop.runFor(1.6f);
+    ouch.onEvent();
+    ouch.onEvent();
+    hp.value = 2;
+    EngineLoop.runFor(1.6f);
+    ouch.onEvent();
+
+    Assert.Equal(new[] { "intro code", "intro", "lost", "gained", "five", "lost", "ouch", "lost" }, log);
+  }
+
+  [Fact]
+  public void cameraEventsChaseATargetAndComeBackTurnAndShiftTheCameraOverTimeAndShakeIt() {
+    var level = playing();
+    var chase = new CameraChaseController();
+    set(level, "chaseController", chase);
+    var camera = level.camera.transform;
+    var balloon = new GameObject("balloon").transform;
+    balloon.position = new Vector3(10, 5);
+    var player = new Vector3(0, 0, -28);
+    Action follow = () => camera.position = chase.getCameraPos(camera.position, player);
+
+    make<CameraChaseEvent>("chase", "transformToChase", balloon, "duration", 0.05f).onEvent();
+    for (var i = 0; i < 60; i++) {
+      EngineLoop.frame();
+      follow();
+    }
+    CarsTests.near(new Vector3(10, 5, -40), camera.position);
+    make<CameraResetChaseEvent>("back", "duration", 1f).onEvent();
+    EngineLoop.runFor(0.5f);
+    follow();
+    Assert.Equal(-34, camera.position.z, 1);
+    EngineLoop.runFor(0.51f);
+    follow();
+    CarsTests.near(player, camera.position);
+    Assert.Equal(CameraChaseController.ChaseState.None, chase.state);
+
+    make<CameraRotationOffsetOverTime>("tilt", "rotation", new Vector3(0, 0, 10), "duration", 0.5f).onEvent();
+    make<MoveCameraOffsetOverTime>("shift", "offset", new Vector3(3, 0), "duration", 2f).onEvent();
+    add<CameraShake>("shake").shake();
+    EngineLoop.runFor(0.25f);
+    Assert.Equal(5, camera.localEulerAngles.z, 1);
+    EngineLoop.runFor(0.3f);
+    Assert.Equal(10, camera.localEulerAngles.z, 3);
+    Assert.Equal(new CameraOffsetData(new Vector3(3, 0), 2), level.customCameraOffset);
+    Assert.Equal((0.5f, 0.2f), (level.customShakeSeconds, level.customShakeMagnitude));
+  }
+
+  [Fact]
+  public void aBillboardFacesTheLevelsCameraAndALookAtFollowsThePlayersCarOrItsTarget() {
+    var car = CarsTests.wheeled<Car>();
+    car.body.transform.position = new Vector3(-5, 0);
+    playing(car).camera.transform.position = new Vector3(10, 0);
+    var sign = make<Billboard>("sign", "lockZ", true, "lockRotation", new Vector3(0, 0, 7));
+    var eye = new GameObject("eye").transform;
+    make<TransformLookAt>("watcher", "lookingObject", eye, "targetType", TransformLookAt.TargetType.Player);
+    var sunflower = new GameObject("sunflower").transform;
+    var sun = new GameObject("sun").transform;
+    sun.position = new Vector3(0, 0, -3);
+    make<TransformLookAt>("turner", "lookingObject", sunflower, "lookAt", sun);
+
+    EngineLoop.frame();
+
+    Assert.Equal(90, sign.transform.eulerAngles.y, 3);
+    Assert.Equal(7, sign.transform.eulerAngles.z, 3);
+    Assert.Equal(270, eye.eulerAngles.y, 3);
+    Assert.Equal(180, sunflower.eulerAngles.y, 3);
+  }
+
+  [Fact]
+  public void anAiCarDrivesWhenToldAndFinishesAtTheLineWhileARivalsSpeedFollowsItsDistanceToThePlayer() {
+    var ai = CarsTests.wheeled<Car>();
+    var autoPlay = make<CarAutoPlay>("ai", "car", ai);
+    EngineLoop.frames(2, 0.02f);
+    Assert.Equal(0, ai.body.velocity.x);
+    autoPlay.setGo(true);
+    EngineLoop.frames(2, 0.02f);
+    Assert.True(ai.body.velocity.x > 0);
+    EngineLoop.send(ai.body.gameObject, "OnTriggerEnter2D", body("coin", SRLayers.Default));
+    Assert.False(autoPlay.finished.value);
+    var line = body("finish", SRLayers.Default);
+    line.tag = "Finish";
+    EngineLoop.send(ai.body.gameObject, "OnTriggerEnter2D", line);
+    Assert.True(autoPlay.finished.value);
+
+    playing(CarsTests.wheeled<Car>());
+    var rival = CarsTests.wheeled<Car>();
+    rival.maxSpeed = 30;
+    var fast = new CarSpeedParameters(rival);
+    rival.maxSpeed = 10;
+    make<EnemySpeedByDistance>(rival.gameObject, "configs", new[] {
+      new object[] { "minDist", -1000f, "maxDist", -5f, "parameters", fast, "onActivate", ev("catch up") },
+      new object[] { "minDist", -5f, "maxDist", 1000f, "parameters", new CarSpeedParameters(rival), "onActivate", ev("keep pace") }
+    });
+    Assert.Equal(30, rival.maxSpeed);
+    EngineLoop.frame(0.02f);
+    Assert.Equal(10, rival.maxSpeed);
+    rival.body.position = new Vector2(-20, 0);
+    EngineLoop.frame(0.02f);
+    Assert.Equal(30, rival.maxSpeed);
+    Assert.Equal(new[] { "catch up", "keep pace", "catch up" }, log);
+  }
+
+  [Fact]
+  public void triggersReportToAnalyticsOncePerCooldownAndPlayTheirSoundOnceAtTheVolumeOfItsDistanceToTheCamera() {
+    var analytics = new ServicesTests.Recorded();
+    AnalyticsOnTrigger.analytics = analytics;
+    var sign = make<AnalyticsOnTrigger>("sign", "action", "passed", "label", "bridge");
+    var car = body("car", SRLayers.Body);
+    enter(sign, body("rock", SRLayers.Terrain));
+    enter(sign, body("wheel", SRLayers.Wheel));
+    enter(sign, car);
+    EngineLoop.runFor(1.1f);
+    enter(sign, car);
+    Assert.Equal(new[] { "passed bridge", "passed bridge" }, analytics.events.Cast<AE_OnTrigger>().Select(e => e.action + " " + e.label));
+
+    var level = playing();
+    var part = ScriptableObject.CreateInstance<WorldBindingLevelPart>();
+    part.useSoundEffectPlayerDistance = true;
+    part.soundDistanceCurve = AnimationCurve.EaseInOut(0, 1, 1, 0);
+    set(level, "world", add<WorldBinding>("world"));
+    set(level, "worldLp", UnityRef.a(part));
+    var sound = ScriptableObject.CreateInstance<SoundInfo>();
+    sound.clips = new[] { clip(1) };
+    var horn = make<SoundEffectOnTrigger>("horn", "soundInfo", sound, "onlyOnce", true);
+    enter(horn, body("bot", SRLayers.Wheel));
+    car.transform.position = new Vector3(25, 0);
+    enter(horn, car);
+    enter(horn, car);
+    Assert.Equal(0.5f, Object.FindObjectsOfType<AudioSource>().Single().volume, 3);
+  }
+
+  class Scrolled : MonoBehaviour, IScrollHandler {
+    public readonly List<Vector2> deltas = new List<Vector2>();
+    public void OnScroll(PointerEventData data) => deltas.Add(data.scrollDelta);
+  }
+
+  [Fact]
+  public void whileAGamepadIsConnectedItsTriggersAndTheScreenEdgesScrollTheListAndItsHintsShow() {
+    var list = add<Scrolled>("list");
+    var hints = new GameObject("hints");
+    var scroller = make<ControllerScrollingGameObject>("scroller", "container", hints, "objectToScroll", list.gameObject,
+      "borderScrollingOpt", some(new ControllerScrolling.BorderScrollingOpt(), borders(new List<Image>())));
+    var mouse = RxRef.a(new ScreenPosition(Vector2.zero));
+    new ControllerScrollingGameObject.Init(scroller, null, mouse);
+    var pad = new InputDevice("pad");
+    Action scroll = () => {
+      pad.press(InputControlType.RightTrigger);
+      EngineLoop.frames(2);
+      pad.release(InputControlType.RightTrigger);
+      mouse.value = new ScreenPosition(new Vector2(25, 100));
+      EngineLoop.frame();
+      mouse.value = new ScreenPosition(Vector2.zero);
+      EngineLoop.frame();
+    };
+
+    scroll();
+    Assert.False(hints.activeSelf);
+    InputManager.AttachDevice(pad);
+    try {
+      Assert.True(hints.activeSelf);
+      scroll();
+    }
+    finally { InputManager.DetachDevice(pad); }
+    Assert.False(hints.activeSelf);
+    scroll();
+
+    Assert.Equal(new[] { new Vector2(0, 50), new Vector2(0, 50), new Vector2(0, -25) }, list.deltas);
+  }
+
+  [Fact]
+  public void theSocialPopupFadesInItsShadePopsItsLinksInAfterTheButtonBouncesAndOpensTheirPages() {
+    var prefab = Prefabs.asset<SocialBinding>();
+    var youtube = CarsTests.get<UIClickForwarder>(prefab, "youtube").transform;
+    CarsTests.get<GameObject>(prefab, "container").SetActive(false);
+    CarsTests.get<UIClickForwarder>(prefab, "shade").gameObject.SetActive(false);
+    set(prefab, "toggleButtonAnims", new SocialBinding.AnimParams(Vector3.one, new[] { new SocialBinding.TweenTo(2 * Vector3.one, 0.2f) }));
+    set(prefab, "toggleButtonImageAnims", new SocialBinding.AnimParams(Vector3.one, new SocialBinding.TweenTo[0]));
+    set(prefab, "socialAnims", new[] {
+      new SocialBinding.Animations(youtube, new SocialBinding.AnimParams(Vector3.zero, new[] { new SocialBinding.TweenTo(Vector3.one, 0.3f) }))
+    });
+    var analytics = new ServicesTests.Recorded();
+    new SocialBinding.Init(prefab, add<RectTransform>("start screen"), analytics);
+    var popup = Object.FindObjectsOfType<SocialBinding>().Single(b => b != prefab);
+    T part<T>(string field) => CarsTests.get<T>(popup, field);
+    void click(string button) =>
+      ExecuteEvents.Execute(part<UIClickForwarder>(button).gameObject, new PointerEventData(null), ExecuteEvents.pointerClickHandler);
+
+    click("toggleButton");
+    EngineLoop.runFor(0.15f);
+    Assert.True(part<UIClickForwarder>("shade").gameObject.activeSelf);
+    Assert.False(part<GameObject>("container").activeSelf);
+    EngineLoop.runFor(0.2f);
+    Assert.True(part<GameObject>("container").activeSelf);
+    Assert.InRange(part<UIClickForwarder>("youtube").transform.localScale.x, 0.2f, 0.8f);
+    EngineLoop.runFor(0.3f);
+    Assert.Equal(Vector3.one, part<UIClickForwarder>("youtube").transform.localScale);
+    Assert.Equal(new Color(0, 0, 0, 0.7f), part<Image>("shadeImage").color);
+    click("twitter");
+    Assert.Contains("twitter", Application.lastOpenedUrl);
+
+    click("shade");
+    Assert.False(part<GameObject>("container").activeSelf);
+    Assert.True(part<UIClickForwarder>("shade").gameObject.activeSelf);
+    EngineLoop.runFor(0.35f);
+    Assert.False(part<UIClickForwarder>("shade").gameObject.activeSelf);
+    Assert.Equal(Color.clear, part<Image>("shadeImage").color);
   }
 }

@@ -192,7 +192,7 @@ namespace Assets.Code {
     [Inspect("isAdvanced"), SerializeField]
     List<LevelAchievments> achievements;
     public LevelAchievments getAchievements(LevelId levelId) {
-      return achievements.find(a => a.levelNumber == (LevelNumber) levelId).getOrElse(() => {
+      return achievements.find(a => a.levelNumber.value == ((LevelNumber) levelId).value + levelIndexOffset).getOrElse(() => {
         if (Log.isWarn) Log.warn($"No achievements for {levelId}!");
         return new LevelAchievments();
       });

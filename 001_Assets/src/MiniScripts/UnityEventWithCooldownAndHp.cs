@@ -33,12 +33,9 @@ namespace Assets.MiniScripts
             {
                 _savedTime = timeScale.now();
                 
-                foreach(int hp in notOnHp)
+                if (System.Array.IndexOf(notOnHp, (int) hpOfCar.value.get) < 0)
                 {
-                    if (hpOfCar.value.get != hp)
-                    {
-                        evt.Invoke();
-                    }
+                    evt.Invoke();
                 }
             }
         }
