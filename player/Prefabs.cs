@@ -28,9 +28,10 @@ public static class Prefabs {
   }
 
   /// <summary>A scene object: built whole, then woken as a loaded scene is.</summary>
-  public static T scene<T>(string name = null, Action<T> setUp = null) where T : Component {
+  public static T scene<T>(string name = null, Transform parent = null, Action<T> setUp = null) where T : Component {
     var root = new GameObject(name ?? typeof(T).Name, typeof(RectTransform));
     root.SetActive(false);
+    if (parent) root.transform.SetParent(parent, false);
     var component = (T) add(root, typeof(T), 0);
     setUp?.Invoke(component);
     root.SetActive(true);

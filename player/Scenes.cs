@@ -27,10 +27,10 @@ public static class Scenes {
   }
 
   static void loader() =>
-    Prefabs.scene<Loader>("Loader", loader => Prefabs.set(loader, "mainScene", new RuntimeSceneRef("Main")));
+    Prefabs.scene<Loader>("Loader", setUp: loader => Prefabs.set(loader, "mainScene", new RuntimeSceneRef("Main")));
 
   static void main() =>
-    Prefabs.scene<Main>("Main", main => {
+    Prefabs.scene<Main>("Main", setUp: main => {
       main.gameObject.AddComponent<Assets.Code.Utils.DontDestroy>();
       main.gameData = gameData(main.transform);
     });
