@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using UnityEngine;
 using UnityEngine.EventSystems;
 
@@ -18,13 +19,18 @@ public static class Prefabs {
   static GameObject holder;
 
   /// <summary>A prefab or asset: kept out of the scene, so it only comes alive when instantiated.</summary>
-  public static T asset<T>(string name = null) where T : Component {
-    if (!holder) {
-      holder = new GameObject("prefabs");
-      holder.SetActive(false);
-      UnityEngine.Object.DontDestroyOnLoad(holder);
+  public static T asset<T>(string name = null) where T : Component =>
+    (T) make(typeof(T), name ?? typeof(T).Name, prefabHolder, 0);
+
+  static Transform prefabHolder {
+    get {
+      if (!holder) {
+        holder = new GameObject("prefabs");
+        holder.SetActive(false);
+        UnityEngine.Object.DontDestroyOnLoad(holder);
+      }
+      return holder.transform;
     }
-    return (T) make(typeof(T), name ?? typeof(T).Name, holder.transform, 0);
   }
 
   /// <summary>A scene object: built whole, then woken as a loaded scene is.</summary>
@@ -45,6 +51,13 @@ public static class Prefabs {
       if (f != null) { f.SetValue(target, value); return; }
     }
     throw new ArgumentException($"{target.GetType()} has no field {field}");
+  }
+
+  /// <summary>Puts a <typeparamref name="T"/> (say, a concrete kind where the field names an abstract one) in a serialized field.</summary>
+  public static T child<T>(Component owner, string field) where T : Component {
+    var component = (T) add(child(owner, field).gameObject, typeof(T), 1);
+    set(owner, field, component);
+    return component;
   }
 
   public static T scriptable<T>() where T : ScriptableObject => (T) fill(ScriptableObject.CreateInstance(typeof(T)), null, 0);
@@ -79,18 +92,30 @@ public static class Prefabs {
           if (!f.FieldType.IsValueType && f.FieldType.IsSerializable && !(current is IEnumerable)) fill(current, owner, depth + 1);
           continue;
         }
-        var value = blank(f.FieldType, f.Name, owner, depth + 1);
+        var nonEmpty = f.GetCustomAttributes(false).Any(a => a.GetType().Name == "NonEmptyAttribute");
+        var value = blank(f.FieldType, f.Name, owner, depth + 1, nonEmpty);
         if (value != null) f.SetValue(target, value);
       }
     return target;
   }
 
-  static object blank(Type type, string name, Component owner, int depth) {
+  static object blank(Type type, string name, Component owner, int depth, bool nonEmpty = false) {
     if (type == typeof(string)) return name;
-    if (type.IsArray) return Array.CreateInstance(type.GetElementType(), 0);
-    if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)) return Activator.CreateInstance(type);
+    var isList = type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>);
+    if (type.IsArray || isList) {
+      var elementType = isList ? type.GetGenericArguments()[0] : type.GetElementType();
+      var elements = new ArrayList();
+      var element = nonEmpty ? blank(elementType, name, owner, depth) ?? defaultOf(elementType) : null;
+      if (element != null) elements.Add(element);
+      if (type.IsArray) return elements.ToArray(elementType);
+      var list = (IList) Activator.CreateInstance(type);
+      foreach (var e in elements) list.Add(e);
+      return list;
+    }
     if (type.IsAbstract || type.IsInterface || typeof(Delegate).IsAssignableFrom(type) || depth > maxDepth) return null;
-    if (owner == null && (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))) return null;
+    var asset = owner == null || name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0;
+    if (asset && typeof(Component).IsAssignableFrom(type)) return make(type, name, prefabHolder, depth);
+    if (asset && type == typeof(GameObject)) return make(typeof(Transform), name, prefabHolder, depth).gameObject;
     if (type == typeof(GameObject)) return child(owner, name).gameObject;
     if (type == typeof(Transform) || type == typeof(RectTransform)) return child(owner, name);
     if (typeof(Component).IsAssignableFrom(type)) return add(child(owner, name).gameObject, type, depth);
@@ -101,8 +126,10 @@ public static class Prefabs {
     if (typeof(ScriptableObject).IsAssignableFrom(type)) return fill(ScriptableObject.CreateInstance(type), null, depth);
     if (type.Assembly == engine || !type.IsSerializable || type.IsValueType) return null;
     var ctor = type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null);
-    return ctor == null ? null : fill(ctor.Invoke(null), owner, depth);
+    return fill(ctor == null ? RuntimeHelpers.GetUninitializedObject(type) : ctor.Invoke(null), owner, depth);
   }
+
+  static object defaultOf(Type type) => type.IsValueType ? Activator.CreateInstance(type) : null;
 
   static Transform child(Component owner, string name) {
     var go = new GameObject(name, typeof(RectTransform));

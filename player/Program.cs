@@ -32,7 +32,7 @@ public static class Program {
       if (words.Length == 0) continue;
       if (words[0] == "quit") break;
       try { command(words); }
-      catch (Exception e) { Console.WriteLine($"! {e.Message}"); }
+      catch (Exception e) { Console.WriteLine($"! {e}"); }
     }
   }
 
@@ -76,15 +76,11 @@ public static class Program {
     shown = now;
   }
 
-  /// <summary>The top-level panels that are showing: screens, dialogs and gates, by name.</summary>
-  static string onScreen() => string.Join(", ", buttons()
-    .Select(b => panelOf(b.transform)).Where(p => p != null).Select(p => p.name).Distinct().OrderBy(n => n));
-
-  static Transform panelOf(Transform t) {
-    var panel = t;
-    while (panel.parent != null && panel.parent.parent != null) panel = panel.parent;
-    return panel.parent == null ? null : panel;
-  }
+  /// <summary>The game's current screen, or while there is none the panels that can be clicked (the loader's gates).</summary>
+  static string onScreen() => com.beltelor.ObroVia.LORVARELSettings.currentScreen.fold(
+    () => string.Join(", ", buttons().Select(b => b.transform.parent.name).Distinct().OrderBy(n => n)),
+    screen => screen
+  );
 
   static IEnumerable<GameObject> buttons() =>
     UnityEngine.Object.FindObjectsOfType<MonoBehaviour>()

@@ -3,7 +3,13 @@ using Assets.Code;
 using Assets.Code.Cars;
 using Assets.Code.GameType;
 using Assets.Code.Init;
+using Assets.Code.Screens.Forwarded;
+using Assets.Code.Screens.ScreenElements;
+using Assets.Code.Screens.PlayUI;
 using com.beltelor.LORVARELLib.Data;
+using com.beltelor.LORVARELLib.Functional;
+using com.beltelor.ObroVia.Purchases;
+using com.beltelor.ObroVia.Purchases.sweet_pricing;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
@@ -45,9 +51,13 @@ public static class Scenes {
     return data;
   }
 
+  static PermanentIAP iap(string id, string title, int cents) =>
+    new PermanentIAP(new IAPListing { title = title }, new Price(cents), id, Option<SweetPricingGroup>.None);
+
   static CarBinding car(string id) {
     var car = Prefabs.scriptable<CarBinding>();
     car.name = id;
+    Prefabs.set(car, "_iapData", iap(id, id, 99));
     return car;
   }
 
@@ -56,6 +66,12 @@ public static class Scenes {
     Prefabs.set(world, "_prefix", "meadow");
     Prefabs.set(world, "_numberOfLevels", levels);
     Prefabs.set(world, "_cars", cars);
+    world.iapData = iap("world-meadow", "Meadow", 199);
+    world.finishScreenPrefab = Prefabs.asset<LevelFinishedScreenWithCoins>("level finished");
+    world.levelSelectScreenPrefab = Prefabs.asset<LevelSelectScreen>("level select");
+    Prefabs.child<LevelSelectPanelGrid>(world.levelSelectScreenPrefab, "levelSelectPanel");
+    world.carSelectScreenPrefab = Prefabs.asset<CarSelectScreen>("car select");
+    world.playUIPrefab = Prefabs.asset<StandardPlayUI>("play UI");
     return world;
   }
 
