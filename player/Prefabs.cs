@@ -112,7 +112,9 @@ public static class Prefabs {
       foreach (var e in elements) list.Add(e);
       return list;
     }
-    if (type.IsAbstract || type.IsInterface || typeof(Delegate).IsAssignableFrom(type) || depth > maxDepth) return null;
+    if (type.IsAbstract && typeof(Component).IsAssignableFrom(type)) type = concrete(type);
+    if (type == null || type.IsAbstract || type.IsInterface || typeof(Delegate).IsAssignableFrom(type) || depth > maxDepth)
+      return null;
     var asset = owner == null || name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0;
     if (asset && typeof(Component).IsAssignableFrom(type)) return make(type, name, prefabHolder, depth);
     if (asset && type == typeof(GameObject)) return make(typeof(Transform), name, prefabHolder, depth).gameObject;
@@ -128,6 +130,12 @@ public static class Prefabs {
     var ctor = type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null);
     return fill(ctor == null ? RuntimeHelpers.GetUninitializedObject(type) : ctor.Invoke(null), owner, depth);
   }
+
+  /// <summary>A kind the field's abstract type stands for, as the scene author would have picked one.</summary>
+  static Type concrete(Type type) =>
+    type.Assembly.GetTypes().Concat(typeof(Assets.Code.Main).Assembly.GetTypes())
+      .Where(t => !t.IsAbstract && !t.ContainsGenericParameters && type.IsAssignableFrom(t))
+      .OrderBy(t => t.FullName).FirstOrDefault();
 
   static object defaultOf(Type type) => type.IsValueType ? Activator.CreateInstance(type) : null;
 

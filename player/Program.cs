@@ -13,7 +13,7 @@ using UnityEngine.SceneManagement;
 /// </summary>
 public static class Program {
   const string help =
-    "commands: screen | buttons | press <name> | hold <name> <seconds> | key <KeyCode> | wait <seconds> | frames <n> | quit";
+    "commands: screen | buttons | press <name> | hold <name> <seconds> | key <KeyCode> | touch <object> | wait <seconds> | frames <n> | quit";
 
   static string shown = "";
 
@@ -58,6 +58,7 @@ public static class Program {
         run(1);
         break;
       }
+      case "touch": touch(arg); run(1); break;
       case "wait": run(float.Parse(arg, CultureInfo.InvariantCulture)); break;
       case "frames": for (var i = int.Parse(arg); i > 0; i--) { EngineLoop.frame(); report(); } break;
       default: Console.WriteLine(help); break;
@@ -96,6 +97,15 @@ public static class Program {
   static GameObject find(string name) =>
     buttons().FirstOrDefault(b => path(b) == name || path(b).EndsWith("/" + name))
     ?? throw new ArgumentException($"no button '{name}' on screen; try 'buttons'");
+
+  /// <summary>The physics engine's part: the player's car reaches a level object (a finish line, a coin), so both get the contact.</summary>
+  static void touch(string name) {
+    var car = UnityEngine.Object.FindObjectOfType<Assets.Code.BaseCar>() ?? throw new ArgumentException("no car is playing");
+    var body = car.body.GetComponent<Collider2D>();
+    var other = (GameObject.Find(name) ?? throw new ArgumentException($"no object '{name}'")).GetComponent<Collider2D>();
+    EngineLoop.send(body.gameObject, "OnTriggerEnter2D", other);
+    EngineLoop.send(other.gameObject, "OnTriggerEnter2D", body);
+  }
 
   static void click(GameObject target) {
     send(target, ExecuteEvents.pointerDownHandler);

@@ -38,10 +38,11 @@ public static class Scenes {
   static void main() =>
     Prefabs.scene<Main>("Main", setUp: main => {
       main.gameObject.AddComponent<Assets.Code.Utils.DontDestroy>();
-      main.gameData = gameData(main.transform);
+      Object.Destroy(main.gameData.gameObject);
+      main.gameData = gameData();
     });
 
-  static DataForGameType gameData(Transform parent) {
+  static DataForGameType gameData() {
     var data = Prefabs.asset<DataForGameTypeFKR>("game data");
     var cars = new[] { car("car-red"), car("car-blue") };
     var group = Prefabs.scriptable<CarsGroup>();
@@ -58,6 +59,7 @@ public static class Scenes {
     var car = Prefabs.scriptable<CarBinding>();
     car.name = id;
     Prefabs.set(car, "_iapData", iap(id, id, 99));
+    Resources.register("CarSprites/" + id, Prefabs.asset<CarSprites>(id));
     return car;
   }
 
@@ -72,8 +74,24 @@ public static class Scenes {
     Prefabs.child<LevelSelectPanelGrid>(world.levelSelectScreenPrefab, "levelSelectPanel");
     world.carSelectScreenPrefab = Prefabs.asset<CarSelectScreen>("car select");
     world.playUIPrefab = Prefabs.asset<StandardPlayUI>("play UI");
+    world.carPhysics = carPrefab();
     return world;
   }
 
-  static void level(int number) => Prefabs.scene<Level>($"Level {number}");
+  static Car carPrefab() {
+    var car = Prefabs.asset<Car>("car");
+    car.body.gameObject.AddComponent<BoxCollider2D>();
+    car.body.gameObject.layer = SRLayers.Body;
+    return car;
+  }
+
+  static void level(int number) =>
+    Prefabs.scene<Level>("Level", setUp: level => {
+      new GameObject("Start Position").transform.SetParent(level.transform, false);
+      var finish = new GameObject("Finish").AddComponent<BoxCollider2D>();
+      finish.isTrigger = true;
+      finish.tag = "Finish";
+      finish.transform.SetParent(level.transform, false);
+      finish.transform.localPosition = new Vector3(100, 0);
+    });
 }

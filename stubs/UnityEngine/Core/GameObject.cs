@@ -107,7 +107,15 @@ namespace UnityEngine {
       return default(T);
     }
 
-    public static GameObject Find(string name) =>
-      EngineLoop.gameObjects.FirstOrDefault(go => go.alive && go.activeInHierarchy && go.name == name);
+    public static GameObject Find(string name) {
+      var parts = name.TrimStart('/').Split('/');
+      return EngineLoop.gameObjects.FirstOrDefault(go => go.alive && go.activeInHierarchy && matches(go.transform, parts, name.StartsWith("/")));
+    }
+
+    static bool matches(Transform t, string[] path, bool fromRoot) {
+      for (var i = path.Length - 1; i >= 0; i--, t = t.parent)
+        if (t == null || t.name != path[i]) return false;
+      return !fromRoot || t == null;
+    }
   }
 }
