@@ -13,7 +13,7 @@ using UnityEngine.SceneManagement;
 /// </summary>
 public static class Program {
   const string help =
-    "commands: screen | buttons | press <name> | hold <name> <seconds> | key <KeyCode> | touch <object> | wait <seconds> | frames <n> | quit";
+    "commands: screen | buttons | press <name|#n> | hold <name|#n> <seconds> | key <KeyCode> | touch <object> | wait <seconds> | frames <n> | quit";
 
   static string shown = "";
 
@@ -40,7 +40,11 @@ public static class Program {
     var arg = words.Length > 1 ? words[1] : "";
     switch (words[0]) {
       case "screen": Console.WriteLine(onScreen()); break;
-      case "buttons": foreach (var b in buttons()) Console.WriteLine("  " + path(b)); break;
+      case "buttons": {
+        var i = 0;
+        foreach (var b in buttons()) Console.WriteLine($"  #{++i} {path(b)}");
+        break;
+      }
       case "press": click(find(arg)); run(1); break;
       case "hold": {
         var target = find(arg);
@@ -77,9 +81,10 @@ public static class Program {
     shown = now;
   }
 
-  /// <summary>The game's current screen, or while there is none the panels that can be clicked (the loader's gates).</summary>
+  /// <summary>The game's current screen, or while there is none the loader's gates that can be clicked.</summary>
   static string onScreen() => com.beltelor.ObroVia.LORVARELSettings.currentScreen.fold(
-    () => string.Join(", ", buttons().Select(b => b.transform.parent.name).Distinct().OrderBy(n => n)),
+    () => string.Join(", ", buttons().Where(b => b.transform.root.name == "Loader")
+      .Select(b => b.transform.parent.name).Distinct().OrderBy(n => n)),
     screen => screen
   );
 
@@ -95,7 +100,8 @@ public static class Program {
   }
 
   static GameObject find(string name) =>
-    buttons().FirstOrDefault(b => path(b) == name || path(b).EndsWith("/" + name))
+    (name.StartsWith("#") ? buttons().ElementAtOrDefault(int.Parse(name.Substring(1)) - 1) : null)
+    ?? buttons().FirstOrDefault(b => path(b) == name || path(b).EndsWith("/" + name))
     ?? throw new ArgumentException($"no button '{name}' on screen; try 'buttons'");
 
   /// <summary>The physics engine's part: the player's car reaches a level object (a finish line, a coin), so both get the contact.</summary>
