@@ -59,6 +59,7 @@ public static class Prefabs {
     for (var t = target.GetType(); t != null && t.Assembly != engine && t != typeof(object); t = t.BaseType)
       foreach (var f in t.GetFields(fields)) {
         if (f.IsInitOnly || f.IsNotSerialized || !(f.IsPublic || f.IsDefined(typeof(SerializeField), false))) continue;
+        if (f.Name == "_value" && t.GetField("_isSome", fields)?.GetValue(target) is false) continue;
         var current = f.GetValue(target);
         if (current != null && !(current is UnityEngine.Object && !(UnityEngine.Object) current)) {
           if (!f.FieldType.IsValueType && f.FieldType.IsSerializable && !(current is IEnumerable)) fill(current, owner, depth + 1);

@@ -107,7 +107,15 @@ namespace UnityEngine {
       return default(T);
     }
 
-    public static GameObject Find(string name) =>
-      EngineLoop.gameObjects.FirstOrDefault(go => go.alive && go.activeInHierarchy && go.name == name);
+    public static GameObject Find(string name) {
+      var path = name.TrimStart('/').Split('/');
+      return EngineLoop.gameObjects.FirstOrDefault(go => go.alive && go.activeInHierarchy && at(go.transform, path, name[0] == '/'));
+    }
+
+    static bool at(Transform t, string[] path, bool root) {
+      for (var i = path.Length - 1; i >= 0; i--, t = t.parent)
+        if (t == null || t.name != path[i]) return false;
+      return !root || t == null;
+    }
   }
 }

@@ -159,6 +159,7 @@ namespace Assets.Code.Screens.PlayUI {
                                                               }
                                                 );
 
+        IRxVal<bool> goBack = RxRef.a(false);
         var backButtonOptEnumerator = backing.backButtonOpt.value.GetEnumerator();
 
         while (backButtonOptEnumerator.MoveNext()) {
@@ -185,8 +186,9 @@ namespace Assets.Code.Screens.PlayUI {
                      return false;
                    });
 
-          var goBack = downObs.join(upObs)
+          goBack = downObs.join(upObs)
                        .toRxVal(false);
+        }
 
           // Tilt
           var tilt = tiltInitOpt
@@ -198,7 +200,6 @@ namespace Assets.Code.Screens.PlayUI {
               .zip(goBack)
               .zip(tilt);
           inputObs.subscribeWhileAlive(backing.gameObject, setCarInput);
-        }
 
         if (parameters.hpOpt.isSome) {
           var hpOpt = parameters.hpOpt.get;
