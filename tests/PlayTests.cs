@@ -5,6 +5,8 @@ using System.Reflection;
 using Assets.Code;
 using Assets.Code.Advanced;
 using Assets.Code.Utils;
+using Assets.modules.code_events.Events;
+using game_general.Utils.Behaviours;
 using Assets.Code.Cars;
 using Assets.Code.Models;
 using Assets.Code.Screens;
@@ -18,6 +20,7 @@ using com.beltelor.ObroVia.unity_serialization;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Xunit;
 using Object = UnityEngine.Object;
 
@@ -25,6 +28,19 @@ using Object = UnityEngine.Object;
 public class PlayTests : EngineTest {
   readonly List<ScreenEvent> events = new List<ScreenEvent>();
   readonly List<LevelCompletedData> results = new List<LevelCompletedData>();
+  readonly List<string> log = new List<string>();
+  readonly IRxRef<bool> banner = RxRef.a(false);
+
+  class Logged : CodeEvent {
+    public List<string> log;
+    public override void onEvent() => log.Add(name);
+  }
+
+  CodeEvent[] logged(string name) {
+    var e = new GameObject(name).AddComponent<Logged>();
+    e.log = log;
+    return new CodeEvent[] { e };
+  }
 
   public override void Dispose() {
     ((IRxRef<Option<PlayScreen.Init.LevelInit>>) typeof(PlayScreen).GetProperty("_instance", BindingFlags.Static | BindingFlags.NonPublic)
@@ -52,7 +68,7 @@ public class PlayTests : EngineTest {
   });
 
   /// <summary>Loads a world's level made of blocks and starts it on the play screen with <paramref name="playUI"/>, as the level loader does.</summary>
-  PlayScreen.Init.LevelInit play<UI>(UI playUI, BaseCar car) where UI : PlayUI {
+  PlayScreen.Init.LevelInit play<UI>(UI playUI, BaseCar car, Action<WorldBinding> setup = null, CarSprites look = null) where UI : PlayUI {
     SceneManager.register("world", () => {
       var part = Prefabs.scene<Level>("Level").worldBindingLp;
       part.customCoinSound = part.carShakeSound = part.finishSound = part.startSound = null;
@@ -64,11 +80,12 @@ public class PlayTests : EngineTest {
     var world = Prefabs.asset<WorldBinding>();
     world.playUIPrefab = playUI;
     world.carPhysics = car;
+    setup?.Invoke(world);
     var screen = new PlayScreen.Init(Prefabs.scene<PlayScreen>(), Prefabs.asset<PausePanelBinding>());
     var stream = new Subject<ScreenEvent>();
     stream.subscribe(events.Add);
     var level = new PlayScreen.Init.LevelInit(
-      screen, car, F.none<Tpl<CarBinding, CarSprites>>(), world, "1", new LevelId(0), RxRef.a(false), stream,
+      screen, car, F.opt(look).map(l => F.t(Prefabs.scriptable<CarBinding>(), l)), world, "1", new LevelId(0), banner, stream,
       F.some(new WorldModel.BlockLevelData("world", new[] {
         new WorldModel.BlockLevelData.BlockLevelPart("hill", Vector2.zero),
         new WorldModel.BlockLevelData.BlockLevelPart("hill", new Vector2(5, 10))
@@ -89,6 +106,11 @@ public class PlayTests : EngineTest {
     var c = new GameObject(tag) { tag = tag }.AddComponent<BoxCollider2D>();
     c.transform.position = at;
     return c;
+  }
+
+  static void onGround(BaseCarWithWheels car) {
+    foreach (var wheel in new[] { car.leftWheel, car.rightWheel })
+      EngineLoop.send(wheel.gameObject, "OnCollisionStay2D", new Collision2D(thing("street"), Vector2.zero));
   }
 
   static void touch(BaseCar car, Collider2D c) => EngineLoop.send(car.body.gameObject, "OnTriggerEnter2D", c);
@@ -155,5 +177,122 @@ public class PlayTests : EngineTest {
     EngineLoop.frames(2);
     Assert.Equal(PlayScreen.PlayState.LOST, level.playState.value);
     Assert.False(results.Single().won);
+  }
+
+  [Fact]
+  public void anRCTurboSpeedsTheCarForItsDurationOncePerCooldownAndTheRaceEndsWithTheFinishPlace() {
+    var ui = Prefabs.asset<RCPlayUI>();
+    var car = Prefabs.asset<Car>();
+    var fast = Prefabs.asset<Car>();
+    fast.maxSpeed = 60;
+    set(ui, "turboParameters", new CarSpeedParameters(fast));
+    set(ui, "turboDuration", 1f);
+    set(ui, "turboCooldown", 3f);
+    set(ui, "turboSound", null);
+    var exhaust = Prefabs.scene<RCTurboParticles>("exhaust", car.transform);
+    set(exhaust, "particles", new[] { exhaust.gameObject.AddComponent<ParticleSystem>() });
+    var rival = Prefabs.scene<CarAutoPlay>();
+    rival.car = Prefabs.scene<Car>("rival");
+    EngineLoop.frame();
+    var level = play(ui, car);
+    var hud = Object.FindObjectsOfType<RCPlayUI>().Single(u => u != ui);
+    var flame = level.car.GetComponentInChildren<ParticleSystem>();
+    Assert.False(flame.emission.enabled);
+
+    click(get<Component>(hud, "turbo"));
+    Assert.Equal(60, level.car.maxSpeed);
+    Assert.True(flame.emission.enabled);
+    EngineLoop.runFor(1.1f);
+    Assert.Equal(20, level.car.maxSpeed);
+    Assert.False(flame.emission.enabled);
+    click(get<Component>(hud, "turbo"));
+    Assert.Equal(20, level.car.maxSpeed);
+    EngineLoop.runFor(2);
+    Assert.Equal(1, get<Image>(hud, "turboImage").fillAmount);
+    click(get<Component>(hud, "turbo"));
+    Assert.Equal(60, level.car.maxSpeed);
+
+    touch(rival.car, thing("Finish"));
+    touch(level.car, thing("Finish"));
+    EngineLoop.runFor(0.6f);
+    Assert.Equal(2u, results.Single().finishPlaceOpt.get.place);
+  }
+
+  [Fact]
+  public void theStandardUIsBackButtonReversesWhileGoIsOnItsHealthBarShowsTheHpAndABannerLiftsIt() {
+    var ui = Prefabs.asset<StandardPlayUI>();
+    var back = Prefabs.scene<BackButtonBinding>("back", ui.transform);
+    back.backButton.buttonPressed = logged("pressed");
+    back.backButton.buttonReleased = logged("released");
+    set(ui, "backButtonOpt", some<BackButtonBindingOption, BackButtonBinding>(back));
+    set(ui, "healthBar", some<HealthBarBindingOption, HealthBarBinding>(Prefabs.scene<HealthBarBinding>("hp", ui.transform)));
+    var level = play(ui, Prefabs.asset<Car>(), world => set(world, "_playerStartingHp", some<UnityOptionInt, int>(3)));
+    var hud = Object.FindObjectsOfType<StandardPlayUI>().Single(u => u != ui);
+    var bar = get<BlockBar>(hud.GetComponentInChildren<HealthBarBinding>(), "bar");
+    Func<int> hp = () => get<List<Image>>(bar, "blocks").Count(b => b.sprite == get<Sprite>(bar, "activeSprite"));
+    Assert.Equal(3, hp());
+    level.car.healthOpt.get.value = 1;
+    Assert.Equal(1, hp());
+
+    var button = hud.GetComponentInChildren<BackButtonBinding>().backButton.button.transform;
+    down(button);
+    EngineLoop.frames(3);
+    Assert.True(level.car.body.velocity.x < 0);
+    up(button);
+    level.setControlsActive(false, true, true);
+    Assert.False(hud.goButtonImage.enabled);
+    Assert.False(bar.gameObject.activeInHierarchy);
+    down(button);
+    Assert.Equal(new[] { "pressed", "released" }, log);
+
+    banner.value = true;
+    Assert.Equal(75, get<Transform>(hud, "uIPosition").localPosition.y);
+  }
+
+  [Fact]
+  public void theSkaterJumpsFromTheGroundOncePerCooldownAndFullCollectiblesBuyATimedInvulnerableBoost() {
+    var ui = Prefabs.asset<SkateboardPlayUI>();
+    var fast = Prefabs.asset<Car>();
+    fast.maxSpeed = 60;
+    set(ui, "invulnerabilityBoostParams", new CarSpeedParameters(fast));
+    var look = Prefabs.asset<CarSprites>();
+    look.customAudio = null;
+    Prefabs.scene<SkateboardAnimations>("moves", look.transform);
+    var level = play(ui, Prefabs.asset<SkateboardCar>(), look: look);
+    var board = (SkateboardCar) level.car;
+    var hud = Object.FindObjectsOfType<SkateboardPlayUI>().Single(u => u != ui);
+    var jump = get<Component>(hud, "jumpButton");
+    EngineLoop.frame();
+    onGround(board);
+    down(jump);
+    up(jump);
+    Assert.Equal(30, board.body.velocity.y);
+    down(jump);
+    up(jump);
+    Assert.Equal(30, board.body.velocity.y);
+    EngineLoop.runFor(1, 0.02f);
+    down(jump);
+    up(jump);
+    Assert.Equal(30, board.body.velocity.y);
+    onGround(board);
+    EngineLoop.frame(0.02f);
+    down(jump);
+    Assert.Equal(60, board.body.velocity.y);
+
+    var boost = get<Component>(hud, "invulnerabilityButton");
+    var collectibles = level.getCollectable(PlayScreen.Collectible.AMMO);
+    collectibles.value = 4;
+    down(boost);
+    up(boost);
+    Assert.Equal(20, board.maxSpeed);
+    collectibles.value = 7;
+    Assert.Equal(5, get<BlockBar>(hud, "collectiblesBar").activeActions);
+    Assert.Equal(get<Color>(hud, "activeInvulnerabilityColor"), get<Image>(hud, "invulnerabilityButtonImage").color);
+    down(boost);
+    up(boost);
+    Assert.Equal(0u, collectibles.value);
+    Assert.Equal(60, board.maxSpeed);
+    EngineLoop.runFor(5.1f);
+    Assert.Equal(20, board.maxSpeed);
   }
 }
