@@ -8,11 +8,14 @@ using Assets.Code.Utils;
 using Assets.modules.code_events.Events;
 using game_general.Utils.Behaviours;
 using Assets.Code.Cars;
+using Assets.Code.Cars.Projectiles;
 using Assets.Code.Models;
 using Assets.Code.Screens;
 using Assets.Code.Screens.Bindings;
 using Assets.Code.Screens.Events;
 using Assets.Code.Screens.PlayUI;
+using Assets.Code.Transformers;
+using Assets.Code.UI;
 using Code.LevelBlocks;
 using com.beltelor.LORVARELLib.Functional;
 using com.beltelor.LORVARELLib.Reactive;
@@ -21,6 +24,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
+using Spine;
 using Xunit;
 using Object = UnityEngine.Object;
 
@@ -111,6 +115,11 @@ public class PlayTests : EngineTest {
   static void onGround(BaseCarWithWheels car) {
     foreach (var wheel in new[] { car.leftWheel, car.rightWheel })
       EngineLoop.send(wheel.gameObject, "OnCollisionStay2D", new Collision2D(thing("street"), Vector2.zero));
+  }
+
+  static void press(Component c) {
+    down(c);
+    up(c);
   }
 
   static void touch(BaseCar car, Collider2D c) => EngineLoop.send(car.body.gameObject, "OnTriggerEnter2D", c);
@@ -294,5 +303,118 @@ public class PlayTests : EngineTest {
     Assert.Equal(60, board.maxSpeed);
     EngineLoop.runFor(5.1f);
     Assert.Equal(20, board.maxSpeed);
+  }
+
+  [Fact]
+  public void aTankFiresItsVolleyOncePerCooldownAndFullAmmoCallsOneAirstrike() {
+    var ui = Prefabs.asset<TankPlayUIWithAmmo>();
+    var look = Prefabs.asset<CarSprites>();
+    look.customAudio = null;
+    var gun = Prefabs.scene<CarProjectileBinding>("gun", look.transform);
+    gun.projectileCount = 2;
+    var level = play(ui, Prefabs.asset<Car>(), look: look);
+    var hud = Object.FindObjectsOfType<TankPlayUIWithAmmo>().Single(u => u != ui);
+    var fire = get<Component>(hud, "fireClick");
+    Func<int> shells = () => Object.FindObjectsOfType<ProjectileMovement>().Count(p => p.name.EndsWith("(Clone)"));
+    EngineLoop.frame();
+    down(fire);
+    up(fire);
+    Assert.Equal(1, shells());
+    Assert.Equal(-10, level.car.body.velocity.x);
+    EngineLoop.runFor(0.5f);
+    Assert.Equal(2, shells());
+    down(fire);
+    up(fire);
+    EngineLoop.runFor(0.6f);
+    Assert.Equal(2, shells());
+    down(fire);
+    Assert.Equal(3, shells());
+
+    var strike = get<Component>(hud, "airstrikeButton");
+    Func<int> planes = () => Object.FindObjectsOfType<Transform>().Count(t => t.name == "airstrikePrefab(Clone)");
+    var ammo = level.getCollectable(PlayScreen.Collectible.AMMO);
+    ammo.value = 4;
+    down(strike);
+    up(strike);
+    ammo.value = 5;
+    Assert.Equal(5, get<BlockBar>(hud, "ammoBar").activeActions);
+    down(strike);
+    up(strike);
+    Assert.Equal(1, planes());
+    Assert.Equal(0u, ammo.value);
+  }
+
+  [Fact]
+  public void aTanksCannonTurnsWithTheTiltButtonsWithinItsLimits() {
+    var ui = Prefabs.asset<TankCannonTiltPlayUI>();
+    set(ui, "cannonTiltSpeed", 90f);
+    var look = Prefabs.asset<CarSprites>();
+    look.customAudio = null;
+    var cannon = Prefabs.scene<TankCannonBinding>("cannon", look.transform);
+    cannon.minRotateBy = -10;
+    cannon.maxRotateBy = 30;
+    cannon.cannonTargetGraphics.SetActive(false);
+    var level = play(ui, Prefabs.asset<Car>(), look: look);
+    var hud = Object.FindObjectsOfType<TankCannonTiltPlayUI>().Single(u => u != ui);
+    var tilt = get<Transform>(hud, "uIPosition").GetComponentInChildren<DualButtonModule>();
+    var aim = level.car.carSprites.GetComponentInChildren<TankCannonBinding>();
+    Assert.True(aim.cannonTargetGraphics.activeSelf);
+    down(tilt.leftImage);
+    EngineLoop.runFor(0.2f, 0.02f);
+    Assert.Equal(18, aim.cannon.localEulerAngles.z, 3);
+    EngineLoop.runFor(1, 0.02f);
+    Assert.Equal(30, aim.cannon.localEulerAngles.z, 3);
+    up(tilt.leftImage);
+    down(tilt.rightImage);
+    EngineLoop.runFor(1, 0.02f);
+    Assert.Equal(350, aim.cannon.localEulerAngles.z, 3);
+  }
+
+  [Fact]
+  public void theTrainsSpeedometerFollowsTheTrainsSpeedAndTheFirstLevelShowsItsTip() {
+    var ui = Prefabs.asset<TrainsPlayUI>();
+    var level = play(ui, Prefabs.asset<Car>());
+    var hud = Object.FindObjectsOfType<TrainsPlayUI>().Single(u => u != ui);
+    Assert.Equal("Tap button to go faster!", get<Text>(hud, "tutorialText").text);
+    level.car.body.velocity = new Vector2(20, 0);
+    EngineLoop.frame(0.02f);
+    Assert.Equal(0.5f, get<SpeedometerBinding>(hud, "speedometer").targetPercentage, 2);
+  }
+
+  [Fact]
+  public void aTransformerTransformsForItsDurationAndMeanwhileShootsSeekersAtTheClosestTarget() {
+    var ui = Prefabs.asset<TransformersPlayUI>();
+    set(ui, "transformationSound", null);
+    var look = Prefabs.asset<CarSprites>();
+    look.customAudio = null;
+    Prefabs.scene<TransformingModule>("robot", look.transform).transformationAnimation.skeletonDataAsset.skeletonData = new SkeletonData();
+    set(Prefabs.scene<CarSeekingProjectileBinding>("gun", look.transform).projectilePrefab, "speed", 50);
+    var level = play(ui, Prefabs.asset<Car>(), look: look);
+    var hud = Object.FindObjectsOfType<TransformersPlayUI>().Single(u => u != ui);
+    var button = get<Component>(hud, "actionButton");
+    var body = level.car.body;
+    Func<int> seekers = () => Object.FindObjectsOfType<SeekingProjectileMovement>().Count(p => p.name.EndsWith("(Clone)"));
+    EngineLoop.frame();
+    press(button);
+    Assert.Equal(2, body.mass);
+    Assert.True(get<Image>(hud, "shootImage").gameObject.activeSelf);
+    Assert.False(get<Image>(hud, "transformImage").gameObject.activeSelf);
+
+    var target = thing("Targetable", body.position + new Vector2(5, 0)).gameObject.AddComponent<Target>();
+    set(target, "onHit", logged("hit"));
+    EngineLoop.send(level.car.carSprites.GetComponentInChildren<TransformingModule>().colliderTargetArea.gameObject, "OnTriggerEnter2D", target.GetComponent<Collider2D>());
+    EngineLoop.frame();
+    Assert.True(get<Image>(hud, "targetImage").gameObject.activeSelf);
+    press(button);
+    press(button);
+    Assert.Equal(1, seekers());
+    EngineLoop.runFor(0.5f);
+    Assert.Equal(new[] { "hit" }, log);
+    Assert.Equal(0, seekers());
+
+    EngineLoop.runFor(10);
+    Assert.Equal(1, body.mass);
+    Assert.True(get<Image>(hud, "transformImage").gameObject.activeSelf);
+    Assert.False(get<Image>(hud, "targetImage").gameObject.activeSelf);
   }
 }
