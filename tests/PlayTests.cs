@@ -15,12 +15,17 @@ using Assets.Code.Screens.Bindings;
 using Assets.Code.Screens.Events;
 using Assets.Code.Screens.PlayUI;
 using Assets.Code.Transformers;
+using Assets.Code.Triggers;
 using Assets.Code.UI;
 using Code.LevelBlocks;
+using com.beltelor.LORVARELLib.Components;
 using com.beltelor.LORVARELLib.Functional;
 using com.beltelor.LORVARELLib.Reactive;
+using com.beltelor.ObroVia.Purchases;
+using com.beltelor.ObroVia.Purchases.sweet_pricing;
 using com.beltelor.ObroVia.unity_serialization;
 using UnityEngine;
+using UnityEngine.Events;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -416,5 +421,124 @@ public class PlayTests : EngineTest {
     Assert.Equal(1, body.mass);
     Assert.True(get<Image>(hud, "transformImage").gameObject.activeSelf);
     Assert.False(get<Image>(hud, "targetImage").gameObject.activeSelf);
+  }
+
+  [Fact]
+  public void theAdvancedUIDrivesWithGoBrakeAndTiltAndChecksTheLevelsAchievementsAsTheyAreMet() {
+    var ui = Prefabs.asset<AdvancedPlayUI>();
+    var goals = new WorldBinding.LevelAchievments { levelNumber = new LevelNumber(1) };
+    goals.achievement1.type = WorldBinding.AchievementType.STAR;
+    goals.achievement2.value = 60;
+    var level = play(ui, Prefabs.asset<AdvancedCar>(), world => set(world, "achievements", new List<WorldBinding.LevelAchievments> { goals }));
+    var car = (AdvancedCar) level.car;
+    var hud = Object.FindObjectsOfType<AdvancedPlayUI>().Single(u => u != ui);
+    GameObject go = get<GameObject>(hud, "goZone"), brake = get<GameObject>(hud, "brakeZone");
+    Func<BaseCar.DriveMode> drive = () => {
+      EngineLoop.frame(0.02f);
+      return car.driveModeForSounds;
+    };
+    down(go.transform);
+    Assert.Equal(BaseCar.DriveMode.AccelerateForward, drive());
+    down(brake.transform);
+    Assert.Equal(BaseCar.DriveMode.Nothing, drive());
+    up(go.transform);
+    Assert.Equal(BaseCar.DriveMode.AccelerateBackward, drive());
+    down(get<DualButtonModule>(hud, "tilt").rightImage);
+    drive();
+    Assert.Equal(-1, car.tilt.value);
+    level.setControlsActive(false, false, true);
+    Assert.False(go.activeSelf);
+    Assert.False(get<DualButtonModule>(hud, "tilt").gameObject.activeSelf);
+
+    AchievementInfoBinding star = get<AchievementInfoBinding>(hud, "achievement1"), time = get<AchievementInfoBinding>(hud, "achievement2");
+    Assert.Equal("Complete level in 1:00", time.text.text);
+    touch(car, new GameObject("star").AddComponent<AchievementStar>().gameObject.AddComponent<BoxCollider2D>());
+    Assert.True(star.checkActive.activeSelf);
+    Assert.False(time.checkActive.activeSelf);
+    touch(car, thing("Finish"));
+    Assert.True(time.checkActive.activeSelf);
+  }
+
+  [Fact]
+  public void aCarIconShowsItsCarHidesItAndShowsItAgain() {
+    var binding = Prefabs.scriptable<CarBinding>();
+    set(binding, "_iapData", new PermanentIAP(new IAPListing { title = "Red Racer" }, new Price(99), "car.red", F.none<SweetPricingGroup>()));
+    var look = Prefabs.asset<CarSprites>();
+    look.customAudio = null;
+    Resources.register("CarSprites/car.red", look.gameObject);
+    var icon = Prefabs.scene<CarSpritesDisplay>();
+    var spinner = new GameObject("loading");
+    set(icon, "loading", some<UnityOptionGameObject, GameObject>(spinner));
+    icon.setCar(binding);
+    EngineLoop.frame();
+    Func<bool> shown = () => {
+      EngineLoop.frames(2);
+      return icon.GetComponentInChildren<CarSprites>() && !spinner.activeSelf;
+    };
+    icon.showCarSprite.value = true;
+    Assert.True(shown());
+    icon.showCarSprite.value = false;
+    EngineLoop.frame();
+    Assert.False(icon.GetComponentInChildren<CarSprites>());
+    Assert.False(spinner.activeSelf);
+    icon.showCarSprite.value = true;
+    Assert.True(shown());
+  }
+
+  [Fact]
+  public void aTextBubbleStopsTheCarWithControlsOffTypesItsTextAndClosesGivingThemBack() {
+    var level = play(Prefabs.asset<StandardPlayUI>(), Prefabs.asset<Car>());
+    var body = level.car.body;
+    body.gameObject.layer = SRLayers.Body;
+    body.velocity = new Vector2(10, 0);
+    var sign = Prefabs.scene<TextBubbleOnTrigger>();
+    var closed = new UnityEvent();
+    closed.AddListener(() => log.Add("closed"));
+    set(sign, "onClose", closed);
+    var bubble = get<TextBubbleBinding>(sign, "textBubble");
+    bubble.text.text = "Hi!";
+    EngineLoop.frame(0.02f);
+    Assert.False(bubble.gameObject.activeSelf);
+
+    EngineLoop.send(sign.gameObject, "OnTriggerEnter2D", body.gameObject.AddComponent<BoxCollider2D>());
+    Assert.True(bubble.gameObject.activeSelf);
+    Assert.Equal(F.t(false, false, false), level.getActiveControls);
+    EngineLoop.frames(5, 0.02f);
+    Assert.Equal(5, body.velocity.x, 3);
+    EngineLoop.runFor(0.3f, 0.02f);
+    Assert.Equal(Vector2.zero, body.velocity);
+    Assert.Equal("Hi", bubble.text.text);
+    EngineLoop.runFor(1);
+    Assert.Equal("Hi!", bubble.text.text);
+    Assert.True(bubble.gameObject.activeSelf);
+    EngineLoop.runFor(1.2f);
+    Assert.Equal(F.t(true, true, true), level.getActiveControls);
+    Assert.False(bubble.gameObject.activeSelf);
+    Assert.Equal(new[] { "closed" }, log);
+  }
+
+  [Fact]
+  public void aWorldButtonGetsATouchZoneInTheHUDThatFollowsItAndFiresItsEventsOnce() {
+    var ui = Prefabs.asset<StandardPlayUI>();
+    play(ui, Prefabs.asset<Car>());
+    var lever = Prefabs.scene<WorldUIButton>();
+    set(lever, "prefab", Prefabs.asset<UIDownUpForwarder>("tap"));
+    set(lever, "onDownCodeEvents", logged("down"));
+    set(lever, "onDisableCodeEvents", logged("hidden"));
+    set(lever, "disableOnClick", true);
+    EngineLoop.frame();
+    var hud = Object.FindObjectsOfType<StandardPlayUI>().Single(u => u != ui);
+    var tap = (RectTransform) hud.transform.GetComponentsInChildren<UIDownUpForwarder>().Single(t => t.name == "tap(Clone)").transform;
+    Assert.Equal(hud.goZone.transform.GetSiblingIndex() + 1, tap.GetSiblingIndex());
+    var x = tap.anchoredPosition.x;
+    lever.transform.position += new Vector3(3, 0);
+    EngineLoop.frame();
+    Assert.True(tap.anchoredPosition.x > x);
+
+    down(tap);
+    up(tap);
+    down(tap);
+    Assert.Equal(new[] { "down", "hidden" }, log);
+    Assert.False(tap.gameObject.activeSelf);
   }
 }
