@@ -9,7 +9,8 @@ using UnityEngine.EventSystems;
 /// <summary>
 /// Makes objects as the project's scene and prefab files would hold them (there are no such files here): a component
 /// on its own game object, with every serialized reference it declares filled by a blank object of the field's type,
-/// recursively. Art is a blank placeholder. Values that matter are set by the caller afterwards.
+/// recursively; an option left unset holds nothing. Art is a blank placeholder. Values that matter are set by the caller
+/// afterwards.
 /// </summary>
 public static class Prefabs {
   const int maxDepth = 8;

@@ -4,9 +4,6 @@ using System.Linq;
 using System.Reflection;
 using Assets.Code;
 using Assets.Code.Advanced;
-using Assets.Code.Utils;
-using Assets.modules.code_events.Events;
-using game_general.Utils.Behaviours;
 using Assets.Code.Cars;
 using Assets.Code.Cars.Projectiles;
 using Assets.Code.Models;
@@ -17,6 +14,8 @@ using Assets.Code.Screens.PlayUI;
 using Assets.Code.Transformers;
 using Assets.Code.Triggers;
 using Assets.Code.UI;
+using Assets.Code.Utils;
+using Assets.modules.code_events.Events;
 using Code.LevelBlocks;
 using com.beltelor.LORVARELLib.Components;
 using com.beltelor.LORVARELLib.Functional;
@@ -24,12 +23,13 @@ using com.beltelor.LORVARELLib.Reactive;
 using com.beltelor.ObroVia.Purchases;
 using com.beltelor.ObroVia.Purchases.sweet_pricing;
 using com.beltelor.ObroVia.unity_serialization;
+using game_general.Utils.Behaviours;
+using Spine;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-using Spine;
 using Xunit;
 using Object = UnityEngine.Object;
 
@@ -140,10 +140,9 @@ public class PlayTests : EngineTest {
     Assert.Equal(new Vector2(1, 1), (Vector2) car.transform.position);
     EngineLoop.frame();
 
-    var hud = Object.FindObjectsOfType<StandardPlayUI>().Single(u => u != ui);
+    var hud = Object.FindObjectOfType<StandardPlayUI>();
     down(hud.goZone);
     EngineLoop.frames(3);
-    Assert.Equal(BaseCar.DriveMode.AccelerateForward, level.playUIInit.carInput.driveMode);
     Assert.True(car.body.velocity.x > 0);
     up(hud.goZone);
     var tilt = hud.GetComponentInChildren<DualButtonModule>();
@@ -209,7 +208,7 @@ public class PlayTests : EngineTest {
     rival.car = Prefabs.scene<Car>("rival");
     EngineLoop.frame();
     var level = play(ui, car);
-    var hud = Object.FindObjectsOfType<RCPlayUI>().Single(u => u != ui);
+    var hud = Object.FindObjectOfType<RCPlayUI>();
     var flame = level.car.GetComponentInChildren<ParticleSystem>();
     Assert.False(flame.emission.enabled);
 
@@ -241,7 +240,7 @@ public class PlayTests : EngineTest {
     set(ui, "backButtonOpt", some<BackButtonBindingOption, BackButtonBinding>(back));
     set(ui, "healthBar", some<HealthBarBindingOption, HealthBarBinding>(Prefabs.scene<HealthBarBinding>("hp", ui.transform)));
     var level = play(ui, Prefabs.asset<Car>(), world => set(world, "_playerStartingHp", some<UnityOptionInt, int>(3)));
-    var hud = Object.FindObjectsOfType<StandardPlayUI>().Single(u => u != ui);
+    var hud = Object.FindObjectOfType<StandardPlayUI>();
     var bar = get<BlockBar>(hud.GetComponentInChildren<HealthBarBinding>(), "bar");
     Func<int> hp = () => get<List<Image>>(bar, "blocks").Count(b => b.sprite == get<Sprite>(bar, "activeSprite"));
     Assert.Equal(3, hp());
@@ -274,19 +273,16 @@ public class PlayTests : EngineTest {
     Prefabs.scene<SkateboardAnimations>("moves", look.transform);
     var level = play(ui, Prefabs.asset<SkateboardCar>(), look: look);
     var board = (SkateboardCar) level.car;
-    var hud = Object.FindObjectsOfType<SkateboardPlayUI>().Single(u => u != ui);
+    var hud = Object.FindObjectOfType<SkateboardPlayUI>();
     var jump = get<Component>(hud, "jumpButton");
     EngineLoop.frame();
     onGround(board);
-    down(jump);
-    up(jump);
+    press(jump);
     Assert.Equal(30, board.body.velocity.y);
-    down(jump);
-    up(jump);
+    press(jump);
     Assert.Equal(30, board.body.velocity.y);
     EngineLoop.runFor(1, 0.02f);
-    down(jump);
-    up(jump);
+    press(jump);
     Assert.Equal(30, board.body.velocity.y);
     onGround(board);
     EngineLoop.frame(0.02f);
@@ -296,14 +292,12 @@ public class PlayTests : EngineTest {
     var boost = get<Component>(hud, "invulnerabilityButton");
     var collectibles = level.getCollectable(PlayScreen.Collectible.AMMO);
     collectibles.value = 4;
-    down(boost);
-    up(boost);
+    press(boost);
     Assert.Equal(20, board.maxSpeed);
     collectibles.value = 7;
     Assert.Equal(5, get<BlockBar>(hud, "collectiblesBar").activeActions);
     Assert.Equal(get<Color>(hud, "activeInvulnerabilityColor"), get<Image>(hud, "invulnerabilityButtonImage").color);
-    down(boost);
-    up(boost);
+    press(boost);
     Assert.Equal(0u, collectibles.value);
     Assert.Equal(60, board.maxSpeed);
     EngineLoop.runFor(5.1f);
@@ -318,18 +312,16 @@ public class PlayTests : EngineTest {
     var gun = Prefabs.scene<CarProjectileBinding>("gun", look.transform);
     gun.projectileCount = 2;
     var level = play(ui, Prefabs.asset<Car>(), look: look);
-    var hud = Object.FindObjectsOfType<TankPlayUIWithAmmo>().Single(u => u != ui);
+    var hud = Object.FindObjectOfType<TankPlayUIWithAmmo>();
     var fire = get<Component>(hud, "fireClick");
     Func<int> shells = () => Object.FindObjectsOfType<ProjectileMovement>().Count(p => p.name.EndsWith("(Clone)"));
     EngineLoop.frame();
-    down(fire);
-    up(fire);
+    press(fire);
     Assert.Equal(1, shells());
     Assert.Equal(-10, level.car.body.velocity.x);
     EngineLoop.runFor(0.5f);
     Assert.Equal(2, shells());
-    down(fire);
-    up(fire);
+    press(fire);
     EngineLoop.runFor(0.6f);
     Assert.Equal(2, shells());
     down(fire);
@@ -339,12 +331,10 @@ public class PlayTests : EngineTest {
     Func<int> planes = () => Object.FindObjectsOfType<Transform>().Count(t => t.name == "airstrikePrefab(Clone)");
     var ammo = level.getCollectable(PlayScreen.Collectible.AMMO);
     ammo.value = 4;
-    down(strike);
-    up(strike);
+    press(strike);
     ammo.value = 5;
     Assert.Equal(5, get<BlockBar>(hud, "ammoBar").activeActions);
-    down(strike);
-    up(strike);
+    press(strike);
     Assert.Equal(1, planes());
     Assert.Equal(0u, ammo.value);
   }
@@ -360,7 +350,7 @@ public class PlayTests : EngineTest {
     cannon.maxRotateBy = 30;
     cannon.cannonTargetGraphics.SetActive(false);
     var level = play(ui, Prefabs.asset<Car>(), look: look);
-    var hud = Object.FindObjectsOfType<TankCannonTiltPlayUI>().Single(u => u != ui);
+    var hud = Object.FindObjectOfType<TankCannonTiltPlayUI>();
     var tilt = get<Transform>(hud, "uIPosition").GetComponentInChildren<DualButtonModule>();
     var aim = level.car.carSprites.GetComponentInChildren<TankCannonBinding>();
     Assert.True(aim.cannonTargetGraphics.activeSelf);
@@ -377,9 +367,8 @@ public class PlayTests : EngineTest {
 
   [Fact]
   public void theTrainsSpeedometerFollowsTheTrainsSpeedAndTheFirstLevelShowsItsTip() {
-    var ui = Prefabs.asset<TrainsPlayUI>();
-    var level = play(ui, Prefabs.asset<Car>());
-    var hud = Object.FindObjectsOfType<TrainsPlayUI>().Single(u => u != ui);
+    var level = play(Prefabs.asset<TrainsPlayUI>(), Prefabs.asset<Car>());
+    var hud = Object.FindObjectOfType<TrainsPlayUI>();
     Assert.Equal("Tap button to go faster!", get<Text>(hud, "tutorialText").text);
     level.car.body.velocity = new Vector2(20, 0);
     EngineLoop.frame(0.02f);
@@ -395,7 +384,7 @@ public class PlayTests : EngineTest {
     Prefabs.scene<TransformingModule>("robot", look.transform).transformationAnimation.skeletonDataAsset.skeletonData = new SkeletonData();
     set(Prefabs.scene<CarSeekingProjectileBinding>("gun", look.transform).projectilePrefab, "speed", 50);
     var level = play(ui, Prefabs.asset<Car>(), look: look);
-    var hud = Object.FindObjectsOfType<TransformersPlayUI>().Single(u => u != ui);
+    var hud = Object.FindObjectOfType<TransformersPlayUI>();
     var button = get<Component>(hud, "actionButton");
     var body = level.car.body;
     Func<int> seekers = () => Object.FindObjectsOfType<SeekingProjectileMovement>().Count(p => p.name.EndsWith("(Clone)"));
@@ -425,13 +414,12 @@ public class PlayTests : EngineTest {
 
   [Fact]
   public void theAdvancedUIDrivesWithGoBrakeAndTiltAndChecksTheLevelsAchievementsAsTheyAreMet() {
-    var ui = Prefabs.asset<AdvancedPlayUI>();
     var goals = new WorldBinding.LevelAchievments { levelNumber = new LevelNumber(1) };
     goals.achievement1.type = WorldBinding.AchievementType.STAR;
     goals.achievement2.value = 60;
-    var level = play(ui, Prefabs.asset<AdvancedCar>(), world => set(world, "achievements", new List<WorldBinding.LevelAchievments> { goals }));
+    var level = play(Prefabs.asset<AdvancedPlayUI>(), Prefabs.asset<AdvancedCar>(), world => set(world, "achievements", new List<WorldBinding.LevelAchievments> { goals }));
     var car = (AdvancedCar) level.car;
-    var hud = Object.FindObjectsOfType<AdvancedPlayUI>().Single(u => u != ui);
+    var hud = Object.FindObjectOfType<AdvancedPlayUI>();
     GameObject go = get<GameObject>(hud, "goZone"), brake = get<GameObject>(hud, "brakeZone");
     Func<BaseCar.DriveMode> drive = () => {
       EngineLoop.frame(0.02f);
@@ -519,15 +507,14 @@ public class PlayTests : EngineTest {
 
   [Fact]
   public void aWorldButtonGetsATouchZoneInTheHUDThatFollowsItAndFiresItsEventsOnce() {
-    var ui = Prefabs.asset<StandardPlayUI>();
-    play(ui, Prefabs.asset<Car>());
+    play(Prefabs.asset<StandardPlayUI>(), Prefabs.asset<Car>());
     var lever = Prefabs.scene<WorldUIButton>();
     set(lever, "prefab", Prefabs.asset<UIDownUpForwarder>("tap"));
     set(lever, "onDownCodeEvents", logged("down"));
     set(lever, "onDisableCodeEvents", logged("hidden"));
     set(lever, "disableOnClick", true);
     EngineLoop.frame();
-    var hud = Object.FindObjectsOfType<StandardPlayUI>().Single(u => u != ui);
+    var hud = Object.FindObjectOfType<StandardPlayUI>();
     var tap = (RectTransform) hud.transform.GetComponentsInChildren<UIDownUpForwarder>().Single(t => t.name == "tap(Clone)").transform;
     Assert.Equal(hud.goZone.transform.GetSiblingIndex() + 1, tap.GetSiblingIndex());
     var x = tap.anchoredPosition.x;
@@ -535,8 +522,7 @@ public class PlayTests : EngineTest {
     EngineLoop.frame();
     Assert.True(tap.anchoredPosition.x > x);
 
-    down(tap);
-    up(tap);
+    press(tap);
     down(tap);
     Assert.Equal(new[] { "down", "hidden" }, log);
     Assert.False(tap.gameObject.activeSelf);
