@@ -10,7 +10,8 @@ using UnityEngine.EventSystems;
 /// <summary>
 /// Makes objects as the project's scene and prefab files would hold them (there are no such files here): a component
 /// on its own game object, with every serialized reference it declares filled by a blank object of the field's type,
-/// recursively. Art is a blank placeholder. Values that matter are set by the caller afterwards.
+/// recursively; an option left unset holds nothing. Art is a blank placeholder. Values that matter are set by the caller
+/// afterwards.
 /// </summary>
 public static class Prefabs {
   const int maxDepth = 8;
@@ -82,6 +83,7 @@ public static class Prefabs {
     for (var t = target.GetType(); t != null && t.Assembly != engine && t != typeof(object); t = t.BaseType)
       foreach (var f in t.GetFields(fields)) {
         if (f.IsInitOnly || f.IsNotSerialized || !(f.IsPublic || f.IsDefined(typeof(SerializeField), false))) continue;
+        if (f.Name == "_value" && t.GetField("_isSome", fields)?.GetValue(target) is false) continue;
         var current = f.GetValue(target);
         if (f.FieldType.IsValueType && f.FieldType.IsSerializable && !f.FieldType.IsPrimitive && !f.FieldType.IsEnum
             && f.FieldType.Assembly != engine) {
