@@ -20,9 +20,7 @@ public static class Program {
   public static void Main(string[] args) {
     EngineLoop.rethrow = false;
     if (args.Contains("--debug")) Log.defaultLogger.level = Log.Level.DEBUG;
-    Scenes.register();
-    SceneManager.LoadScene("Loader");
-    run(3);
+    boot();
     Console.WriteLine(help);
     while (true) {
       Console.Write("> ");
@@ -32,8 +30,15 @@ public static class Program {
       if (words.Length == 0) continue;
       if (words[0] == "quit") break;
       try { command(words); }
+      catch (ArgumentException e) { Console.WriteLine($"! {e.Message}"); }
       catch (Exception e) { Console.WriteLine($"! {e}"); }
     }
+  }
+
+  static void boot() {
+    Scenes.register();
+    SceneManager.LoadScene("Loader");
+    run(3);
   }
 
   static void command(string[] words) {
@@ -45,7 +50,7 @@ public static class Program {
         foreach (var b in buttons()) Console.WriteLine($"  #{++i} {path(b)}");
         break;
       }
-      case "press": click(find(arg)); run(1); break;
+      case "press": press(arg); break;
       case "hold": {
         var target = find(arg);
         send(target, ExecuteEvents.pointerDownHandler);
@@ -111,6 +116,11 @@ public static class Program {
     var other = (GameObject.Find(name) ?? throw new ArgumentException($"no object '{name}'")).GetComponent<Collider2D>();
     EngineLoop.send(body.gameObject, "OnTriggerEnter2D", other);
     EngineLoop.send(other.gameObject, "OnTriggerEnter2D", body);
+  }
+
+  static void press(string name) {
+    click(find(name));
+    run(1);
   }
 
   static void click(GameObject target) {

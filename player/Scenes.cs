@@ -15,10 +15,11 @@ using UnityEngine.SceneManagement;
 
 /// <summary>
 /// The project's scenes as its scene files would hold them (there are no scene files here): the Loader, the Main scene
-/// with the plainest game data that reaches every screen — one world of a few levels and two cars —, and the levels.
+/// with the plainest game data that reaches every screen — two worlds of a few levels, two cars —, and the levels.
 /// </summary>
 public static class Scenes {
   public const int levels = 3;
+  static readonly string[] worlds = { "meadow", "forest" };
 
   public static void register() {
     SceneManager.buildScenes.Clear();
@@ -26,10 +27,8 @@ public static class Scenes {
     SceneManager.register("Loader", loader);
     SceneManager.register("Main", main);
     SceneManager.register("Empty", () => { });
-    for (var i = 1; i <= levels; i++) {
-      var number = i;
-      SceneManager.register($"meadow Level {number}", () => level(number));
-    }
+    foreach (var world in worlds)
+      for (var i = 1; i <= levels; i++) SceneManager.register($"{world} Level {i}", level);
   }
 
   static void loader() =>
@@ -48,7 +47,7 @@ public static class Scenes {
     var group = Prefabs.scriptable<CarsGroup>();
     Prefabs.set(group, "_cars", cars);
     data.availableCarGroups = new[] { group };
-    data.worlds = new[] { world(cars) };
+    data.worlds = worlds.Select(name => world(name, cars)).ToArray();
     return data;
   }
 
@@ -63,12 +62,12 @@ public static class Scenes {
     return car;
   }
 
-  static WorldBinding world(CarBinding[] cars) {
-    var world = Prefabs.asset<WorldBinding>("meadow");
-    Prefabs.set(world, "_prefix", "meadow");
+  static WorldBinding world(string name, CarBinding[] cars) {
+    var world = Prefabs.asset<WorldBinding>(name);
+    Prefabs.set(world, "_prefix", name);
     Prefabs.set(world, "_numberOfLevels", levels);
     Prefabs.set(world, "_cars", cars);
-    world.iapData = iap("world-meadow", "Meadow", 199);
+    world.iapData = iap("world-" + name, name, 199);
     world.finishScreenPrefab = Prefabs.asset<LevelFinishedScreenWithCoins>("level finished");
     world.levelSelectScreenPrefab = Prefabs.asset<LevelSelectScreen>("level select");
     Prefabs.child<LevelSelectPanelGrid>(world.levelSelectScreenPrefab, "levelSelectPanel");
@@ -85,7 +84,7 @@ public static class Scenes {
     return car;
   }
 
-  static void level(int number) =>
+  static void level() =>
     Prefabs.scene<Level>("Level", setUp: level => {
       new GameObject("Start Position").transform.SetParent(level.transform, false);
       var finish = new GameObject("Finish").AddComponent<BoxCollider2D>();

@@ -1,0 +1,63 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Text;
+using Xunit;
+
+/// <summary>The start chain run by the player, in a process of its own, as a person at its typed commands would.</summary>
+public class StartTests : IDisposable {
+  readonly string dataDir = Path.Combine(Path.GetTempPath(), "kids-racing-start-" + Guid.NewGuid().ToString("N"));
+
+  public void Dispose() { if (Directory.Exists(dataDir)) Directory.Delete(dataDir, true); }
+
+  /// <summary>Runs the player with typed commands; gives what it printed, its debug log included.</summary>
+  string play(params string[] commands) {
+    var start = new ProcessStartInfo("dotnet", $"\"{typeof(Program).Assembly.Location}\" --debug") {
+      RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true
+    };
+    start.Environment["GAME_DATA_DIR"] = dataDir;
+    using (var player = Process.Start(start)) {
+      var log = new StringBuilder();
+      player.ErrorDataReceived += (_, line) => { lock (log) log.AppendLine(line.Data); };
+      player.BeginErrorReadLine();
+      foreach (var c in commands) player.StandardInput.WriteLine(c);
+      player.StandardInput.WriteLine("quit");
+      var output = player.StandardOutput.ReadToEnd();
+      player.WaitForExit();
+      lock (log) return output + log;
+    }
+  }
+
+  const string startScreen = "[screen] ScreenBehaviour[Start]";
+  static readonly string[] gates = { "press _continue", "press left", "press boy", "press ok", "wait 5" };
+
+  [Fact]
+  public void theFirstBootAsksConsentAndAgeThenShowsTheStartScreenAndTheNextBootSkipsTheGates() {
+    var first = play(gates);
+    Assert.Contains("[screen] consentGate", first);
+    Assert.Contains("[screen] ageGate", first);
+    Assert.Contains(startScreen, first);
+
+    var second = play("wait 2");
+    Assert.DoesNotContain("consentGate", second);
+    Assert.Contains(startScreen, second);
+  }
+
+  [Fact]
+  public void fromTheStartScreenAPlayerRacesToTheFinishAndPicksAWorldACarAndALevel() {
+    var output = play(gates.Concat(new[] {
+      "press _start", "touch Finish", "wait 3", "press home", "press _start", "press #1", "press #5"
+    }).ToArray());
+    Assert.Matches(
+      @"(?s)Start\].*LevelInit.*Level Finished\].*Start\].*World Select\].*Car Select\].*Level Select\]", output
+    );
+  }
+
+  [Fact]
+  public void theDailyRewardAndTheNextFreeWorldAreScheduledAsNotifications() {
+    var output = play(gates);
+    Assert.Contains("Scheduling local notification (LocalNotificationId(2))", output);
+    Assert.Contains("Scheduling local notification (LocalNotificationId(3))", output);
+  }
+}
