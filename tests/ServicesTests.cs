@@ -255,7 +255,7 @@ public class ServicesTests : EngineTest {
     Assert.Equal(F.t(60u, false), load(nobody));
   }
 
-  static LORVARELAds startAds(LORVARELAnalytics analytics, bool somethingEverPurchased = false) {
+  internal static LORVARELAds startAds(LORVARELAnalytics analytics, bool somethingEverPurchased = false) {
     Application.platform = RuntimePlatform.Android;
     var cfg = Config.parse(
       File.ReadAllText(Path.Combine(Server.dataDir(), "config/obrovia.json")),

@@ -1,0 +1,300 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.Immutable;
+using System.Linq;
+using Assets.Code;
+using Assets.Code.Ads.GreedyGame;
+using Assets.Code.Cars;
+using Assets.Code.Configuration;
+using Assets.Code.Init;
+using Assets.Code.Init.LocalNotification;
+using Assets.Code.Models;
+using Assets.Code.Screens;
+using Assets.Code.Screens.Bindings;
+using Assets.Code.Screens.Coins;
+using Assets.Code.Screens.Events;
+using Assets.Code.Screens.Factories;
+using Assets.Code.Screens.Forwarded;
+using Assets.Code.Screens.ScreenElements;
+using Assets.Code.UI;
+using Code.Init;
+using Code.Screens.Forwarded;
+using com.beltelor.LORVARELLib.Components;
+using com.beltelor.LORVARELLib.Concurrent;
+using com.beltelor.LORVARELLib.Data;
+using com.beltelor.LORVARELLib.Functional;
+using com.beltelor.LORVARELLib.Logger;
+using com.beltelor.LORVARELLib.Reactive;
+using com.beltelor.ObroVia.AdNetworks;
+using com.beltelor.ObroVia.Configuration;
+using com.beltelor.ObroVia.Init;
+using com.beltelor.ObroVia.Purchases;
+using com.beltelor.ObroVia.Purchases.sweet_pricing;
+using com.beltelor.ObroVia.tlpiab;
+using PlatformStore;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using static ScreensTests;
+
+/// <summary>The menu screens around the levels, made as ScreensBinding and the world's prefabs make them.</summary>
+public class MenuScreensTests : EngineTest {
+  readonly ServicesTests.Recorded analytics = new ServicesTests.Recorded();
+  readonly List<ScreenEvent> screenEvents = new List<ScreenEvent>();
+  readonly Subject<ScreenEvent> eventStream = new Subject<ScreenEvent>();
+  readonly RectTransform canvas;
+  readonly TLPIAB iab = new TLPIAB(F.none<TLPIAB.InitData>(), F.none<SweetPricingInitialized>());
+  readonly LocalNotifications notifications;
+  readonly CarUnlocksController carUnlocks;
+
+  public MenuScreensTests() {
+    eventStream.subscribe(screenEvents.Add);
+    EngineLoop.frame();
+    canvas = new GameObject("canvas", typeof(RectTransform)).GetComponent<RectTransform>();
+    notifications = new LocalNotifications();
+    Assets.Code.Utils.AudioPlayer.init(new Assets.Code.Utils.AudioPlayer(Prefabs.asset<Assets.Code.Utils.AudioBinding>()));
+    carUnlocks = new CarUnlocksController(fkrs.carSelectCfg.newCarUnlockingModel, () => true, notifications, analytics);
+  }
+
+  static readonly FKRsGameConfig fkrs = DefaultGameConfigs.fkrs(F.none<float>(), F.none<ImmutableArray<uint>>());
+
+  public override void Dispose() {
+    Application.platform = RuntimePlatform.LinuxPlayer;
+    base.Dispose();
+  }
+
+  static CarBinding car(string id) {
+    var c = Prefabs.scriptable<CarBinding>();
+    set(c, "_iapData", new PermanentIAP(new IAPListing { title = id }, new Price(99), id, F.none<SweetPricingGroup>()));
+    set(c, "_types", new[] { WorldCarType.Default });
+    return c;
+  }
+
+  /// <summary>A world as its asset holds it, loaded as the models part loads it: its first car unlocked, the others locked.</summary>
+  WorldModel world(string prefix, int levels, int cars, ScreenBehaviour levelSelect = null, ScreenBehaviour carSelect = null) {
+    var binding = Prefabs.asset<WorldBinding>(prefix);
+    set(binding, "_prefix", prefix);
+    set(binding, "_numberOfLevels", levels);
+    binding.carSpriteTypes = new[] { WorldCarType.Default };
+    binding.iapData = new PermanentIAP(new IAPListing { title = prefix }, new Price(199), prefix, F.none<SweetPricingGroup>());
+    var carBindings = Enumerable.Range(0, cars).Select(i => car(prefix + "-car" + i)).ToArray();
+    set(binding, "_cars", carBindings);
+    var levelSelectPrefab = Prefabs.asset<LevelSelectScreen>();
+    set(levelSelectPrefab, "levelSelectPanel", Prefabs.asset<LevelSelectPanelGrid>());
+    binding.levelSelectScreenPrefab = (LevelSelectScreen) levelSelect ?? levelSelectPrefab;
+    binding.carSelectScreenPrefab = (CarSelectScreenBase) carSelect ?? Prefabs.asset<CarSelectScreen>();
+    binding.finishScreenPrefab = Prefabs.asset<LevelFinishedScreenWithCoins>();
+    return new WorldModel(
+      iab, binding, ImmutableArray<CarsSkinModel>.Empty,
+      carBindings.Select(c => CarsSkinModel.a(iab, c)).ToImmutableArray(), analytics
+    );
+  }
+
+  /// <summary>The screens as the screens part makes them from the scene's ScreensBinding.</summary>
+  ScreensBinding.Init screens(IRxVal<WorldModel> selected, ImmutableArray<WorldModel> worlds, IEnumerable<IScreen> more = null,
+    Future<LORVARELAds> ads = null, Option<GameCoinsModel> coins = default(Option<GameCoinsModel>)
+  ) {
+    var binding = Prefabs.scene<ScreensBinding>();
+    var factory = dialogFactory(canvas);
+    return new ScreensBinding.Init(
+      binding, more ?? new IScreen[0],
+      start => new StartScreen.Init(
+        start, DelayedInitSubsystem.a(() => F.none<TLPXPromoStatefulConfig>(), F.some, "xpromo", Log.defaultLogger, analytics),
+        F.none<LogoUIBinding>(), null, analytics, eventStream, F.none<GreedyGamePromotion.Init>()
+      ),
+      settings => new SettingsScreen.Init(settings, iab, analytics, eventStream),
+      gate => new ParentalGateScreen.Init(gate, analytics, factory, eventStream),
+      worlds, selected, analytics, fkrs, DefaultGameConfigs.common,
+      ads ?? Future<LORVARELAds>.unfulfilled, _ => { }, eventStream, Prefabs.asset<PausePanelBinding>(),
+      coins, F.none<Assets.Code.Sounds.SoundInfo>(), new GameObject("camera").AddComponent<Camera>(),
+      RxRef.a(new ScreenPosition(Vector2.zero)), new DataCollectionAllowed(true), factory, F.some(carUnlocks),
+      F.none<GreedyGamePromotion.Init>()
+    );
+  }
+
+  static IEnumerable<string> viewed(ServicesTests.Recorded analytics) => analytics.events.OfType<AE_ScreenView>().Select(e => e.screenName);
+
+  [Fact]
+  public void navigationStartsOnTheLoadingScreenKeepsHistoryGoesBackToAScreenOrATagAndReportsEachScreen() {
+    var forest = world("Forest", 3, 2);
+    var desert = world("Desert", 3, 2);
+    forest.unlockTemporary();
+    var selected = RxRef.a(forest);
+    var buyBox = new BuyBoxScreen.Init(Prefabs.scene<BuyBoxScreen>(), 500, eventStream);
+    var buyCoins = new BuyCoinsScreen.Init(Prefabs.scene<BuyCoinsScreen>(), null, eventStream, Future<Unit>.unfulfilled);
+    var s = screens(selected, ImmutableArray.Create(forest, desert), new IScreen[] { buyBox, buyCoins });
+    Assert.All(s.allScreens, screen => Assert.False(screen.gameObject.activeSelf));
+    var sc = new ScreenController(s, analytics, eventStream);
+    Assert.True(s.loading.gameObject.activeSelf);
+    sc.changeScreen(s.start);
+    sc.changeScreen(s.worldSelect);
+    Assert.False(s.loading.gameObject.activeSelf || s.start.gameObject.activeSelf);
+
+    var buttons = s.worldSelect.gameObject.GetComponentsInChildren<WorldButton>();
+    Assert.Equal(new[] { "1", "2" }, buttons.Select(b => get<Text>(b, "label").text));
+    Assert.Equal(new[] { false, true }, buttons.Select(b => get<Image>(b, "lockImage").gameObject.activeSelf));
+    Assert.Equal(new[] { true, false }, buttons.Select(b => get<Image>(b, "playImage").gameObject.activeSelf));
+    var clicked = new List<WorldModel>();
+    s.worldSelect.worldClick.subscribe(clicked.Add);
+    click(buttons[1]);
+    Assert.Same(desert, clicked.Single());
+    Assert.Contains(s.worldSelect, s.buyWholeGameScreens);
+
+    var carSelect = s.carSelect.value;
+    sc.changeScreen(carSelect);
+    sc.changeScreen(buyBox);
+    sc.changeScreen(buyCoins);
+    sc.backToTag(tags => !tags.Contains(ScreenTag.CLOSED_FAMILY));
+    Assert.Same(carSelect, sc.active.value);
+    var left = 0;
+    sc.changeScreen(new BuyCoinsScreen.InitEphemeral(buyCoins, () => left++));
+    sc.userClickedBack();
+    Assert.Equal(1, left);
+    Assert.Same(carSelect, sc.active.value);
+    Assert.True(carSelect.gameObject.activeSelf);
+
+    selected.value = desert;
+    Assert.NotSame(carSelect, s.carSelect.value);
+    sc.backTo(s.worldSelect);
+    Input.press(KeyCode.Escape);
+    EngineLoop.frame();
+    Assert.Same(s.start, sc.active.value);
+    sc.userClickedBack();
+    Assert.Same(s.start, sc.active.value);
+    Assert.False(carSelect.gameObject);
+    Assert.Equal(new[] {
+      "Loading", "Start", "World Select", "Car Select", "Buy Box", "Buy Coins", "Buy Box", "Car Select", "Buy Coins",
+      "Car Select", "World Select", "Start"
+    }, viewed(analytics));
+  }
+
+  /// <summary>The ads service with a rewarded ad ready from its first network.</summary>
+  LORVARELAds adsWithRewarded() {
+    var ads = ServicesTests.startAds(analytics);
+    ServicesTests.runUntil(() => { KidozSDK.Kidoz.rewardedReady(""); return ads.rewardedAdAvailable.value; });
+    return ads;
+  }
+
+  [Fact]
+  public void carSelectPagesTheUnlockedCarsAndUnlocksTheNextCarWhenItsTimerRunsOutByTapOrRewardedAd() {
+    var forest = world("Forest", 3, 7);
+    foreach (var c in forest.carsSkinModels.Skip(1).Take(4)) c.unlockTemporary();
+    var ads = adsWithRewarded();
+    var cs = (CarSelectScreen.Init) screens(RxRef.a(forest), ImmutableArray.Create(forest), ads: Future.successful(ads)).carSelect.value;
+    var backing = (CarSelectScreen) cs.gameObject.GetComponent<CarSelectScreenBase>();
+    var carousel = get<Carousel>(backing, "carousel");
+    var pagination = get<game_general.Utils.Behaviours.BlockBar>(backing, "pagination");
+    var picked = new List<CarsSkinModel>();
+    cs.carClick.subscribe(picked.Add);
+    cs.onBecomeActive();
+    EngineLoop.frame();
+
+    var unlock = cs.carUnlocksData.carUnlockBinding;
+    Text text(string field) => get<Text>(unlock.backing, field);
+    Assert.Equal(3, carousel.elements.Count);
+    Assert.Equal(3u, pagination.maxActions);
+    Assert.Equal(F.some("READY!"), F.some(text("newCarInTextField").text));
+    Assert.True(unlock.fingerAnim.gameObject.activeSelf);
+    Assert.Equal(2, carousel.page.value);
+    get<Assets.Code.Sounds.SoundInfo>(unlock.backing, "onCarUnlock").clips = new[] { clip(1) };
+    click(get<UIClickForwarder>(unlock.backing, "_tapToUnlock"));
+    EngineLoop.runFor(4);
+    Assert.Equal(1, carUnlocks.unlockedCarTimes.value);
+    Assert.Equal(6, forest.carsSkinModels.Count(c => c.isUnlocked.value));
+    var carButtons = carousel.elements.Take(2).SelectMany(g => g.GetComponentsInChildren<CarButton>()).ToArray();
+    Assert.Equal(new[] { 4, 2 }, carousel.elements.Take(2).Select(g => g.GetComponentsInChildren<CarButton>().Length));
+    var scheduled = UTNotifications.Manager.Instance.notifications.Single();
+    Assert.Equal("A new car is ready!", scheduled.notification.title);
+    Assert.InRange(scheduled.triggerInSeconds, 6 * 3600 - 1, 7 * 3600);
+
+    Assert.Equal(new[] { "NEW CAR IN:", "5 h 59 min", "1500" }, new[] { "newCarInTextField", "carCooldownText", "coinUnlockText" }.Select(f => text(f).text));
+    Assert.False(get<UIClickForwarder>(unlock.backing, "_tapToUnlock").gameObject.activeSelf);
+    var coinsAsked = 0;
+    cs.carUnlocksData.unlockCarWithCoins.subscribe(_ => coinsAsked++);
+    click(unlock.buyWithCoins);
+    Assert.Equal(F.t(1, 1500), F.t(coinsAsked, cs.carUnlocksData.controller.currentPrice));
+    click(unlock.watchVideo);
+    KidozSDK.Kidoz.onRewardedDone("");
+    EngineLoop.frame();
+    Assert.Equal("READY!", text("newCarInTextField").text);
+    Assert.Empty(UTNotifications.Manager.Instance.notifications);
+    Assert.True(analytics.events.OfType<AE_CarUnlockedByUser>().Single().successful);
+
+    carousel.setPage(0, animated: false);
+    click(get<UIClickForwarder>(backing, "nextButton"));
+    Assert.Equal(F.t(1, 2L), F.t(carousel.page.value, pagination.activeActions));
+    var secondPage = carButtons[4];
+    click(get<UIClickForwarder>(backing, "prevButton"));
+    click(secondPage);
+    Assert.Equal(1, carousel.page.value);
+    click(secondPage);
+    Assert.Equal(PlayerPrefs.GetString("lastCarSku|Forest"), picked.Single().iapData.uniqueId);
+  }
+
+  static LevelCompletedData race(bool won, float time = 42) =>
+    new LevelCompletedData(won, 0, 0, time, 60, F.none<LevelCompletedAdvancedData>(), 1000, 30, F.none<FinishPlace>(), F.none<float>(), false);
+
+  [Fact]
+  public void levelFinishedCountsTheTimeOpensTheWinningsBoxAndAsksForTheInterstitialAndRateUsAfterTheFirstRace() {
+    var forest = world("Forest", 3, 2);
+    var ads = adsWithRewarded();
+    var coins = new GameCoinsModel(ads.rewardedAdAvailable);
+    var finished = (LevelFinishedScreenWithCoins.Init) screens(
+      RxRef.a(forest), ImmutableArray.Create(forest), ads: Future.successful(ads), coins: F.some(coins)
+    ).levelFinished.value;
+    var backing = (LevelFinishedScreenWithCoins) finished.gameObject.GetComponent<LevelFinishedScreenBase>();
+    var box = get<Assets.Code.Screens.LevelFinish.WinningsBox>(backing, "winningsBox");
+    box.coinsToSpawn = 1;
+    set(box.coinsToClick, "spawnPoints", new List<Vector3> { Vector3.zero });
+    get<DG.Tweening.DOTweenPath>(box.coinsToClick, "path").wps.AddRange(new[] { Vector3.zero, Vector3.one });
+    var asked = new List<string>();
+    finished.showInterstitial.subscribe(_ => asked.Add("interstitial"));
+    finished.showRateUs.subscribe(_ => asked.Add("rate us"));
+    GameObject buttons = get<GameObject>(backing, "buttons"), next = get<UIClickForwarder>(backing, "next").gameObject;
+
+    finished.prepareForShowing(new LevelId(0), race(won: false), F.none<AdvancedLevelResult>(), true);
+    finished.onBecomeActive();
+    ServicesTests.runUntil(() => buttons.activeSelf);
+    Assert.Equal(F.t("42", "01", false), F.t(get<Text>(backing, "timeText").text, get<Text>(backing, "levelNumber").text, next.activeSelf));
+    Assert.True(get<Text>(backing, "failedText").gameObject.activeSelf);
+    Assert.Empty(asked);
+
+    foreach (var c in forest.carsSkinModels) c.unlockTemporary();
+    finished.prepareForShowing(new LevelId(1), race(won: true), F.none<AdvancedLevelResult>(), false);
+    var won = coins.coins;
+    Assert.InRange(won, 85, 110);
+    finished.onBecomeActive();
+    ServicesTests.runUntil(() => box.boxClosed.activeInHierarchy);
+    click(get<UIClickForwarder>(backing, "box"));
+    ServicesTests.runUntil(() => box.coinsToClick.next.gameObject.activeInHierarchy);
+    click(get<Transform>(box.coinsToClick, "coinLayer").GetComponentInChildren<Assets.Code.Screens.LevelFinish.CoinToClick>());
+    ServicesTests.runUntil(() => box.freeCoinsPopup.gameObject.activeInHierarchy);
+    Assert.Equal(won.ToString(), get<Text>(backing, "coinAmount").text);
+    click(box.freeCoinsPopup.watchAd);
+    KidozSDK.Kidoz.onRewardedDone("");
+    ServicesTests.runUntil(() => buttons.activeSelf);
+    Assert.Equal(F.t(2 * won, (2 * won).ToString()), F.t(coins.coins, get<Text>(backing, "coinAmount").text));
+    Assert.Equal(new[] { "rate us", "interstitial" }, asked);
+    Assert.True(next.activeSelf);
+    foreach (var button in new[] { "next", "restart", "home" }) click(get<UIClickForwarder>(backing, button));
+    Assert.Equal(new ScreenEvent[] {
+      ScreenEventNextLevelClicked.instance, ScreenEventRestartClicked.instance, ScreenEventHomeClicked.instance
+    }, screenEvents);
+
+    var prize = forest.carsSkinModels[1];
+    prize._isUnlocked.value = false;
+    race(won: true);
+    finished.prepareForShowing(new LevelId(1), race(won: true), F.none<AdvancedLevelResult>(), false);
+    finished.onBecomeActive();
+    EngineLoop.runFor(30);
+    ServicesTests.runUntil(() => { KidozSDK.Kidoz.rewardedReady(""); return box.carButton.watchAd.gameObject.activeInHierarchy; });
+    Assert.False(box.carButton.play.gameObject.activeSelf);
+    click(box.carButton.watchAd);
+    KidozSDK.Kidoz.onRewardedDone("");
+    var picked = new List<CarsSkinModel>();
+    finished.selectNewCar.subscribe(picked.Add);
+    click(box.carButton.play);
+    Assert.Same(prize, picked.Single());
+    Assert.Equal(1, PlayerPrefs.GetInt("car-permanent|Forest-car1"));
+  }
+}
