@@ -178,7 +178,7 @@ public class CarsTests : EngineTest {
 
   static Material material(string name) => new Material(Shader.Find("Sprites/Default")) { name = name };
 
-  static SkeletonAnimation skeleton(Component parent, params string[] slots) {
+  internal static SkeletonAnimation skeleton(Component parent, params string[] slots) {
     var data = new SkeletonData { defaultSkin = new Spine.Skin("default") };
     for (var i = 0; i < slots.Length; i++) {
       data.slots.Add(new SlotData(i, slots[i]) { attachmentName = slots[i] });

@@ -63,21 +63,23 @@ public class MenuScreensTests : EngineTest {
     base.Dispose();
   }
 
-  static CarBinding car(string id) {
-    var c = Prefabs.scriptable<CarBinding>();
+  static T car<T>(string id) where T : CarBinding {
+    var c = Prefabs.scriptable<T>();
     set(c, "_iapData", new PermanentIAP(new IAPListing { title = id }, new Price(99), id, F.none<SweetPricingGroup>()));
     set(c, "_types", new[] { WorldCarType.Default });
     return c;
   }
 
   /// <summary>A world as its asset holds it, loaded as the models part loads it: its first car unlocked, the others locked.</summary>
-  WorldModel world(string prefix, int levels, int cars, ScreenBehaviour levelSelect = null, ScreenBehaviour carSelect = null) {
+  WorldModel world(string prefix, int levels, int cars, ScreenBehaviour levelSelect = null, ScreenBehaviour carSelect = null) =>
+    world(prefix, levels, Enumerable.Range(0, cars).Select(i => car<CarBinding>(prefix + "-car" + i)).ToArray(), levelSelect, carSelect);
+
+  WorldModel world(string prefix, int levels, CarBinding[] carBindings, ScreenBehaviour levelSelect = null, ScreenBehaviour carSelect = null) {
     var binding = Prefabs.asset<WorldBinding>(prefix);
     set(binding, "_prefix", prefix);
     set(binding, "_numberOfLevels", levels);
     binding.carSpriteTypes = new[] { WorldCarType.Default };
     binding.iapData = new PermanentIAP(new IAPListing { title = prefix }, new Price(199), prefix, F.none<SweetPricingGroup>());
-    var carBindings = Enumerable.Range(0, cars).Select(i => car(prefix + "-car" + i)).ToArray();
     set(binding, "_cars", carBindings);
     var levelSelectPrefab = Prefabs.asset<LevelSelectScreen>();
     set(levelSelectPrefab, "levelSelectPanel", Prefabs.asset<LevelSelectPanelGrid>());
@@ -296,5 +298,100 @@ public class MenuScreensTests : EngineTest {
     click(box.carButton.play);
     Assert.Same(prize, picked.Single());
     Assert.Equal(1, PlayerPrefs.GetInt("car-permanent|Forest-car1"));
+  }
+
+  [Fact]
+  public void theWorldUnlockerOpensTheNextLockedWorldForAWeekInTurn() {
+    var worlds = ImmutableArray.Create(world("Forest", 1, 1), world("Desert", 1, 1), world("Ice", 1, 1));
+    worlds[0].unlockPermanently();
+    Func<bool[]> open = () => worlds.Select(w => w.isUnlocked || w.isUnlockedTimed).ToArray();
+    WorldUnlocker.unlockWorldIfNeeded(worlds);
+    WorldUnlocker.unlockWorldIfNeeded(worlds);
+    Assert.Equal(new[] { true, true, false }, open());
+    var next = WorldUnlocker.needNotification(worlds).get;
+    Assert.Same(worlds[2], next._2);
+    Assert.InRange(next._1, DateTime.Now.AddDays(7).AddMinutes(-1), DateTime.Now.AddDays(7));
+
+    PrefVal.player.dateTime("world-unlocker-next-unlock-at", DateTime.MinValue).value = DateTime.Now;
+    WorldUnlocker.unlockWorldIfNeeded(worlds);
+    Assert.Equal(new[] { true, true, true }, open());
+    Assert.Same(worlds[1], WorldUnlocker.needNotification(worlds).get._2);
+  }
+
+  [Fact]
+  public void ponyCustomizeShowsTheTabsItemsInColoursByPageEquipsRandomisesUnlocksByRewardedAdAndSavesTheSkin() {
+    var ads = adsWithRewarded();
+    var backing = Prefabs.scene<PonyCustomizeScreen>();
+    backing.ponyAnimation = CarsTests.skeleton(backing, "akis_1", "akis_2", "plaukai_1", "uodega_1", "galva_1", "kunas", "lipdukas_1");
+    backing.colorTabData.AddRange(new[] { new PonyCustomizeScreen.ColorTabData(), new PonyCustomizeScreen.ColorTabData() });
+    PonyCustomizeScreen.TabData tab(params string[] items) => new PonyCustomizeScreen.TabData {
+      items = items.Select(n => new PonyCustomizeScreen.ItemData { name = n, additionalNames = new string[0] }).ToList()
+    };
+    backing.tabsData = new List<PonyCustomizeScreen.TabData> { tab("akis_1", "akis_2", "akis_3", "akis_4"), tab("lipdukas_1") };
+    var pony = new PonyCustomizeScreen.Init(backing, RxRef.a(false), Future.successful(ads), iab, analytics);
+    var tabs = backing.tabBar.GetComponentsInChildren<Assets.Code.Pony.PonyTabButton>();
+    var buttons = backing.itemsPanel.GetComponentsInChildren<Assets.Code.Pony.PonyItemButton>();
+    string shown(Assets.Code.Pony.PonyItemButton b) => b.item == null ? "-" :
+      $"{b.item.item.name}:{b.item.colorData.index}{(b.equippedImage.activeSelf ? "*" : "")}{(b.getFreeImage.activeSelf ? "F" : b.getPremiumImage.activeSelf ? "P" : "")}";
+    Assert.False(pony.buyAll.gameObject.activeSelf);
+    Assert.Equal(new[] { "akis_1:0", "akis_1:1*", "akis_2:0", "akis_2:1P", "akis_3:0P", "akis_3:1P" }, buttons.Select(shown));
+    pony.onBecomeActive();
+    Assert.Equal("akis_2:1F", shown(buttons[3]));
+
+    click(buttons[2]);
+    click(buttons[3]);
+    KidozSDK.Kidoz.onRewardedDone("");
+    Assert.Equal(new[] { "akis_1:0", "akis_1:1", "akis_2:0*", "akis_2:1", "akis_3:0P", "akis_3:1P" }, buttons.Select(shown));
+    click(backing.nextButton);
+    Assert.Equal(new[] { "akis_4:0", "akis_4:1", "-", "-", "-", "-" }, buttons.Select(shown));
+    Assert.False(backing.nextButton.gameObject.activeSelf);
+
+    click(tabs[1]);
+    Assert.Equal(new[] { "lipdukas_1:0", "lipdukas_1:1" }, buttons.Take(2).Select(shown));
+    Assert.Equal(new[] { backing.tabButtonPrefab.inactive, backing.tabButtonPrefab.active }, tabs.Select(t => t.back.sprite));
+    click(buttons[1]);
+    var saved = PlayerPrefs.GetString("pony-skin");
+    Assert.Contains("akis_2:0", saved);
+    Assert.Contains("lipdukas_1:1", saved);
+    click(backing.random);
+    var skin = new Assets.Code.Pony.PonySkin(backing.colorTabData);
+    skin.readPrefs();
+    Assert.Single(skin.activeItems.Keys, k => k.StartsWith("akis_"));
+    Assert.Equal(skin.activeItems.Keys.OrderBy(k => k), PonyCustomizeScreen.ponySkin.activeItems.Keys.OrderBy(k => k));
+  }
+
+  [Fact]
+  public void theAdvancedCarPickerShowsEachCarsStatsAndLocksTheCarsNeedingMoreStars() {
+    var cars = new[] { 0, 2, 5 }.Select(stars => {
+      var c = car<AdvancedCarBinding>("car" + stars);
+      set(c, "_unlockStars", stars);
+      set(c, "_stats", new CarAdvancedStats { acceleration = 50 + 10 * stars, maxSpeed = 100 - stars });
+      return (CarBinding) c;
+    }).ToArray();
+    PlayerPrefs.SetInt("completed|Moto", 2);
+    var prefab = Prefabs.asset<CarSelectScreenAdvanced>();
+    get<CarSpritesDisplay>(prefab, "button").gameObject.AddComponent<Image>();
+    var moto = world("Moto", 3, cars, carSelect: prefab);
+    var picker = screens(RxRef.a(moto), ImmutableArray.Create(moto)).carSelect.value;
+    var backing = (CarSelectScreenAdvanced) picker.gameObject.GetComponent<CarSelectScreenBase>();
+    var picked = new List<CarsSkinModel>();
+    picker.carClick.subscribe(picked.Add);
+    picker.onBecomeActive();
+    Assert.Equal(3, get<Carousel>(backing, "carousel").elements.Count);
+    string state() => string.Join(" ", new[] { "prevButton", "nextButton", "playButton", "locked" }
+      .Where(f => (get<object>(backing, f) as GameObject ?? get<Component>(backing, f).gameObject).activeSelf));
+
+    Assert.Equal("nextButton playButton", state());
+    Assert.Equal(new[] { 0.1f, 1f }, new[] { "stat1", "stat2" }.Select(f => get<Slider>(backing, f).value));
+    click(get<GameObject>(backing, "playButton"));
+    click(get<UIClickForwarder>(backing, "nextButton"));
+    Assert.Equal("prevButton nextButton playButton", state());
+    Assert.Equal(0.1f + 0.9f * 0.4f, get<Slider>(backing, "stat1").value, 4);
+    click(get<UIClickForwarder>(backing, "centerButton"));
+    click(get<UIClickForwarder>(backing, "nextButton"));
+    Assert.Equal("prevButton locked", state());
+    Assert.Equal("2/5", get<Text>(backing, "requiredStars").text);
+    click(get<UIClickForwarder>(backing, "centerButton"));
+    Assert.Equal(new[] { "car0", "car2" }, picked.Select(c => c.iapData.uniqueId));
   }
 }

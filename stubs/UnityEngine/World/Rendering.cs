@@ -148,7 +148,8 @@ namespace UnityEngine {
   }
 
   public sealed class MeshFilter : Component {
-    public Mesh mesh { get; set; }
+    Mesh _mesh;
+    public Mesh mesh { get { return _mesh ?? (_mesh = new Mesh()); } set { _mesh = value; } }
   }
 
   public class Renderer : Component {
