@@ -43,7 +43,7 @@ public class MenuScreensTests : EngineTest {
   readonly List<ScreenEvent> screenEvents = new List<ScreenEvent>();
   readonly Subject<ScreenEvent> eventStream = new Subject<ScreenEvent>();
   readonly RectTransform canvas;
-  readonly TLPIAB iab = new TLPIAB(F.none<TLPIAB.InitData>(), F.none<SweetPricingInitialized>());
+  readonly TLPIAB iab = new TLPIAB(F.some(new TLPIAB.InitData(new TLPIAB.AndroidInitData("key"))), F.none<SweetPricingInitialized>());
   readonly LocalNotifications notifications;
   readonly CarUnlocksController carUnlocks;
 
@@ -60,6 +60,7 @@ public class MenuScreensTests : EngineTest {
 
   public override void Dispose() {
     Application.platform = RuntimePlatform.LinuxPlayer;
+    Store.prices.Clear();
     base.Dispose();
   }
 
@@ -74,16 +75,18 @@ public class MenuScreensTests : EngineTest {
   WorldModel world(string prefix, int levels, int cars, ScreenBehaviour levelSelect = null, ScreenBehaviour carSelect = null) =>
     world(prefix, levels, Enumerable.Range(0, cars).Select(i => car<CarBinding>(prefix + "-car" + i)).ToArray(), levelSelect, carSelect);
 
-  WorldModel world(string prefix, int levels, CarBinding[] carBindings, ScreenBehaviour levelSelect = null, ScreenBehaviour carSelect = null) {
+  WorldModel world(
+    string prefix, int levels, CarBinding[] carBindings, ScreenBehaviour levelSelect = null, ScreenBehaviour carSelect = null,
+    bool advanced = false
+  ) {
     var binding = Prefabs.asset<WorldBinding>(prefix);
+    binding.advancedMode = advanced;
     set(binding, "_prefix", prefix);
     set(binding, "_numberOfLevels", levels);
     binding.carSpriteTypes = new[] { WorldCarType.Default };
     binding.iapData = new PermanentIAP(new IAPListing { title = prefix }, new Price(199), prefix, F.none<SweetPricingGroup>());
     set(binding, "_cars", carBindings);
-    var levelSelectPrefab = Prefabs.asset<LevelSelectScreen>();
-    set(levelSelectPrefab, "levelSelectPanel", Prefabs.asset<LevelSelectPanelGrid>());
-    binding.levelSelectScreenPrefab = (LevelSelectScreen) levelSelect ?? levelSelectPrefab;
+    binding.levelSelectScreenPrefab = (LevelSelectScreen) levelSelect ?? levelSelect<LevelSelectScreen, LevelButton>(12);
     binding.carSelectScreenPrefab = (CarSelectScreenBase) carSelect ?? Prefabs.asset<CarSelectScreen>();
     binding.finishScreenPrefab = Prefabs.asset<LevelFinishedScreenWithCoins>();
     return new WorldModel(
@@ -94,7 +97,7 @@ public class MenuScreensTests : EngineTest {
 
   /// <summary>The screens as the screens part makes them from the scene's ScreensBinding.</summary>
   ScreensBinding.Init screens(IRxVal<WorldModel> selected, ImmutableArray<WorldModel> worlds, IEnumerable<IScreen> more = null,
-    Future<LORVARELAds> ads = null, Option<GameCoinsModel> coins = default(Option<GameCoinsModel>)
+    Future<LORVARELAds> ads = null, Option<GameCoinsModel> coins = default(Option<GameCoinsModel>), Act<IScreen> onEveryScreen = null
   ) {
     var binding = Prefabs.scene<ScreensBinding>();
     var factory = dialogFactory(canvas);
@@ -107,7 +110,7 @@ public class MenuScreensTests : EngineTest {
       settings => new SettingsScreen.Init(settings, iab, analytics, eventStream),
       gate => new ParentalGateScreen.Init(gate, analytics, factory, eventStream),
       worlds, selected, analytics, fkrs, DefaultGameConfigs.common,
-      ads ?? Future<LORVARELAds>.unfulfilled, _ => { }, eventStream, Prefabs.asset<PausePanelBinding>(),
+      ads ?? Future<LORVARELAds>.unfulfilled, onEveryScreen ?? (_ => { }), eventStream, Prefabs.asset<PausePanelBinding>(),
       coins, F.none<Assets.Code.Sounds.SoundInfo>(), new GameObject("camera").AddComponent<Camera>(),
       RxRef.a(new ScreenPosition(Vector2.zero)), new DataCollectionAllowed(true), factory, F.some(carUnlocks),
       F.none<GreedyGamePromotion.Init>()
@@ -118,13 +121,14 @@ public class MenuScreensTests : EngineTest {
 
   [Fact]
   public void navigationStartsOnTheLoadingScreenKeepsHistoryGoesBackToAScreenOrATagAndReportsEachScreen() {
+    Store.prices["Desert"] = "$1.99";
     var forest = world("Forest", 3, 2);
     var desert = world("Desert", 3, 2);
     forest.unlockTemporary();
     var selected = RxRef.a(forest);
     var buyBox = new BuyBoxScreen.Init(Prefabs.scene<BuyBoxScreen>(), 500, eventStream);
     var buyCoins = new BuyCoinsScreen.Init(Prefabs.scene<BuyCoinsScreen>(), null, eventStream, Future<Unit>.unfulfilled);
-    var s = screens(selected, ImmutableArray.Create(forest, desert), new IScreen[] { buyBox, buyCoins });
+    var s = screens(selected, ImmutableArray.Create(forest, desert), new IScreen[] { buyBox, buyCoins }, Future.successful(adsWithRewarded()));
     Assert.All(s.allScreens, screen => Assert.False(screen.gameObject.activeSelf));
     var sc = new ScreenController(s, analytics, eventStream);
     Assert.True(s.loading.gameObject.activeSelf);
@@ -168,6 +172,15 @@ public class MenuScreensTests : EngineTest {
       "Loading", "Start", "World Select", "Car Select", "Buy Box", "Buy Coins", "Buy Box", "Car Select", "Buy Coins",
       "Car Select", "World Select", "Start"
     }, viewed(analytics));
+
+    sc.changeScreen(s.worldUnlock);
+    ServicesTests.runUntil(() => s.worldUnlock.buyOneItem.gameObject.activeSelf);
+    Assert.Equal("$1.99", get<Text>(s.worldUnlock.gameObject.GetComponent<ScreenBehaviour>(), "oneItemPrice").text);
+    var watched = 0;
+    s.worldUnlock.watchedIncentivized.subscribe(_ => watched++);
+    click(s.worldUnlock.watchAd);
+    KidozSDK.Kidoz.onRewardedDone("");
+    Assert.Equal(1, watched);
   }
 
   /// <summary>The ads service with a rewarded ad ready from its first network.</summary>
@@ -328,12 +341,13 @@ public class MenuScreensTests : EngineTest {
       items = items.Select(n => new PonyCustomizeScreen.ItemData { name = n, additionalNames = new string[0] }).ToList()
     };
     backing.tabsData = new List<PonyCustomizeScreen.TabData> { tab("akis_1", "akis_2", "akis_3", "akis_4"), tab("lipdukas_1") };
-    var pony = new PonyCustomizeScreen.Init(backing, RxRef.a(false), Future.successful(ads), iab, analytics);
+    var unlockedAll = RxRef.a(false);
+    var pony = new PonyCustomizeScreen.Init(backing, unlockedAll, Future.successful(ads), iab, analytics);
     var tabs = backing.tabBar.GetComponentsInChildren<Assets.Code.Pony.PonyTabButton>();
     var buttons = backing.itemsPanel.GetComponentsInChildren<Assets.Code.Pony.PonyItemButton>();
     string shown(Assets.Code.Pony.PonyItemButton b) => b.item == null ? "-" :
       $"{b.item.item.name}:{b.item.colorData.index}{(b.equippedImage.activeSelf ? "*" : "")}{(b.getFreeImage.activeSelf ? "F" : b.getPremiumImage.activeSelf ? "P" : "")}";
-    Assert.False(pony.buyAll.gameObject.activeSelf);
+    Assert.True(pony.buyAll.gameObject.activeSelf);
     Assert.Equal(new[] { "akis_1:0", "akis_1:1*", "akis_2:0", "akis_2:1P", "akis_3:0P", "akis_3:1P" }, buttons.Select(shown));
     pony.onBecomeActive();
     Assert.Equal("akis_2:1F", shown(buttons[3]));
@@ -358,6 +372,10 @@ public class MenuScreensTests : EngineTest {
     skin.readPrefs();
     Assert.Single(skin.activeItems.Keys, k => k.StartsWith("akis_"));
     Assert.Equal(skin.activeItems.Keys.OrderBy(k => k), PonyCustomizeScreen.ponySkin.activeItems.Keys.OrderBy(k => k));
+    click(tabs[0]);
+    unlockedAll.value = true;
+    Assert.False(pony.buyAll.gameObject.activeSelf);
+    Assert.DoesNotContain(buttons, b => b.getFreeImage.activeSelf || b.getPremiumImage.activeSelf);
   }
 
   [Fact]
@@ -393,5 +411,66 @@ public class MenuScreensTests : EngineTest {
     Assert.Equal("2/5", get<Text>(backing, "requiredStars").text);
     click(get<UIClickForwarder>(backing, "centerButton"));
     Assert.Equal(new[] { "car0", "car2" }, picked.Select(c => c.iapData.uniqueId));
+  }
+
+  /// <summary>A level select prefab with its level panel: a grid of pages of level buttons.</summary>
+  static S levelSelect<S, B>(int levelsPerPage) where S : LevelSelectScreen where B : LevelButton {
+    var prefab = Prefabs.asset<S>();
+    var panel = Prefabs.asset<LevelSelectPanelGrid>();
+    panel.transform.SetParent(prefab.transform, false);
+    var button = Prefabs.asset<B>();
+    button.transform.SetParent(panel.transform, false);
+    set(panel, "button", button);
+    set(panel, "levelsPerScreen", levelsPerPage);
+    set(prefab, "levelSelectPanel", panel);
+    return prefab;
+  }
+
+  [Fact]
+  public void advancedLevelSelectShowsTheLevelsInOrderWithTheirStarsAndOpensAPlayableLevelsPanelAndTheFuelRefillPanel() {
+    var moto = world("Moto", 3, new CarBinding[0], levelSelect<LevelSelectScreenAdvanced, LevelButtonAdvanced>(2), advanced: true);
+    moto.levelCompleted(new LevelNumber(1), new LevelCompletedData(
+      true, 0, 1, 0, 60, F.some(new LevelCompletedAdvancedData(0, 0, true)), 1000, 30, F.none<FinishPlace>(), F.none<float>(), false
+    ));
+    var fuel = new AdvancedGameModel(DefaultGameConfigs.advanced.advancedSettings, null);
+    var select = (LevelSelectScreenAdvanced.Init) screens(RxRef.a(moto), ImmutableArray.Create(moto), onEveryScreen: screen => {
+      foreach (var e in screen.gameObject.GetComponentsInChildren<IAdvancedScreenElement>(true)) e.initAdvanced(fuel);
+    }).levelSelect.value;
+    var backing = select.gameObject.GetComponent<LevelSelectScreenAdvanced>();
+    var started = new List<LevelId>();
+    select.levelStart.subscribe(started.Add);
+    select.onBecomeActive();
+    var buttons = select.levelSelectPanel.GetComponentsInChildren<LevelButtonAdvanced>().ToArray();
+    string shown(LevelButtonAdvanced b) => get<Text>(b, "label").text + (get<Text>(b, "label").gameObject.activeSelf ? "" : " locked") +
+      new[] { b.star1, b.star2, b.star3, b.specialStar }.Count(i => i.gameObject.activeSelf);
+    Assert.Equal(new[] { "14", "20", "3 locked0" }, buttons.Select(shown));
+    Assert.Equal(2, get<Carousel>(select.levelSelectPanel, "carousel").elements.Count);
+
+    var info = get<LevelInfoPanelBinding>(backing, "levelInfoPanel");
+    click(buttons[2]);
+    Assert.False(info.gameObject.activeSelf);
+    click(buttons[1]);
+    Assert.Equal(F.t("Level 2", false), F.t(info.levelName.text, info.achievement1.checkActive.activeSelf));
+    click(buttons[0]);
+    Assert.Equal(F.t("Level 1", true), F.t(info.levelName.text, info.achievement4.checkActive.activeSelf));
+    click(info.playButton);
+    Assert.Equal(new[] { new LevelId(0) }, started);
+    Assert.False(info.gameObject.activeSelf);
+
+    var refill = get<GasRefillPanelBinding>(backing, "gasRefillPanel");
+    fuel.useFuel();
+    click(get<GameObject>(backing, "refillButton"));
+    Assert.Equal(new[] { false, true, true }, new[] { refill.freeRefill, refill.buyRefill, refill.watchVideo }.Select(b => b.gameObject.activeSelf));
+    click(refill.watchVideo);
+    click(refill.buyRefill);
+    Assert.Equal(
+      new[] { ScreenEventRefillClicked.Mode.WatchAd, ScreenEventRefillClicked.Mode.Buy },
+      screenEvents.Cast<ScreenEventRefillClicked>().Select(e => e.mode)
+    );
+    Assert.True(select.handleBack());
+    Assert.False(refill.gameObject.activeSelf);
+    select.showRefillPanel();
+    fuel.fullRefill();
+    Assert.False(refill.gameObject.activeSelf);
   }
 }
