@@ -473,4 +473,88 @@ public class MenuScreensTests : EngineTest {
     fuel.fullRefill();
     Assert.False(refill.gameObject.activeSelf);
   }
+
+  static DialogBinding openDialog(RectTransform canvas) =>
+    canvas.GetComponentsInChildren<DialogBinding>().Single(d => d.overlay.activeSelf);
+
+  [Fact]
+  public void aBoughtBoxOpensTheLotteryWhereAPickedBoxWinsACarTheOthersOpenAndMoreCarsCostCoins() {
+    var forest = world("Forest", 3, 5);
+    var coins = new GameCoinsModel(RxRef.a(false)) { coins = 1500 };
+    var freeBoxes = new GameFreeBoxesModel();
+    var coinsView = Prefabs.scene<Assets.Code.Currency.GameCoinsView>().init(coins.rx, RxRef.a(true));
+    var backing = Prefabs.scene<Assets.Code.Screens.Lottery.LotteryScreen>();
+    var targets = Enumerable.Range(0, 3).Select(i => new GameObject("target" + i, typeof(RectTransform)).transform).ToArray();
+    foreach (var t in targets) t.SetParent(backing.transform, false);
+    set(backing, "targets", targets);
+    var lottery = new Assets.Code.Screens.Lottery.LotteryScreen.Init(
+      backing, coins, coinsView, fkrs.coins.lottery, freeBoxes, eventStream, RxRef.a(forest)
+    );
+    var buyBox = new BuyBoxScreen.Init(Prefabs.scene<BuyBoxScreen>(), fkrs.coins.lottery.boxPrice, eventStream);
+    var box = get<Assets.Code.Currency.BuySupriseBoxBinding>(buyBox.gameObject.GetComponent<BuyBoxScreen>(), "buySupriseBoxBinding");
+    buyBox.showAnimated(canvas, isNextBoxFree: false);
+    EngineLoop.runFor(1.1f);
+    Assert.Equal(F.t("500", true), F.t(box.boxPriceText.text, buyBox.isActive));
+    click(buyBox.buyBoxButton);
+    Assert.Same(ScreenEventBuyBoxClicked.instance, screenEvents.Single());
+
+    lottery.onBecomeActive();
+    lottery.play();
+    var boxes = targets.Select(t => t.GetComponentInChildren<Assets.Code.Screens.Lottery.LotteryBoxBinding>(true)).ToArray();
+    click(boxes[1]);
+    EngineLoop.runFor(4);
+    Assert.Equal(1000, coins.coins);
+    Assert.All(boxes, b => Assert.True(b.carButton.gameObject.activeSelf));
+    Assert.Equal(2, forest.carsSkinModels.Count(c => c.isUnlocked.value));
+    click(boxes[0].carButton);
+    click(boxes[2].carButton);
+    Assert.Equal(F.t(0, 3), F.t(coins.coins, forest.carsSkinModels.Count(c => c.isUnlocked.value)));
+    Assert.Same(ScreenEventNeedMoreCoins.instance, screenEvents.Last());
+    Assert.True(lottery.handleBack());
+    EngineLoop.runFor(2);
+    Assert.True(((ScreenEventBackClicked) screenEvents.Last()).suitableScreenToGoToPredicate(ImmutableList<ScreenTag>.Empty));
+
+    freeBoxes.boxes = 1;
+    lottery.play();
+    Assert.Equal(2, boxes.Count(b => b.gameObject.activeSelf));
+    click(boxes[0]);
+    Assert.Equal(F.t(0, 0, 4), F.t(freeBoxes.boxes, coins.coins, forest.carsSkinModels.Count(c => c.isUnlocked.value)));
+
+    var answer = BuyBoxScreen.notEnoughCoinsDialog(dialogFactory(canvas));
+    Assert.Equal("Not enough coins.\nDo you want to buy more?", get<Text>(openDialog(canvas), "text").text);
+    click(openDialog(canvas).GetComponentsInChildren<Text>().Single(t => t.text == "Yes").transform.parent);
+    Assert.Equal(F.some(true), answer.value);
+    click(box.closeButton);
+    EngineLoop.runFor(0.3f);
+    Assert.False(buyBox.isActive);
+    Assert.Same(ScreenEventBackClicked.default_, screenEvents.Last());
+  }
+
+  [Fact]
+  public void theBuyCoinsScreenCountsBoughtCoinsIntoTheWalletAndClosesBack() {
+    var backing = Prefabs.scene<BuyCoinsScreen>();
+    var banner = new GameObject("no-ads banner");
+    set(backing, "noAdsObjectsToDisable", new[] { banner });
+    var noAdsBought = Future<Unit>.async(out var noAds);
+    var buyCoins = new BuyCoinsScreen.Init(backing, new Assets.Code.Utils.Audio { clip = clip(0.1f) }, eventStream, noAdsBought);
+    buyCoins.onBecomeActive();
+    click(get<Assets.Code.Currency.BuyCoinsDialogBinding>(backing, "buyCoinsDialog").closeButton);
+    Assert.Same(ScreenEventBackClicked.default_, screenEvents.Single());
+    noAds.complete(F.unit);
+    Assert.False(banner.activeSelf);
+
+    var transfer = get<Assets.Code.Currency.CoinTransferWithShineBinding>(backing, "coinTransferWithShineBinding");
+    var shown = buyCoins.coinsAcquired(300, new Vector3(100, 100));
+    Assert.True(buyCoins.coinsAcquired(50, Vector3.zero).value.get.isCompleted);
+    Assert.False(buyCoins.isActive);
+    ServicesTests.runUntil(() => shown.isCompleted);
+    Assert.InRange(int.Parse(transfer.amount.text), 250, 300);
+    var closed = shown.value.get;
+    EngineLoop.runFor(1);
+    Assert.Contains(backing.GetComponentsInChildren<Transform>(), t => t.name == "prefab(Clone)");
+    ServicesTests.runUntil(() => closed.isCompleted);
+    Assert.Equal(F.t("0", Vector3.one), F.t(transfer.amount.text, transfer.transform.localScale));
+    buyCoins.onBecomeActive();
+    Assert.True(buyCoins.isActive);
+  }
 }
