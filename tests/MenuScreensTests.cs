@@ -26,7 +26,9 @@ using com.beltelor.LORVARELLib.Functional;
 using com.beltelor.LORVARELLib.Logger;
 using com.beltelor.LORVARELLib.Reactive;
 using com.beltelor.ObroVia.AdNetworks;
+using com.beltelor.ObroVia.Analytics;
 using com.beltelor.ObroVia.Configuration;
+using com.beltelor.ObroVia.Data;
 using com.beltelor.ObroVia.Init;
 using com.beltelor.ObroVia.Purchases;
 using com.beltelor.ObroVia.Purchases.sweet_pricing;
@@ -556,5 +558,63 @@ public class MenuScreensTests : EngineTest {
     Assert.Equal(F.t("0", Vector3.one), F.t(transfer.amount.text, transfer.transform.localScale));
     buyCoins.onBecomeActive();
     Assert.True(buyCoins.isActive);
+  }
+
+  [Fact]
+  public void moreGamesListsTheGamesOpensOneWithItsImagesFromThePromoServerAndReportsTheInstallClick() {
+    using (var server = new ServicesTests.Server()) {
+      XPromoGridButtonSettings game(string name, int images) => new XPromoGridButtonSettings(
+        Enumerable.Repeat(new PromoImageUrls(server.url + new Url("xpromo/seen.png"), server.url + new Url("xpromo/seen.png")), images)
+          .ToImmutableArray(), new Url("xpromo/seen.png"), name + " is fun", name, "Go " + name, "com." + name, new Url("http://store/" + name + "?id=1")
+      );
+      var config = new TLPXPromoStatefulConfig(new TLPXPromoConfig(
+        new TLPXPromoSharedConfig(server.url), ImmutableArray.Create(game("Trucks", 2), game("Boats", 0))
+      ));
+      var module = Prefabs.scriptable<Assets.Code.GameType.TryMoreGamesLORVARELModule>();
+      var prefab = Prefabs.asset<Assets.Code.Screens.MoreGames.LORVARELMoreGamesScreen>();
+      var popup = get<Assets.Code.Screens.MoreGames.SelectedGamePopup>(prefab, "_selectedGamePopup");
+      var extras = get<List<Assets.Code.Screens.MoreGames.ImageFromWWW>>(popup, "extraImages");
+      for (var i = 0; i < 3; i++) {
+        extras.Add(Prefabs.asset<Assets.Code.Screens.MoreGames.ImageFromWWW>("extra" + i));
+        extras[i].transform.SetParent(popup.transform, false);
+      }
+      set(module, "moreGamesScreen", prefab);
+      set(module, "finishedAllLevelsScreen", Prefabs.asset<Assets.Code.Screens.MoreGames.FinishedAllLevelsScreen>());
+      var init = new Assets.Code.GameType.TryMoreGamesLORVARELModule.Init(
+        module, analytics, DelayedInitSubsystem.a(() => F.some(config), F.some, "xpromo", Log.defaultLogger, analytics), eventStream,
+        new GameObject("camera").AddComponent<Camera>(), RxRef.a(new ScreenPosition(Vector2.zero)), F.none<Assets.Code.Sounds.SoundInfo>()
+      );
+      var finishedAll = init.finishedAllLevels;
+      finishedAll.onBecomeActive();
+      foreach (var button in new[] { "closeButton", "moreAppsButton" }) click(get<UIClickForwarder>(finishedAll.gameObject.GetComponent<ScreenBehaviour>(), button));
+      Assert.Same(ScreenEventHomeClicked.instance, screenEvents[0]);
+      Assert.Same(finishedAll, ((ScreenEventMoreGamesClicked) screenEvents[1]).fromScreen);
+
+      Assert.True(init.moreGamesScreen.isReady);
+      var moreGames = init.moreGamesScreen.switchTo(finishedAll, Option<ScreenEventMoreGamesClicked.XPromoGameData>.None);
+      moreGames.onBecomeActive();
+      Assert.Equal("Finished All Levels", analytics.events.OfType<AE_XPromo_ListingOpened>().Single().openedFromScreenName);
+      var places = get<Transform>(init.moreGamesScreen.backing, "grid").GetComponentsInChildren<Assets.Code.Screens.MoreGames.GamePlaceBinding>();
+      Assert.Equal(2, places.Length);
+      Image image(Component c) => get<Image>(c, "image");
+      ServicesTests.runUntil(() => places.All(p => image(get<Assets.Code.Screens.MoreGames.ImageFromWWW>(p, "image")).sprite));
+
+      click(places[0].click);
+      var shown = get<Assets.Code.Screens.MoreGames.SelectedGamePopup>(init.moreGamesScreen.backing, "_selectedGamePopup");
+      extras = get<List<Assets.Code.Screens.MoreGames.ImageFromWWW>>(shown, "extraImages");
+      Assert.Equal(F.t("Trucks", "Go Trucks"), F.t(get<Text>(shown, "gameName").text, get<Text>(shown, "tagLine").text));
+      Assert.Equal(new[] { true, true, false }, extras.Select(e => e.gameObject.activeSelf));
+      var selected = image(get<Assets.Code.Screens.MoreGames.ImageFromWWW>(shown, "selectedImageFromWww"));
+      ServicesTests.runUntil(() => selected.sprite && extras.Take(2).All(e => image(e).sprite));
+      click(get<UIClickForwarder>(shown, "downloadButton"));
+      Assert.Equal("http://store/Trucks?id=1&referrer=" + Uri.EscapeDataString("utm_source=" + GeneratedBuildInfo.productShortName + "&utm_campaign=xpromo_window"), Application.lastOpenedUrl);
+      Assert.Equal(new[] { AE_XPromo_Game.Kind.Opened, AE_XPromo_Game.Kind.ClickedInstall }, analytics.events.OfType<AE_XPromo_Game>().Select(e => e.kind));
+      Assert.True(moreGames.handleBack());
+      Assert.False(shown.gameObject.activeSelf);
+
+      click(places[1].click);
+      Assert.Equal("Boats", get<Text>(shown, "gameName").text);
+      Assert.DoesNotContain(extras.Append(get<Assets.Code.Screens.MoreGames.ImageFromWWW>(shown, "selectedImageFromWww")), e => e.gameObject.activeSelf);
+    }
   }
 }

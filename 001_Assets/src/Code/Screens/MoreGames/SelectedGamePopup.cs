@@ -72,6 +72,8 @@ namespace Assets.Code.Screens.MoreGames {
             instance.extraImages[idx].gameObject.SetActive(false);
           }
         }
+        else foreach (var extra in instance.extraImages) extra.gameObject.SetActive(false);
+        instance.selectedImageFromWww.gameObject.SetActive(urls.Length != 0);
 
         instance.gameObject.SetActive(true);
       }
