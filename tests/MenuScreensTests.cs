@@ -617,4 +617,60 @@ public class MenuScreensTests : EngineTest {
       Assert.DoesNotContain(extras.Append(get<Assets.Code.Screens.MoreGames.ImageFromWWW>(shown, "selectedImageFromWww")), e => e.gameObject.activeSelf);
     }
   }
+
+  [Fact]
+  public void dailyRewardsKeepTheStreakOfDaysPlayedAndGiveTheDaysCoinsOnceADay() {
+    Assert.True(new FKRsStateModel(RxRef.a(false), analytics).dailyRewardsModel.isDailyRewardAvailable);
+    PrefVal.player.dateTime("last-play-day", DateTime.Now).value = DateTime.Now.AddDays(-1);
+    var state = new FKRsStateModel(RxRef.a(false), analytics);
+    Assert.Equal(1u, state.dailyRewardsModel.streakLength);
+    var backing = Prefabs.scene<Assets.Code.Daily.DailyRewards>();
+    var day = get<Assets.Code.Daily.DailyRewardBinding>(backing, "bindings");
+    foreach (var tiers in new[] { day.coinRewardTiers, day.boxesRewardTiers }) tiers.Add(new GameObject("tier"));
+    var coinsView = Prefabs.scene<Assets.Code.Currency.GameCoinsView>().init(state.gameCoins.rx, RxRef.a(true));
+    var daily = new Assets.Code.Daily.DailyRewards.Init(
+      backing, state, coinsView, new Assets.Code.Currency.BuyBoxButton.Init(
+        Prefabs.scene<Assets.Code.Currency.BuyBoxButton>(), state.gameCoins.rx, 500, state.gameFreeBoxes.rxBoxes
+      ), new Assets.Code.Utils.Audio(), eventStream, F.none<Assets.Code.Sounds.SoundInfo>()
+    );
+    var start = new LoadingScreen.Init(Prefabs.scene<LoadingScreen>());
+    daily.updateForChangeScreen(start).onBecomeActive();
+    var days = get<Transform>(backing, "horizontalLine").GetComponentsInChildren<Assets.Code.Daily.DailyRewardBinding>();
+    Assert.Equal(new[] { "Day 2", "Day 3", "Day 4", "Day 5", "Day 6" }, days.Select(d => d.dayText.text));
+    Assert.Equal(new[] { "+ 150", "+ 225", "+ 300", "Suprise Box!", "+ 450" }, days.Select(d => d.dayAmount.text));
+    Assert.Equal(new[] { false, true, true, true, true }, days.Select(d => d.passiveBackground.activeSelf));
+    Assert.True(daily.blockScreenEvents.value);
+
+    Assert.True(daily.handleBack());
+    Assert.Equal(150, state.gameCoins.savedCoins);
+    Assert.Equal(2u, analytics.events.OfType<AE_ClaimDailyReward>().Single().day);
+    ServicesTests.runUntil(() => screenEvents.Any());
+    Assert.Same(start, ((ScreenEventChangeToScreen) screenEvents.Single()).screen);
+    Assert.Equal(F.t(150, false), F.t(state.gameCoins.viewCoins, daily.blockScreenEvents.value));
+    Assert.False(new FKRsStateModel(RxRef.a(false), analytics).dailyRewardsModel.isDailyRewardAvailable);
+  }
+
+  [Fact]
+  public void anRCRaceIsFinishedInThePlaceAfterTheOpponentsAlreadyOverTheLine() {
+    var finishLine = new GameObject("finish line") { tag = "Finish" }.AddComponent<BoxCollider2D>();
+    var opponents = Enumerable.Range(0, 2).Select(i => {
+      var autoPlay = Prefabs.scene<Assets.Code.Utils.CarAutoPlay>("opponent" + i);
+      autoPlay.car = Prefabs.scene<Car>("opponent car", autoPlay.transform);
+      return autoPlay;
+    }).ToArray();
+    var playState = RxRef.a(PlayScreen.PlayState.PLAYING);
+    var ui = Prefabs.scene<Assets.Code.Screens.PlayUI.RCPlayUI>();
+    foreach (var flip in ui.GetComponentsInChildren<BackflipEffectBinding>(true)) flip.textGraphic = flip.gameObject.AddComponent<Text>();
+    var rc = new Assets.Code.Screens.PlayUI.RCPlayUI.Init(ui, new Assets.Code.Screens.PlayUI.StandardPlayUI.StandardPlayUIConstructorParams(
+      Prefabs.asset<WorldBinding>(), RxRef.a(false), F.none<IRxVal<uint>>(), Prefabs.scene<Car>(), new com.beltelor.ObroVia.unity_serialization.UnityOptionGraphicStyle(),
+      Prefabs.asset<PausePanelBinding>(), RxRef.a(true), RxRef.a(true), RxRef.a(true)
+    ), playState);
+    var places = new List<FinishPlace>();
+    rc.onRCFinished.subscribe(places.Add);
+    EngineLoop.frame();
+    EngineLoop.send(opponents[1].car.body.gameObject, "OnTriggerEnter2D", finishLine);
+    playState.value = PlayScreen.PlayState.FINISHED;
+    EngineLoop.send(opponents[0].car.body.gameObject, "OnTriggerEnter2D", finishLine);
+    Assert.Equal(new[] { new FinishPlace(2) }, places);
+  }
 }
