@@ -6,17 +6,27 @@ using Assets.Code;
 using Assets.Code.Ads.GreedyGame;
 using Assets.Code.Cars;
 using Assets.Code.Configuration;
+using Assets.Code.Currency;
+using Assets.Code.Daily;
+using Assets.Code.GameType;
 using Assets.Code.Init;
 using Assets.Code.Init.LocalNotification;
 using Assets.Code.Models;
+using Assets.Code.Pony;
 using Assets.Code.Screens;
 using Assets.Code.Screens.Bindings;
 using Assets.Code.Screens.Coins;
 using Assets.Code.Screens.Events;
 using Assets.Code.Screens.Factories;
 using Assets.Code.Screens.Forwarded;
+using Assets.Code.Screens.LevelFinish;
+using Assets.Code.Screens.Lottery;
+using Assets.Code.Screens.MoreGames;
+using Assets.Code.Screens.PlayUI;
 using Assets.Code.Screens.ScreenElements;
+using Assets.Code.Sounds;
 using Assets.Code.UI;
+using Assets.Code.Utils;
 using Code.Init;
 using Code.Screens.Forwarded;
 using com.beltelor.LORVARELLib.Components;
@@ -33,6 +43,10 @@ using com.beltelor.ObroVia.Init;
 using com.beltelor.ObroVia.Purchases;
 using com.beltelor.ObroVia.Purchases.sweet_pricing;
 using com.beltelor.ObroVia.tlpiab;
+using com.beltelor.ObroVia.unity_serialization;
+using DG.Tweening;
+using game_general.Utils.Behaviours;
+using KidozSDK;
 using PlatformStore;
 using UnityEngine;
 using UnityEngine.UI;
@@ -46,16 +60,14 @@ public class MenuScreensTests : EngineTest {
   readonly Subject<ScreenEvent> eventStream = new Subject<ScreenEvent>();
   readonly RectTransform canvas;
   readonly TLPIAB iab = new TLPIAB(F.some(new TLPIAB.InitData(new TLPIAB.AndroidInitData("key"))), F.none<SweetPricingInitialized>());
-  readonly LocalNotifications notifications;
   readonly CarUnlocksController carUnlocks;
 
   public MenuScreensTests() {
     eventStream.subscribe(screenEvents.Add);
     EngineLoop.frame();
     canvas = new GameObject("canvas", typeof(RectTransform)).GetComponent<RectTransform>();
-    notifications = new LocalNotifications();
-    Assets.Code.Utils.AudioPlayer.init(new Assets.Code.Utils.AudioPlayer(Prefabs.asset<Assets.Code.Utils.AudioBinding>()));
-    carUnlocks = new CarUnlocksController(fkrs.carSelectCfg.newCarUnlockingModel, () => true, notifications, analytics);
+    AudioPlayer.init(new AudioPlayer(Prefabs.asset<AudioBinding>()));
+    carUnlocks = new CarUnlocksController(fkrs.carSelectCfg.newCarUnlockingModel, () => true, new LocalNotifications(), analytics);
   }
 
   static readonly FKRsGameConfig fkrs = DefaultGameConfigs.fkrs(F.none<float>(), F.none<ImmutableArray<uint>>());
@@ -113,16 +125,14 @@ public class MenuScreensTests : EngineTest {
       gate => new ParentalGateScreen.Init(gate, analytics, factory, eventStream),
       worlds, selected, analytics, fkrs, DefaultGameConfigs.common,
       ads ?? Future<LORVARELAds>.unfulfilled, onEveryScreen ?? (_ => { }), eventStream, Prefabs.asset<PausePanelBinding>(),
-      coins, F.none<Assets.Code.Sounds.SoundInfo>(), new GameObject("camera").AddComponent<Camera>(),
+      coins, F.none<SoundInfo>(), new GameObject("camera").AddComponent<Camera>(),
       RxRef.a(new ScreenPosition(Vector2.zero)), new DataCollectionAllowed(true), factory, F.some(carUnlocks),
       F.none<GreedyGamePromotion.Init>()
     );
   }
 
-  static IEnumerable<string> viewed(ServicesTests.Recorded analytics) => analytics.events.OfType<AE_ScreenView>().Select(e => e.screenName);
-
   [Fact]
-  public void navigationStartsOnTheLoadingScreenKeepsHistoryGoesBackToAScreenOrATagAndReportsEachScreen() {
+  public void navigationStartsOnLoadingKeepsHistoryGoesBackToAScreenOrATagAndReportsEachScreenPastWorldSelectToWorldUnlock() {
     Store.prices["Desert"] = "$1.99";
     var forest = world("Forest", 3, 2);
     var desert = world("Desert", 3, 2);
@@ -173,7 +183,7 @@ public class MenuScreensTests : EngineTest {
     Assert.Equal(new[] {
       "Loading", "Start", "World Select", "Car Select", "Buy Box", "Buy Coins", "Buy Box", "Car Select", "Buy Coins",
       "Car Select", "World Select", "Start"
-    }, viewed(analytics));
+    }, analytics.events.OfType<AE_ScreenView>().Select(e => e.screenName));
 
     sc.changeScreen(s.worldUnlock);
     ServicesTests.runUntil(() => s.worldUnlock.buyOneItem.gameObject.activeSelf);
@@ -181,14 +191,14 @@ public class MenuScreensTests : EngineTest {
     var watched = 0;
     s.worldUnlock.watchedIncentivized.subscribe(_ => watched++);
     click(s.worldUnlock.watchAd);
-    KidozSDK.Kidoz.onRewardedDone("");
+    Kidoz.onRewardedDone("");
     Assert.Equal(1, watched);
   }
 
   /// <summary>The ads service with a rewarded ad ready from its first network.</summary>
   LORVARELAds adsWithRewarded() {
     var ads = ServicesTests.startAds(analytics);
-    ServicesTests.runUntil(() => { KidozSDK.Kidoz.rewardedReady(""); return ads.rewardedAdAvailable.value; });
+    ServicesTests.runUntil(() => { Kidoz.rewardedReady(""); return ads.rewardedAdAvailable.value; });
     return ads;
   }
 
@@ -200,7 +210,7 @@ public class MenuScreensTests : EngineTest {
     var cs = (CarSelectScreen.Init) screens(RxRef.a(forest), ImmutableArray.Create(forest), ads: Future.successful(ads)).carSelect.value;
     var backing = (CarSelectScreen) cs.gameObject.GetComponent<CarSelectScreenBase>();
     var carousel = get<Carousel>(backing, "carousel");
-    var pagination = get<game_general.Utils.Behaviours.BlockBar>(backing, "pagination");
+    var pagination = get<BlockBar>(backing, "pagination");
     var picked = new List<CarsSkinModel>();
     cs.carClick.subscribe(picked.Add);
     cs.onBecomeActive();
@@ -210,10 +220,10 @@ public class MenuScreensTests : EngineTest {
     Text text(string field) => get<Text>(unlock.backing, field);
     Assert.Equal(3, carousel.elements.Count);
     Assert.Equal(3u, pagination.maxActions);
-    Assert.Equal(F.some("READY!"), F.some(text("newCarInTextField").text));
+    Assert.Equal("READY!", text("newCarInTextField").text);
     Assert.True(unlock.fingerAnim.gameObject.activeSelf);
     Assert.Equal(2, carousel.page.value);
-    get<Assets.Code.Sounds.SoundInfo>(unlock.backing, "onCarUnlock").clips = new[] { clip(1) };
+    get<SoundInfo>(unlock.backing, "onCarUnlock").clips = new[] { clip(1) };
     click(get<UIClickForwarder>(unlock.backing, "_tapToUnlock"));
     EngineLoop.runFor(4);
     Assert.Equal(1, carUnlocks.unlockedCarTimes.value);
@@ -231,7 +241,7 @@ public class MenuScreensTests : EngineTest {
     click(unlock.buyWithCoins);
     Assert.Equal(F.t(1, 1500), F.t(coinsAsked, cs.carUnlocksData.controller.currentPrice));
     click(unlock.watchVideo);
-    KidozSDK.Kidoz.onRewardedDone("");
+    Kidoz.onRewardedDone("");
     EngineLoop.frame();
     Assert.Equal("READY!", text("newCarInTextField").text);
     Assert.Empty(UTNotifications.Manager.Instance.notifications);
@@ -260,20 +270,22 @@ public class MenuScreensTests : EngineTest {
       RxRef.a(forest), ImmutableArray.Create(forest), ads: Future.successful(ads), coins: F.some(coins)
     ).levelFinished.value;
     var backing = (LevelFinishedScreenWithCoins) finished.gameObject.GetComponent<LevelFinishedScreenBase>();
-    var box = get<Assets.Code.Screens.LevelFinish.WinningsBox>(backing, "winningsBox");
+    var box = get<WinningsBox>(backing, "winningsBox");
     box.coinsToSpawn = 1;
     set(box.coinsToClick, "spawnPoints", new List<Vector3> { Vector3.zero });
-    get<DG.Tweening.DOTweenPath>(box.coinsToClick, "path").wps.AddRange(new[] { Vector3.zero, Vector3.one });
+    get<DOTweenPath>(box.coinsToClick, "path").wps.AddRange(new[] { Vector3.zero, Vector3.one });
     var asked = new List<string>();
     finished.showInterstitial.subscribe(_ => asked.Add("interstitial"));
     finished.showRateUs.subscribe(_ => asked.Add("rate us"));
-    GameObject buttons = get<GameObject>(backing, "buttons"), next = get<UIClickForwarder>(backing, "next").gameObject;
+    GameObject buttons = get<GameObject>(backing, "buttons"), next = get<UIClickForwarder>(backing, "next").gameObject,
+      stars = get<GameObject>(backing, "starsGO");
 
-    finished.prepareForShowing(new LevelId(0), race(won: false), F.none<AdvancedLevelResult>(), true);
+    finished.prepareForShowing(new LevelId(0), race(won: false), F.none<AdvancedLevelResult>(), firstPlayExperience: true);
     finished.onBecomeActive();
     ServicesTests.runUntil(() => buttons.activeSelf);
     Assert.Equal(F.t("42", "01", false), F.t(get<Text>(backing, "timeText").text, get<Text>(backing, "levelNumber").text, next.activeSelf));
     Assert.True(get<Text>(backing, "failedText").gameObject.activeSelf);
+    Assert.False(stars.activeSelf);
     Assert.Empty(asked);
 
     foreach (var c in forest.carsSkinModels) c.unlockTemporary();
@@ -284,15 +296,15 @@ public class MenuScreensTests : EngineTest {
     ServicesTests.runUntil(() => box.boxClosed.activeInHierarchy);
     click(get<UIClickForwarder>(backing, "box"));
     ServicesTests.runUntil(() => box.coinsToClick.next.gameObject.activeInHierarchy);
-    click(get<Transform>(box.coinsToClick, "coinLayer").GetComponentInChildren<Assets.Code.Screens.LevelFinish.CoinToClick>());
+    click(get<Transform>(box.coinsToClick, "coinLayer").GetComponentInChildren<CoinToClick>());
     ServicesTests.runUntil(() => box.freeCoinsPopup.gameObject.activeInHierarchy);
     Assert.Equal(won.ToString(), get<Text>(backing, "coinAmount").text);
     click(box.freeCoinsPopup.watchAd);
-    KidozSDK.Kidoz.onRewardedDone("");
+    Kidoz.onRewardedDone("");
     ServicesTests.runUntil(() => buttons.activeSelf);
     Assert.Equal(F.t(2 * won, (2 * won).ToString()), F.t(coins.coins, get<Text>(backing, "coinAmount").text));
     Assert.Equal(new[] { "rate us", "interstitial" }, asked);
-    Assert.True(next.activeSelf);
+    Assert.True(next.activeSelf && stars.activeSelf);
     foreach (var button in new[] { "next", "restart", "home" }) click(get<UIClickForwarder>(backing, button));
     Assert.Equal(new ScreenEvent[] {
       ScreenEventNextLevelClicked.instance, ScreenEventRestartClicked.instance, ScreenEventHomeClicked.instance
@@ -304,10 +316,10 @@ public class MenuScreensTests : EngineTest {
     finished.prepareForShowing(new LevelId(1), race(won: true), F.none<AdvancedLevelResult>(), false);
     finished.onBecomeActive();
     EngineLoop.runFor(30);
-    ServicesTests.runUntil(() => { KidozSDK.Kidoz.rewardedReady(""); return box.carButton.watchAd.gameObject.activeInHierarchy; });
+    ServicesTests.runUntil(() => { Kidoz.rewardedReady(""); return box.carButton.watchAd.gameObject.activeInHierarchy; });
     Assert.False(box.carButton.play.gameObject.activeSelf);
     click(box.carButton.watchAd);
-    KidozSDK.Kidoz.onRewardedDone("");
+    Kidoz.onRewardedDone("");
     var picked = new List<CarsSkinModel>();
     finished.selectNewCar.subscribe(picked.Add);
     click(box.carButton.play);
@@ -345,9 +357,9 @@ public class MenuScreensTests : EngineTest {
     backing.tabsData = new List<PonyCustomizeScreen.TabData> { tab("akis_1", "akis_2", "akis_3", "akis_4"), tab("lipdukas_1") };
     var unlockedAll = RxRef.a(false);
     var pony = new PonyCustomizeScreen.Init(backing, unlockedAll, Future.successful(ads), iab, analytics);
-    var tabs = backing.tabBar.GetComponentsInChildren<Assets.Code.Pony.PonyTabButton>();
-    var buttons = backing.itemsPanel.GetComponentsInChildren<Assets.Code.Pony.PonyItemButton>();
-    string shown(Assets.Code.Pony.PonyItemButton b) => b.item == null ? "-" :
+    var tabs = backing.tabBar.GetComponentsInChildren<PonyTabButton>();
+    var buttons = backing.itemsPanel.GetComponentsInChildren<PonyItemButton>();
+    string shown(PonyItemButton b) => b.item == null ? "-" :
       $"{b.item.item.name}:{b.item.colorData.index}{(b.equippedImage.activeSelf ? "*" : "")}{(b.getFreeImage.activeSelf ? "F" : b.getPremiumImage.activeSelf ? "P" : "")}";
     Assert.True(pony.buyAll.gameObject.activeSelf);
     Assert.Equal(new[] { "akis_1:0", "akis_1:1*", "akis_2:0", "akis_2:1P", "akis_3:0P", "akis_3:1P" }, buttons.Select(shown));
@@ -356,7 +368,7 @@ public class MenuScreensTests : EngineTest {
 
     click(buttons[2]);
     click(buttons[3]);
-    KidozSDK.Kidoz.onRewardedDone("");
+    Kidoz.onRewardedDone("");
     Assert.Equal(new[] { "akis_1:0", "akis_1:1", "akis_2:0*", "akis_2:1", "akis_3:0P", "akis_3:1P" }, buttons.Select(shown));
     click(backing.nextButton);
     Assert.Equal(new[] { "akis_4:0", "akis_4:1", "-", "-", "-", "-" }, buttons.Select(shown));
@@ -370,7 +382,7 @@ public class MenuScreensTests : EngineTest {
     Assert.Contains("akis_2:0", saved);
     Assert.Contains("lipdukas_1:1", saved);
     click(backing.random);
-    var skin = new Assets.Code.Pony.PonySkin(backing.colorTabData);
+    var skin = new PonySkin(backing.colorTabData);
     skin.readPrefs();
     Assert.Single(skin.activeItems.Keys, k => k.StartsWith("akis_"));
     Assert.Equal(skin.activeItems.Keys.OrderBy(k => k), PonyCustomizeScreen.ponySkin.activeItems.Keys.OrderBy(k => k));
@@ -484,16 +496,16 @@ public class MenuScreensTests : EngineTest {
     var forest = world("Forest", 3, 5);
     var coins = new GameCoinsModel(RxRef.a(false)) { coins = 1500 };
     var freeBoxes = new GameFreeBoxesModel();
-    var coinsView = Prefabs.scene<Assets.Code.Currency.GameCoinsView>().init(coins.rx, RxRef.a(true));
-    var backing = Prefabs.scene<Assets.Code.Screens.Lottery.LotteryScreen>();
+    var coinsView = Prefabs.scene<GameCoinsView>().init(coins.rx, RxRef.a(true));
+    var backing = Prefabs.scene<LotteryScreen>();
     var targets = Enumerable.Range(0, 3).Select(i => new GameObject("target" + i, typeof(RectTransform)).transform).ToArray();
     foreach (var t in targets) t.SetParent(backing.transform, false);
     set(backing, "targets", targets);
-    var lottery = new Assets.Code.Screens.Lottery.LotteryScreen.Init(
+    var lottery = new LotteryScreen.Init(
       backing, coins, coinsView, fkrs.coins.lottery, freeBoxes, eventStream, RxRef.a(forest)
     );
     var buyBox = new BuyBoxScreen.Init(Prefabs.scene<BuyBoxScreen>(), fkrs.coins.lottery.boxPrice, eventStream);
-    var box = get<Assets.Code.Currency.BuySupriseBoxBinding>(buyBox.gameObject.GetComponent<BuyBoxScreen>(), "buySupriseBoxBinding");
+    var box = get<BuySupriseBoxBinding>(buyBox.gameObject.GetComponent<BuyBoxScreen>(), "buySupriseBoxBinding");
     buyBox.showAnimated(canvas, isNextBoxFree: false);
     EngineLoop.runFor(1.1f);
     Assert.Equal(F.t("500", true), F.t(box.boxPriceText.text, buyBox.isActive));
@@ -502,7 +514,7 @@ public class MenuScreensTests : EngineTest {
 
     lottery.onBecomeActive();
     lottery.play();
-    var boxes = targets.Select(t => t.GetComponentInChildren<Assets.Code.Screens.Lottery.LotteryBoxBinding>(true)).ToArray();
+    var boxes = targets.Select(t => t.GetComponentInChildren<LotteryBoxBinding>(true)).ToArray();
     click(boxes[1]);
     EngineLoop.runFor(4);
     Assert.Equal(1000, coins.coins);
@@ -538,14 +550,14 @@ public class MenuScreensTests : EngineTest {
     var banner = new GameObject("no-ads banner");
     set(backing, "noAdsObjectsToDisable", new[] { banner });
     var noAdsBought = Future<Unit>.async(out var noAds);
-    var buyCoins = new BuyCoinsScreen.Init(backing, new Assets.Code.Utils.Audio { clip = clip(0.1f) }, eventStream, noAdsBought);
+    var buyCoins = new BuyCoinsScreen.Init(backing, new Audio { clip = clip(0.1f) }, eventStream, noAdsBought);
     buyCoins.onBecomeActive();
-    click(get<Assets.Code.Currency.BuyCoinsDialogBinding>(backing, "buyCoinsDialog").closeButton);
+    click(get<BuyCoinsDialogBinding>(backing, "buyCoinsDialog").closeButton);
     Assert.Same(ScreenEventBackClicked.default_, screenEvents.Single());
     noAds.complete(F.unit);
     Assert.False(banner.activeSelf);
 
-    var transfer = get<Assets.Code.Currency.CoinTransferWithShineBinding>(backing, "coinTransferWithShineBinding");
+    var transfer = get<CoinTransferWithShineBinding>(backing, "coinTransferWithShineBinding");
     var shown = buyCoins.coinsAcquired(300, new Vector3(100, 100));
     Assert.True(buyCoins.coinsAcquired(50, Vector3.zero).value.get.isCompleted);
     Assert.False(buyCoins.isActive);
@@ -570,19 +582,19 @@ public class MenuScreensTests : EngineTest {
       var config = new TLPXPromoStatefulConfig(new TLPXPromoConfig(
         new TLPXPromoSharedConfig(server.url), ImmutableArray.Create(game("Trucks", 2), game("Boats", 0))
       ));
-      var module = Prefabs.scriptable<Assets.Code.GameType.TryMoreGamesLORVARELModule>();
-      var prefab = Prefabs.asset<Assets.Code.Screens.MoreGames.LORVARELMoreGamesScreen>();
-      var popup = get<Assets.Code.Screens.MoreGames.SelectedGamePopup>(prefab, "_selectedGamePopup");
-      var extras = get<List<Assets.Code.Screens.MoreGames.ImageFromWWW>>(popup, "extraImages");
+      var module = Prefabs.scriptable<TryMoreGamesLORVARELModule>();
+      var prefab = Prefabs.asset<LORVARELMoreGamesScreen>();
+      var popup = get<SelectedGamePopup>(prefab, "_selectedGamePopup");
+      var extras = get<List<ImageFromWWW>>(popup, "extraImages");
       for (var i = 0; i < 3; i++) {
-        extras.Add(Prefabs.asset<Assets.Code.Screens.MoreGames.ImageFromWWW>("extra" + i));
+        extras.Add(Prefabs.asset<ImageFromWWW>("extra" + i));
         extras[i].transform.SetParent(popup.transform, false);
       }
       set(module, "moreGamesScreen", prefab);
-      set(module, "finishedAllLevelsScreen", Prefabs.asset<Assets.Code.Screens.MoreGames.FinishedAllLevelsScreen>());
-      var init = new Assets.Code.GameType.TryMoreGamesLORVARELModule.Init(
+      set(module, "finishedAllLevelsScreen", Prefabs.asset<FinishedAllLevelsScreen>());
+      var init = new TryMoreGamesLORVARELModule.Init(
         module, analytics, DelayedInitSubsystem.a(() => F.some(config), F.some, "xpromo", Log.defaultLogger, analytics), eventStream,
-        new GameObject("camera").AddComponent<Camera>(), RxRef.a(new ScreenPosition(Vector2.zero)), F.none<Assets.Code.Sounds.SoundInfo>()
+        new GameObject("camera").AddComponent<Camera>(), RxRef.a(new ScreenPosition(Vector2.zero)), F.none<SoundInfo>()
       );
       var finishedAll = init.finishedAllLevels;
       finishedAll.onBecomeActive();
@@ -594,17 +606,17 @@ public class MenuScreensTests : EngineTest {
       var moreGames = init.moreGamesScreen.switchTo(finishedAll, Option<ScreenEventMoreGamesClicked.XPromoGameData>.None);
       moreGames.onBecomeActive();
       Assert.Equal("Finished All Levels", analytics.events.OfType<AE_XPromo_ListingOpened>().Single().openedFromScreenName);
-      var places = get<Transform>(init.moreGamesScreen.backing, "grid").GetComponentsInChildren<Assets.Code.Screens.MoreGames.GamePlaceBinding>();
+      var places = get<Transform>(init.moreGamesScreen.backing, "grid").GetComponentsInChildren<GamePlaceBinding>();
       Assert.Equal(2, places.Length);
       Image image(Component c) => get<Image>(c, "image");
-      ServicesTests.runUntil(() => places.All(p => image(get<Assets.Code.Screens.MoreGames.ImageFromWWW>(p, "image")).sprite));
+      ServicesTests.runUntil(() => places.All(p => image(get<ImageFromWWW>(p, "image")).sprite));
 
       click(places[0].click);
-      var shown = get<Assets.Code.Screens.MoreGames.SelectedGamePopup>(init.moreGamesScreen.backing, "_selectedGamePopup");
-      extras = get<List<Assets.Code.Screens.MoreGames.ImageFromWWW>>(shown, "extraImages");
+      var shown = get<SelectedGamePopup>(init.moreGamesScreen.backing, "_selectedGamePopup");
+      extras = get<List<ImageFromWWW>>(shown, "extraImages");
       Assert.Equal(F.t("Trucks", "Go Trucks"), F.t(get<Text>(shown, "gameName").text, get<Text>(shown, "tagLine").text));
       Assert.Equal(new[] { true, true, false }, extras.Select(e => e.gameObject.activeSelf));
-      var selected = image(get<Assets.Code.Screens.MoreGames.ImageFromWWW>(shown, "selectedImageFromWww"));
+      var selected = image(get<ImageFromWWW>(shown, "selectedImageFromWww"));
       ServicesTests.runUntil(() => selected.sprite && extras.Take(2).All(e => image(e).sprite));
       click(get<UIClickForwarder>(shown, "downloadButton"));
       Assert.Equal("http://store/Trucks?id=1&referrer=" + Uri.EscapeDataString("utm_source=" + GeneratedBuildInfo.productShortName + "&utm_campaign=xpromo_window"), Application.lastOpenedUrl);
@@ -614,7 +626,7 @@ public class MenuScreensTests : EngineTest {
 
       click(places[1].click);
       Assert.Equal("Boats", get<Text>(shown, "gameName").text);
-      Assert.DoesNotContain(extras.Append(get<Assets.Code.Screens.MoreGames.ImageFromWWW>(shown, "selectedImageFromWww")), e => e.gameObject.activeSelf);
+      Assert.DoesNotContain(extras.Append(get<ImageFromWWW>(shown, "selectedImageFromWww")), e => e.gameObject.activeSelf);
     }
   }
 
@@ -624,18 +636,18 @@ public class MenuScreensTests : EngineTest {
     PrefVal.player.dateTime("last-play-day", DateTime.Now).value = DateTime.Now.AddDays(-1);
     var state = new FKRsStateModel(RxRef.a(false), analytics);
     Assert.Equal(1u, state.dailyRewardsModel.streakLength);
-    var backing = Prefabs.scene<Assets.Code.Daily.DailyRewards>();
-    var day = get<Assets.Code.Daily.DailyRewardBinding>(backing, "bindings");
+    var backing = Prefabs.scene<DailyRewards>();
+    var day = get<DailyRewardBinding>(backing, "bindings");
     foreach (var tiers in new[] { day.coinRewardTiers, day.boxesRewardTiers }) tiers.Add(new GameObject("tier"));
-    var coinsView = Prefabs.scene<Assets.Code.Currency.GameCoinsView>().init(state.gameCoins.rx, RxRef.a(true));
-    var daily = new Assets.Code.Daily.DailyRewards.Init(
-      backing, state, coinsView, new Assets.Code.Currency.BuyBoxButton.Init(
-        Prefabs.scene<Assets.Code.Currency.BuyBoxButton>(), state.gameCoins.rx, 500, state.gameFreeBoxes.rxBoxes
-      ), new Assets.Code.Utils.Audio(), eventStream, F.none<Assets.Code.Sounds.SoundInfo>()
+    var coinsView = Prefabs.scene<GameCoinsView>().init(state.gameCoins.rx, RxRef.a(true));
+    var daily = new DailyRewards.Init(
+      backing, state, coinsView, new BuyBoxButton.Init(
+        Prefabs.scene<BuyBoxButton>(), state.gameCoins.rx, 500, state.gameFreeBoxes.rxBoxes
+      ), new Audio(), eventStream, F.none<SoundInfo>()
     );
     var start = new LoadingScreen.Init(Prefabs.scene<LoadingScreen>());
     daily.updateForChangeScreen(start).onBecomeActive();
-    var days = get<Transform>(backing, "horizontalLine").GetComponentsInChildren<Assets.Code.Daily.DailyRewardBinding>();
+    var days = get<Transform>(backing, "horizontalLine").GetComponentsInChildren<DailyRewardBinding>();
     Assert.Equal(new[] { "Day 2", "Day 3", "Day 4", "Day 5", "Day 6" }, days.Select(d => d.dayText.text));
     Assert.Equal(new[] { "+ 150", "+ 225", "+ 300", "Suprise Box!", "+ 450" }, days.Select(d => d.dayAmount.text));
     Assert.Equal(new[] { false, true, true, true, true }, days.Select(d => d.passiveBackground.activeSelf));
@@ -654,15 +666,15 @@ public class MenuScreensTests : EngineTest {
   public void anRCRaceIsFinishedInThePlaceAfterTheOpponentsAlreadyOverTheLine() {
     var finishLine = new GameObject("finish line") { tag = "Finish" }.AddComponent<BoxCollider2D>();
     var opponents = Enumerable.Range(0, 2).Select(i => {
-      var autoPlay = Prefabs.scene<Assets.Code.Utils.CarAutoPlay>("opponent" + i);
+      var autoPlay = Prefabs.scene<CarAutoPlay>("opponent" + i);
       autoPlay.car = Prefabs.scene<Car>("opponent car", autoPlay.transform);
       return autoPlay;
     }).ToArray();
     var playState = RxRef.a(PlayScreen.PlayState.PLAYING);
-    var ui = Prefabs.scene<Assets.Code.Screens.PlayUI.RCPlayUI>();
+    var ui = Prefabs.scene<RCPlayUI>();
     foreach (var flip in ui.GetComponentsInChildren<BackflipEffectBinding>(true)) flip.textGraphic = flip.gameObject.AddComponent<Text>();
-    var rc = new Assets.Code.Screens.PlayUI.RCPlayUI.Init(ui, new Assets.Code.Screens.PlayUI.StandardPlayUI.StandardPlayUIConstructorParams(
-      Prefabs.asset<WorldBinding>(), RxRef.a(false), F.none<IRxVal<uint>>(), Prefabs.scene<Car>(), new com.beltelor.ObroVia.unity_serialization.UnityOptionGraphicStyle(),
+    var rc = new RCPlayUI.Init(ui, new StandardPlayUI.StandardPlayUIConstructorParams(
+      Prefabs.asset<WorldBinding>(), RxRef.a(false), F.none<IRxVal<uint>>(), Prefabs.scene<Car>(), new UnityOptionGraphicStyle(),
       Prefabs.asset<PausePanelBinding>(), RxRef.a(true), RxRef.a(true), RxRef.a(true)
     ), playState);
     var places = new List<FinishPlace>();
