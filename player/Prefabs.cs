@@ -45,6 +45,14 @@ public static class Prefabs {
     return component;
   }
 
+  public static object get(object target, string field) {
+    for (var t = target.GetType(); t != null; t = t.BaseType) {
+      var f = t.GetField(field, fields);
+      if (f != null) return f.GetValue(target);
+    }
+    throw new ArgumentException($"{target.GetType()} has no field {field}");
+  }
+
   /// <summary>Sets a serialized field as the inspector would.</summary>
   public static void set(object target, string field, object value) {
     for (var t = target.GetType(); t != null; t = t.BaseType) {
@@ -120,7 +128,14 @@ public static class Prefabs {
     var asset = owner == null || name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0;
     if (asset && typeof(Component).IsAssignableFrom(type)) return make(type, name, prefabHolder, depth);
     if (asset && type == typeof(GameObject)) return make(typeof(Transform), name, prefabHolder, depth).gameObject;
-    if (type == typeof(GameObject)) return child(owner, name).gameObject;
+    if (type == typeof(GameObject)) {
+      var go = child(owner, name).gameObject;
+      if (name.IndexOf("button", StringComparison.OrdinalIgnoreCase) >= 0) {
+        go.AddComponent<UnityEngine.UI.Image>();
+        child(go.transform, "label").gameObject.AddComponent<UnityEngine.UI.Text>();
+      }
+      return go;
+    }
     if (type == typeof(Transform) || type == typeof(RectTransform)) return child(owner, name);
     if (typeof(Component).IsAssignableFrom(type)) return add(child(owner, name).gameObject, type, depth);
     if (type == typeof(Sprite)) return blankSprite;

@@ -20,6 +20,7 @@ public static class Program {
   public static void Main(string[] args) {
     EngineLoop.rethrow = false;
     if (args.Contains("--debug")) Log.defaultLogger.level = Log.Level.DEBUG;
+    if (args.Contains("--ios")) Application.platform = RuntimePlatform.IPhonePlayer;
     boot();
     Console.WriteLine(help);
     while (true) {
@@ -44,10 +45,14 @@ public static class Program {
   static void command(string[] words) {
     var arg = words.Length > 1 ? words[1] : "";
     switch (words[0]) {
-      case "screen": Console.WriteLine(onScreen()); break;
+      case "screen":
+        Console.WriteLine(onScreen());
+        foreach (var t in UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Text>())
+          if (!string.IsNullOrEmpty(t.text) && t.text != t.name) Console.WriteLine($"  {path(t.gameObject)}: {t.text}");
+        break;
       case "buttons": {
         var i = 0;
-        foreach (var b in buttons()) Console.WriteLine($"  #{++i} {path(b)}");
+        foreach (var b in buttons()) Console.WriteLine($"  #{++i} {path(b)}{label(b)}");
         break;
       }
       case "press": press(arg); break;
@@ -97,6 +102,11 @@ public static class Program {
     UnityEngine.Object.FindObjectsOfType<MonoBehaviour>()
       .Where(b => b is IPointerClickHandler || b is IPointerDownHandler)
       .Select(b => b.gameObject).Distinct();
+
+  static string label(GameObject button) {
+    var text = button.GetComponentInChildren<UnityEngine.UI.Text>();
+    return text && text.text != text.name ? $" '{text.text}'" : "";
+  }
 
   static string path(GameObject go) {
     var names = new List<string>();

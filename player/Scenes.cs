@@ -3,6 +3,7 @@ using Assets.Code;
 using Assets.Code.Cars;
 using Assets.Code.GameType;
 using Assets.Code.Init;
+using Assets.Code.Screens.Bindings;
 using Assets.Code.Screens.Forwarded;
 using Assets.Code.Screens.ScreenElements;
 using Assets.Code.Screens.PlayUI;
@@ -39,6 +40,10 @@ public static class Scenes {
       main.gameObject.AddComponent<Assets.Code.Utils.DontDestroy>();
       Object.Destroy(main.gameData.gameObject);
       main.gameData = gameData();
+      var settings = ((Component) Prefabs.get(main.screens, "settings")).transform;
+      Prefabs.scene<MusicToggle>("music", settings);
+      Prefabs.scene<SoundToggle>("sound", settings);
+      Prefabs.scene<LocalNotificationsToggle>("notifications", settings);
     });
 
   static DataForGameType gameData() {
@@ -67,6 +72,7 @@ public static class Scenes {
     Prefabs.set(world, "_prefix", name);
     Prefabs.set(world, "_numberOfLevels", levels);
     Prefabs.set(world, "_cars", cars);
+    Prefabs.set(world, "unlockedCars", 1);
     world.iapData = iap("world-" + name, name, 199);
     world.finishScreenPrefab = Prefabs.asset<LevelFinishedScreenWithCoins>("level finished");
     world.levelSelectScreenPrefab = Prefabs.asset<LevelSelectScreen>("level select");
