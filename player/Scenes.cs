@@ -63,6 +63,7 @@ public static class Scenes {
     var car = Prefabs.scriptable<CarBinding>();
     car.name = id;
     Prefabs.set(car, "_iapData", iap(id, id, 99));
+    Prefabs.set(car, "_types", new[] { WorldCarType.Default });
     Resources.register("CarSprites/" + id, Prefabs.asset<CarSprites>(id));
     return car;
   }
@@ -73,6 +74,7 @@ public static class Scenes {
     Prefabs.set(world, "_numberOfLevels", levels);
     Prefabs.set(world, "_cars", cars);
     Prefabs.set(world, "unlockedCars", 1);
+    world.carSpriteTypes = new[] { WorldCarType.Default };
     world.iapData = iap("world-" + name, name, 199);
     world.finishScreenPrefab = Prefabs.asset<LevelFinishedScreenWithCoins>("level finished");
     world.levelSelectScreenPrefab = Prefabs.asset<LevelSelectScreen>("level select");

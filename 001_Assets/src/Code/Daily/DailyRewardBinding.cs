@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Assets.Code.Currency;
+using com.beltelor.LORVARELLib.validations;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -8,7 +9,7 @@ namespace Assets.Code.Daily {
     public Text dayText, dayAmount;
     public GameObject checkmark, activeBackground, passiveBackground;
     public Component checkmarkBox;
-    public List<GameObject> coinRewardTiers, boxesRewardTiers;
+    [NonEmpty] public List<GameObject> coinRewardTiers, boxesRewardTiers;
     public CoinTransferBinding coinTransferBinding;
   }
 }
