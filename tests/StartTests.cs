@@ -47,7 +47,8 @@ public class StartTests : IDisposable {
   [Fact]
   public void fromTheStartScreenAPlayerRacesToTheFinishAndPicksAWorldACarAndALevel() {
     var output = play(gates.Concat(new[] {
-      "press _start", "touch Finish", "wait 3", "press home", "press _start", "press #1", "press #5"
+      "press _start", "touch Finish", "wait 3", "press home", "press _start", "press #1",
+      "press _tapToUnlock", "wait 4", "press buttonPrefab(Clone)"
     }).ToArray());
     Assert.Matches(
       @"(?s)Start\].*LevelInit.*Level Finished\].*Start\].*World Select\].*Car Select\].*Level Select\]", output
