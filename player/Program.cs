@@ -37,6 +37,7 @@ public static class Program {
   }
 
   static void boot() {
+    UnityEngine.Object.DontDestroyOnLoad(new GameObject("physics").AddComponent<Motion>());
     Scenes.register();
     SceneManager.LoadScene("Loader");
     run(3);
@@ -141,4 +142,12 @@ public static class Program {
 
   static void send<T>(GameObject target, ExecuteEvents.EventFunction<T> handler) where T : IEventSystemHandler =>
     ExecuteEvents.Execute(target, new PointerEventData(EventSystem.current), handler);
+
+  /// <summary>The physics engine's part: each fixed step moves the bodies by their velocities (nothing collides).</summary>
+  class Motion : MonoBehaviour {
+    void FixedUpdate() {
+      foreach (var body in FindObjectsOfType<Rigidbody2D>())
+        if (body.bodyType == RigidbodyType2D.Dynamic) body.transform.position += (Vector3) (body.velocity * Time.fixedDeltaTime);
+    }
+  }
 }

@@ -53,6 +53,12 @@ public static class Scenes {
     Prefabs.set(group, "_cars", cars);
     data.availableCarGroups = new[] { group };
     data.worlds = worlds.Select(name => world(name, cars)).ToArray();
+    var lottery = data.currencyModule.lotteryScreen;
+    Prefabs.set(lottery, "targets", new[] { "left", "middle", "right" }.Select(side => {
+      var target = new GameObject(side).transform;
+      target.SetParent(lottery.transform, false);
+      return target;
+    }).ToArray());
     return data;
   }
 
