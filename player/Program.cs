@@ -21,6 +21,7 @@ public static class Program {
     EngineLoop.rethrow = false;
     if (args.Contains("--debug")) Log.defaultLogger.level = Log.Level.DEBUG;
     if (args.Contains("--ios")) Application.platform = RuntimePlatform.IPhonePlayer;
+    Scenes.pony = args.Contains("--pony");
     boot();
     Console.WriteLine(help);
     while (true) {

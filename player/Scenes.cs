@@ -1,8 +1,10 @@
+using System.Collections.Generic;
 using System.Linq;
 using Assets.Code;
 using Assets.Code.Cars;
 using Assets.Code.GameType;
 using Assets.Code.Init;
+using Assets.Code.Screens;
 using Assets.Code.Screens.Bindings;
 using Assets.Code.Screens.Forwarded;
 using Assets.Code.Screens.ScreenElements;
@@ -21,6 +23,8 @@ using UnityEngine.SceneManagement;
 public static class Scenes {
   public const int levels = 3;
   static readonly string[] worlds = { "meadow", "forest" };
+  /// <summary>Whether the game data is the pony flavour's (a pony to dress up) rather than the racing one's (coins).</summary>
+  public static bool pony;
 
   public static void register() {
     SceneManager.buildScenes.Clear();
@@ -47,12 +51,31 @@ public static class Scenes {
     });
 
   static DataForGameType gameData() {
-    var data = Prefabs.asset<DataForGameTypeFKR>("game data");
     var cars = new[] { car("car-red"), car("car-blue") };
     var group = Prefabs.scriptable<CarsGroup>();
     Prefabs.set(group, "_cars", cars);
+    var worldBindings = worlds.Select(name => world(name, cars)).ToArray();
+    if (pony) {
+      var ponyData = Prefabs.asset<DataForGameTypePony>("game data");
+      ponyData.availableCarGroups = new[] { group };
+      ponyData.worlds = worldBindings;
+      ponyData.ponyScreenPrefab.ponyAnimation.skeletonDataAsset.skeletonData =
+        new Spine.SkeletonData { defaultSkin = new Spine.Skin("default") };
+      var customize = ponyData.ponyScreenPrefab;
+      customize.colorTabData.AddRange(new[] { new PonyCustomizeScreen.ColorTabData(), new PonyCustomizeScreen.ColorTabData() });
+      customize.tabsData = new List<PonyCustomizeScreen.TabData> { new PonyCustomizeScreen.TabData {
+        items = new[] { "akis_1", "akis_2" }.Select(item => new PonyCustomizeScreen.ItemData { name = item, additionalNames = new string[0] }).ToList()
+      } };
+      foreach (var world in worldBindings) {
+        world.finishScreenPrefab = Prefabs.asset<LevelFinishedScreenAdvanced>("level finished");
+        world.carSelectScreenPrefab = Prefabs.asset<CarSelectScreenAdvanced>("car select");
+        ((Component) Prefabs.get(world.carSelectScreenPrefab, "button")).gameObject.AddComponent<UnityEngine.UI.Image>();
+      }
+      return ponyData;
+    }
+    var data = Prefabs.asset<DataForGameTypeFKR>("game data");
     data.availableCarGroups = new[] { group };
-    data.worlds = worlds.Select(name => world(name, cars)).ToArray();
+    data.worlds = worldBindings;
     var lottery = data.currencyModule.lotteryScreen;
     Prefabs.set(lottery, "targets", new[] { "left", "middle", "right" }.Select(side => {
       var target = new GameObject(side).transform;
@@ -66,7 +89,7 @@ public static class Scenes {
     new PermanentIAP(new IAPListing { title = title }, new Price(cents), id, Option<SweetPricingGroup>.None);
 
   static CarBinding car(string id) {
-    var car = Prefabs.scriptable<CarBinding>();
+    var car = pony ? Prefabs.scriptable<AdvancedCarBinding>() : Prefabs.scriptable<CarBinding>();
     car.name = id;
     Prefabs.set(car, "_iapData", iap(id, id, 99));
     Prefabs.set(car, "_types", new[] { WorldCarType.Default });

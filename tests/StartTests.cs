@@ -8,12 +8,13 @@ using Xunit;
 /// <summary>The start chain run by the player, in a process of its own, as a person at its typed commands would.</summary>
 public class StartTests : IDisposable {
   readonly string dataDir = Path.Combine(Path.GetTempPath(), "kids-racing-start-" + Guid.NewGuid().ToString("N"));
+  string flags = "--debug";
 
   public void Dispose() { if (Directory.Exists(dataDir)) Directory.Delete(dataDir, true); }
 
   /// <summary>Runs the player with typed commands; gives what it printed, its debug log included.</summary>
   string play(params string[] commands) {
-    var start = new ProcessStartInfo("dotnet", $"\"{typeof(Program).Assembly.Location}\" --debug") {
+    var start = new ProcessStartInfo("dotnet", $"\"{typeof(Program).Assembly.Location}\" {flags}") {
       RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true
     };
     start.Environment["GAME_DATA_DIR"] = dataDir;
@@ -60,5 +61,14 @@ public class StartTests : IDisposable {
     var output = play(gates);
     Assert.Contains("Scheduling local notification (LocalNotificationId(2))", output);
     Assert.Contains("Scheduling local notification (LocalNotificationId(3))", output);
+  }
+
+  [Fact]
+  public void thePonyFlavourHasThePonyDressedUpBeforeTheWorlds() {
+    flags = "--debug --pony";
+    var output = play(gates.Concat(new[] {
+      "press _start", "touch Finish", "wait 3", "press home", "press _start", "press play"
+    }).ToArray());
+    Assert.Matches(@"(?s)Level Finished\].*Start\].*Pony Customize\].*World Select\]", output);
   }
 }
