@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Assets.Code;
 using Assets.Code.Cars;
+using Assets.Code.Currency;
 using Assets.Code.GameType;
 using Assets.Code.Init;
 using Assets.Code.Screens;
@@ -18,7 +19,7 @@ using UnityEngine.SceneManagement;
 
 /// <summary>
 /// The project's scenes as its scene files would hold them (there are no scene files here): the Loader, the Main scene
-/// with the plainest game data that reaches every screen — two worlds of a few levels, two cars —, and the levels.
+/// with the plainest game data that reaches every screen — two worlds of a few levels, three cars —, and the levels.
 /// </summary>
 public static class Scenes {
   public const int levels = 3;
@@ -51,7 +52,7 @@ public static class Scenes {
     });
 
   static DataForGameType gameData() {
-    var cars = new[] { car("car-red"), car("car-blue") };
+    var cars = new[] { car("car-red"), car("car-blue"), car("car-green") };
     var group = Prefabs.scriptable<CarsGroup>();
     Prefabs.set(group, "_cars", cars);
     var worldBindings = worlds.Select(name => world(name, cars)).ToArray();
@@ -76,6 +77,12 @@ public static class Scenes {
     var data = Prefabs.asset<DataForGameTypeFKR>("game data");
     data.availableCarGroups = new[] { group };
     data.worlds = worldBindings;
+    Prefabs.set(data.currencyModule, "_buyCoins", new List<VirtualCurrencyIAP> {
+      new VirtualCurrencyIAP(new IAPListing { title = "coins" }, new Price(99), "coins-1000", 1000, 0)
+    });
+    var coinsDialog = (Component) Prefabs.get(data.currencyModule.buyCoinsScreen, "buyCoinsDialog");
+    var coinsButton = Prefabs.scene<BuyCoinsButton>("coins", coinsDialog.transform);
+    Prefabs.set(coinsDialog, "_buyCoinsButtons", new List<BuyCoinsButton> { coinsButton });
     var lottery = data.currencyModule.lotteryScreen;
     Prefabs.set(lottery, "targets", new[] { "left", "middle", "right" }.Select(side => {
       var target = new GameObject(side).transform;

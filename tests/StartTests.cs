@@ -71,4 +71,14 @@ public class StartTests : IDisposable {
     }).ToArray());
     Assert.Matches(@"(?s)Level Finished\].*Start\].*Pony Customize\].*World Select\]", output);
   }
+
+  [Fact]
+  public void withTooFewCoinsToUnlockTheNextCarTheGameOffersCoinsToBuyBehindTheParentalGate() {
+    flags = "--debug --ios";
+    var output = play(gates.Concat(new[] {
+      "press _start", "touch Finish", "wait 3", "press home", "press _start", "press worldSelect/grid/button(Clone)",
+      "press _tapToUnlock", "wait 4", "press _buyWithCoins", "screen", "press button1", "press coins/button"
+    }).ToArray());
+    Assert.Matches(@"(?s)Car Select\].*Do you want to buy more\?.*BuyCoinsScreen\+InitEphemeral.*Parental Gate\]", output);
+  }
 }
