@@ -89,7 +89,7 @@ public static class Program {
 
   static void report() {
     var now = onScreen();
-    if (now != shown) Console.WriteLine($"[screen] {now}");
+    if (now != shown && now.Length > 0) Console.WriteLine($"[screen] {now}");
     shown = now;
   }
 
