@@ -9,13 +9,13 @@ using UnityEngine.SceneManagement;
 
 /// <summary>
 /// The start: stands in for the Unity player. Makes the first scene, runs the frame loop and takes typed commands,
-/// so a person can act as a player would. Prints the log and every change of what is on screen.
+/// so a person can act as a player would. Prints the log, each URL opened and every change of what is on screen.
 /// </summary>
 public static class Program {
   const string help =
     "commands: screen | buttons | press <name|#n> | hold <name|#n> <seconds> | key <KeyCode> | touch <object> | wait <seconds> | frames <n> | quit";
 
-  static string shown = "";
+  static string shown = "", opened;
 
   public static void Main(string[] args) {
     EngineLoop.rethrow = false;
@@ -91,6 +91,7 @@ public static class Program {
     var now = onScreen();
     if (now != shown && now.Length > 0) Console.WriteLine($"[screen] {now}");
     shown = now;
+    if (Application.lastOpenedUrl != opened) Console.WriteLine($"[url] {opened = Application.lastOpenedUrl}");
   }
 
   /// <summary>The game's current screen, or while there is none the loader's gates that can be clicked.</summary>
