@@ -114,7 +114,6 @@ public static class Scenes {
     world.iapData = iap("world-" + name, name, 199);
     world.finishScreenPrefab = Prefabs.asset<LevelFinishedScreenWithCoins>("level finished");
     world.levelSelectScreenPrefab = Prefabs.asset<LevelSelectScreen>("level select");
-    Prefabs.child<LevelSelectPanelGrid>(world.levelSelectScreenPrefab, "levelSelectPanel");
     world.carSelectScreenPrefab = Prefabs.asset<CarSelectScreen>("car select");
     world.playUIPrefab = Prefabs.asset<StandardPlayUI>("play UI");
     world.carPhysics = carPrefab();
