@@ -45,6 +45,7 @@ public static class Prefabs {
     return component;
   }
 
+  /// <summary>Reads a serialized field, private ones too, as the inspector shows it.</summary>
   public static object get(object target, string field) {
     for (var t = target.GetType(); t != null; t = t.BaseType) {
       var f = t.GetField(field, fields);
@@ -60,13 +61,6 @@ public static class Prefabs {
       if (f != null) { f.SetValue(target, value); return; }
     }
     throw new ArgumentException($"{target.GetType()} has no field {field}");
-  }
-
-  /// <summary>Puts a <typeparamref name="T"/> (say, a concrete kind where the field names an abstract one) in a serialized field.</summary>
-  public static T child<T>(Component owner, string field) where T : Component {
-    var component = (T) add(child(owner, field).gameObject, typeof(T), 1);
-    set(owner, field, component);
-    return component;
   }
 
   public static T scriptable<T>() where T : ScriptableObject => (T) fill(ScriptableObject.CreateInstance(typeof(T)), null, 0);

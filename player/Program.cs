@@ -149,7 +149,8 @@ public static class Program {
   class Motion : MonoBehaviour {
     void FixedUpdate() {
       foreach (var body in FindObjectsOfType<Rigidbody2D>())
-        if (body.bodyType == RigidbodyType2D.Dynamic) body.transform.position += (Vector3) (body.velocity * Time.fixedDeltaTime);
+        if (body.bodyType == RigidbodyType2D.Dynamic)
+          body.transform.position += (Vector3) (body.velocity * Time.fixedDeltaTime);
     }
   }
 }

@@ -8,7 +8,6 @@ using Assets.Code.Init;
 using Assets.Code.Screens;
 using Assets.Code.Screens.Bindings;
 using Assets.Code.Screens.Forwarded;
-using Assets.Code.Screens.ScreenElements;
 using Assets.Code.Screens.PlayUI;
 using com.beltelor.LORVARELLib.Data;
 using com.beltelor.LORVARELLib.Functional;
@@ -65,13 +64,9 @@ public static class Scenes {
       var customize = ponyData.ponyScreenPrefab;
       customize.colorTabData.AddRange(new[] { new PonyCustomizeScreen.ColorTabData(), new PonyCustomizeScreen.ColorTabData() });
       customize.tabsData = new List<PonyCustomizeScreen.TabData> { new PonyCustomizeScreen.TabData {
-        items = new[] { "akis_1", "akis_2" }.Select(item => new PonyCustomizeScreen.ItemData { name = item, additionalNames = new string[0] }).ToList()
+        items = new[] { "akis_1", "akis_2" }
+          .Select(item => new PonyCustomizeScreen.ItemData { name = item, additionalNames = new string[0] }).ToList()
       } };
-      foreach (var world in worldBindings) {
-        world.finishScreenPrefab = Prefabs.asset<LevelFinishedScreenAdvanced>("level finished");
-        world.carSelectScreenPrefab = Prefabs.asset<CarSelectScreenAdvanced>("car select");
-        ((Component) Prefabs.get(world.carSelectScreenPrefab, "button")).gameObject.AddComponent<UnityEngine.UI.Image>();
-      }
       return ponyData;
     }
     var data = Prefabs.asset<DataForGameTypeFKR>("game data");
@@ -112,9 +107,15 @@ public static class Scenes {
     Prefabs.set(world, "unlockedCars", 1);
     world.carSpriteTypes = new[] { WorldCarType.Default };
     world.iapData = iap("world-" + name, name, 199);
-    world.finishScreenPrefab = Prefabs.asset<LevelFinishedScreenWithCoins>("level finished");
     world.levelSelectScreenPrefab = Prefabs.asset<LevelSelectScreen>("level select");
-    world.carSelectScreenPrefab = Prefabs.asset<CarSelectScreen>("car select");
+    if (pony) {
+      world.finishScreenPrefab = Prefabs.asset<LevelFinishedScreenAdvanced>("level finished");
+      world.carSelectScreenPrefab = Prefabs.asset<CarSelectScreenAdvanced>("car select");
+      ((Component) Prefabs.get(world.carSelectScreenPrefab, "button")).gameObject.AddComponent<UnityEngine.UI.Image>();
+    } else {
+      world.finishScreenPrefab = Prefabs.asset<LevelFinishedScreenWithCoins>("level finished");
+      world.carSelectScreenPrefab = Prefabs.asset<CarSelectScreen>("car select");
+    }
     world.playUIPrefab = Prefabs.asset<StandardPlayUI>("play UI");
     world.carPhysics = carPrefab();
     return world;
