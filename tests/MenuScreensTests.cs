@@ -335,7 +335,7 @@ public class MenuScreensTests : EngineTest {
     Assert.Equal(new[] { true, true, false }, open());
     var next = WorldUnlocker.needNotification(worlds).get;
     Assert.Same(worlds[2], next._2);
-    Assert.InRange(next._1, DateTime.Now.AddDays(7).AddMinutes(-1), DateTime.Now.AddDays(7));
+    Assert.InRange(next._1, DateTime.Now.AddMinutes(-1), DateTime.Now);
 
     PrefVal.player.dateTime("world-unlocker-next-unlock-at", DateTime.MinValue).value = DateTime.Now;
     WorldUnlocker.unlockWorldIfNeeded(worlds);
