@@ -12,6 +12,8 @@ using Assets.Code.UI;
 using com.beltelor.ObroVia.Analytics;
 using com.beltelor.ObroVia.Configuration;
 using com.beltelor.ObroVia.Init;
+using com.beltelor.ObroVia.Models;
+using com.beltelor.ObroVia.Repository;
 using com.beltelor.LORVARELLib.Components;
 using com.beltelor.LORVARELLib.Concurrent;
 using com.beltelor.LORVARELLib.Data;
@@ -88,7 +90,10 @@ namespace Assets.Code.Screens {
           });
 
         xPromoGames = lorvarelXPromoConfig.future.map(gamesStatefulConfig => 
-          gamesStatefulConfig.apps.filter(game => !game.isNew.value).map(buttonSettings =>
+          gamesStatefulConfig.configProvider.value.map(
+            config => TLPXPromoStatefulConfig.xPromoGridButtonStatefulSettings(
+              config, DateTime.Now, gamesStatefulConfig.downloadedAt.id.@as<LORVARELVersionID>()
+            ).filter(game => !game.isNew.value).map(buttonSettings =>
               new GamePlaceBinding.Init(
                 backing.promoGamePlaces[buttonSettings.gridButtonSettings.positionIndex],
                 buttonSettings.gridButtonSettings.imageFtr,
@@ -100,6 +105,7 @@ namespace Assets.Code.Screens {
                     ))
               )
             ).toImmutableList()
+          ).getOrElse(ImmutableList<GamePlaceBinding.Init>.Empty)
         );
         
         startImage.sprite = playIcon;
