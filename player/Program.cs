@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Threading;
 using com.beltelor.LORVARELLib.Logger;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -81,10 +82,17 @@ public static class Program {
     }
   }
 
-  /// <summary>Runs the frame loop for a while of game time, printing what changes on screen.</summary>
+  /// <summary>
+  /// Runs the frame loop for a while of game time, printing what changes on screen. While a request is on the network,
+  /// frames take their real time, as the player's would, so the game's waits for answers are real ones.
+  /// </summary>
   static void run(float seconds) {
     var end = Time.unscaledTime + seconds;
-    while (Time.unscaledTime < end) { EngineLoop.frame(); report(); }
+    while (Time.unscaledTime < end) {
+      if (WWW.inFlight > 0) Thread.Sleep(TimeSpan.FromSeconds(1f / 60));
+      EngineLoop.frame();
+      report();
+    }
   }
 
   static void report() {

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Code;
+using Assets.Code.Ads.GreedyGame;
 using Assets.Code.Cars;
 using Assets.Code.Currency;
 using Assets.Code.GameType;
@@ -8,7 +9,10 @@ using Assets.Code.Init;
 using Assets.Code.Screens;
 using Assets.Code.Screens.Bindings;
 using Assets.Code.Screens.Forwarded;
+using Assets.Code.Screens.MoreGames;
 using Assets.Code.Screens.PlayUI;
+using Assets.Code.UI;
+using com.beltelor.LORVARELLib.Components;
 using com.beltelor.LORVARELLib.Data;
 using com.beltelor.LORVARELLib.Functional;
 using com.beltelor.ObroVia.Purchases;
@@ -44,6 +48,8 @@ public static class Scenes {
       main.gameObject.AddComponent<Assets.Code.Utils.DontDestroy>();
       Object.Destroy(main.gameData.gameObject);
       main.gameData = gameData();
+      sponsor(main.gameData);
+      crossPromotion(main);
       var settings = ((Component) Prefabs.get(main.screens, "settings")).transform;
       Prefabs.scene<MusicToggle>("music", settings);
       Prefabs.scene<SoundToggle>("sound", settings);
@@ -85,6 +91,33 @@ public static class Scenes {
       return target;
     }).ToArray());
     return data;
+  }
+
+  /// <summary>A sponsor's promotion for one country: its logo on the start screen and its car among the cars.</summary>
+  static void sponsor(DataForGameType data) {
+    var promotion = new GreedyGamePromotion();
+    var logo = Prefabs.asset<LogoUIBinding>("sponsor logo");
+    Prefabs.scene<UnityEngine.UI.Text>("sponsor", logo.transform).text = "Sponsor";
+    Prefabs.set(promotion, "countryCodes", new[] { "IN" });
+    Prefabs.set(promotion, "logo", logo);
+    Prefabs.set(promotion, "promoCar", car("car-sponsor"));
+    Prefabs.set(promotion, "carUnlockButtonPrefab", Prefabs.asset<UIClickForwarder>("sponsor car unlock"));
+    Prefabs.set(promotion, "carUnlockPromoScreenPrefab", Prefabs.asset<UIClickForwarder>("sponsor screen"));
+    Prefabs.set(data.greedyGamePromotion, "_isSome", true);
+    Prefabs.set(data.greedyGamePromotion, "_value", promotion);
+  }
+
+  /// <summary>The start screen's places for the maker's other games, and the game popup's places for their pictures.</summary>
+  static void crossPromotion(Main main) {
+    var start = (Component) Prefabs.get(main.screens, "start");
+    var sidebar = (Transform) Prefabs.get(start, "promoGamePlacesParent");
+    var places = (List<GamePlaceBinding>) Prefabs.get(start, "promoGamePlaces");
+    for (var i = 0; i < 3; i++) places.Add(Prefabs.scene<GamePlaceBinding>("game", sidebar));
+    places.ForEach(place => place.gameObject.SetActive(false));
+    var moreGames = (Component) Prefabs.get(main.gameData.tryMoreGamesLORVARELModule, "moreGamesScreen");
+    var popup = (Component) Prefabs.get(moreGames, "_selectedGamePopup");
+    var pictures = (List<ImageFromWWW>) Prefabs.get(popup, "extraImages");
+    for (var i = 0; i < 2; i++) pictures.Add(Prefabs.scene<ImageFromWWW>("picture", popup.transform));
   }
 
   static PermanentIAP iap(string id, string title, int cents) =>

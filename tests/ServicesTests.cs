@@ -54,11 +54,12 @@ public class ServicesTests : EngineTest {
     }
 
     readonly HttpListener listener = new HttpListener();
-    public readonly Url url = new Url($"http://127.0.0.1:{freePort()}/");
+    public readonly Url url;
     public readonly ConcurrentQueue<string> posts = new ConcurrentQueue<string>();
     public int delayMs;
 
-    public Server() {
+    public Server(int port = 0) {
+      url = new Url($"http://127.0.0.1:{(port == 0 ? freePort() : port)}/");
       listener.Prefixes.Add(url);
       listener.Start();
       Task.Run(async () => {
@@ -207,10 +208,15 @@ public class ServicesTests : EngineTest {
   }
 
   [Fact]
-  public void geocodingAnswersNoCountryWithinTheLoadersLimit() {
-    var geocoded = LORVARELGeocoder.instance.geocode().timeout(Duration.fromSeconds(0.5f), TimeContext.realTime);
-    EngineLoop.runFor(0.5f);
-    Assert.Equal(F.some(F.none<GeocodeResult>()), geocoded.value.map(e => e.rightValue.flatten()));
+  public void geocodingAsksTheServerForTheCountryAndHasNoneWithoutIt() {
+    Option<GeocodeResult> geocode(Url url) {
+      LORVARELSettings.geocoderUrl = url;
+      var geocoded = LORVARELGeocoder.instance.geocode();
+      runUntil(() => geocoded.isCompleted);
+      return geocoded.value.get;
+    }
+    using (var server = new Server()) Assert.Equal(F.some(new GeocodeResult("IN")), geocode(server.url + new Url("geocode")));
+    Assert.Equal(F.none<GeocodeResult>(), geocode(nobody + new Url("geocode")));
   }
 
   public override void Dispose() {

@@ -81,4 +81,15 @@ public class StartTests : IDisposable {
     }).ToArray());
     Assert.Matches(@"(?s)Car Select\].*Do you want to buy more\?.*BuyCoinsScreen\+InitEphemeral.*Parental Gate\]", output);
   }
+
+  [Fact]
+  public void withTheGameServersTheStartScreenShowsTheSponsorAndTheOtherGamesWhichOpenInMoreGamesOnEachStart() {
+    using (new ServicesTests.Server(8731)) {
+      const string openTrucks = @"(?s)Start\].*MoreGamesScreen.*gameName: Trucks";
+      var first = play(gates.Concat(new[] { "screen", "press promoGamePlacesParent/game/_click", "screen" }).ToArray());
+      Assert.Contains("sponsor logo(Clone)/sponsor: Sponsor", first);
+      Assert.Matches(openTrucks, first);
+      Assert.Matches(openTrucks, play("wait 2", "press promoGamePlacesParent/game/_click", "screen"));
+    }
+  }
 }

@@ -14,6 +14,8 @@ namespace com.beltelor.ObroVia {
     public static Url sweetPricingUrl = new Url("http://127.0.0.1:8731/sweet-pricing/");
     /// <summary>The players' feedback server: a server on this machine.</summary>
     public static Url feedbackUrl = new Url("http://127.0.0.1:8731/feedback/create");
+    /// <summary>The geocoding server, answering the device's country code: a server on this machine.</summary>
+    public static Url geocoderUrl = new Url("http://127.0.0.1:8731/geocode");
     public static string appName = "Kids Racing";
     public static Option<string> currentScreen = Option<string>.None;
     public static bool portrait => Screen.height > Screen.width;

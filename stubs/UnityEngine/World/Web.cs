@@ -4,6 +4,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Net.Http;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 
 namespace UnityEngine {
@@ -14,11 +15,16 @@ namespace UnityEngine {
 
   public class WWW : IEnumerator, IDisposable {
     static readonly HttpClient client = new HttpClient();
+    static int _inFlight;
+    /// <summary>Requests not answered yet.</summary>
+    public static int inFlight => _inFlight;
     readonly Task<byte[]> request;
 
     public WWW(string url) : this(url, null) { }
     public WWW(string url, WWWForm form) {
+      Interlocked.Increment(ref _inFlight);
       request = fetch(url, form);
+      request.ContinueWith(_ => Interlocked.Decrement(ref _inFlight));
     }
 
     static async Task<byte[]> fetch(string url, WWWForm form) {
