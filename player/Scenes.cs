@@ -44,6 +44,8 @@ public static class Scenes {
       main.gameObject.AddComponent<Assets.Code.Utils.DontDestroy>();
       Object.Destroy(main.gameData.gameObject);
       main.gameData = gameData();
+      var input = (UnityEngine.UI.InputField) Prefabs.get(main.gameData.gamePrefabs.dialogPrefab, "input");
+      input.placeholder = Prefabs.scene<UnityEngine.UI.Text>("placeholder", input.transform);
       var settings = ((Component) Prefabs.get(main.screens, "settings")).transform;
       Prefabs.scene<MusicToggle>("music", settings);
       Prefabs.scene<SoundToggle>("sound", settings);
