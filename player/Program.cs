@@ -13,7 +13,7 @@ using UnityEngine.SceneManagement;
 /// </summary>
 public static class Program {
   const string help =
-    "commands: screen | buttons | press <name|#n> | hold <name|#n> <seconds> | key <KeyCode> | touch <object> | wait <seconds> | frames <n> | quit";
+    "commands: screen | buttons | press <name|#n> | hold <name|#n> <seconds> | type <name|#n> <text> | key <KeyCode> | touch <object> | wait <seconds> | frames <n> | quit";
 
   static string shown = "", opened;
 
@@ -66,6 +66,11 @@ public static class Program {
         run(0.5f);
         break;
       }
+      case "type": {
+        var field = find(arg).GetComponent<UnityEngine.UI.InputField>() ?? throw new ArgumentException($"'{arg}' is no input field");
+        field.text += string.Join(" ", words.Skip(2));
+        break;
+      }
       case "key": {
         var key = (KeyCode) Enum.Parse(typeof(KeyCode), arg, true);
         Input.press(key);
@@ -103,7 +108,7 @@ public static class Program {
 
   static IEnumerable<GameObject> buttons() =>
     UnityEngine.Object.FindObjectsOfType<MonoBehaviour>()
-      .Where(b => b is IPointerClickHandler || b is IPointerDownHandler)
+      .Where(b => b is IPointerClickHandler || b is IPointerDownHandler || b is UnityEngine.UI.InputField)
       .Select(b => b.gameObject).Distinct();
 
   static string label(GameObject button) {

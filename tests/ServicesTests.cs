@@ -54,11 +54,14 @@ public class ServicesTests : EngineTest {
     }
 
     readonly HttpListener listener = new HttpListener();
-    public readonly Url url = new Url($"http://127.0.0.1:{freePort()}/");
+    public readonly Url url;
+    readonly string root;
     public readonly ConcurrentQueue<string> posts = new ConcurrentQueue<string>();
     public int delayMs;
 
-    public Server() {
+    public Server(int port = 0, string root = "") {
+      url = new Url($"http://127.0.0.1:{(port == 0 ? freePort() : port)}/");
+      this.root = root;
       listener.Prefixes.Add(url);
       listener.Start();
       Task.Run(async () => {
@@ -68,7 +71,7 @@ public class ServicesTests : EngineTest {
 
     async void answer(HttpListenerContext ctx) {
       await Task.Delay(delayMs);
-      var file = Path.Combine(dataDir(), ctx.Request.Url.AbsolutePath.TrimStart('/'));
+      var file = Path.Combine(dataDir(), root, ctx.Request.Url.AbsolutePath.TrimStart('/'));
       try {
         var post = ctx.Request.HttpMethod == "POST";
         if (post) posts.Enqueue(new StreamReader(ctx.Request.InputStream).ReadToEnd());

@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Text;
 using Xunit;
 
@@ -61,6 +62,18 @@ public class StartTests : IDisposable {
     var output = play(gates);
     Assert.Contains("Scheduling local notification (LocalNotificationId(2))", output);
     Assert.Contains("Scheduling local notification (LocalNotificationId(3))", output);
+  }
+
+  [Fact]
+  public void rateUsAnsweredNoTakesTheFeedbackTypedIntoItsFormToTheFeedbackServer() {
+    using (var server = new ServicesTests.Server(8731, "config")) {
+      var output = play(gates.Concat(new[] {
+        "press _start", "touch Finish", "wait 120", "press restart", "touch Finish", "wait 10", "press dialogPosSmall",
+        "press button1", "screen", "type input More trucks!", "press button2", "wait 5", "screen"
+      }).ToArray());
+      Assert.Matches(@"(?s)Where can we improve\?.*placeholder: Write all your thoughts here.*Thank you!", output);
+      Assert.Contains(server.posts, post => WebUtility.UrlDecode(post).Contains("data=[Kids Racing] More trucks!"));
+    }
   }
 
   [Fact]
