@@ -61,13 +61,19 @@ public static class Scenes {
       var ponyData = Prefabs.asset<DataForGameTypePony>("game data");
       ponyData.availableCarGroups = new[] { group };
       ponyData.worlds = worldBindings;
-      ponyData.ponyScreenPrefab.ponyAnimation.skeletonDataAsset.skeletonData =
-        new Spine.SkeletonData { defaultSkin = new Spine.Skin("default") };
+      var items = new[] { "akis_1", "akis_2" };
+      var look = ponyData.ponyScreenPrefab.ponyAnimation.skeletonDataAsset;
+      look.skeletonData = new Spine.SkeletonData { defaultSkin = new Spine.Skin("default") };
+      for (var i = 0; i < items.Length; i++) {
+        look.skeletonData.slots.Add(new Spine.SlotData(i, items[i]) { attachmentName = items[i] });
+        look.skeletonData.defaultSkin.AddAttachment(i, items[i], new Spine.RegionAttachment(items[i]));
+      }
+      foreach (var world in worldBindings)
+        ((Spine.Unity.SkeletonAnimation) Prefabs.get(world.carPhysics, "ponyAnimation")).skeletonDataAsset = look;
       var customize = ponyData.ponyScreenPrefab;
       customize.colorTabData.AddRange(new[] { new PonyCustomizeScreen.ColorTabData(), new PonyCustomizeScreen.ColorTabData() });
       customize.tabsData = new List<PonyCustomizeScreen.TabData> { new PonyCustomizeScreen.TabData {
-        items = new[] { "akis_1", "akis_2" }
-          .Select(item => new PonyCustomizeScreen.ItemData { name = item, additionalNames = new string[0] }).ToList()
+        items = items.Select(item => new PonyCustomizeScreen.ItemData { name = item, additionalNames = new string[0] }).ToList()
       } };
       return ponyData;
     }
@@ -124,7 +130,7 @@ public static class Scenes {
   }
 
   static Car carPrefab() {
-    var car = Prefabs.asset<Car>("car");
+    var car = pony ? Prefabs.asset<PonyCar>("car") : Prefabs.asset<Car>("car");
     car.body.gameObject.AddComponent<BoxCollider2D>();
     car.body.gameObject.layer = SRLayers.Body;
     return car;
