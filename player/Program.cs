@@ -51,6 +51,10 @@ public static class Program {
         Console.WriteLine(onScreen());
         foreach (var t in UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Text>())
           if (!string.IsNullOrEmpty(t.text) && t.text != t.name) Console.WriteLine($"  {path(t.gameObject)}: {t.text}");
+        foreach (var s in UnityEngine.Object.FindObjectsOfType<Spine.Unity.SkeletonAnimation>().Where(s => s.valid)) {
+          var worn = s.skeleton.Slots.Where(slot => slot.Attachment != null).Select(slot => slot.Data.Name);
+          Console.WriteLine($"  {path(s.gameObject)} wears: {string.Join(", ", worn)}");
+        }
         break;
       case "buttons": {
         var i = 0;

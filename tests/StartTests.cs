@@ -80,9 +80,13 @@ public class StartTests : IDisposable {
   public void thePonyFlavourHasThePonyDressedUpBeforeTheWorlds() {
     flags = "--debug --pony";
     var output = play(gates.Concat(new[] {
-      "press _start", "touch Finish", "wait 3", "press home", "press _start", "press play"
+      "press _start", "touch Finish", "wait 3", "press home", "press _start", "press #5", "press play", "press #1",
+      "press #4", "screen"
     }).ToArray());
-    Assert.Matches(@"(?s)Level Finished\].*Start\].*Pony Customize\].*World Select\]", output);
+    Assert.Matches(
+      @"(?s)Level Finished\].*Start\].*Pony Customize\].*World Select\].*LevelInit.*car\(Clone\)/ponyAnimation wears: akis_2",
+      output
+    );
   }
 
   [Fact]
