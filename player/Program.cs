@@ -14,7 +14,7 @@ using UnityEngine.SceneManagement;
 /// </summary>
 public static class Program {
   const string help =
-    "commands: screen | buttons | press <name|#n> | hold <name|#n> <seconds> | key <KeyCode> | touch <object> | wait <seconds> | frames <n> | quit";
+    "commands: screen | buttons | press <name|#n> | hold <name|#n> <seconds> | type <name|#n> <text> | key <KeyCode> | touch <object> | wait <seconds> | frames <n> | quit";
 
   static string shown = "", opened;
 
@@ -52,6 +52,10 @@ public static class Program {
         Console.WriteLine(onScreen());
         foreach (var t in UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Text>())
           if (!string.IsNullOrEmpty(t.text) && t.text != t.name) Console.WriteLine($"  {path(t.gameObject)}: {t.text}");
+        foreach (var s in UnityEngine.Object.FindObjectsOfType<Spine.Unity.SkeletonAnimation>().Where(s => s.valid)) {
+          var worn = s.skeleton.Slots.Where(slot => slot.Attachment != null).Select(slot => slot.Data.Name);
+          Console.WriteLine($"  {path(s.gameObject)} wears: {string.Join(", ", worn)}");
+        }
         break;
       case "buttons": {
         var i = 0;
@@ -65,6 +69,11 @@ public static class Program {
         run(words.Length > 2 ? float.Parse(words[2], CultureInfo.InvariantCulture) : 1);
         send(target, ExecuteEvents.pointerUpHandler);
         run(0.5f);
+        break;
+      }
+      case "type": {
+        var field = find(arg).GetComponent<UnityEngine.UI.InputField>() ?? throw new ArgumentException($"'{arg}' is no input field");
+        field.text += string.Join(" ", words.Skip(2));
         break;
       }
       case "key": {
@@ -111,7 +120,7 @@ public static class Program {
 
   static IEnumerable<GameObject> buttons() =>
     UnityEngine.Object.FindObjectsOfType<MonoBehaviour>()
-      .Where(b => b is IPointerClickHandler || b is IPointerDownHandler)
+      .Where(b => b is IPointerClickHandler || b is IPointerDownHandler || b is UnityEngine.UI.InputField)
       .Select(b => b.gameObject).Distinct();
 
   static string label(GameObject button) {

@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Text;
 using Xunit;
 
@@ -64,12 +65,28 @@ public class StartTests : IDisposable {
   }
 
   [Fact]
+  public void rateUsAnsweredNoTakesTheFeedbackTypedIntoItsFormToTheFeedbackServer() {
+    using (var server = new ServicesTests.Server(8731, "config")) {
+      var output = play(gates.Concat(new[] {
+        "press _start", "touch Finish", "wait 120", "press restart", "touch Finish", "wait 10", "press dialogPosSmall",
+        "press button1", "screen", "type input More trucks!", "press button2", "wait 5", "screen"
+      }).ToArray());
+      Assert.Matches(@"(?s)Where can we improve\?.*placeholder: Write all your thoughts here.*Thank you!", output);
+      Assert.Contains(server.posts, post => WebUtility.UrlDecode(post).Contains("data=[Kids Racing] More trucks!"));
+    }
+  }
+
+  [Fact]
   public void thePonyFlavourHasThePonyDressedUpBeforeTheWorlds() {
     flags = "--debug --pony";
     var output = play(gates.Concat(new[] {
-      "press _start", "touch Finish", "wait 3", "press home", "press _start", "press play"
+      "press _start", "touch Finish", "wait 3", "press home", "press _start", "press #5", "press play", "press #1",
+      "press #4", "screen"
     }).ToArray());
-    Assert.Matches(@"(?s)Level Finished\].*Start\].*Pony Customize\].*World Select\]", output);
+    Assert.Matches(
+      @"(?s)Level Finished\].*Start\].*Pony Customize\].*World Select\].*LevelInit.*car\(Clone\)/ponyAnimation wears: akis_2",
+      output
+    );
   }
 
   [Fact]
