@@ -12,7 +12,11 @@ public static class GeneratedBuildInfo {
 }
 
 public static class FKRsGeneratedBuildInfo {
+#if withSpeedAds
+  public const GameFlavor flavor = GameFlavor.withSpeedAds;
+#else
   public const GameFlavor flavor = GameFlavor.withFKRs;
+#endif
 }
 
 public static class SweetPricingGenerated {
