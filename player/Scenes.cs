@@ -29,6 +29,7 @@ public static class Scenes {
   static readonly string[] worlds = { "meadow", "forest" };
   /// <summary>Whether the game data is the pony flavour's (a pony to dress up) rather than the racing one's (coins).</summary>
   public static bool pony;
+  static bool advanced => FKRsGeneratedBuildInfo.flavor == GameFlavor.withSpeedAds;
 
   public static void register() {
     SceneManager.buildScenes.Clear();
@@ -83,6 +84,15 @@ public static class Scenes {
       } };
       return ponyData;
     }
+    if (advanced) {
+      var advancedData = Prefabs.asset<DataForGameTypeAdvanced>("game data");
+      advancedData.availableCarGroups = new[] { group };
+      advancedData.worlds = worldBindings;
+      Prefabs.set(advancedData, "_refillFuel", new ConsumableIAP(
+        new IAPListing { title = "fuel" }, new Price(99), "refill-fuel", Option<SweetPricingGroup>.None
+      ));
+      return advancedData;
+    }
     var data = Prefabs.asset<DataForGameTypeFKR>("game data");
     data.availableCarGroups = new[] { group };
     data.worlds = worldBindings;
@@ -132,7 +142,7 @@ public static class Scenes {
     new PermanentIAP(new IAPListing { title = title }, new Price(cents), id, Option<SweetPricingGroup>.None);
 
   static CarBinding car(string id) {
-    var car = pony ? Prefabs.scriptable<AdvancedCarBinding>() : Prefabs.scriptable<CarBinding>();
+    var car = pony || advanced ? Prefabs.scriptable<AdvancedCarBinding>() : Prefabs.scriptable<CarBinding>();
     car.name = id;
     Prefabs.set(car, "_iapData", iap(id, id, 99));
     Prefabs.set(car, "_types", new[] { WorldCarType.Default });
@@ -148,8 +158,20 @@ public static class Scenes {
     Prefabs.set(world, "unlockedCars", 1);
     world.carSpriteTypes = new[] { WorldCarType.Default };
     world.iapData = iap("world-" + name, name, 199);
-    world.levelSelectScreenPrefab = Prefabs.asset<LevelSelectScreen>("level select");
-    if (pony) {
+    world.advancedMode = advanced;
+    world.levelSelectScreenPrefab = advanced
+      ? Prefabs.asset<LevelSelectScreenAdvanced>("level select") : Prefabs.asset<LevelSelectScreen>("level select");
+    if (advanced) {
+      Prefabs.set(world, "achievements", Enumerable.Range(1, levels).Select(i => new WorldBinding.LevelAchievments {
+        sceneRef = new RuntimeSceneRef($"{name} Level {i}"),
+        achievement1 = new WorldBinding.Achievment { type = WorldBinding.AchievementType.TIME, value = 60 },
+        achievement2 = new WorldBinding.Achievment { type = WorldBinding.AchievementType.BACKFLIPS, value = 1 }
+      }).ToList());
+      var panel = (Component) Prefabs.get(world.levelSelectScreenPrefab, "levelSelectPanel");
+      Object.Destroy(((Component) Prefabs.get(panel, "button")).gameObject);
+      Prefabs.set(panel, "button", Prefabs.asset<LevelButtonAdvanced>("button"));
+    }
+    if (pony || advanced) {
       world.finishScreenPrefab = Prefabs.asset<LevelFinishedScreenAdvanced>("level finished");
       world.carSelectScreenPrefab = Prefabs.asset<CarSelectScreenAdvanced>("car select");
       ((Component) Prefabs.get(world.carSelectScreenPrefab, "button")).gameObject.AddComponent<UnityEngine.UI.Image>();
@@ -157,14 +179,17 @@ public static class Scenes {
       world.finishScreenPrefab = Prefabs.asset<LevelFinishedScreenWithCoins>("level finished");
       world.carSelectScreenPrefab = Prefabs.asset<CarSelectScreen>("car select");
     }
-    world.playUIPrefab = Prefabs.asset<StandardPlayUI>("play UI");
+    world.playUIPrefab = advanced ? Prefabs.asset<AdvancedPlayUI>("play UI") : Prefabs.asset<StandardPlayUI>("play UI");
     world.carPhysics = carPrefab();
     return world;
   }
 
-  static Car carPrefab() {
-    var car = pony ? Prefabs.asset<PonyCar>("car") : Prefabs.asset<Car>("car");
+  static BaseCar carPrefab() {
+    BaseCarWithWheels car = pony ? Prefabs.asset<PonyCar>("car")
+      : advanced ? Prefabs.asset<AdvancedCar>("car") : Prefabs.asset<Car>("car");
     car.body.gameObject.AddComponent<BoxCollider2D>();
+    foreach (var wheel in new[] { car.leftWheel, car.rightWheel })
+      wheel.gameObject.AddComponent<CircleCollider2D>().sharedMaterial = new PhysicsMaterial2D();
     car.body.gameObject.layer = SRLayers.Body;
     return car;
   }
