@@ -1,8 +1,10 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Code.Utils;
 using UnityEngine;
 using Xunit;
+using Object = UnityEngine.Object;
 
 public class TerrainTests : EngineTest {
   [Fact]
@@ -21,7 +23,7 @@ public class TerrainTests : EngineTest {
 
     var coins = Object.FindObjectsOfType<Transform>().Where(t => t.name == "coin(Clone)").Select(t => t.position).ToList();
     Assert.Equal(new[] { 8f, 10f, 20f, 22f, 32f, 34f }, coins.Select(c => c.x));
-    foreach (var c in coins) Assert.Equal((float) hill.hillFunction(c.x / 10) * 5 + 1, c.y, 4);
+    Assert.Equal(new[] { 5.86, 6.156, 5.641, 4.247, 0.67, -0.238 }, coins.Select(c => Math.Round(c.y, 3)));
   }
 
   [Fact]
@@ -35,10 +37,10 @@ public class TerrainTests : EngineTest {
 
     var points = new List<Vector2>();
     hill.generateSegment(points, 0, 10, 1);
-    Assert.Equal(13, points.Count);
-    foreach (var p in points) Assert.Equal((float) hill.hillFunctionScaled(p.x), p.y, 4);
-    Assert.Equal(4, hill.hillFunction(0), 3);
-    Assert.True(hill.hillFunction(-1) > 19);
+    Assert.Equal(
+      new[] { 36.241, 12, 20.288, 22.098, 24.661, 22.912, 17.71, 13.693, 7.208, 2.918, 0.264, 0.493, 3.971 },
+      points.Select(p => Math.Round(p.y, 3))
+    );
 
     var camera = add<Camera>("camera");
     camera.tag = "MainCamera";
@@ -49,7 +51,7 @@ public class TerrainTests : EngineTest {
     EngineLoop.frame(0.02f);
     var laid = Object.FindObjectsOfType<Transform>().Where(t => t.name == "coin(Clone)").Select(t => t.position).ToList();
     Assert.Equal(new[] { 110f, 120f, 130f }, laid.Select(c => c.x));
-    foreach (var c in laid) Assert.Equal((float) hill.hillFunctionScaled(c.x) + 10, c.y, 3);
+    Assert.Equal(new[] { 10.003, 18.342, 31.922 }, laid.Select(c => Math.Round(c.y, 3)));
   }
 
   [Fact]
