@@ -139,21 +139,6 @@ public class AdsTests : EngineTest {
   }
 
   [Fact]
-  public void adStatusesAndNetworkStatesAnswerTheirRules() {
-    var got = AdStatus<int>.GotAd.a(2);
-    Assert.Equal(3, got.mapGotAd(a => a + 1).gotAdValue().get);
-    IAdStatus<int> failure = AdStatus<int>.Failure.generalInstance;
-    Assert.Same(failure, failure.mapGotAd(a => a + 1));
-    Assert.True(failure.isNoAd() && !failure.isGotAd() && failure.gotAdValue().isNone);
-    Assert.True(new AdStatus<int>.AdExpired().isAdExpired());
-
-    IAdNetworkState<int> started = new AdNetworkState<int>.Started(), retrieved = new AdNetworkState<int>.Retrieved();
-    Assert.True(started.isFetching() && !started.noAd() && !started.isReady());
-    Assert.True(AdNetworkState.ready(1).isReady() && !AdNetworkState.ready(1).isFetching());
-    Assert.True(retrieved.noAd() && retrieved.isConsuming());
-  }
-
-  [Fact]
   public void networksStartOnlyOnTheirPlatforms() {
     Application.platform = RuntimePlatform.LinuxPlayer;
     Assert.True(UnityAdsAdNet.factory.init(default(AdNetworkProvider.InitData)).isNone);

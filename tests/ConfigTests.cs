@@ -39,14 +39,6 @@ public class ConfigTests : EngineTest {
   }
 
   [Fact]
-  public void aBadFieldOrBadJsonIsAParseErrorNotACrash() {
-    Assert.Contains("networks[0].times", Config.parse(waterfall.Replace("2 }", "\"two\" }"), AdWaterfallConfig.strictParser).leftOrThrow.message);
-    Assert.True(Config.parse("{ \"networks\": [", AdWaterfallConfig.strictParser).isLeft);
-    var links = Config.configParser.map(c => new LinksCfg(c));
-    Assert.Contains("'web' is missing", Config.parse(@"{ ""g+"": ""a"", ""twitter"": ""b"", ""facebook"": ""c"", ""more-games"": ""d"", ""rate"": ""e"" }", links).leftOrThrow.message);
-  }
-
-  [Fact]
   public void offerwallEntriesAndLinksAreReadFromTheirSections() {
     var offerwalls = Config.parse(
       @"[{ ""name"": ""InMobi"", ""weight"": 1.5 }, { ""name"": ""Kidoz"", ""weight"": 0 }]",

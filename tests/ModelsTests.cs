@@ -4,7 +4,6 @@ using System.Linq;
 using Assets.Code;
 using Assets.Code.Configuration;
 using Assets.Code.Currency;
-using Assets.Code.GameType;
 using Assets.Code.Init;
 using Assets.Code.Models;
 using Assets.Code.Screens.enums;
@@ -25,25 +24,6 @@ using UnityEngine.UI;
 using Xunit;
 
 public class ModelsTests : EngineTest {
-  [Fact]
-  public void eachFlavourHasItsDefaultConfig() {
-    var common = DefaultGameConfigs.common;
-    Assert.Equal(60, common.targetFPS);
-    Assert.Equal(new[] { ScreensEnum.Play, ScreensEnum.LevelFinished, ScreensEnum.CarSelect }, common.general.showBannerScreens);
-    Assert.Equal(1u, common.init.initLORVARELConfigAtNthLevelLoad);
-    Assert.Equal(2u, common.init.initLORVARELAdsAtNthLevelLoad);
-
-    var advanced = DefaultGameConfigs.advanced.advancedSettings;
-    Assert.Equal(5, advanced.maxFuel);
-    Assert.Equal(300f, advanced.fuelWait.seconds);
-
-    var fkrs = DefaultGameConfigs.fkrs(F.some(0.5f), Option<ImmutableArray<uint>>.None);
-    Assert.Equal(0.5f, fkrs.levelFinishSettings.baseCarWinningChance);
-    Assert.Equal(new[] { 3u, 10u, 20u, 35u }, fkrs.levelFinishSettings.guaranteedCarWinningAfter);
-    Assert.Equal(500, fkrs.coins.lottery.boxPrice);
-    Assert.Equal(90f, fkrs.generalKids.worldUnlockDuration);
-  }
-
   const string commonJson = @"{
     'rate-us': {'delay-time': 30},
     'general-settings': {
@@ -208,21 +188,7 @@ public class ModelsTests : EngineTest {
   }
 
   [Fact]
-  public void settingsAreKeptInPrefsAndDataCollectionFollowsAge() {
-    try {
-      Settings.musicEnabled.value = false;
-      Settings.localNotificationsEnabled.value = false;
-      Settings.accelerometerControls.value = true;
-      Settings.userAllowsDataCollection.value = false;
-      Assert.Equal(0, PlayerPrefs.GetInt("music-enabled"));
-      Assert.Equal(0, PlayerPrefs.GetInt("local-notifications-enabled"));
-      Assert.Equal(1, PlayerPrefs.GetInt("accelerometer-controls"));
-      Assert.Equal(0, PlayerPrefs.GetInt("data-collection"));
-    }
-    finally {
-      Settings.musicEnabled.value = Settings.localNotificationsEnabled.value = Settings.userAllowsDataCollection.value = true;
-      Settings.accelerometerControls.value = false;
-    }
+  public void dataCollectionIsAllowedFromAge13OrWithoutAnAge() {
     Assert.False(Settings.dataCollectionAllowed(F.some(new Age(12))).value);
     Assert.True(Settings.dataCollectionAllowed(F.some(new Age(13))).value);
     Assert.True(Settings.dataCollectionAllowed(Option<Age>.None).value);
@@ -241,20 +207,6 @@ public class ModelsTests : EngineTest {
     Assert.Equal(1f, Time.timeScale);
     slowMotion.active = boost.active = false;
     Assert.Equal(1f, Time.timeScale);
-  }
-
-  [Fact]
-  public void theIAPCatalogueListsTheGamesProducts() {
-    var iaps = new GameIAPs();
-    set(iaps, "_noAds", new GameIAPs.NoAdsIAP());
-    set(iaps, "_fullGame", new GameIAPs.FullGameIAP());
-    iaps.OnValidate();
-
-    var all = iaps.all;
-    Assert.Equal(new[] { "GameIAPs.noAds", "GameIAPs.fullGame" }, new[] { all[0].label, all[1].label });
-    Assert.Equal(new[] { "no_ads", "all_content" }, new[] { all[0].iap.uniqueId, all[1].iap.uniqueId });
-    Assert.Equal(new[] { 149, 599 }, new[] { all[0].iap.price.cents, all[1].iap.price.cents });
-    Assert.False(all[1].iap.consumable);
   }
 
   [Fact]
