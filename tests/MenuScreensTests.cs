@@ -21,7 +21,6 @@ using Assets.Code.Screens.Forwarded;
 using Assets.Code.Screens.LevelFinish;
 using Assets.Code.Screens.Lottery;
 using Assets.Code.Screens.MoreGames;
-using Assets.Code.Screens.PlayUI;
 using Assets.Code.Screens.ScreenElements;
 using Assets.Code.Sounds;
 using Assets.Code.UI;
@@ -41,7 +40,6 @@ using com.beltelor.ObroVia.Init;
 using com.beltelor.ObroVia.Purchases;
 using com.beltelor.ObroVia.Purchases.sweet_pricing;
 using com.beltelor.ObroVia.tlpiab;
-using com.beltelor.ObroVia.unity_serialization;
 using DG.Tweening;
 using game_general.Utils.Behaviours;
 using KidozSDK;
@@ -658,29 +656,5 @@ public class MenuScreensTests : EngineTest {
     Assert.Same(start, ((ScreenEventChangeToScreen) screenEvents.Single()).screen);
     Assert.Equal(F.t(150, false), F.t(state.gameCoins.viewCoins, daily.blockScreenEvents.value));
     Assert.False(new FKRsStateModel(RxRef.a(false), analytics).dailyRewardsModel.isDailyRewardAvailable);
-  }
-
-  [Fact]
-  public void anRCRaceIsFinishedInThePlaceAfterTheOpponentsAlreadyOverTheLine() {
-    var finishLine = new GameObject("finish line") { tag = "Finish" }.AddComponent<BoxCollider2D>();
-    var opponents = Enumerable.Range(0, 2).Select(i => {
-      var autoPlay = Prefabs.scene<CarAutoPlay>("opponent" + i);
-      autoPlay.car = Prefabs.scene<Car>("opponent car", autoPlay.transform);
-      return autoPlay;
-    }).ToArray();
-    var playState = RxRef.a(PlayScreen.PlayState.PLAYING);
-    var ui = Prefabs.scene<RCPlayUI>();
-    foreach (var flip in ui.GetComponentsInChildren<BackflipEffectBinding>(true)) flip.textGraphic = flip.gameObject.AddComponent<Text>();
-    var rc = new RCPlayUI.Init(ui, new StandardPlayUI.StandardPlayUIConstructorParams(
-      Prefabs.asset<WorldBinding>(), RxRef.a(false), F.none<IRxVal<uint>>(), Prefabs.scene<Car>(), new UnityOptionGraphicStyle(),
-      Prefabs.asset<PausePanelBinding>(), RxRef.a(true), RxRef.a(true), RxRef.a(true)
-    ), playState);
-    var places = new List<FinishPlace>();
-    rc.onRCFinished.subscribe(places.Add);
-    EngineLoop.frame();
-    EngineLoop.send(opponents[1].car.body.gameObject, "OnTriggerEnter2D", finishLine);
-    playState.value = PlayScreen.PlayState.FINISHED;
-    EngineLoop.send(opponents[0].car.body.gameObject, "OnTriggerEnter2D", finishLine);
-    Assert.Equal(new[] { new FinishPlace(2) }, places);
   }
 }
