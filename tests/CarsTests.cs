@@ -647,6 +647,13 @@ public class CarsTests : EngineTest {
     display.layerOffsetRef.value = new CarSpritesDisplay.LayerOffset(SRSortingLayers.Foreground, 100);
     Assert.Equal(SRSortingLayers.Foreground.id, paint.sortingLayerID);
     Assert.Equal(103, paint.sortingOrder);
+
+    display.showCarSprite.value = false;
+    EngineLoop.frame();
+    Assert.False(display.GetComponentInChildren<CarSprites>() || spinner.activeSelf);
+    display.showCarSprite.value = true;
+    EngineLoop.frames(2);
+    Assert.True(display.GetComponentInChildren<CarSprites>() && !spinner.activeSelf);
   }
 
   [Fact]

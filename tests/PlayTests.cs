@@ -20,8 +20,6 @@ using Code.LevelBlocks;
 using com.beltelor.LORVARELLib.Components;
 using com.beltelor.LORVARELLib.Functional;
 using com.beltelor.LORVARELLib.Reactive;
-using com.beltelor.ObroVia.Purchases;
-using com.beltelor.ObroVia.Purchases.sweet_pricing;
 using com.beltelor.ObroVia.unity_serialization;
 using game_general.Utils.Behaviours;
 using Spine;
@@ -445,32 +443,6 @@ public class PlayTests : EngineTest {
     Assert.False(time.checkActive.activeSelf);
     touch(car, thing("Finish"));
     Assert.True(time.checkActive.activeSelf);
-  }
-
-  [Fact]
-  public void aCarIconShowsItsCarHidesItAndShowsItAgain() {
-    var binding = Prefabs.scriptable<CarBinding>();
-    set(binding, "_iapData", new PermanentIAP(new IAPListing { title = "Red Racer" }, new Price(99), "car.red", F.none<SweetPricingGroup>()));
-    var look = Prefabs.asset<CarSprites>();
-    look.customAudio = null;
-    Resources.register("CarSprites/car.red", look.gameObject);
-    var icon = Prefabs.scene<CarSpritesDisplay>();
-    var spinner = new GameObject("loading");
-    set(icon, "loading", some<UnityOptionGameObject, GameObject>(spinner));
-    icon.setCar(binding);
-    EngineLoop.frame();
-    Func<bool> shown = () => {
-      EngineLoop.frames(2);
-      return icon.GetComponentInChildren<CarSprites>() && !spinner.activeSelf;
-    };
-    icon.showCarSprite.value = true;
-    Assert.True(shown());
-    icon.showCarSprite.value = false;
-    EngineLoop.frame();
-    Assert.False(icon.GetComponentInChildren<CarSprites>());
-    Assert.False(spinner.activeSelf);
-    icon.showCarSprite.value = true;
-    Assert.True(shown());
   }
 
   [Fact]
