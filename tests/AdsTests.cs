@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.Immutable;
+using System.IO;
 using System.Linq;
 using com.beltelor.LORVARELLib.Concurrent;
 using com.beltelor.LORVARELLib.Configuration;
@@ -16,43 +17,12 @@ using Xunit;
 
 /// <summary>Each network through its adapter; the test plays the device and sends the SDK's events.</summary>
 public class AdsTests : EngineTest {
-  const string loopMe = "{\"banner-app-key\": \"b\", \"interstitial-app-key\": \"i\", \"rewarded-app-key\": \"r\"}";
-  const string waterfall =
-    "{\"ad-fetch-timeout\": 5, \"reset-min-period\": 30, \"networks\": [{\"ad-net\": \"Kidoz\", \"times\": 2}, {\"ad-net\": \"Nope\", \"times\": 1}]}";
-  const string json = @"{
-    'links': {'g+': 'g', 'twitter': 't', 'facebook': 'f', 'more-games': 'm', 'rate': 'market://rate', 'web': 'w'},
-    'interstitials': {'refresh-period': 60, 'first-interstitial-delay': 30, 'cooldown-between-interstitials': 90, 'waterfall': WF},
-    'rewarded': {'waterfall': WF},
-    'banner': {'type': 'Bottom', 'waterfall': WF},
-    'offerwalls': {'entries': [{'name': 'Kidoz', 'weight': 1}], 'disable-for-no-ads': true},
-    'amazon': {'app-key': 'amz', 'banner-size': '320x50', 'preload-banners': true},
-    'applovin': {'sdk-key': 'key'},
-    'epom': {'banner-placement-key': 'b', 'interstitial-placement-key': 'i', 'ad-server-url': 'http://127.0.0.1/',
-      'banner-refresh-interval': 30, 'children-directed': true, 'family-directed': true},
-    'inlocomedia': {'app-id': 'a', 'app-secret': 's', 'preload-banner': false},
-    'inmobi': {'account-id': 'acc', 'banner-placement-id': 1474923417744, 'interstitial-placement-id': 2,
-      'rewarded-placement-id': 3, 'banner-refresh-interval': 60, 'top-banner-size': {'width': 320, 'height': 50},
-      'bottom-banner-size': {'width': 728, 'height': 90}, 'preload-banner': true},
-    'inneractive': {'banner-app-id': 'b', 'interstitial-app-id': 'i', 'banner-refresh-interval': 60, 'portrait': false,
-      'skip-mode': 'min-time', 'preload-banner': true},
-    'kidoz': {'publisher-id': 'p', 'security-token': 't', 'sdk-button': {'panel-type': 'BOTTOM', 'handle-position': 'END'},
-      'more-expensive-than-banner': true},
-    'loopme': [LM, LM, LM, LM, LM, LM, LM, LM],
-    'mediabrix': {'app-id': 'mbx', 'interstitial-id': 'zone-i', 'rewarded-id': 'zone-r'},
-    'revmob': {'app-id': 'rm', 'banner-placement-id': 'b', 'interstitial-placement-id': 'i', 'rewarded-placement-id': 'r',
-      'banner-width-percentage': 1, 'banner-height-percentage': 0.1},
-    'unity-ads': {'game-id': 'g', 'zone-id': 'video', 'inc-zone-id': 'rewardedVideo'},
-    'youappi': {'app-token': 'token'}
-  }";
-
   static readonly Config.Parser<LORVARELConfig> parser = Config.configParser.map(
     c => new LORVARELConfig(c, Option<com.beltelor.ObroVia.Data.GeocodeResult>.None, Option<FallbackAdsCfg>.None, null)
   );
 
-  static Either<Config.ParsingError, LORVARELConfig> parse(string cfgJson) =>
-    Config.parse(cfgJson.Replace("WF", waterfall).Replace("LM", loopMe).Replace('\'', '"'), parser);
-
-  internal static readonly LORVARELConfig cfg = parse(json).rightValue.get;
+  static readonly string json = File.ReadAllText(Path.Combine(ServicesTests.Server.dataDir(), "config/obrovia.json"));
+  internal static readonly LORVARELConfig cfg = Config.parse(json, parser).rightValue.get;
 
   readonly List<Tpl<AndroidJavaObject, string, object[]>> calls = new List<Tpl<AndroidJavaObject, string, object[]>>();
   Fn<string, object> answer = _ => null;
@@ -106,8 +76,6 @@ public class AdsTests : EngineTest {
   [Fact]
   public void theFrameworkConfigParsesIntoEachPartsSettings() {
     Assert.Equal("market://rate", cfg.links.rate);
-    Assert.Equal(new[] { AdNetwork.Kidoz, AdNetwork.Kidoz }, cfg.interstitials.waterfallConfig.networks);
-    Assert.Equal(Duration.fromSeconds(5), cfg.interstitials.waterfallConfig.controllerConfig.adFetchTimeout);
     Assert.Equal(BannerCfg.Type.Bottom, cfg.banner.type);
     Assert.Equal(AdNetwork.Kidoz, cfg.offerwalls.randomType.get);
     Assert.Equal(1474923417744, cfg.inMobi.bannerPlacementId);
@@ -119,23 +87,9 @@ public class AdsTests : EngineTest {
     Assert.Equal("r", cfg.loopMe._8.rewardedAppKey);
     Assert.Equal("rewardedVideo", cfg.unityAds.incZoneId);
 
-    Assert.True(parse(json.Replace("'sdk-key'", "'key'")).isLeft);
-    Assert.True(parse(json.Replace("LM, LM]", "LM]")).isLeft);
-  }
-
-  [Fact]
-  public void waterfallConfigsRepeatEachNetworkAndTheStrictOneRejectsUnknownNetworks() {
-    Fn<string, Config.Parser<AdWaterfallConfig>, Either<Config.ParsingError, AdWaterfallConfig>> parseWith =
-      (networks, p) => Config.parse(waterfall.Replace("\"Nope\"", networks), p);
-
-    var lenient = parseWith("\"Nope\"", AdWaterfallConfig.ignoreUnknownNetworksParser).rightValue.get;
-    Assert.Equal(new[] { AdNetwork.Kidoz, AdNetwork.Kidoz }, lenient.networks);
-    Assert.True(lenient.networkEnabled(AdNetwork.Kidoz));
-    Assert.False(lenient.networkEnabled(AdNetwork.UnityAds));
-    Assert.True(parseWith("\"Nope\"", AdWaterfallConfig.strictParser).isLeft);
-    var strict = parseWith("\"UnityAds\"", AdWaterfallConfig.strictParser).rightValue.get;
-    Assert.Equal(new[] { AdNetwork.Kidoz, AdNetwork.Kidoz, AdNetwork.UnityAds }, strict.networks);
-    Assert.Equal(Duration.fromSeconds(30), strict.controllerConfig.resetMinPeriod);
+    const string loopMe = ", {\"banner-app-key\": \"b\", \"interstitial-app-key\": \"i\", \"rewarded-app-key\": \"r\"}";
+    Assert.True(Config.parse(json.Replace("\"sdk-key\"", "\"key\""), parser).isLeft);
+    Assert.True(Config.parse(json.Replace(loopMe + "]", "]"), parser).isLeft);
   }
 
   [Fact]

@@ -265,12 +265,8 @@ public class ServicesTests : EngineTest {
 
   internal static LORVARELAds startAds(LORVARELAnalytics analytics, bool somethingEverPurchased = false) {
     Application.platform = RuntimePlatform.Android;
-    var cfg = Config.parse(
-      File.ReadAllText(Path.Combine(Server.dataDir(), "config/obrovia.json")),
-      Config.configParser.map(c => new LORVARELConfig(c, F.none<GeocodeResult>(), F.none<FallbackAdsCfg>(), TimingNoOp.instance))
-    ).rightValue.get;
     return LORVARELAdsInitializer.initialize(
-      cfg, analytics, F.none<ITiming>(), Log.defaultLogger, somethingEverPurchased,
+      AdsTests.cfg, analytics, F.none<ITiming>(), Log.defaultLogger, somethingEverPurchased,
       new AdTargetingData(F.none<Age>(), F.none<Gender>()), F.none<LORVARELAds>()
     );
   }
