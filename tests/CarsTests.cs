@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using System.Runtime.Serialization;
 using System.Threading;
 using Assets.Code;
 using Assets.Code.Advanced;
@@ -62,14 +61,6 @@ public class CarsTests : EngineTest {
   internal static IRxRef<Option<PlayScreen.Init.LevelInit>> playScreen =>
     (IRxRef<Option<PlayScreen.Init.LevelInit>>) typeof(PlayScreen)
       .GetProperty("_instance", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
-
-  /// <summary>Makes the car the playing level's car, as a started level does.</summary>
-  internal static PlayScreen.Init.LevelInit playing(BaseCar car) {
-    var level = (PlayScreen.Init.LevelInit) FormatterServices.GetUninitializedObject(typeof(PlayScreen.Init.LevelInit));
-    set(level, "car", car);
-    playScreen.value = F.some(level);
-    return level;
-  }
 
   public override void Dispose() {
     playScreen.value = F.none<PlayScreen.Init.LevelInit>();
@@ -422,16 +413,16 @@ public class CarsTests : EngineTest {
     near(new Vector3(2, 0), shot.transform.position);
 
     var functions = add<CarFunctions>("script");
-    playing(d);
+    d.GetComponent<Driver>().enabled = false;
+    var playing = PlayTests.play(Prefabs.asset<StandardPlayUI>(), d, look: carLook("dragon sprites")).car;
     functions.setDragonShootingActive(false);
     functions.setDragonActive(false);
     steps(100);
     Assert.Equal(3, shots("bullet"));
-    Assert.Equal(0, d.body.velocity.x);
+    Assert.Equal(0, playing.body.velocity.x);
 
     d.upgradeDragon();
     d.healthOpt.get.value = 2;
-    d.GetComponent<Driver>().enabled = false;
     Object.Destroy(d.gameObject);
     var next = dragon(2);
     Assert.Equal(2u, next.healthOpt.get.value);
@@ -697,7 +688,6 @@ public class CarsTests : EngineTest {
     var functions = add<CarFunctions>("script");
     functions.setCameraMove(false);
     functions.lockWheelPositions(true);
-    var car = wheeled<Car>();
     var sprites = carLook("sprites");
     var original = material("paint");
     child<SpriteRenderer>(sprites, "paint").sharedMaterial = original;
@@ -711,8 +701,11 @@ public class CarsTests : EngineTest {
     set(delayed, "delaySeconds", 0.5f);
     set(events.AddComponent<CarEvents>(), "onHpChanged", new CarEventOnHpChange[] { now, delayed });
     events.SetActive(true);
-    car.init(true, F.some(new WorldBinding.PlayerHp(3, F.some(8u))), skin(sprites), level1);
-    var level = playing(car);
+    var level = PlayTests.play(Prefabs.asset<StandardPlayUI>(), Prefabs.asset<Car>(), world => {
+      set(world, "_playerStartingHp", PlayTests.some<UnityOptionInt, int>(3));
+      set(world, "_playerMaxHp", PlayTests.some<UnityOptionInt, int>(8));
+    }, sprites);
+    var car = level.car;
 
     functions.setHealth(5);
     functions.addHealth(10);

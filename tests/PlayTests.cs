@@ -75,7 +75,10 @@ public class PlayTests : EngineTest {
   });
 
   /// <summary>Loads a world's level made of blocks and starts it on the play screen with <paramref name="playUI"/>, as the level loader does.</summary>
-  PlayScreen.Init.LevelInit play<UI>(UI playUI, BaseCar car, Action<WorldBinding> setup = null, CarSprites look = null) where UI : PlayUI {
+  internal static PlayScreen.Init.LevelInit play<UI>(
+    UI playUI, BaseCar car, Action<WorldBinding> setup = null, CarSprites look = null, IRxVal<bool> banner = null,
+    Act<ScreenEvent> onEvent = null
+  ) where UI : PlayUI {
     SceneManager.register("world", () => {
       var part = Prefabs.scene<Level>("Level").worldBindingLp;
       part.customCoinSound = part.carShakeSound = part.finishSound = part.startSound = null;
@@ -88,21 +91,19 @@ public class PlayTests : EngineTest {
     world.playUIPrefab = playUI;
     world.carPhysics = car;
     setup?.Invoke(world);
-    var screen = new PlayScreen.Init(Prefabs.scene<PlayScreen>(), Prefabs.asset<PausePanelBinding>());
+    var screen = new PlayScreen.Init(Prefabs.scene<PlayScreen>(setUp: s => s.camera.tag = "MainCamera"), Prefabs.asset<PausePanelBinding>());
     var stream = new Subject<ScreenEvent>();
-    stream.subscribe(events.Add);
-    var level = new PlayScreen.Init.LevelInit(
-      screen, car, F.opt(look).map(l => F.t(Prefabs.scriptable<CarBinding>(), l)), world, "1", new LevelId(0), banner, stream,
-      F.some(new WorldModel.BlockLevelData("world", new[] {
+    if (onEvent != null) stream.subscribe(onEvent);
+    return new PlayScreen.Init.LevelInit(
+      screen, car, F.opt(look).map(l => F.t(Prefabs.scriptable<CarBinding>(), l)), world, "1", new LevelId(0),
+      banner ?? RxRef.a(false), stream, F.some(new WorldModel.BlockLevelData("world", new[] {
         new WorldModel.BlockLevelData.BlockLevelPart("hill", Vector2.zero),
         new WorldModel.BlockLevelData.BlockLevelPart("hill", new Vector2(5, 10))
       }))
     );
-    level.finished.subscribe(results.Add);
-    return level;
   }
 
-  static UnityOption some<UnityOption, A>(A value) where UnityOption : new() {
+  internal static UnityOption some<UnityOption, A>(A value) where UnityOption : new() {
     var opt = new UnityOption();
     set(opt, "_isSome", true);
     set(opt, "_value", value);
@@ -131,7 +132,8 @@ public class PlayTests : EngineTest {
   public void aLevelIsStitchedFromItsBlocksAndDrivenWithTheStandardUIThroughCoinsStarsAndPauseToItsFinish() {
     var ui = Prefabs.asset<StandardPlayUI>();
     set(ui, "tiltPrefab", some<DualButtonOption, DualButtonModule>(Prefabs.asset<DualButtonModule>()));
-    var level = play(ui, Prefabs.asset<Car>());
+    var level = play(ui, Prefabs.asset<Car>(), onEvent: events.Add);
+    level.finished.subscribe(results.Add);
     var car = level.car;
     var blocks = Object.FindObjectsOfType<LevelBlockBinding>().OrderBy(b => b.transform.position.x).ToArray();
     Assert.Equal(new Vector3(15, 12), blocks[1].startPos.position);
@@ -180,6 +182,7 @@ public class PlayTests : EngineTest {
   [Fact]
   public void theDeathLineFollowsTheBlockUnderTheCarAndFallingBelowItLosesTheLevel() {
     var level = play(Prefabs.asset<StandardPlayUI>(), Prefabs.asset<Car>());
+    level.finished.subscribe(results.Add);
     var body = level.car.body.transform;
     body.position = new Vector3(5, -50);
     EngineLoop.frames(2);
@@ -206,6 +209,7 @@ public class PlayTests : EngineTest {
     rival.car = Prefabs.scene<Car>("rival");
     EngineLoop.frame();
     var level = play(ui, car);
+    level.finished.subscribe(results.Add);
     var hud = Object.FindObjectOfType<RCPlayUI>();
     var flame = level.car.GetComponentInChildren<ParticleSystem>();
     Assert.False(flame.emission.enabled);
@@ -237,7 +241,7 @@ public class PlayTests : EngineTest {
     back.backButton.buttonReleased = logged("released");
     set(ui, "backButtonOpt", some<BackButtonBindingOption, BackButtonBinding>(back));
     set(ui, "healthBar", some<HealthBarBindingOption, HealthBarBinding>(Prefabs.scene<HealthBarBinding>("hp", ui.transform)));
-    var level = play(ui, Prefabs.asset<Car>(), world => set(world, "_playerStartingHp", some<UnityOptionInt, int>(3)));
+    var level = play(ui, Prefabs.asset<Car>(), world => set(world, "_playerStartingHp", some<UnityOptionInt, int>(3)), banner: banner);
     var hud = Object.FindObjectOfType<StandardPlayUI>();
     var bar = get<BlockBar>(hud.GetComponentInChildren<HealthBarBinding>(), "bar");
     Func<int> hp = () => get<List<Image>>(bar, "blocks").Count(b => b.sprite == get<Sprite>(bar, "activeSprite"));

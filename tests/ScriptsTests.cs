@@ -2,13 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using System.Runtime.CompilerServices;
 using Assets;
 using Assets.Code;
 using Assets.Code.Cars;
 using Assets.Code.Init;
-using Assets.Code.Models;
 using Assets.Code.Screens;
+using Assets.Code.Screens.PlayUI;
 using Assets.Code.Sounds;
 using Assets.Code.Spine;
 using Assets.Code.UI;
@@ -34,14 +33,12 @@ using com.beltelor.LORVARELLib.Components;
 using com.beltelor.LORVARELLib.Data;
 using com.beltelor.LORVARELLib.Functional;
 using com.beltelor.LORVARELLib.Reactive;
-using com.beltelor.LORVARELLib.Utilities;
 using com.beltelor.ObroVia.Components.Controller;
 using com.beltelor.ObroVia.unity_serialization;
 using InControl;
 using Spine;
 using Spine.Unity;
 using UnityEngine;
-using UnityEngine.Audio;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -106,17 +103,9 @@ public class ScriptsTests : EngineTest {
     base.Dispose();
   }
 
-  /// <summary>A started level as the play screen holds it: the player's car, and the screen's main camera at the origin.</summary>
-  static PlayScreen.Init.LevelInit playing(BaseCar car = null) {
-    var level = CarsTests.playing(car);
-    var screen = add<PlayScreen>("play screen");
-    screen.camera = add<Camera>("camera");
-    screen.camera.tag = "MainCamera";
-    var init = (PlayScreen.Init) RuntimeHelpers.GetUninitializedObject(typeof(PlayScreen.Init));
-    set(init, "backing", screen);
-    set(level, "backing", init);
-    return level;
-  }
+  /// <summary>A level started on the play screen with the standard play UI, the player's car made from <paramref name="car"/>.</summary>
+  static PlayScreen.Init.LevelInit playing(BaseCar car = null, Action<WorldBinding> setup = null) =>
+    PlayTests.play(Prefabs.asset<StandardPlayUI>(), car ?? Prefabs.asset<Car>(), setup);
 
   static Collider2D body(string name, int layer) {
     var c = new GameObject(name, typeof(Rigidbody2D)).AddComponent<BoxCollider2D>();
@@ -685,7 +674,7 @@ public class ScriptsTests : EngineTest {
   [Fact]
   public void triggersAndCollisionsPushWhatTheirFiltersLetThroughOncePerCooldownAndACarPushPausesTheCameraShake() {
     var level = playing();
-    set(level, "pauseShake", -1);
+    EngineLoop.frame(0.02f);
     var car = body("car", SRLayers.Body);
     var wheel = body("wheel", SRLayers.Wheel);
     wheel.transform.SetParent(car.transform);
@@ -720,8 +709,7 @@ public class ScriptsTests : EngineTest {
 
   [Fact]
   public void aTriggerBoostsThePlayersCarOnceForAWhileAndAnotherMakesItLose() {
-    var car = CarsTests.wheeled<Car>();
-    playing(car);
+    var car = (Car) playing(CarsTests.wheeled<Car>()).car;
     var chassis = car.body.GetComponent<Collider2D>();
     var wheel = car.leftWheel.GetComponent<Collider2D>();
     var boost = make<CarBoostOnTrigger>("boost", "speedMultiplier", 2f, "boostDuration", 1f);
@@ -742,9 +730,7 @@ public class ScriptsTests : EngineTest {
 
   [Fact]
   public void levelEventsFireWhenThePlayScreenStartsAndAsThePlayersCarGainsLosesOrReachesHp() {
-    var car = CarsTests.wheeled<Car>();
-    car.init(true, F.some(new WorldBinding.PlayerHp(3, F.none<uint>())), F.none<Tpl<CarBinding, CarSprites, AudioMixerGroup>>(), new LevelNumber(1));
-    playing(car);
+    var car = playing(setup: world => set(world, "_playerStartingHp", some(new UnityOptionInt(), 3))).car;
     make<UnityEventOnPlayScreenInit>("intro code", "codeEvent", code("intro code"), "unityEvent", ev("intro"));
     var events = new GameObject("hp events");
     var gained = make<CarEventOnHpGain>(events, "events", code("gained"), "notOnHp", new int[0]);
@@ -768,47 +754,40 @@ public class ScriptsTests : EngineTest {
   [Fact]
   public void cameraEventsChaseATargetAndComeBackTurnAndShiftTheCameraOverTimeAndShakeIt() {
     var level = playing();
-    var chase = new CameraChaseController();
-    set(level, "chaseController", chase);
     var camera = level.camera.transform;
+    EngineLoop.frame();
+    var player = camera.position;
     var balloon = new GameObject("balloon").transform;
     balloon.position = new Vector3(10, 5);
-    var player = new Vector3(0, 0, -28);
-    Action follow = () => camera.position = chase.getCameraPos(camera.position, player);
 
     make<CameraChaseEvent>("chase", "transformToChase", balloon, "duration", 0.05f).onEvent();
-    for (var i = 0; i < 60; i++) {
-      EngineLoop.frame();
-      follow();
-    }
+    EngineLoop.frames(60);
     CarsTests.near(new Vector3(10, 5, -40), camera.position);
     make<CameraResetChaseEvent>("back", "duration", 1f).onEvent();
     EngineLoop.runFor(0.5f);
-    follow();
-    Assert.Equal(-34, camera.position.z, 1);
+    Assert.Equal((player.z - 40) / 2, camera.position.z, 0.01f);
     EngineLoop.runFor(0.51f);
-    follow();
     CarsTests.near(player, camera.position);
-    Assert.Equal(CameraChaseController.ChaseState.None, chase.state);
 
     make<CameraRotationOffsetOverTime>("tilt", "rotation", new Vector3(0, 0, 10), "duration", 0.5f).onEvent();
     make<MoveCameraOffsetOverTime>("shift", "offset", new Vector3(3, 0), "duration", 2f).onEvent();
     add<CameraShake>("shake").shake();
+    Assert.Equal((0.5f, 0.2f), (level.customShakeSeconds, level.customShakeMagnitude));
     EngineLoop.runFor(0.25f);
     Assert.Equal(5, camera.localEulerAngles.z, 1);
     EngineLoop.runFor(0.3f);
     Assert.Equal(10, camera.localEulerAngles.z, 3);
     Assert.Equal(new CameraOffsetData(new Vector3(3, 0), 2), level.customCameraOffset);
-    Assert.Equal((0.5f, 0.2f), (level.customShakeSeconds, level.customShakeMagnitude));
   }
 
   [Fact]
   public void aBillboardFacesTheLevelsCameraAndALookAtFollowsThePlayersCarOrItsTarget() {
-    var car = CarsTests.wheeled<Car>();
-    car.body.transform.position = new Vector3(-5, 0);
-    playing(car).camera.transform.position = new Vector3(10, 0);
+    var level = playing();
+    EngineLoop.frame();
     var sign = make<Billboard>("sign", "lockZ", true, "lockRotation", new Vector3(0, 0, 7));
+    sign.transform.position = level.camera.transform.position + new Vector3(-10, 0);
     var eye = new GameObject("eye").transform;
+    eye.position = level.car.body.position + new Vector2(5, 0);
     make<TransformLookAt>("watcher", "lookingObject", eye, "targetType", TransformLookAt.TargetType.Player);
     var sunflower = new GameObject("sunflower").transform;
     var sun = new GameObject("sun").transform;
@@ -870,20 +849,18 @@ public class ScriptsTests : EngineTest {
     enter(sign, car);
     Assert.Equal(new[] { "passed bridge", "passed bridge" }, analytics.events.Cast<AE_OnTrigger>().Select(e => e.action + " " + e.label));
 
-    var level = playing();
-    var part = ScriptableObject.CreateInstance<WorldBindingLevelPart>();
+    var camera = playing().camera.transform;
+    var part = Object.FindObjectOfType<Level>().worldBindingLp;
     part.useSoundEffectPlayerDistance = true;
     part.soundDistanceCurve = AnimationCurve.EaseInOut(0, 1, 1, 0);
-    set(level, "world", add<WorldBinding>("world"));
-    set(level, "worldLp", UnityRef.a(part));
     var sound = ScriptableObject.CreateInstance<SoundInfo>();
     sound.clips = new[] { clip(1) };
     var horn = make<SoundEffectOnTrigger>("horn", "soundInfo", sound, "onlyOnce", true);
     enter(horn, body("bot", SRLayers.Wheel));
-    car.transform.position = new Vector3(25, 0);
+    car.transform.position = camera.position + new Vector3(25, 0);
     enter(horn, car);
     enter(horn, car);
-    Assert.Equal(0.5f, Object.FindObjectsOfType<AudioSource>().Single().volume, 3);
+    Assert.Equal(0.5f, Object.FindObjectsOfType<AudioSource>().Single(a => a.clip == sound.clips[0]).volume, 3);
   }
 
   class Scrolled : MonoBehaviour, IScrollHandler {
