@@ -498,6 +498,17 @@ public class ScriptsTests : EngineTest {
   }
 
   [Fact]
+  public void aSkeletonAnimatesOnlyWhileItsRendererDraws() {
+    var cloud = add<SkeletonAnimation>("cloud");
+    cloud.gameObject.AddComponent<SpineAnimateOnlyVisible>();
+    EngineLoop.frames(3);
+    Assert.True(cloud.enabled);
+    cloud.GetComponent<MeshRenderer>().enabled = false;
+    EngineLoop.frames(2);
+    Assert.False(cloud.enabled);
+  }
+
+  [Fact]
   public void decorationsMoveAlongTheirPathOrTowardsATargetAndSpawnCopiesOnArrivalOrTaggedContact() {
     var perch = new GameObject("perch").transform;
     perch.position = new Vector3(1, 0);

@@ -1,4 +1,4 @@
-// Stand-in for the Unity player loop: lifecycle messages, the frame (FixedUpdate/Update/LateUpdate), coroutines and destruction.
+// Stand-in for the Unity player loop: lifecycle messages, the frame (FixedUpdate/Update/LateUpdate/OnWillRenderObject), coroutines and destruction.
 // The player and the tests drive it: frame(), frames(n), runFor(seconds), reset().
 using System;
 using System.Collections;
@@ -49,6 +49,7 @@ namespace UnityEngine {
       broadcast("Update");
       resumeCoroutines(Wait.Frame);
       broadcast("LateUpdate");
+      render();
       resumeCoroutines(Wait.EndOfFrame);
       var due = delayedDestroys.Where(kv => kv.Key <= Time.time).ToArray();
       foreach (var kv in due) { delayedDestroys.Remove(kv); pendingDestroys.Add(kv.Value); }
@@ -73,6 +74,13 @@ namespace UnityEngine {
     static void broadcast(string message) {
       foreach (var mb in behaviours.ToArray())
         if (mb.alive && mb.started && mb.enableCalled) send(mb, message);
+    }
+
+    static void render() {
+      foreach (var mb in behaviours.ToArray())
+        if (mb.alive && mb.started && mb.enableCalled && findMessage(mb.GetType(), "OnWillRenderObject") != null
+            && mb.GetComponents<Renderer>().Any(r => r.enabled))
+          send(mb, "OnWillRenderObject");
     }
 
     static void runStarts() {
