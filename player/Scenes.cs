@@ -53,6 +53,7 @@ public static class Scenes {
       crossPromotion(main);
       var input = (UnityEngine.UI.InputField) Prefabs.get(main.gameData.gamePrefabs.dialogPrefab, "input");
       input.placeholder = Prefabs.scene<UnityEngine.UI.Text>("placeholder", input.transform);
+      ((PlayScreen) Prefabs.get(main.screens, "play")).camera.tag = "MainCamera";
       var settings = ((Component) Prefabs.get(main.screens, "settings")).transform;
       Prefabs.scene<MusicToggle>("music", settings);
       Prefabs.scene<SoundToggle>("sound", settings);
