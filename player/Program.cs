@@ -113,7 +113,7 @@ public static class Program {
 
   /// <summary>The game's current screen, or while there is none the loader's gates that can be clicked.</summary>
   static string onScreen() => com.beltelor.ObroVia.LORVARELSettings.currentScreen.fold(
-    () => string.Join(", ", buttons().Where(b => b.transform.root.name == "Loader")
+    () => string.Join(", ", buttons().Where(b => b.transform.root.name == "canvas")
       .Select(b => b.transform.parent.name).Distinct().OrderBy(n => n)),
     screen => screen
   );

@@ -18,6 +18,7 @@ using com.beltelor.LORVARELLib.Functional;
 using com.beltelor.ObroVia.Purchases;
 using com.beltelor.ObroVia.Purchases.sweet_pricing;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 
 /// <summary>
@@ -42,7 +43,17 @@ public static class Scenes {
   }
 
   static void loader() =>
-    Prefabs.scene<Loader>("Loader", setUp: loader => Prefabs.set(loader, "mainScene", new RuntimeSceneRef("Main")));
+    Prefabs.scene<Loader>("Loader", setUp: loader => {
+      Prefabs.set(loader, "mainScene", new RuntimeSceneRef("Main"));
+      var canvas = ((Component) Prefabs.get(loader, "canvas")).transform;
+      var cursor = (Component) Prefabs.get(loader, "_controllerMouseCursor");
+      canvas.SetParent(null, false);
+      cursor.transform.SetParent(null, false);
+      foreach (Transform ui in loader.transform) ui.SetParent(canvas, false);
+      loader.transform.SetParent(cursor.transform, false);
+      Prefabs.set(cursor, "mouseCursorTransform", cursor.transform);
+      new GameObject("EventSystem", typeof(EventSystem));
+    });
 
   static void main() =>
     Prefabs.scene<Main>("Main", setUp: main => {
@@ -54,6 +65,7 @@ public static class Scenes {
       var input = (UnityEngine.UI.InputField) Prefabs.get(main.gameData.gamePrefabs.dialogPrefab, "input");
       input.placeholder = Prefabs.scene<UnityEngine.UI.Text>("placeholder", input.transform);
       ((PlayScreen) Prefabs.get(main.screens, "play")).camera.tag = "MainCamera";
+      new GameObject("EventSystem", typeof(EventSystem));
       var settings = ((Component) Prefabs.get(main.screens, "settings")).transform;
       Prefabs.scene<MusicToggle>("music", settings);
       Prefabs.scene<SoundToggle>("sound", settings);
