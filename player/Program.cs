@@ -14,9 +14,10 @@ using UnityEngine.SceneManagement;
 /// </summary>
 public static class Program {
   const string help =
-    "commands: screen | buttons | press <name|#n> | hold <name|#n> <seconds> | type <name|#n> <text> | key <KeyCode> | touch <object> | wait <seconds> | frames <n> | quit";
+    "commands: screen | buttons | press <name|#n> | hold <name|#n> <seconds> | type <name|#n> <text> | key <KeyCode> | pad <control> [seconds] | touch <object> | wait <seconds> | frames <n> | quit";
 
   static string shown = "", opened;
+  static readonly InControl.InputDevice pad = new InControl.InputDevice("pad");
 
   public static void Main(string[] args) {
     EngineLoop.rethrow = false;
@@ -56,6 +57,8 @@ public static class Program {
           var worn = s.skeleton.Slots.Where(slot => slot.Attachment != null).Select(slot => slot.Data.Name);
           Console.WriteLine($"  {path(s.gameObject)} wears: {string.Join(", ", worn)}");
         }
+        foreach (var c in UnityEngine.Object.FindObjectsOfType<com.beltelor.ObroVia.Components.MouseCursor.ControllerMouseCursor>())
+          Console.WriteLine($"  cursor at {c.transform.position}");
         break;
       case "buttons": {
         var i = 0;
@@ -81,6 +84,15 @@ public static class Program {
         Input.press(key);
         run(0.1f);
         Input.release(key);
+        run(1);
+        break;
+      }
+      case "pad": {
+        InControl.InputManager.AttachDevice(pad);
+        var control = (InControl.InputControlType) Enum.Parse(typeof(InControl.InputControlType), arg, true);
+        pad.press(control);
+        run(words.Length > 2 ? float.Parse(words[2], CultureInfo.InvariantCulture) : 0.1f);
+        pad.release(control);
         run(1);
         break;
       }

@@ -65,6 +65,9 @@ public static class Scenes {
       var input = (UnityEngine.UI.InputField) Prefabs.get(main.gameData.gamePrefabs.dialogPrefab, "input");
       input.placeholder = Prefabs.scene<UnityEngine.UI.Text>("placeholder", input.transform);
       ((PlayScreen) Prefabs.get(main.screens, "play")).camera.tag = "MainCamera";
+      var settingsButton = (Component) Prefabs.get(Prefabs.get(main.screens, "start"), "_settings");
+      settingsButton.gameObject.AddComponent<UnityEngine.UI.Image>();
+      settingsButton.transform.position = new Vector3(Screen.width - 50, Screen.height - 50);
       new GameObject("EventSystem", typeof(EventSystem));
       var settings = ((Component) Prefabs.get(main.screens, "settings")).transform;
       Prefabs.scene<MusicToggle>("music", settings);

@@ -90,6 +90,14 @@ public class StartTests : IDisposable {
   }
 
   [Fact]
+  public void withAPadTheStickMovesTheCursorOverAButtonThatAPressesAndBGoesBack() {
+    var output = play(gates.Concat(new[] {
+      "pad LeftStickRight 2", "pad LeftStickUp 2", "pad Action1", "pad Action2"
+    }).ToArray());
+    Assert.Matches(@"(?s)Start\].*Settings\].*Start\]", output);
+  }
+
+  [Fact]
   public void withTooFewCoinsToUnlockTheNextCarTheGameOffersCoinsToBuyBehindTheParentalGate() {
     flags = "--debug --ios";
     var output = play(gates.Concat(new[] {
