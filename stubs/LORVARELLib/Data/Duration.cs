@@ -26,8 +26,6 @@ namespace com.beltelor.LORVARELLib.Data {
     public static bool operator >(Duration a, Duration b) => a.millis > b.millis;
     public static bool operator <=(Duration a, Duration b) => a.millis <= b.millis;
     public static bool operator >=(Duration a, Duration b) => a.millis >= b.millis;
-    public static bool operator ==(Duration a, Duration b) => a.millis == b.millis;
-    public static bool operator !=(Duration a, Duration b) => a.millis != b.millis;
 
     public bool Equals(Duration o) => millis == o.millis;
     public override bool Equals(object o) => o is Duration && Equals((Duration) o);

@@ -33,8 +33,6 @@ namespace com.beltelor.LORVARELLib.Functional {
       isLeft == o.isLeft && (isLeft ? EqualityComparer<L>.Default.Equals(left, o.left) : EqualityComparer<R>.Default.Equals(right, o.right));
     public override bool Equals(object o) => o is Either<L, R> && Equals((Either<L, R>) o);
     public override int GetHashCode() => isLeft ? EqualityComparer<L>.Default.GetHashCode(left) : ~EqualityComparer<R>.Default.GetHashCode(right);
-    public static bool operator ==(Either<L, R> a, Either<L, R> b) => a.Equals(b);
-    public static bool operator !=(Either<L, R> a, Either<L, R> b) => !a.Equals(b);
     public override string ToString() => isLeft ? $"Left({left})" : $"Right({right})";
   }
 

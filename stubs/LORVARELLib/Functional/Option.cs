@@ -44,8 +44,6 @@ namespace com.beltelor.LORVARELLib.Functional {
     public Either<L, A> toRight<L>(Fn<L> left) => isSome ? Either<L, A>.Right(value) : Either<L, A>.Left(left());
     public IEnumerable<A> asEnum() { if (isSome) yield return value; }
 
-    public Option<B> Select<B>(Func<A, B> f) => isSome ? new Option<B>(f(value)) : Option<B>.None;
-    public Option<A> Where(Func<A, bool> p) => isSome && p(value) ? this : None;
     public Option<C> SelectMany<B, C>(Func<A, Option<B>> f, Func<A, B, C> g) {
       if (isNone) return Option<C>.None;
       var b = f(value);
@@ -59,8 +57,6 @@ namespace com.beltelor.LORVARELLib.Functional {
     public static Option<A> operator |(Option<A> a, Option<A> b) => a.isSome ? a : b;
     public static bool operator true(Option<A> a) => a.isSome;
     public static bool operator false(Option<A> a) => a.isNone;
-    public static bool operator ==(Option<A> a, Option<A> b) => a.Equals(b);
-    public static bool operator !=(Option<A> a, Option<A> b) => !a.Equals(b);
     public bool Equals(Option<A> o) => isSome == o.isSome && (!isSome || EqualityComparer<A>.Default.Equals(value, o.value));
     public override bool Equals(object o) => o is Option<A> && Equals((Option<A>) o);
     public override int GetHashCode() => isSome ? EqualityComparer<A>.Default.GetHashCode(value) + 1 : 0;

@@ -111,13 +111,6 @@ namespace com.beltelor.LORVARELLib.Reactive {
       new Observable<A>(obs => o.subscribe(a => { if (p(a)) obs.push(a); }));
     public static IObservable<B> collect<A, B>(this IObservable<A> o, Fn<A, Option<B>> f) =>
       new Observable<B>(obs => o.subscribe(a => { foreach (var b in f(a)) obs.push(b); }));
-    public static IObservable<B> flatMap<A, B>(this IObservable<A> o, Fn<A, IObservable<B>> f) =>
-      new Observable<B>(obs => {
-        var inner = new List<ISubscription>();
-        var outer = o.subscribe(a => inner.Add(f(a).subscribe(obs)));
-        return new Subscription(() => { outer.unsubscribe(); foreach (var s in inner) s.unsubscribe(); });
-      });
-
     public static IObservable<A> changedValues<A>(this IObservable<A> o) =>
       new Observable<A>(obs => {
         var last = Option<A>.None;

@@ -22,8 +22,6 @@ namespace System {
       !ReferenceEquals(o, null) && EqualityComparer<P1>.Default.Equals(_1, o._1) && EqualityComparer<P2>.Default.Equals(_2, o._2);
     public override bool Equals(object o) => Equals(o as Tpl<P1, P2>);
     public override int GetHashCode() => EqualityComparer<P1>.Default.GetHashCode(_1) * 31 + EqualityComparer<P2>.Default.GetHashCode(_2);
-    public static bool operator ==(Tpl<P1, P2> a, Tpl<P1, P2> b) => ReferenceEquals(a, null) ? ReferenceEquals(b, null) : a.Equals(b);
-    public static bool operator !=(Tpl<P1, P2> a, Tpl<P1, P2> b) => !(a == b);
     public override string ToString() => $"({_1},{_2})";
   }
 
@@ -34,7 +32,6 @@ namespace System {
     public Tpl(P1 _1, P2 _2, P3 _3) { this._1 = _1; this._2 = _2; this._3 = _3; }
     public void Deconstruct(out P1 p1, out P2 p2, out P3 p3) { p1 = _1; p2 = _2; p3 = _3; }
     public void ua(Act<P1, P2, P3> f) => f(_1, _2, _3);
-    public R ua<R>(Fn<P1, P2, P3, R> f) => f(_1, _2, _3);
     public bool Equals(Tpl<P1, P2, P3> o) =>
       !ReferenceEquals(o, null) && EqualityComparer<P1>.Default.Equals(_1, o._1) && EqualityComparer<P2>.Default.Equals(_2, o._2)
       && EqualityComparer<P3>.Default.Equals(_3, o._3);
@@ -42,8 +39,6 @@ namespace System {
     public override int GetHashCode() =>
       (EqualityComparer<P1>.Default.GetHashCode(_1) * 31 + EqualityComparer<P2>.Default.GetHashCode(_2)) * 31
       + EqualityComparer<P3>.Default.GetHashCode(_3);
-    public static bool operator ==(Tpl<P1, P2, P3> a, Tpl<P1, P2, P3> b) => ReferenceEquals(a, null) ? ReferenceEquals(b, null) : a.Equals(b);
-    public static bool operator !=(Tpl<P1, P2, P3> a, Tpl<P1, P2, P3> b) => !(a == b);
     public override string ToString() => $"({_1},{_2},{_3})";
   }
 

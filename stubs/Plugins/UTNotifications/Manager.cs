@@ -65,6 +65,5 @@ namespace UTNotifications {
     public void CancelNotification(int id) => notifications.RemoveAll(n => n.notification.id == id);
     public void CancelAllNotifications() => notifications.Clear();
 
-    public void deliver(params ReceivedNotification[] received) => OnNotificationsReceived?.Invoke(received);
   }
 }

@@ -13,7 +13,6 @@ namespace UnityEngine {
     public bool CompareTag(string tag) => _gameObject.CompareTag(tag);
 
     public T GetComponent<T>() => _gameObject.GetComponent<T>();
-    public Component GetComponent(Type type) => _gameObject.GetComponent(type);
     public T[] GetComponents<T>() => _gameObject.GetComponents<T>();
     public T GetComponentInChildren<T>() => _gameObject.GetComponentInChildren<T>();
     public T GetComponentInChildren<T>(bool includeInactive) => _gameObject.GetComponentInChildren<T>(includeInactive);
@@ -50,6 +49,5 @@ namespace UnityEngine {
     public Coroutine StartCoroutine(string methodName) =>
       StartCoroutine((IEnumerator) EngineLoop.findMessage(GetType(), methodName).Invoke(this, new object[0]));
     public void StopCoroutine(Coroutine routine) => EngineLoop.stopCoroutines(this, c => c == routine);
-    public void StopCoroutine(IEnumerator routine) => EngineLoop.stopCoroutines(this, c => c.routine == routine);
   }
 }

@@ -48,7 +48,7 @@ namespace UnityEngine {
     public T AddComponent<T>() where T : Component => (T) AddComponent(typeof(T));
     public Component AddComponent(Type type) {
       foreach (RequireComponent req in type.GetCustomAttributes(typeof(RequireComponent), true))
-        foreach (var t in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
+        foreach (var t in new[] { req.m_Type0, req.m_Type1 })
           if (t != null && GetComponent(t) == null) AddComponent(t);
       if (type == typeof(RectTransform)) return replaceTransform();
       var c = (Component) Activator.CreateInstance(type, true);

@@ -47,7 +47,6 @@ namespace UnityEngine {
       if (t != null) { t.position = position; t.rotation = rotation; }
       return clone;
     }
-    public static Object Instantiate(Object original) => Cloner.instantiate(original, null, false);
 
     static Transform transformOf(Object o) {
       var go = o as GameObject;
@@ -66,9 +65,7 @@ namespace UnityEngine {
     }
 
     public static T FindObjectOfType<T>() where T : Object => FindObjectsOfType<T>().FirstOrDefault();
-    public static Object FindObjectOfType(Type type) => findAll(type).FirstOrDefault();
     public static T[] FindObjectsOfType<T>() where T : Object => findAll(typeof(T)).Cast<T>().ToArray();
-    public static Object[] FindObjectsOfType(Type type) => findAll(type).ToArray();
 
     static IEnumerable<Object> findAll(Type type) {
       foreach (var go in EngineLoop.gameObjects.ToArray()) {

@@ -47,7 +47,6 @@ namespace UnityEngine {
       return int.TryParse(get(key), NumberStyles.Integer, CultureInfo.InvariantCulture, out v) ? v : defaultValue;
     }
     public static void SetFloat(string key, float value) => set(key, value.ToString("R", CultureInfo.InvariantCulture));
-    public static float GetFloat(string key) => GetFloat(key, 0);
     public static float GetFloat(string key, float defaultValue) {
       float v;
       return float.TryParse(get(key), NumberStyles.Float, CultureInfo.InvariantCulture, out v) ? v : defaultValue;

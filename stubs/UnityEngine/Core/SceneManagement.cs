@@ -10,7 +10,6 @@ namespace UnityEngine.SceneManagement {
   public struct Scene {
     internal Scene(string name) { this.name = name; }
     public string name { get; }
-    public string path => name;
     public bool isLoaded => name != null && SceneManager.loaded.Contains(name);
     public GameObject[] GetRootGameObjects() {
       var scene = name;

@@ -21,14 +21,6 @@ namespace UnityEngine {
       });
     }
 
-    internal static Matrix4x4 Multiply(Matrix4x4 a, Matrix4x4 b) {
-      var r = new float[16];
-      for (var i = 0; i < 4; i++)
-        for (var j = 0; j < 4; j++)
-          for (var k = 0; k < 4; k++) r[i * 4 + j] += a.at(i, k) * b.at(k, j);
-      return new Matrix4x4(r);
-    }
-
     internal Matrix4x4 inverse {
       get {
         var a = new float[16];

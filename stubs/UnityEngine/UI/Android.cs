@@ -21,7 +21,6 @@ namespace UnityEngine {
     public T Call<T>(string methodName, params object[] args) => answer<T>(methodName, args);
     public void CallStatic(string methodName, params object[] args) => answer<object>(methodName, args);
     public T CallStatic<T>(string methodName, params object[] args) => answer<T>(methodName, args);
-    public T Get<T>(string fieldName) => answer<T>(fieldName, new object[0]);
     public T GetStatic<T>(string fieldName) => answer<T>(fieldName, new object[0]);
     public void Dispose() { }
 

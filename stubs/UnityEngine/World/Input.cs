@@ -20,7 +20,6 @@ namespace UnityEngine {
     }
 
     public static Gyroscope gyro { get; } = new Gyroscope();
-    public static Vector3 mousePosition { get; private set; }
 
     public static bool GetKey(KeyCode key) => held.Contains(key);
     public static bool GetKeyDown(KeyCode key) => down.Contains(key);
@@ -30,6 +29,5 @@ namespace UnityEngine {
 
     public static void press(KeyCode key) { if (held.Add(key)) pressed.Add(key); }
     public static void release(KeyCode key) => held.Remove(key);
-    public static void moveMouse(Vector2 position) => mousePosition = position;
   }
 }
