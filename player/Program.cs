@@ -57,6 +57,12 @@ public static class Program {
           var worn = s.skeleton.Slots.Where(slot => slot.Attachment != null).Select(slot => slot.Data.Name);
           Console.WriteLine($"  {path(s.gameObject)} wears: {string.Join(", ", worn)}");
         }
+        foreach (var b in UnityEngine.Object.FindObjectsOfType<game_general.Utils.Behaviours.BlockBar>()) {
+          var blocks = b.GetComponentsInChildren<UnityEngine.UI.Image>().Select(block => block.sprite.name);
+          Console.WriteLine($"  {path(b.gameObject)} blocks: {string.Join(" ", blocks)}");
+        }
+        foreach (var t in UnityEngine.Object.FindObjectsOfType<Assets.Code.Screens.Bindings.ToggleBinding>())
+          Console.WriteLine($"  {path(t.gameObject)}: {(t.whenEnabled.activeSelf ? "on" : "off")}");
         foreach (var c in UnityEngine.Object.FindObjectsOfType<com.beltelor.ObroVia.Components.MouseCursor.ControllerMouseCursor>())
           Console.WriteLine($"  cursor at {c.transform.position}");
         break;

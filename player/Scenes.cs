@@ -11,6 +11,7 @@ using Assets.Code.Screens.Bindings;
 using Assets.Code.Screens.Forwarded;
 using Assets.Code.Screens.MoreGames;
 using Assets.Code.Screens.PlayUI;
+using Assets.Code.Screens.ScreenElements;
 using Assets.Code.UI;
 using com.beltelor.LORVARELLib.Components;
 using com.beltelor.LORVARELLib.Data;
@@ -73,6 +74,8 @@ public static class Scenes {
       Prefabs.scene<MusicToggle>("music", settings);
       Prefabs.scene<SoundToggle>("sound", settings);
       Prefabs.scene<LocalNotificationsToggle>("notifications", settings);
+      Prefabs.scene<AccelerometerToggle>("tilt", settings, toggle => toggle.enablesAccelerometer = true);
+      Prefabs.scene<AccelerometerToggle>("touch", settings);
     });
 
   static DataForGameType gameData() {
@@ -186,6 +189,7 @@ public static class Scenes {
       var panel = (Component) Prefabs.get(world.levelSelectScreenPrefab, "levelSelectPanel");
       Object.Destroy(((Component) Prefabs.get(panel, "button")).gameObject);
       Prefabs.set(panel, "button", Prefabs.asset<LevelButtonAdvanced>("button"));
+      fuel(world.levelSelectScreenPrefab);
     }
     if (pony || advanced) {
       world.finishScreenPrefab = Prefabs.asset<LevelFinishedScreenAdvanced>("level finished");
@@ -198,6 +202,23 @@ public static class Scenes {
     world.playUIPrefab = advanced ? Prefabs.asset<AdvancedPlayUI>("play UI") : Prefabs.asset<StandardPlayUI>("play UI");
     world.carPhysics = carPrefab();
     return world;
+  }
+
+  /// <summary>The Advanced level select's fuel bar beside its refill button, the time to the next fuel and the world's stars.</summary>
+  static void fuel(LevelSelectScreen screen) {
+    var bar = Prefabs.scene<WorldFuel>("fuel", screen.transform, fuel => Prefabs.set(fuel, "refillButton", Prefabs.get(screen, "refillButton")));
+    foreach (var sprite in new[] { "activeSprite", "inactiveSprite" }) {
+      var blank = Prefabs.blankSprite;
+      blank.name = sprite == "activeSprite" ? "full" : "empty";
+      Prefabs.set(Prefabs.get(bar, "bar"), sprite, blank);
+    }
+    Prefabs.scene<RefillTimer>("next fuel", bar.transform, timer => timer.prefix = "");
+    var refillPanel = (GasRefillPanelBinding) Prefabs.get(screen, "gasRefillPanel");
+    Prefabs.scene<RefillTimer>("next fuel", refillPanel.transform, timer => {
+      timer.timer = refillPanel.timeUntilRefill;
+      timer.prefix = "";
+    });
+    Prefabs.scene<WorldTotalStars>("stars", screen.transform);
   }
 
   static BaseCar carPrefab() {

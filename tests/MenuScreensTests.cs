@@ -438,7 +438,10 @@ public class MenuScreensTests : EngineTest {
 
   [Fact]
   public void advancedLevelSelectShowsTheLevelsInOrderWithTheirStarsAndOpensAPlayableLevelsPanelAndTheFuelRefillPanel() {
-    var moto = world("Moto", 3, new CarBinding[0], levelSelect<LevelSelectScreenAdvanced, LevelButtonAdvanced>(2), advanced: true);
+    var prefab = levelSelect<LevelSelectScreenAdvanced, LevelButtonAdvanced>(2);
+    var fuelBar = Prefabs.scene<WorldFuel>("fuel", prefab.transform, f => set(f, "refillButton", get<GameObject>(prefab, "refillButton")));
+    Prefabs.scene<RefillTimer>("timer", fuelBar.transform, t => t.prefix = "");
+    var moto = world("Moto", 3, new CarBinding[0], prefab, advanced: true);
     moto.levelCompleted(new LevelNumber(1), new LevelCompletedData(
       true, 0, 1, 0, 60, F.some(new LevelCompletedAdvancedData(0, 0, true)), 1000, 30, F.none<FinishPlace>(), F.none<float>(), false
     ));
@@ -467,8 +470,14 @@ public class MenuScreensTests : EngineTest {
     Assert.Equal(new[] { new LevelId(0) }, started);
     Assert.False(info.gameObject.activeSelf);
 
+    var bar = get<BlockBar>(select.gameObject.GetComponentInChildren<WorldFuel>(), "bar");
+    string drawn() => string.Concat(bar.GetComponentsInChildren<Image>().Select(b => b.sprite == get<Sprite>(bar, "activeSprite") ? "#" : "_"));
+    Assert.Equal(F.t("#####", false), F.t(drawn(), get<GameObject>(backing, "refillButton").activeSelf));
     var refill = get<GasRefillPanelBinding>(backing, "gasRefillPanel");
     fuel.useFuel();
+    EngineLoop.runFor(1.5f);
+    Assert.Equal("####_", drawn());
+    Assert.StartsWith("4:5", select.gameObject.GetComponentInChildren<RefillTimer>().timer.text);
     click(get<GameObject>(backing, "refillButton"));
     Assert.Equal(new[] { false, true, true }, new[] { refill.freeRefill, refill.buyRefill, refill.watchVideo }.Select(b => b.gameObject.activeSelf));
     click(refill.watchVideo);
