@@ -206,13 +206,13 @@ public static class Scenes {
 
   /// <summary>The Advanced level select's fuel bar beside its refill button, the time to the next fuel and the world's stars.</summary>
   static void fuel(LevelSelectScreen screen) {
-    var bar = Prefabs.scene<WorldFuel>("fuel", screen.transform, fuel => Prefabs.set(fuel, "refillButton", Prefabs.get(screen, "refillButton")));
-    foreach (var sprite in new[] { "activeSprite", "inactiveSprite" }) {
-      var blank = Prefabs.blankSprite;
-      blank.name = sprite == "activeSprite" ? "full" : "empty";
-      Prefabs.set(Prefabs.get(bar, "bar"), sprite, blank);
+    var worldFuel = Prefabs.scene<WorldFuel>("fuel", screen.transform, f => Prefabs.set(f, "refillButton", Prefabs.get(screen, "refillButton")));
+    foreach (var (field, name) in new[] { ("activeSprite", "full"), ("inactiveSprite", "empty") }) {
+      var sprite = Prefabs.blankSprite;
+      sprite.name = name;
+      Prefabs.set(Prefabs.get(worldFuel, "bar"), field, sprite);
     }
-    Prefabs.scene<RefillTimer>("next fuel", bar.transform, timer => timer.prefix = "");
+    Prefabs.scene<RefillTimer>("next fuel", worldFuel.transform, timer => timer.prefix = "");
     var refillPanel = (GasRefillPanelBinding) Prefabs.get(screen, "gasRefillPanel");
     Prefabs.scene<RefillTimer>("next fuel", refillPanel.transform, timer => {
       timer.timer = refillPanel.timeUntilRefill;
