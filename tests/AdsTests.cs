@@ -39,6 +39,7 @@ public class AdsTests : EngineTest {
     Application.platform = RuntimePlatform.LinuxPlayer;
     AndroidJavaObject.device = null;
     Advertisement.testFill = false;
+    Kidoz.showRewardedStatus = 0;
     base.Dispose();
   }
 
@@ -173,6 +174,8 @@ public class AdsTests : EngineTest {
     var watched = gotAd(rewards)();
     Kidoz.onRewardedDone("");
     Assert.True(watched.value.get);
+    Kidoz.showRewardedStatus = -1;
+    Assert.False(gotAd(rewards)().value.get);
 
     var reports = new List<AdFetchReportState>();
     var offerwall = provider.createOfferwall.get((net, state) => reports.Add(state));
@@ -289,6 +292,9 @@ public class AdsTests : EngineTest {
     java(l, "onAdRewardActionCompleted");
     java(l, "onAdDismissed");
     Assert.True(watched.value.get);
+    var failed = gotAd(rewards)();
+    java(l, "onAdDisplayFailed");
+    Assert.False(failed.value.get);
   }
 
   [Fact]
@@ -335,6 +341,11 @@ public class AdsTests : EngineTest {
     var watched = gotAd(rewards)();
     java(l, "onAdRewardConfirmation", "zone-r");
     Assert.True(watched.value.get);
+    java(l, "onAdReady", "zone-i");
+    var events = show(interstitials);
+    java(l, "onAdShown", "zone-i");
+    java(l, "onAdClosed", "zone-r");
+    Assert.Equal(new[] { AdEvent.Shown }, events);
   }
 
   [Fact]
@@ -389,6 +400,9 @@ public class AdsTests : EngineTest {
     var watched = gotAd(rewards)();
     java(listener<YouAPPiAdNet.RewardedListener>("show"), "onVideoSkipped", 3);
     Assert.False(watched.value.get);
+    var closed = gotAd(rewards)();
+    java(listener<YouAPPiAdNet.RewardedListener>("show"), "onCardClose");
+    Assert.False(closed.value.get);
   }
 
   [Fact]

@@ -75,6 +75,7 @@ public class ServicesTests : EngineTest {
       try {
         var post = ctx.Request.HttpMethod == "POST";
         if (post) posts.Enqueue(new StreamReader(ctx.Request.InputStream).ReadToEnd());
+        if (file.EndsWith(".json")) ctx.Response.ContentType = "application/json";
         if (File.Exists(file)) ctx.Response.OutputStream.Write(File.ReadAllBytes(file));
         else if (!post) ctx.Response.StatusCode = 404;
         ctx.Response.Close();
@@ -112,6 +113,14 @@ public class ServicesTests : EngineTest {
       Assert.Equal(new CfgVer("game-common-1"), cfg.version);
       Assert.Equal($"{server.url}config/game-common.json?version=game-common-1&country=LT&age=5", cfg.configJson.urls.fetchUrl.AbsoluteUri);
       Assert.Equal(30u, LORVARELConfigCreator.apply(cfg.configJson, Config.configPathedParser("game.target-fps", Config.uintParser), null).rightOrThrow);
+
+      var checkedHeaders = LORVARELConfigFetcher.instance.fetch(
+        new CfgVer("1"), F.none<GeocodeResult>(), Duration.fromSeconds(60), new LORVARELConfigFetcherUrls(
+          ImmutableArray.Create(server.url + new Url("geocode"), server.url + new Url("config/game-common.json")), true
+        ), F.none<Age>(), Log.defaultLogger
+      );
+      runUntil(() => checkedHeaders.isCompleted);
+      Assert.Equal($"{server.url}config/game-common.json?version=1", checkedHeaders.value.get.rightOrThrow.configJson.urls.fetchUrl.AbsoluteUri);
     }
   }
 

@@ -131,11 +131,13 @@ namespace com.beltelor.ObroVia.AdNetworks {
           Action onDismiss = () => p.tryComplete(false);
 
           listener.adDismissed += onDismiss;
+          listener.adDisplayFailed += onDismiss;
           listener.adRewardActionCompleted += onCompleted;
 
 
           f.onComplete(_ => {
               listener.adDismissed -= onDismiss;
+              listener.adDisplayFailed -= onDismiss;
               listener.adRewardActionCompleted -= onCompleted;
           });
 

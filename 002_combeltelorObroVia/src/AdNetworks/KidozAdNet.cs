@@ -188,7 +188,7 @@ namespace com.beltelor.ObroVia.AdNetworks {
             Kidoz.rewardedClose -= onDismiss;
             Kidoz.onRewardedDone -= onCompleted;
           });
-          checkStatus("show rewarded", Kidoz.showRewarded());
+          if (!checkStatus("show rewarded", Kidoz.showRewarded())) p.tryComplete(false);
         });
 
         return rewardedFns(

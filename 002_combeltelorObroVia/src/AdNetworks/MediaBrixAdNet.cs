@@ -58,9 +58,9 @@ namespace com.beltelor.ObroVia.AdNetworks {
         var cacheResult = new Subject<CacheResult>();
         registerAdFetchListener(data.listener, zone, cacheResult);
         var events = new SingleSubscriberAdEventListeners();
-        data.listener.adClicked += _ => events.clicked.push(F.unit);
-        data.listener.adClosed += _ => events.closed.push(F.unit);
-        data.listener.adShown += _ => events.shown.push(F.unit);
+        data.listener.adClicked += target => { if (zone == target) events.clicked.push(F.unit); };
+        data.listener.adClosed += target => { if (zone == target) events.closed.push(F.unit); };
+        data.listener.adShown += target => { if (zone == target) events.shown.push(F.unit); };
         return interstitialFns(NETWORK,
           () => data.api.load(zone),
           report => {

@@ -421,12 +421,15 @@ namespace com.beltelor.ObroVia.AdNetworks {
                                                       (p, f) => {
                                                           Action onRewardCompleted = () => p.complete(true);
                                                           Act<int> onVideoSkipped = _ => p.complete(false);
+                                                          Action onClosed = () => p.tryComplete(false);
 
                                                           listener.rewarded += onRewardCompleted;
                                                           listener.videoSkipped += onVideoSkipped;
+                                                          listener.cardClose += onClosed;
                                                           f.onComplete(_ => {
                                                               listener.rewarded -= onRewardCompleted;
                                                               listener.videoSkipped -= onVideoSkipped;
+                                                              listener.cardClose -= onClosed;
                                                           });
 
                                                           ad.show();

@@ -22,7 +22,10 @@ namespace com.beltelor.ObroVia.Configuration {
     );
   }
 
-  /// <summary>Fetches a config from the first of its urls that answers, within the time given.</summary>
+  /// <summary>
+  /// Fetches a config from the first of its urls that answers (with a JSON content type, where the urls ask the server
+  /// headers checked), within the time given.
+  /// </summary>
   public class LORVARELConfigFetcher : ITLPConfigFetcher {
     public static readonly ITLPConfigFetcher instance = new LORVARELConfigFetcher();
     LORVARELConfigFetcher() { }
@@ -56,7 +59,7 @@ namespace com.beltelor.ObroVia.Configuration {
       Duration timeout, ImmutableArray<Url> urls, bool checkServerHeaders, Fn<Url, ConfigFetcher.Urls> toFetchUrls,
       Fn<string, ConfigFetcher.Urls, A> create, ILog log
     ) =>
-      fetchFrom(urls, 0, ImmutableList<string>.Empty, toFetchUrls, create, log)
+      fetchFrom(urls, 0, ImmutableList<string>.Empty, checkServerHeaders, toFetchUrls, create, log)
         .timeout(timeout, TimeContext.realTime)
         .map(e => e.fold(
           timedOut => F.left<Failure, A>(new Failure(ImmutableList.Create($"no answer in {timedOut.duration}"))),
@@ -64,15 +67,17 @@ namespace com.beltelor.ObroVia.Configuration {
         ));
 
     static Future<Either<Failure, A>> fetchFrom<A>(
-      ImmutableArray<Url> urls, int index, ImmutableList<string> errors, Fn<Url, ConfigFetcher.Urls> toFetchUrls,
-      Fn<string, ConfigFetcher.Urls, A> create, ILog log
+      ImmutableArray<Url> urls, int index, ImmutableList<string> errors, bool checkServerHeaders,
+      Fn<Url, ConfigFetcher.Urls> toFetchUrls, Fn<string, ConfigFetcher.Urls, A> create, ILog log
     ) {
       if (index >= urls.Length) return Future.successful(F.left<Failure, A>(new Failure(errors)));
       var fetchUrls = toFetchUrls(urls[index]);
       if (log.isDebug()) log.debug($"Fetching config from {fetchUrls.fetchUrl}");
       return ASync.wwwFuture(new WWW(fetchUrls.fetchUrl.AbsoluteUri)).asNonCancellable().flatMap(e => e.fold(
-        err => fetchFrom(urls, index + 1, errors.Add($"{fetchUrls.reportUrl}: {err.error}"), toFetchUrls, create, log),
-        www => Future.successful(new Either<Failure, A>(create(www.text, fetchUrls)))
+        err => fetchFrom(urls, index + 1, errors.Add($"{fetchUrls.reportUrl}: {err.error}"), checkServerHeaders, toFetchUrls, create, log),
+        www => checkServerHeaders && !www.responseHeaders.get("CONTENT-TYPE").exists(t => t.StartsWith("application/json"))
+          ? fetchFrom(urls, index + 1, errors.Add($"{fetchUrls.reportUrl}: not a JSON answer"), checkServerHeaders, toFetchUrls, create, log)
+          : Future.successful(new Either<Failure, A>(create(www.text, fetchUrls)))
       ));
     }
   }

@@ -14,6 +14,8 @@ namespace KidozSDK {
       interstitialOpen, interstitialReady, interstitialClose, interstitialOnLoadFail, interstitialOnNoOffers,
       rewardedReady, rewardedClose, rewardedOnLoadFail, rewardedOnNoOffers, onRewardedDone, onRewardedVideoStarted,
       playerOpen, playerClose, videoUnitReady, videoUnitOpen, videoUnitClose, flexiViewHide, flexiViewReady, flexiViewShow;
+    /// <summary>The status showRewarded answers: 0, unless a test sets an error code.</summary>
+    public static int showRewardedStatus;
 
     public static void lorvarelAdditions() { }
     public static void init(string publisherId, string securityToken) { }
@@ -34,7 +36,7 @@ namespace KidozSDK {
 
     public static int loadRewardedAd(bool autoShow) { nextFrame(() => rewardedOnNoOffers?.Invoke("")); return 0; }
     public static bool getIsRewardedLoaded() => false;
-    public static int showRewarded() => 0;
+    public static int showRewarded() => showRewardedStatus;
 
     static void nextFrame(Action action) {
       Action run = null;

@@ -2,6 +2,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using System.Net.Http;
 using System.Text;
 using System.Threading;
@@ -19,18 +20,21 @@ namespace UnityEngine {
     /// <summary>Requests not answered yet.</summary>
     public static int inFlight => _inFlight;
     readonly Task<byte[]> request;
+    /// <summary>The answer's headers, by name in any case.</summary>
+    public Dictionary<string, string> responseHeaders { get; } = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 
     public WWW(string url) : this(url, null) { }
     public WWW(string url, WWWForm form) {
       Interlocked.Increment(ref _inFlight);
-      request = fetch(url, form);
+      request = fetch(url, form, responseHeaders);
       request.ContinueWith(_ => Interlocked.Decrement(ref _inFlight));
     }
 
-    static async Task<byte[]> fetch(string url, WWWForm form) {
+    static async Task<byte[]> fetch(string url, WWWForm form, Dictionary<string, string> headers) {
       var response = form == null
         ? await client.GetAsync(url).ConfigureAwait(false)
         : await client.PostAsync(url, new FormUrlEncodedContent(form.fields)).ConfigureAwait(false);
+      foreach (var h in response.Headers.Concat(response.Content.Headers)) headers[h.Key] = string.Join(", ", h.Value);
       if (!response.IsSuccessStatusCode) throw new HttpRequestException($"{(int) response.StatusCode} {response.ReasonPhrase}");
       return await response.Content.ReadAsByteArrayAsync().ConfigureAwait(false);
     }
