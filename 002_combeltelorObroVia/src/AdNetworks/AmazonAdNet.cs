@@ -31,7 +31,9 @@ namespace com.beltelor.ObroVia.AdNetworks {
 
     private static com.beltelor.LORVARELLib.Reactive.IObservable<CacheResult> registerListeners(AmazonAdListener adListener) {
       var cacheResult = new Subject<CacheResult>();
-      adListener.adFailedToLoad += (error, msg) => cacheResult.push(CacheResult.Fail);
+      adListener.adFailedToLoad += (error, msg) => cacheResult.push(
+        error.java.Call<bool>("equals", ErrorCode.NO_FILL.java) ? CacheResult.NoFill : CacheResult.Fail
+      );
       adListener.adExpired += () => cacheResult.push(CacheResult.Expired);
       adListener.adLoaded += () => cacheResult.push(CacheResult.Ad);
       return cacheResult;

@@ -386,7 +386,7 @@ namespace com.beltelor.ObroVia.Configuration {
 
     public bool Equals(MobFoxCfg other) {
       // ReSharper disable once SimplifyConditionalTernaryExpression
-      return string.Equals(this.propertyId, other.propertyId) && this.bannerSize.Equals(other.bannerSize);
+      return string.Equals(this.propertyId, other.propertyId) && this.bannerSize.Equals(other.bannerSize) && this.preloadBanner == other.preloadBanner;
     }
 
     public override bool Equals(object obj) {

@@ -116,7 +116,7 @@ namespace com.beltelor.ObroVia.Configuration {
       return obj is GADimensionData && Equals((GADimensionData) obj);
     }
 
-    public override int GetHashCode() => dimensions.GetHashCode();
+    public override int GetHashCode() => dimensions.IsDefault ? 0 : dimensions.Aggregate(0, (h, d) => h * 397 ^ d.GetHashCode());
 
     public static bool operator ==(GADimensionData left, GADimensionData right) => left.Equals(right);
     public static bool operator !=(GADimensionData left, GADimensionData right) => !left.Equals(right);
@@ -134,14 +134,14 @@ namespace com.beltelor.ObroVia.Configuration {
     }
 
     public bool Equals(AnalyticsEventWhitelist other) => 
-      gaWhitelist.SequenceEqual(other.gaWhitelist);
+      gaWhitelist.SetEquals(other.gaWhitelist);
 
     public override bool Equals(object obj) {
       if (ReferenceEquals(null, obj)) return false;
       return obj is AnalyticsEventWhitelist && Equals((AnalyticsEventWhitelist) obj);
     }
 
-    public override int GetHashCode() => gaWhitelist != null ? gaWhitelist.GetHashCode() : 0;
+    public override int GetHashCode() => gaWhitelist != null ? gaWhitelist.Aggregate(0, (h, s) => h ^ s.GetHashCode()) : 0;
     public static bool operator ==(AnalyticsEventWhitelist left, AnalyticsEventWhitelist right) => left.Equals(right);
     public static bool operator !=(AnalyticsEventWhitelist left, AnalyticsEventWhitelist right) => !left.Equals(right);
     public override string ToString() =>

@@ -19,7 +19,7 @@ namespace com.beltelor.ObroVia.Configuration
 				e => {
 					var anderr = F.opt(e as IOException);
 					if (
-						(anderr.exists(_e => !_e.Message.Contains("Disk full."))) &&
+						(!anderr.exists(_e => _e.Message.Contains("Disk full."))) &&
 						log.isWarn()
 					) {
 						log.warn($"Can't cache fetched config to {blob}: {e}");

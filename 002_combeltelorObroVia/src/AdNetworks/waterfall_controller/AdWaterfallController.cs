@@ -40,11 +40,13 @@ namespace com.beltelor.ObroVia.AdNetworks.waterfall_controller {
         return;
       }
       var network = networks[idx];
+      var sub = Subscription.empty;
       Future<IAdStatus<A>>.async((p, f) => {
-        var sub = network.status.subscribe(status => p.tryComplete(status));
+        sub = network.status.subscribe(status => p.tryComplete(status));
         f.onComplete(_ => sub.unsubscribe());
         network.load();
       }).timeout(cfg.adFetchTimeout, TimeContext.realTime).onComplete(e => {
+        sub.unsubscribe();
         var ad = e.rightValue.flatMap(status => status.gotAdValue());
         if (ad.isNone) tryNetwork(idx + 1);
         else {
