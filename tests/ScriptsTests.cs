@@ -374,8 +374,15 @@ public class ScriptsTests : EngineTest {
       "codeEventCollision", new CodeEventGameObject[] { make<DealDamageObjectHealthManager>("deal 2", "damageToDeal", 2) });
     EngineLoop.frame();
 
+    var minionBar = new GameObject("minion bar").transform;
+    var minion = make<ObjectHealthManager>(new GameObject("minion", typeof(BoxCollider2D)) { layer = SRLayers.Body }, "maxHp", 8,
+      "healthBar", some(new UnityOptionTransform(), minionBar), "atHealthEvents", new object[0][]);
+    EngineLoop.frame();
+
     enter(sword, boss.GetComponent<Collider2D>());
     Assert.Equal(0.5f, bar.localScale.x);
+    enter(sword, minion.GetComponent<Collider2D>());
+    Assert.Equal(0.75f, minionBar.localScale.x);
     enter(sword, boss.GetComponent<Collider2D>());
 
     Assert.Equal(0, bar.localScale.x);
@@ -525,6 +532,8 @@ public class ScriptsTests : EngineTest {
     target.position = new Vector3(5, 0);
     var ball = make<MoveTowardsAnimation>("ball", "moveTo", target, "bounds", 0.1f, "speed", 10f, "accelaration", 1f,
       "afterReached", ev("arrived"));
+    var slowing = make<MoveTowardsAnimation>("slowing ball", "moveTo", target, "bounds", 0.1f, "useDeceleration", true,
+      "startingSpeed", 20f, "deceleration", 0.1f, "minimumSpeed", 10f);
     var spawner = make<OnTriggerTagSpawn>("spawner", "tagMask", "Player", "objectToSpawn", new[] { egg }, "onCollidingObject", true);
     var car = body("car", SRLayers.Body);
 
@@ -536,6 +545,7 @@ public class ScriptsTests : EngineTest {
 
     Assert.Equal(nest.position, bird.transform.position);
     Assert.InRange(ball.transform.position.x, 4.9f, 5);
+    Assert.InRange(slowing.transform.position.x, 4.9f, 5);
     Assert.Equal(new[] { "arrived", "landed" }, log);
     var eggs = Object.FindObjectsOfType<Transform>().Where(t => t.name == "egg(Clone)").ToList();
     Assert.Equal(new[] { bird.transform, car.transform }, eggs.Select(e => e.parent));
@@ -609,6 +619,13 @@ public class ScriptsTests : EngineTest {
     var mesh = icon.GetComponent<MeshFilter>().mesh;
     Assert.Equal(new Color(1, 0.5f, 0.25f, 0.2f), mesh.colors[0]);
     Assert.Equal(new Vector2(0.4f, 0.6f), mesh.uv2[3]);
+
+    var sky = new Texture2D(4, 2);
+    var wide = new AtlasPage { rendererObject = new Material(Shader.Find("Spine/Skeleton")) { mainTexture = sky } };
+    var wideAtlas = ScriptableObject.CreateInstance<AtlasAsset>();
+    wideAtlas.atlas = new Atlas(new List<AtlasPage> { wide }, new List<AtlasRegion> { new AtlasRegion { name = "sky", page = wide, u2 = 1, v = 1 } });
+    make<SpineAtlasTest>("atlas test", "atlasAsset", wideAtlas, "atlasRegion", "sky");
+    Assert.NotSame(sky, ((Material) wide.rendererObject).mainTexture);
   }
 
   [Fact]

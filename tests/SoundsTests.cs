@@ -23,6 +23,11 @@ public class SoundsTests : EngineTest {
     Assert.True(audio);
     EngineLoop.runFor(0.2f);
     Assert.False(audio);
+
+    sound.clips = new AudioClip[] { null };
+    var placeholder = sound.play();
+    EngineLoop.runFor(0.6f);
+    Assert.False(placeholder);
   }
 
   [Fact]

@@ -18,8 +18,9 @@ public class TerrainTests : EngineTest {
     hill.coinInterval = 8;
     hill.coinSpacing = 2;
     hill.coinCount = 2;
+    add<HillGenerator>("bare hill").vars = new Vector3[0];
 
-    EngineLoop.frame();
+    Assert.True(System.Threading.Tasks.Task.Run(() => EngineLoop.frame()).Wait(10000));
 
     var coins = Object.FindObjectsOfType<Transform>().Where(t => t.name == "coin(Clone)").Select(t => t.position).ToList();
     Assert.Equal(new[] { 8f, 10f, 20f, 22f, 32f, 34f }, coins.Select(c => c.x));

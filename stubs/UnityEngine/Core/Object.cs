@@ -59,6 +59,9 @@ namespace UnityEngine {
     public static void Destroy(Object obj, float t) {
       if (!isNull(obj)) EngineLoop.scheduleDestroy(obj, t);
     }
+    public static void DestroyImmediate(Object obj) {
+      if (!isNull(obj)) EngineLoop.destroyNow(obj);
+    }
     public static void DontDestroyOnLoad(Object target) {
       var t = transformOf(target);
       if (t != null) t.root.gameObject.sceneName = SceneManagement.SceneManager.dontDestroyOnLoadName;

@@ -49,6 +49,7 @@ namespace Code.LevelBlocks {
         bool refNotSet => startPos == null || endPos == null || spawnPos == null;
 
         public void OnDrawGizmosSelected() {
+            if (startPos == null || endPos == null) return;
             var startPosition = startPos.position;
             var endPosition = endPos.position;
             var deathBarrierStart = new Vector3(startPosition.x, startPosition.y + deathOffset, startPosition.z);

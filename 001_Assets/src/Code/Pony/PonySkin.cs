@@ -118,6 +118,7 @@ namespace Assets.Code.Pony {
       var animHelper = ponyAnimation.gameObject.EnsureComponent<PonySkinHelper>();
       animHelper.setAnimation(ponyAnimation);       
 
+      inactiveEyes.RemoveAll(slot => ponyAnimation.skeleton.Slots.Contains(slot));
       resetSlots(ponyAnimation);
 
       var allSlots = ponyAnimation.Skeleton.Slots;

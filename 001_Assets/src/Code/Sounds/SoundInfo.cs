@@ -38,7 +38,7 @@ namespace Assets.Code.Sounds {
         UnityEngine.Random.Range(volumeRange.min, volumeRange.max) * volume
       );
       
-      float clipLength = audio.clip.length;
+      float clipLength = audio.clip ? audio.clip.length / Mathf.Min(Mathf.Abs(audio.pitch), 1) : 0;
       Destroy(audio.gameObject, clipLength + 0.5f);
 
       return audio;

@@ -19,6 +19,10 @@ namespace Assets.Code.Spine {
       animation.UpdateLocal += update;
     }
 
+    internal void OnDestroy() {
+      animation.UpdateLocal -= update;
+    }
+
     private void update(ISkeletonAnimation renderer) {
       float dt = timeScale * Time.deltaTime;
       state.Update(dt, Time.deltaTime);

@@ -21,7 +21,7 @@ namespace Assets.Code.Spine {
 
     void refresh() {
       Material material;
-      mf.mesh = atlasAsset.GenerateMesh(atlasRegion, null, out material);
+      mf.mesh = atlasAsset.GenerateMesh(atlasRegion, mf.mesh, out material);
       SpineHelpers.setMesh2Colors(mf.mesh, color1, color2);
 
       if (material != null && materialPrototype != null) {

@@ -25,11 +25,12 @@ namespace Assets.Code.Spine {
       Texture2D newTexture = Instantiate((Texture2D)material.mainTexture);
       Color32[] pixels = newTexture.GetPixels32();
       int width = newTexture.width;
+      int height = newTexture.height;
 
       int x0 = (int) (region.u  * width);
-      int y0 = (int) (region.v  * width);
+      int y0 = (int) (region.v  * height);
       int x1 = (int) (region.u2 * width);
-      int y1 = (int) (region.v2 * width);
+      int y1 = (int) (region.v2 * height);
       
       for (int x = x0; x < x1; x++) {
         for (int y = y1; y < y0; y++) {

@@ -37,6 +37,7 @@ namespace Assets.Code.Utils {
     }
     
     public void playAudio(AudioWithFade audio, float duration) {
+      if (!Settings.soundsEnabled.value) return;
       if (audio.clip != null) pool.Borrow().play(audio, duration);
     }
   }

@@ -37,7 +37,7 @@ public class HillGenerator : MonoBehaviour
 
     public void Start()
     {
-        if (!Application.isPlaying) return;
+        if (!Application.isPlaying || coinInterval + coinSpacing * coinCount <= 0) return;
         float current = 0;
         while (current < size * scale.x)
         {

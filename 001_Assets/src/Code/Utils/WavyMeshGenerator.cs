@@ -28,7 +28,7 @@ namespace Assets.Code.Utils {
     }
 
     public void OnDisable() {
-      Destroy(mesh);
+      if (Application.isPlaying) Destroy(mesh); else DestroyImmediate(mesh);
       // Make sure we have to re-generate the mesh.
       nodes = null;
       uvs = null;

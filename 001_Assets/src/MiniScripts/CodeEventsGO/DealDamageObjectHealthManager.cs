@@ -11,7 +11,7 @@ namespace Assets.MiniScripts.CodeEventsGO
 
     public override void onEvent(GameObject go)
     {
-      if (this.ohm == null)
+      if (this.ohm == null || this.ohm.gameObject != go)
         this.ohm = go.GetComponent<ObjectHealthManager>();
       if (!this.ohm)
         return;

@@ -36,7 +36,7 @@ namespace Assets.MiniScripts.MagicForfest
         this.spd = this.startingSpeed;
       this.start = this.gameObject.transform.position;
       this.curTime = 0.0f;
-      if ((double) this.accelaration == 0.0 && (!this.useTime))
+      if ((double) this.accelaration == 0.0 && (!this.useTime) && (!this.useDeceleration))
         Debug.LogError((object) ("Accelaration of " + this.gameObject.name + " can't be 0"));
     }
 
@@ -66,7 +66,7 @@ namespace Assets.MiniScripts.MagicForfest
           }
           else
           {
-            if ((double) this.accelaration == 0.0)
+            if ((double) this.accelaration == 0.0 && !this.useDeceleration)
               return;
             this.invoked = false;
             this.spd += this.useDeceleration ? -1f * this.deceleration : this.speed / this.accelaration;

@@ -48,7 +48,7 @@ namespace Assets.MiniScripts.Util {
 
       if (hpToAdd < 0 && curHp > 0)
         onHit?.invoke();
-      if (!(curHp > 0))
+      if (!(curHp > 0) && curHp - hpToAdd > 0)
         onDeath?.invoke();
 
       foreach (var barTransform in healthBar.value)

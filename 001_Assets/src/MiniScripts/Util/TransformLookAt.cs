@@ -15,6 +15,7 @@ namespace Assets.MiniScripts.Util {
     [SerializeField, Inspect("TargetTypeCheck")] private Transform lookAt;
 
     public void Update() {
+      if (TargetTypeCheck()) { lookingObject.LookAt(lookAt); return; }
       foreach (var car in PlayScreen.carInstance) {
         var target = TargetTypeCheck() ? lookAt : car.body.transform;
         lookingObject.LookAt(target);

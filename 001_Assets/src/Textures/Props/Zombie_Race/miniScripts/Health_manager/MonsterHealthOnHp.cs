@@ -45,7 +45,7 @@ namespace Assets.Textures.Props.Zombie_Race.miniScripts.Health_manager
         {
             if (gameObject.GetComponent<MonsterHealth>().startingHp == this.hp)
                 return;
-            subscription.unsubscribe();
+            subscription?.unsubscribe();
         }
 
         private string GetRecursiveName(GameObject go) => go.name + ((go.transform.parent != null) ? " <- " + GetRecursiveName(go.transform.parent.gameObject) : "");
