@@ -365,6 +365,11 @@ public class PlayTests : EngineTest {
     down(tilt.rightImage);
     EngineLoop.runFor(1, 0.02f);
     Assert.Equal(350, aim.cannon.localEulerAngles.z, 3);
+    up(tilt.rightImage);
+    down(tilt.leftImage);
+    ((IDisposable) level.playUIInit).Dispose();
+    EngineLoop.runFor(1, 0.02f);
+    Assert.Equal(350, aim.cannon.localEulerAngles.z, 3);
   }
 
   [Fact]

@@ -110,7 +110,7 @@ namespace Assets.Code.Configuration {
         }
 
         public bool Equals(ShowOfferwallScreenOpts other) {
-            return bannedAdNetworks.SequenceEqual(other.bannedAdNetworks);
+            return bannedAdNetworks.Count == other.bannedAdNetworks.Count && !bannedAdNetworks.Except(other.bannedAdNetworks).Any();
         }
 
         public override bool Equals(object obj) {
@@ -119,7 +119,7 @@ namespace Assets.Code.Configuration {
         }
 
         public override int GetHashCode() {
-            return (bannedAdNetworks != null ? bannedAdNetworks.GetHashCode() : 0) * 397;
+            return (bannedAdNetworks != null ? bannedAdNetworks.Aggregate(0, (h, kv) => h ^ kv.GetHashCode()) : 0) * 397;
         }
 
         public static bool operator ==(ShowOfferwallScreenOpts left, ShowOfferwallScreenOpts right) {

@@ -200,7 +200,7 @@ namespace Assets.Code.Daily {
               parent: currentDay.transform,
               pool: currentDay.coinTransferBinding.boxPool.pool,
               target: () => buyBoxButton.transform.position
-            ).subscribeForOneEvent(__ => gameFreeBoxesModel.viewBoxes++);
+            ).subscribeForOneEvent(__ => gameFreeBoxesModel.viewBoxes += boxReward.amount);
             ASync.WithDelay(coinTransferAnimationDuration + 500.millis(), outro);
           });
         }

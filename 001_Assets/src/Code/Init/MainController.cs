@@ -75,15 +75,17 @@ namespace Assets.Code.Init {
             });
 
             var backgroundInst = F.none<GameObject>();
+            var backgroundColorSub = Subscription.empty;
             selectedWorld.subscribe(w => {
                 foreach (var go in backgroundInst) Object.Destroy(go);
                 backgroundInst = F.none<GameObject>();
+                backgroundColorSub.unsubscribe();
                     
                 args.background.sprite = null;
                 w.binding.backgroundEither.value.voidFold(
                     sprite => {
                         args.background.sprite = sprite;
-                        screensPart.sc.active.map(s => s.screenType == ScreensEnum.Play)
+                        backgroundColorSub = screensPart.sc.active.map(s => s.screenType == ScreensEnum.Play)
                             .subscribeWhileAlive(args.background.gameObject, play => {
                                 args.background.color = play
                                     ? Color.white

@@ -65,6 +65,7 @@ namespace Assets.Code.Screens {
       readonly Future<ImmutableList<GamePlaceBinding.Init>> xPromoGames;
       
       bool firstEnable = true;
+      int xPromoRun;
       readonly float originalXpromoBackFade;
 
       Coroutine xPromoAnimCoroutine;
@@ -142,6 +143,7 @@ namespace Assets.Code.Screens {
 
       public override void disable() {
         xPromoAnimCoroutine.stop();
+        xPromoRun++;
         foreach (var xPromo in backing.promoGamePlaces) 
           xPromo.gameObject.SetActive(false);
         base.disable();
@@ -160,6 +162,7 @@ namespace Assets.Code.Screens {
       IEnumerator runXPromoAnimation(Duration delay) {
         activeXPromoSidebar.value = false;
         var calledAt = Time.time;
+        var run = xPromoRun;
         yield return WaitForFuture.coroutineWait(xPromoGames);
         var xPromoGameList = xPromoGames.value.@get;
         var gameLogoList = xPromoGameList.Select(gamePlace => gamePlace.gameLogo).ToImmutableList();
@@ -185,6 +188,7 @@ namespace Assets.Code.Screens {
 
         foreach (var xPromoGame in xPromoGameList) {
           xPromoGame.gameLogo.textureFtr.onComplete(_ => {
+            if (run != xPromoRun) return;
             xPromoGame.backing.gameObject.SetActive(true);
             scaleAnimationSequence(xPromoGame.backing.transform).Play();
           });

@@ -141,8 +141,10 @@ namespace Assets.Code.Screens.MoreGames {
         return new GamePlaceBinding.Init(gamePlaceSpot, iconF, cloneName, cloneIsNew);
       }
 
-      public void openGame(ObroVia.Data.XPromoGridButtonSettings buttonSetting, Future<Texture2D> iconF, BackButtonBehavior backBehavior) => 
+      public void openGame(ObroVia.Data.XPromoGridButtonSettings buttonSetting, Future<Texture2D> iconF, BackButtonBehavior backBehavior) {
+        closeSelectedGamePopup();
         selectedGamePopup = some(new SelectedGamePopup.Init(backing._selectedGamePopup, buttonSetting, iconF, analytics, backBehavior));
+      }
 
       public override bool backButtonEnabled(GameFlavor flavor) => false;
       public override GameObject gameObject => backing.gameObject;

@@ -40,7 +40,8 @@ namespace Assets.Code.Screens.PlayUI {
 
       protected readonly DisposableTracker tracker = new DisposableTracker();
 
-      public new void Dispose() {
+      public override void Dispose() {
+        base.Dispose();
         tracker.Dispose();
       }
 

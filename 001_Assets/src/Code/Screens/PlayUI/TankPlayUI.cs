@@ -89,7 +89,7 @@ namespace Assets.Code.Screens.PlayUI {
 
       #region Dispose
 
-      public void Dispose() {
+      public virtual void Dispose() {
         disposableTracker.Dispose();
       }
 
