@@ -162,6 +162,8 @@ public class MenuScreensTests : EngineTest {
     Assert.Same(carSelect, sc.active.value);
     var left = 0;
     sc.changeScreen(new BuyCoinsScreen.InitEphemeral(buyCoins, () => left++));
+    sc.backTo(sc.active.value);
+    Assert.Equal(0, left);
     sc.userClickedBack();
     Assert.Equal(1, left);
     Assert.Same(carSelect, sc.active.value);
@@ -299,6 +301,8 @@ public class MenuScreensTests : EngineTest {
     Kidoz.onRewardedDone("");
     ServicesTests.runUntil(() => buttons.activeSelf);
     Assert.Equal(F.t(2 * won, (2 * won).ToString()), F.t(coins.coins, get<Text>(backing, "coinAmount").text));
+    var shaken = get<WatchIncentivizedAdButton>(backing, "watchIncentivizedAdButton").transform;
+    Assert.DoesNotContain(Enumerable.Range(0, 90).Select(_ => { EngineLoop.frame(); return shaken.eulerAngles.z; }), z => z > 1 && z < 359);
     Assert.Equal(new[] { "rate us", "interstitial" }, asked);
     Assert.True(next.activeSelf && stars.activeSelf);
     foreach (var button in new[] { "next", "restart", "home" }) click(get<UIClickForwarder>(backing, button));
@@ -333,7 +337,14 @@ public class MenuScreensTests : EngineTest {
     Assert.Equal(new[] { true, true, false }, open());
     var next = WorldUnlocker.needNotification(worlds).get;
     Assert.Same(worlds[2], next._2);
-    Assert.InRange(next._1, DateTime.Now.AddMinutes(-1), DateTime.Now);
+    Assert.InRange(next._1, DateTime.Now.AddDays(7).AddMinutes(-1), DateTime.Now.AddDays(7));
+    var unlockAt = DateTime.Today.AddDays(7).AddHours(14);
+    PrefVal.player.dateTime("world-unlocker-next-unlock-at", DateTime.MinValue).value = unlockAt;
+    LocalNotificationScheduler.scheduleUnlockWorldNotification(
+      new LocalNotifications(), WorldUnlocker.needNotification(worlds).get._1, next._2.binding.notificationTexts, Log.defaultLogger, analytics
+    );
+    var notifiedAt = DateTime.Now.AddSeconds(UTNotifications.Manager.Instance.notifications.Last().triggerInSeconds);
+    Assert.InRange(notifiedAt, unlockAt, unlockAt.AddDays(1));
 
     PrefVal.player.dateTime("world-unlocker-next-unlock-at", DateTime.MinValue).value = DateTime.Now;
     WorldUnlocker.unlockWorldIfNeeded(worlds);

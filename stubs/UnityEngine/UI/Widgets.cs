@@ -6,6 +6,11 @@ namespace UnityEngine.UI {
   public abstract class Graphic : UIBehaviour {
     public virtual Color color { get; set; } = Color.white;
     public virtual bool raycastTarget { get; set; } = true;
+    protected virtual void OnPopulateMesh(VertexHelper vh) { }
+  }
+
+  public class VertexHelper {
+    public void Clear() { }
   }
 
   public abstract class MaskableGraphic : Graphic { }
@@ -43,6 +48,8 @@ namespace UnityEngine.UI {
     public bool vertical { get; set; } = true;
     public MovementType movementType { get; set; } = MovementType.Elastic;
     public float scrollSensitivity { get; set; } = 1;
+
+    protected virtual void LateUpdate() { }
 
     public virtual void OnScroll(PointerEventData data) {
       if (!isActiveAndEnabled || content == null) return;

@@ -439,10 +439,10 @@ namespace Assets.Code.Init {
     }
 
     protected virtual bool loadSelectedLevel() {
-      gamePrefs.newRace();
       var loaded = loadLevel(
         selectedLevelNumber, selectedWorld.value, carPhysics, selectedCarBinding, screens
       );
+      if (loaded) gamePrefs.newRace();
       if (loaded) analytics.report(new AE_LevelStarted(selectedLevelLabel));
       return loaded;
     }

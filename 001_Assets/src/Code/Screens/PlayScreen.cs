@@ -796,9 +796,9 @@ namespace Assets.Code.Screens {
             var counter = 0;
             activeCollisionSounds.TryGetValue(soundId, out counter);
 
-            var play = (velocityMag < 8f && counter < 1) || counter < 4;
+            var play = velocityMag < 8f ? counter < 1 : counter < 4;
             if (infoObj.customDelay) {
-              play = (velocityMag < 8f && counter < 1) || counter < infoObj.maxSimultaneousSounds;
+              play = velocityMag < 8f ? counter < 1 : counter < infoObj.maxSimultaneousSounds;
             }
             
             if (play) {

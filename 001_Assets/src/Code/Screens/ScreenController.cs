@@ -77,7 +77,7 @@ namespace Assets.Code.Screens
         {
             var current = _active.value;
             while (history.Count > 0 && predicate(current)) current = history.Pop();
-            changeScreen(current, goingBack: true);
+            if (current != _active.value) changeScreen(current, goingBack: true);
         }
 
         public void changeScreen(IUsableScreen screen) => changeScreen(screen, goingBack: false);

@@ -8,7 +8,8 @@ namespace Assets.Code.UI {
     readonly IRxRef<bool> _contentFitsHorizontal = RxRef.a(false);
     public IRxVal<bool> contentFitsHorizontal => _contentFitsHorizontal;
 
-    void LateUpdate() {
+    protected override void LateUpdate() {
+      base.LateUpdate();
       var view = viewport ? viewport : (RectTransform) transform;
       _contentFitsHorizontal.value = content && content.rect.width * content.localScale.x > view.rect.width;
     }

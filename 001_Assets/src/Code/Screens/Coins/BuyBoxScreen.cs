@@ -56,7 +56,7 @@ namespace Assets.Code.Screens.Coins {
     public class Init : DefaultScreen, IUsableScreen{
       readonly BuyBoxScreen backing;
       readonly int lotteryBoxPrice;
-      readonly Transform stopAnimationPosition;
+      readonly Vector3 stopAnimationPosition;
       readonly IObserver<ScreenEvent> eventStream;
 
       public Init(
@@ -75,7 +75,7 @@ namespace Assets.Code.Screens.Coins {
         backing.buySupriseBoxBinding.gameObject.SetActive(false);
         backing.buySupriseBoxBinding.delayStuff.SetActive(false);
 
-        stopAnimationPosition = backing.buySupriseBoxBinding.boxGameObject.transform;
+        stopAnimationPosition = backing.buySupriseBoxBinding.boxGameObject.transform.localPosition;
 
         backing.buySupriseBoxBinding.closeButton.onClick.subscribe(_ => hideAnimated());
       }
@@ -95,7 +95,7 @@ namespace Assets.Code.Screens.Coins {
         backing.buySupriseBoxBinding.delayStuff.gameObject.SetActive(false);
 
         var boxGameObjectTransform = backing.buySupriseBoxBinding.boxGameObject.transform;
-        boxGameObjectTransform.localPosition = stopAnimationPosition.localPosition;
+        boxGameObjectTransform.localPosition = stopAnimationPosition;
         boxGameObjectTransform.localScale = Vector3.one;
 
         boxGameObjectTransform.DOLocalMove(startAnimationPositionParam.localPosition, 1f).From();

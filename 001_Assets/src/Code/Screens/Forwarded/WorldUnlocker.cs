@@ -23,7 +23,7 @@ namespace Code.Screens.Forwarded {
     }
 
     public static Option<Tpl<DateTime, WorldModel>> needNotification(ImmutableArray<WorldModel> worlds) =>
-      nextWorld(worlds).map(world => F.t(nextUnlockAt.value.AddDays(-UNLOCK_EVERY_N_DAYS), world));
+      nextWorld(worlds).map(world => F.t(nextUnlockAt.value, world));
 
     static Option<WorldModel> nextWorld(ImmutableArray<WorldModel> worlds) {
       var last = worlds.indexWhere(w => w.name == lastUnlockedWorld.value).getOrElse(-1);
