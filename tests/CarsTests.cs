@@ -218,6 +218,7 @@ public class CarsTests : EngineTest {
     driver.mode = nothing;
     driver.tilt = 1;
     steps(1);
+    Assert.Equal(afterBoost, car.body.velocity.x, 3);
     Assert.True(joint.useMotor);
     Assert.Equal(0, joint.motor.motorSpeed);
     Assert.Equal(80, hinge.motor.maxMotorTorque);
@@ -406,7 +407,7 @@ public class CarsTests : EngineTest {
     var d = dragon(1);
     steps(1);
     Assert.Equal(new Vector2(10, 15), d.body.velocity);
-    steps(124);
+    steps(224);
     Assert.Equal(3, shots("bullet"));
     var shot = Object.FindObjectsOfType<ProjectileMovement>().First(p => p.name == "bullet(Clone)");
     Assert.Equal(new Vector2(30, 0), shot.body.velocity);
@@ -470,7 +471,7 @@ public class CarsTests : EngineTest {
     steps(20);
     Assert.True(motor.useMotor);
     Assert.True(smoke.isPlaying);
-    Assert.Equal(0.6f, wagon.velocity.x, 3);
+    Assert.Equal(4.2f, wagon.velocity.x, 3);
     steps(10);
     Assert.False(motor.useMotor);
     Assert.False(smoke.isPlaying);

@@ -286,7 +286,7 @@ namespace Assets.Code {
                 else if (rotation < 225f) quadrant = 2;
                 // top left
                 else if (rotation < 315f) quadrant = 3;
-                var onGround = wheelsInAir && (quadrant != 2 || wheelsInAir);
+                var onGround = inAir && (quadrant != 2 || wheelsInAir);
                 if (onGround) {
                     framesOnGround = 0;
                 }

@@ -154,7 +154,7 @@ namespace Assets.Code {
                 c.useMotor = false;
             }
 
-            if(driveModeNotNothing) {
+            if(driveModeNotNothing && !brakeWhenReleasedDelayed) {
                 if(!flippedOver) {
                     body.AddForce(new Vector2(forceRight * speedModifier * (driveMode == BaseCar.DriveMode.AccelerateBackward ? -1 : 1), 0));
                     if(relativeForce != Vector2.zero) {

@@ -87,7 +87,7 @@ namespace Assets.Code {
         audio.volume = volumeMultiplier * Mathf.Lerp(
           audio.volume,
           newVol,
-          Time.fixedDeltaTime * touchFadeSpeed
+          Time.deltaTime * touchFadeSpeed
         );
       }
       else {

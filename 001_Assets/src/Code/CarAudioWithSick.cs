@@ -14,8 +14,8 @@ namespace Assets.Code {
       if (car == null) return;
       if (car.materialChanged) {
         if (!previousState) {
-          audio.pitch = 1;
           changeClipAndPlaySound(sickAudio, gotSickSound);
+          audio.pitch = 1;
         }
 
         audio.volume = sickVolume * volumeMultiplier;

@@ -205,7 +205,7 @@ namespace Assets.Code {
                     var sWSize = spriteRenderer.sprite.rect.width / spriteRenderer.sprite.pixelsPerUnit
                                  * spriteRenderer.transform.lossyScale.x;
                     var sHSize = spriteRenderer.sprite.rect.height / spriteRenderer.sprite.pixelsPerUnit
-                                 * spriteRenderer.transform.lossyScale.x;
+                                 * spriteRenderer.transform.lossyScale.y;
 
                     var spriteBounds =
                         new Bounds(spriteRenderer.transform.position, new Vector3(sWSize, sHSize));

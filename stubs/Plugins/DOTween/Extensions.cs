@@ -36,6 +36,7 @@ namespace DG.Tweening {
       return t;
     }
     public static T Pause<T>(this T t) where T : Tween { t.playing = false; return t; }
+    public static void Rewind(this Tween t) { if (t.active) { t.rewind(); t.playing = false; } }
   }
 
   public static class ShortcutExtensions {

@@ -85,7 +85,8 @@ namespace Assets.Code.Cars {
         var remainingUnlockTime = RxRef.a(Option<TimeSpan>.None);
 
         fingerAnim.gameObject.SetActive(false);
-        backing.playFingerMovement();
+        var fingerMovement = backing.playFingerMovement();
+        dt.track(new Subscription(() => { fingerMovement.Rewind(); fingerMovement.Kill(); }));
         nextUnlockableCar.showCarSprite.value = true;
         nextUnlockableCar.layerOffsetRef.value = new CarSpritesDisplay.LayerOffset(SRSortingLayers.Foreground, 100);
 
@@ -107,7 +108,7 @@ namespace Assets.Code.Cars {
           )
         );
 
-        backing.onEnable += () => {
+        Action startCountdown = () => {
           ASync.EveryXSeconds(
             1,
             backing,
@@ -125,6 +126,8 @@ namespace Assets.Code.Cars {
             }
           );
         };
+        backing.onEnable += startCountdown;
+        dt.track(new Subscription(() => backing.onEnable -= startCountdown));
         #endregion
         
 
@@ -136,6 +139,7 @@ namespace Assets.Code.Cars {
             UIClickForwarder promoOverlay = promotion.carUnlockButtonPrefab.clone(
               spawnPoint.position, null, spawnPoint.parent, null, false
             );
+            dt.track(new Subscription(() => UnityEngine.Object.Destroy(promoOverlay.gameObject)));
 
             dt.track(promoOverlay.onClick.subscribe(_ => {
               var promoPage = promotion.carUnlockPromoScreenPrefab.clone(parent: data.promoOverlayParent);

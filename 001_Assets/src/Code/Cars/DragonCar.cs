@@ -155,7 +155,7 @@ namespace Assets.Code.Cars {
         var projectile = projectiles[(int) currentProjectileIndex.value];
         shootProjectile(projectile, this);
 
-        var speedRatio = 1.0f - currentForwardSpeed / (forwardSpeedMax - forwardSpeedMin);
+        var speedRatio = 1.0f - (currentForwardSpeed - forwardSpeedMin) / (forwardSpeedMax - forwardSpeedMin);
         currentCooldown = projectile.fireCooldown * speedRatio > fireCooldownBySpeedCap
           ? projectile.fireCooldown * speedRatio
           : fireCooldownBySpeedCap;

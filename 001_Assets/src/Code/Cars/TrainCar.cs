@@ -120,7 +120,7 @@ namespace Assets.Code.Cars {
       foreach (var w in wagons) {
         var localVelocity = w.velocity;
         var forceFB = Vector2.right * wagonForce;
-        var cross = Vector2.Dot(localVelocity, forceFB);
+        var cross = Vector2.Dot(localVelocity, Vector2.right);
         Debug.DrawRay(w.position, w.transform.TransformDirection(forceFB), Color.magenta);
         if (cross < maxSpeed && modDriveMode == DriveMode.AccelerateForward) {
           w.AddRelativeForce(forceFB);

@@ -173,7 +173,7 @@ namespace Assets.Code.Init {
           AE_CarUnlockedByUser.Method.Coins, car.iapData.uniqueId
         )
       );
-      buyDialog(reportAnalytics, unlockCar, price, "unlock this car");
+      buyDialog(reportAnalytics, () => { unlockCar(); reportAnalytics(true); }, price, "unlock this car");
     }
 
     protected override void onBillingSupported(
