@@ -273,7 +273,7 @@ public class ModelsTests : EngineTest {
     var never = AdvancedLevelResult.StarState.NEVER_GOT;
     var now = AdvancedLevelResult.StarState.GOT_NOW;
     Assert.Equal(new[] { now, never, now, never }, new[] { slow.star1, slow.star2, slow.star3, slow.specialStar });
-    Assert.Equal(new[] { AdvancedLevelResult.StarState.GOT_BEFORE, now, AdvancedLevelResult.StarState.GOT_BEFORE }, new[] { fast.star1, fast.star2, fast.star3 });
+    Assert.Equal(new[] { now, now, AdvancedLevelResult.StarState.GOT_BEFORE }, new[] { fast.star1, fast.star2, fast.star3 });
     Assert.True(slow.newRecord && fast.newRecord);
     var restarted = load();
     Assert.True(restarted.canPlayLevel(second));

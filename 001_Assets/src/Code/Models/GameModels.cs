@@ -351,7 +351,7 @@ namespace Assets.Code.Models {
 
           achievment.value = bitVector.Data;
 
-          result = new AdvancedLevelResult(AdvancedLevelResult.calcStarState(!firstTimeCompleted, firstTimeCompleted),
+          result = new AdvancedLevelResult(AdvancedLevelResult.StarState.GOT_NOW,
             AdvancedLevelResult.calcStarState(achievment1, achievment1unlocked),
             AdvancedLevelResult.calcStarState(achievment2, achievment2unlocked),
             AdvancedLevelResult.calcStarState(perfect, perfectUnlocked),
