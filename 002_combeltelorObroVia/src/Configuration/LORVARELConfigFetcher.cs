@@ -73,10 +73,13 @@ namespace com.beltelor.ObroVia.Configuration {
       if (index >= urls.Length) return Future.successful(F.left<Failure, A>(new Failure(errors)));
       var fetchUrls = toFetchUrls(urls[index]);
       if (log.isDebug()) log.debug($"Fetching config from {fetchUrls.fetchUrl}");
+      Fn<string, Future<Either<Failure, A>>> next = error => fetchFrom(
+        urls, index + 1, errors.Add($"{fetchUrls.reportUrl}: {error}"), checkServerHeaders, toFetchUrls, create, log
+      );
       return ASync.wwwFuture(new WWW(fetchUrls.fetchUrl.AbsoluteUri)).asNonCancellable().flatMap(e => e.fold(
-        err => fetchFrom(urls, index + 1, errors.Add($"{fetchUrls.reportUrl}: {err.error}"), checkServerHeaders, toFetchUrls, create, log),
+        err => next(err.error),
         www => checkServerHeaders && !www.responseHeaders.get("CONTENT-TYPE").exists(t => t.StartsWith("application/json"))
-          ? fetchFrom(urls, index + 1, errors.Add($"{fetchUrls.reportUrl}: not a JSON answer"), checkServerHeaders, toFetchUrls, create, log)
+          ? next("not a JSON answer")
           : Future.successful(new Either<Failure, A>(create(www.text, fetchUrls)))
       ));
     }
