@@ -46,6 +46,8 @@ public static class Scenes {
   static void loader() =>
     Prefabs.scene<Loader>("Loader", setUp: loader => {
       Prefabs.set(loader, "mainScene", new RuntimeSceneRef("Main"));
+      // The geocoder asks a server here, and a fresh process's first request can take a good part of half a second.
+      Prefabs.set(loader, "waitForLocalGeocodingTimeout", 2f);
       var canvas = ((Component) Prefabs.get(loader, "canvas")).transform;
       var cursor = (Component) Prefabs.get(loader, "_controllerMouseCursor");
       canvas.SetParent(null, false);
