@@ -1,7 +1,7 @@
 using com.beltelor.LORVARELLib.Functional;
 
 namespace Assets.Code.Screens.enums {
-  public class MascotTriggers2 {
+  public class MascotTriggersParser {
     public static Option<MascotTriggers> getEnumFromString(string name) {
       if (name == "eyes") return F.some(MascotTriggers.eyes);
       if (name == "jump") return F.some(MascotTriggers.jump);
