@@ -110,9 +110,9 @@ namespace Assets.Code.Screens {
 
       private void setSlider(Slider slider, AdvancedCarBinding currentCar,
         Func<CarAdvancedStats, float> getParameter) {
-        var cars1 = cars.Select(tpl => tpl._2.stats).ToList();
-        var maxValueF = cars1.Max(getParameter);
-        var minValueF = cars1.Min(getParameter);
+        var allStats = cars.Select(tpl => tpl._2.stats).ToList();
+        var maxValueF = allStats.Max(getParameter);
+        var minValueF = allStats.Min(getParameter);
 
         var carParamF = getParameter(currentCar.stats);
 

@@ -48,12 +48,12 @@ namespace Assets.Code.Screens {
     public com.beltelor.LORVARELLib.Reactive.IObservable<ButtonAction> setupForModalInputDialog(
       string body, string inputPlaceholder,
       These<Dialog.ModalInputDialog.ButtonData, Dialog.ModalInputDialog.ButtonData> buttons, bool showClose,
-      ButtonAction buttonAction
+      ButtonAction closeAction
     ) {
       input.placeholder.GetComponent<Text>().text = inputPlaceholder;
       input.text = "";
       return setupForModalDialog(
-        body, buttons, showClose, buttonAction, true, b => b.common, 
+        body, buttons, showClose, closeAction, true, b => b.common, 
         b => b.action(input.text)
       );
     }
@@ -74,14 +74,14 @@ namespace Assets.Code.Screens {
       button2.SetActive(t._2.isSome);
       
       setupButton(button1, extractCommonData(t._1));
-      var m1 = 
+      var button2Clicks = 
         t._2.map(btnData => {
           setupButton(button2, extractCommonData(btnData));
           return button2.uiClick().map(_ => extractAction(btnData));
         });
       var mainClick = button1.uiClick().map(_ => extractAction(t._1));
       var popupListSelect = mainClick.join(closeButton.uiClick().map(_ => closeAction));
-      foreach (var m in m1) popupListSelect = popupListSelect.join(m);
+      foreach (var m in button2Clicks) popupListSelect = popupListSelect.join(m);
       return popupListSelect;
     }
 

@@ -102,7 +102,7 @@ namespace Assets.Code.Screens {
       public override bool backButtonEnabled(GameFlavor flavor) => false;
       public override GameObject gameObject => backing.gameObject;
       readonly PlayScreen backing;
-      readonly Assets.Code.Screens.Bindings.PausePanelBinding pausePanelPrefab;
+      readonly PausePanelBinding pausePanelPrefab;
       public Camera camera => backing.camera;
 
       public Init(PlayScreen backing, PausePanelBinding pausePanelPrefab) : base(ScreensEnum.Play, null) {
@@ -207,13 +207,13 @@ namespace Assets.Code.Screens {
                   var scene = SceneManager.GetSceneByPath(sceneName);
                   var go = scene.GetRootGameObjects();
                   if (go.Length != 1) {
-                    var ex = new System.Exception($"Scene has more than one object [{sceneName}]");
+                    var ex = new Exception($"Scene has more than one object [{sceneName}]");
                     if (Application.isEditor) throw ex;
                     else Log.error(ex);
                   }
                   var lvlPartOpt = go.collectFirst(o => F.opt(o.GetComponent<LevelBlockBinding>()));
                   if (!lvlPartOpt.isSome) {
-                    var ex = new System.Exception($"Scene has no {nameof(LevelBlockBinding)} [{sceneName}]");
+                    var ex = new Exception($"Scene has no {nameof(LevelBlockBinding)} [{sceneName}]");
                     if (Application.isEditor) throw ex;
                     else Log.error(ex);
                     continue;
@@ -459,8 +459,7 @@ namespace Assets.Code.Screens {
               standard.goButtonImage.sprite = world.playIcon;   
             }
             
-            if (binding is AdvancedPlayUI apb) {
-              var advUi = apb;
+            if (binding is AdvancedPlayUI advUi) {
               var car = (AdvancedCar) this.car;
               return new AdvancedPlayUI.Init(
                 binding: advUi,
@@ -475,45 +474,37 @@ namespace Assets.Code.Screens {
               );
             }
             if (binding is RCPlayUI rcb) {
-              var init = new Assets.Code.Screens.PlayUI.RCPlayUI.Init(rcb, constructorParams, _playState);
+              var init = new RCPlayUI.Init(rcb, constructorParams, _playState);
               tracker.track(init.onRCFinished.subscribe(place => finishedPlace = F.some(place)));
               return init;
             }
-            if (binding is TransformersPlayUI tB) {
-              var tf = tB;
+            if (binding is TransformersPlayUI tf) {
               return new TransformersPlayUI.Init(tf, constructorParams, camera);
             }
 
             if (binding is TankCannonTiltPlayUI ctb) {
-              var binding1 = ctb;
-              return new TankCannonTiltPlayUI.Init(binding1, constructorParams);
+              return new TankCannonTiltPlayUI.Init(ctb, constructorParams);
             }
             if (binding is TankPlayUIWithAmmo twa) {
-              var binding1 = twa;
-              return new TankPlayUIWithAmmo.Init(binding1, constructorParams, ammo);
+              return new TankPlayUIWithAmmo.Init(twa, constructorParams, ammo);
             }
             if (binding is TankPlayUI tb) {
-              var binding1 = tb;
-              return new TankPlayUI.Init(binding1, constructorParams);
+              return new TankPlayUI.Init(tb, constructorParams);
             }
             if (binding is FirefighterPlayUI ff) {
-              var binding1 = ff;
-              return new FirefighterPlayUI.Init(binding1, constructorParams);
+              return new FirefighterPlayUI.Init(ff, constructorParams);
             }
 
             if (binding is TrainsPlayUI trains) {
-              var playUI = trains;
-              return new TrainsPlayUI.Init(playUI, constructorParams, (LevelNumber) levelId);
+              return new TrainsPlayUI.Init(trains, constructorParams, (LevelNumber) levelId);
             }
             if (binding is SkateboardPlayUI skateboard) {
-              var playUI = skateboard;
-              return new SkateboardPlayUI.Init(playUI, constructorParams, (BaseCarWithWheels) this.car, ammo);
+              return new SkateboardPlayUI.Init(skateboard, constructorParams, (BaseCarWithWheels) this.car, ammo);
             }
 
             // We need to check for least specific play UI init param
             if (binding is StandardPlayUI ps) {
-              var playUI = ps;
-              return new StandardPlayUI.Init(playUI, constructorParams);
+              return new StandardPlayUI.Init(ps, constructorParams);
             }
 
             return new PlayUI.PlayUI.Init(binding, car, graphicStyleOpt, pausePanel, _actionsEnabled);
@@ -528,7 +519,7 @@ namespace Assets.Code.Screens {
             _tiltEnabled.value ? Mathf.Clamp(carInput.tilt, -1, 1) : 0
           );
 
-          if (car as AdvancedCar is AdvancedCar advanced)
+          if (car is AdvancedCar advanced)
           {
             if (!advanced.startedDriving) {
               startedDrivingTime = Time.time;

@@ -331,11 +331,11 @@ namespace Assets.Code.Screens
                 if (mascot.transform.parent == mascotPosBig)
                 {
                     mascot.transform.DOLocalMoveX(-400, 0.5f)
-                        .OnComplete(hide2);
+                        .OnComplete(hideNow);
                 }
                 else
                 {
-                    hide2();
+                    hideNow();
                 }
             }
             catch (Exception e)
@@ -344,7 +344,7 @@ namespace Assets.Code.Screens
             }
         }
 
-        void hide2()
+        void hideNow()
         {
             isActive = false;
             mascot.SetActive(false);

@@ -98,11 +98,10 @@ namespace Assets.Code.Screens {
                 about = new AboutScreen.Init(backing.about, eventStream, dataCollectionAllowed, dialogFactory);
                 loading = new LoadingScreen.Init(backing.loading);
 
-                var firstScreens = new List<IScreen> {
+                var screens = new List<IScreen> {
                     start, worldSelect, worldUnlock, noAds, play, loading, parentalGate, settings, about
                 };
 
-                var screens = firstScreens;
                 foreach (var additionalScreen in additionalScreens) {
                     additionalScreen.gameObject.transform.SetParent(start.gameObject.transform.parent, false);
                     additionalScreen.gameObject.transform.SetSiblingIndex(1);
@@ -152,9 +151,9 @@ namespace Assets.Code.Screens {
                     }
 
                     var prefabScreen = extract(world).clone();
-                    var gObject = prefabScreen.gameObject.transform;
-                    gObject.SetParent(backing.start.transform.parent, false);
-                    gObject.SetSiblingIndex(1);
+                    var screenTransform = prefabScreen.gameObject.transform;
+                    screenTransform.SetParent(backing.start.transform.parent, false);
+                    screenTransform.SetSiblingIndex(1);
 
                     currentScreen = create(prefabScreen, world);
                     var worldBoundedScreenElements = currentScreen

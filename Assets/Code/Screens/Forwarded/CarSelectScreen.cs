@@ -66,7 +66,7 @@ namespace Assets.Code.Screens.Forwarded {
 
     public override CarSelectScreenBase.Init createScreen(
       WorldModel world, IGameSpecificConfig config, Future<LORVARELAds> adsF, LORVARELAnalytics analytics,
-      Option<global::Code.Screens.Forwarded.CarUnlocksController> carUnlocksControllerOpt, Camera canvasCamera, 
+      Option<CarUnlocksController> carUnlocksControllerOpt, Camera canvasCamera, 
       IRxVal<ScreenPosition> mouse, Option<GreedyGamePromotion.Init> ggPromotion
     ) => new Init(
       this, world, (FKRsGameConfig) config, adsF, analytics, carUnlocksControllerOpt.getOrThrow($"{nameof(carUnlocksControllerOpt)} needs to be some for {nameof(CarSelectScreen)}. Yay shitty design!"), canvasCamera, 
@@ -174,7 +174,7 @@ namespace Assets.Code.Screens.Forwarded {
             pagination.maxActions = (uint) count;
             pagination.gameObject.SetActive(count <= 10 && count >= 2);
           })); 
-        };
+        }
         
       }
 

@@ -51,10 +51,9 @@ namespace Assets.Code.Screens.Forwarded {
                         else if (trigger == InputController.Trigger.Right) carousel.nextPage();
                     }
                 );
-                var subscription = enabled.zip(pageCount).subscribe(t => {
-                    var stupidBool = t._1 && t._2 > 1;
-                    controllerScrolling.setEnabled(stupidBool);
-                });
+                var subscription = enabled.zip(pageCount).subscribe(t =>
+                    controllerScrolling.setEnabled(t._1 && t._2 > 1)
+                );
                 tracker.track(controllerScrolling);
                 tracker.track(subscription);
             }

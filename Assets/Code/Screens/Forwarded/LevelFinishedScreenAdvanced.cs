@@ -55,8 +55,7 @@ namespace Assets.Code.Screens.Forwarded {
                 this.backing = backing;
                 this.world = world;
 
-                var achievement3 = backing.achievement3;
-                achievement3.text.text = "Perfect Run";
+                backing.achievement3.text.text = "Perfect Run";
                 var newRecord = backing.newRecord;
                 newRecordTween = DOTween.Sequence().Pause().SetAutoKill(false);
                 newRecordTween.AppendCallback(() => newRecord.gameObject.SetActive(true));

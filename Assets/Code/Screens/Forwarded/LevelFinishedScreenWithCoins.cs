@@ -60,7 +60,6 @@ namespace Assets.Code.Screens.Forwarded {
       }
 
       public CurrencyWinnings(int amount, int multiplier, int denominator) {
-        this.amount = amount;
         this.placeCoinMultiplier = multiplier;
         this.amount = Mathf.RoundToInt((float) amount / denominator);
       }
@@ -289,8 +288,7 @@ namespace Assets.Code.Screens.Forwarded {
         ISubscription watchSub = freeCoinsPopUp.watchAd.onClick.subscribeForOneEvent(_ => {
           freeCoinsPopUp.gameObject.SetActive(false);
 
-          var f = showAdToDoubleCoin(coins);
-          f.onComplete(__ => close());
+          showAdToDoubleCoin(coins).onComplete(__ => close());
         });
 
         future.onComplete(_ => {
@@ -421,7 +419,7 @@ namespace Assets.Code.Screens.Forwarded {
       protected int generateCurrencyWinnings(float distance, float maxSpeed, LevelFinishRewards rewards) =>
         Mathf.FloorToInt(
           distance * rewards.coinsPerUnit *
-          (1 + random.nextFloat(rewards.randomBar.from, rewards.randomBar.to)) * 30 / maxSpeed
+          (1 + random.nextFloat(rewards.randomBar.from, rewards.randomBar.to)) * BaseCar.baseMaxSpeed / maxSpeed
         );
 
       protected void hideAll() {

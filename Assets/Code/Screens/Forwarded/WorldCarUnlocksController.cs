@@ -51,8 +51,7 @@ namespace Assets.Code.Screens.Forwarded
                 .AppendCallback(controller.carUnlocked)
                 .AppendCallback(() =>
                 {
-                    var car = currentUnlockableCar;
-                    foreach (var c in car)
+                    foreach (var c in currentUnlockableCar)
                     {
                         c.unlockPermanently();
                         onNewCarUnlocked(c);
