@@ -16,27 +16,27 @@ namespace Assets.MiniScripts.BikerSpriteChange
       switch (this.spriteType)
       {
         case BikerSpriteSwapAnimation.SpriteType.Head:
-          this.ComponentsGet(((Component) this).GetComponentInParent<SwapBikerSprites>().headSprite);
+          this.SetRenderer(this.GetComponentInParent<SwapBikerSprites>().headSprite);
           break;
         case BikerSpriteSwapAnimation.SpriteType.Torso:
-          this.ComponentsGet(((Component) this).GetComponentInParent<SwapBikerSprites>().bodySprite);
+          this.SetRenderer(this.GetComponentInParent<SwapBikerSprites>().bodySprite);
           break;
         case BikerSpriteSwapAnimation.SpriteType.UpperLeg:
-          this.ComponentsGet(((Component) this).GetComponentInParent<SwapBikerSprites>().upperLegSprite);
+          this.SetRenderer(this.GetComponentInParent<SwapBikerSprites>().upperLegSprite);
           break;
         case BikerSpriteSwapAnimation.SpriteType.UpperArm:
-          this.ComponentsGet(((Component) this).GetComponentInParent<SwapBikerSprites>().upperArmSprite);
+          this.SetRenderer(this.GetComponentInParent<SwapBikerSprites>().upperArmSprite);
           break;
         case BikerSpriteSwapAnimation.SpriteType.LowerArm:
-          this.ComponentsGet(((Component) this).GetComponentInParent<SwapBikerSprites>().lowerArmSprite);
+          this.SetRenderer(this.GetComponentInParent<SwapBikerSprites>().lowerArmSprite);
           break;
         case BikerSpriteSwapAnimation.SpriteType.LowerLeg:
-          this.ComponentsGet(((Component) this).GetComponentInParent<SwapBikerSprites>().lowerLegSprite);
+          this.SetRenderer(this.GetComponentInParent<SwapBikerSprites>().lowerLegSprite);
           break;
       }
     }
 
-    private void ComponentsGet(SpriteRenderer spriteRenderer)
+    private void SetRenderer(SpriteRenderer spriteRenderer)
     {
       this.sr = spriteRenderer;
       this.oldSprite = this.sr.sprite;

@@ -36,20 +36,20 @@ namespace Assets.MiniScripts.CodeEvents
 
     public Vector3 getCameraPos(Vector3 currentCameraPos, Vector3 playerCamPos)
     {
-      Vector3 vector3 = Vector3.zero;
+      Vector3 cameraPos = Vector3.zero;
       if (this.state == CameraChaseController.ChaseState.Chasing)
       {
-        Vector3 target = new Vector3(this.target.transform.position.x, this.target.transform.position.y, this.zoom);
-        vector3 = Vector3.SmoothDamp(currentCameraPos, target, ref this.cameraChaseVelocity, this.chaseDuration);
+        Vector3 targetPos = new Vector3(this.target.transform.position.x, this.target.transform.position.y, this.zoom);
+        cameraPos = Vector3.SmoothDamp(currentCameraPos, targetPos, ref this.cameraChaseVelocity, this.chaseDuration);
       }
       else if (this.state == CameraChaseController.ChaseState.Returning)
       {
-        float num = (Time.unscaledTime - this.resetStartTime) / this.resetDuration;
-        vector3 = Vector3.Lerp(this.resetStartPos, playerCamPos, num);
-        if ((double) num >= 1.0)
+        float progress = (Time.unscaledTime - this.resetStartTime) / this.resetDuration;
+        cameraPos = Vector3.Lerp(this.resetStartPos, playerCamPos, progress);
+        if (progress >= 1.0)
           this.state = CameraChaseController.ChaseState.None;
       }
-      return vector3;
+      return cameraPos;
     }
 
     public enum ChaseState : byte

@@ -22,14 +22,14 @@ namespace Assets.MiniScripts.CodeEvents
 
     public override void onEvent()
     {
-      GameObject gameObject = Object.Instantiate<GameObject>(this.toSpawn, this.position == null ? this.gameObject.transform.position : this.position.position, Quaternion.identity);
+      GameObject spawned = Object.Instantiate<GameObject>(this.toSpawn, this.position == null ? this.gameObject.transform.position : this.position.position, Quaternion.identity);
       if (this.inObject)
-        ((Component) gameObject.transform).transform.parent = this.gameObject.transform;
+        spawned.transform.parent = this.gameObject.transform;
       if (this._sr == null)
         return;
-      foreach (SpriteRenderer componentsInChild in gameObject.GetComponentsInChildren<SpriteRenderer>())
+      foreach (SpriteRenderer childRenderer in spawned.GetComponentsInChildren<SpriteRenderer>())
       {
-        componentsInChild.sprite = this._sr.sprite;
+        childRenderer.sprite = this._sr.sprite;
       }
     }
   }

@@ -12,13 +12,13 @@ namespace Assets.MiniScripts.CodeEventsGO
       switch (this.logType)
       {
         case LogCollidingObjectName.LogType.Messege:
-          Debug.Log((object) ((Object) go).name);
+          Debug.Log(go.name);
                     break;
         case LogCollidingObjectName.LogType.Warning:
-          Debug.LogWarning((object) ((Object) go).name);
+          Debug.LogWarning(go.name);
                     break;
         case LogCollidingObjectName.LogType.Error:
-          Debug.LogError((object) ((Object) go).name);
+          Debug.LogError(go.name);
                     break;
                 }
     }

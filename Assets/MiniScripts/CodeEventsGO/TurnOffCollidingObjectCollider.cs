@@ -10,7 +10,7 @@ namespace Assets.MiniScripts.CodeEventsGO
       Collider2D component = go.GetComponent<Collider2D>();
       if (component == null)
         return;
-      ((Behaviour) component).enabled = false;
+      component.enabled = false;
     }
   }
 }

@@ -22,25 +22,24 @@ namespace Assets.MiniScripts.MadMax
 
     public void Start()
     {
-      MadMax.BikerSpriteBindings componentInChildren = this.gameObject.GetComponentInChildren<MadMax.BikerSpriteBindings>();
-      if (componentInChildren == null)
+      MadMax.BikerSpriteBindings bindings = this.gameObject.GetComponentInChildren<MadMax.BikerSpriteBindings>();
+      if (bindings == null)
         return;
-      this.changeSprite(this.headSprite, componentInChildren.headSprite);
-      this.changeSprite(this.bodySprite, componentInChildren.bodySprite);
-      this.changeSprite(this.upperArmSprite, componentInChildren.upperArmSprite);
-      this.changeSprite(this.lowerArmSprite, componentInChildren.lowerArmSprite);
-      this.changeSprite(this.upperLegSprite, componentInChildren.upperLegSprite);
-      this.changeSprite(this.lowerLegSprite, componentInChildren.lowerLegSprite);
-      if (!componentInChildren.useBikerOffset)
+      this.changeSprite(this.headSprite, bindings.headSprite);
+      this.changeSprite(this.bodySprite, bindings.bodySprite);
+      this.changeSprite(this.upperArmSprite, bindings.upperArmSprite);
+      this.changeSprite(this.lowerArmSprite, bindings.lowerArmSprite);
+      this.changeSprite(this.upperLegSprite, bindings.upperLegSprite);
+      this.changeSprite(this.lowerLegSprite, bindings.lowerLegSprite);
+      if (!bindings.useBikerOffset)
         return;
-      this.ApplyOffSet(this.gameObject.GetComponentInChildren<BikerArmJointBinding>().GetJoint(), componentInChildren.offSet.Arm);
-      this.ApplyOffSet(this.gameObject.GetComponentInChildren<BikerLegJointBinding>().GetJoint(), componentInChildren.offSet.Leg);
+      this.ApplyOffSet(this.gameObject.GetComponentInChildren<BikerArmJointBinding>().GetJoint(), bindings.offSet.Arm);
+      this.ApplyOffSet(this.gameObject.GetComponentInChildren<BikerLegJointBinding>().GetJoint(), bindings.offSet.Leg);
     }
 
     private void ApplyOffSet(HingeJoint2D joint, Vector2 offSet)
     {
-      Vector2 vector2 = new Vector2(joint.connectedAnchor.x + offSet.x, joint.connectedAnchor.y + offSet.y);
-      joint.connectedAnchor = vector2;
+      joint.connectedAnchor = new Vector2(joint.connectedAnchor.x + offSet.x, joint.connectedAnchor.y + offSet.y);
     }
 
     private void changeSprite(SpriteRenderer sr, Sprite sprite)

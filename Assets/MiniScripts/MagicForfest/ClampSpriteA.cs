@@ -12,12 +12,12 @@ namespace Assets.MiniScripts.MagicForfest
 
     public void ClampAlpha()
     {
-      if ((double) this._sr.color.a <= 0.5)
+      if (this._sr.color.a <= 0.5)
       {
-        this._sr.color = (Color) new Vector4(this._sr.color.r, this._sr.color.g, this._sr.color.b, 0.0f);
+        this._sr.color = new Vector4(this._sr.color.r, this._sr.color.g, this._sr.color.b, 0.0f);
       }
       else {
-            this._sr.color = (Color) new Vector4(this._sr.color.r, this._sr.color.g, this._sr.color.b, 1f);
+            this._sr.color = new Vector4(this._sr.color.r, this._sr.color.g, this._sr.color.b, 1f);
       }
     }
   }

@@ -43,7 +43,7 @@ namespace Assets.MiniScripts.MagicForfest
           this.onComplete?.Invoke();
           this.onCompleteCodeEvents?.invoke();
         }
-        yield return (object) null;
+        yield return null;
       }
     }
   }

@@ -36,8 +36,8 @@ namespace Assets.MiniScripts.MagicForfest
         this.spd = this.startingSpeed;
       this.start = this.gameObject.transform.position;
       this.curTime = 0.0f;
-      if ((double) this.accelaration == 0.0 && (!this.useTime) && (!this.useDeceleration))
-        Debug.LogError((object) ("Accelaration of " + this.gameObject.name + " can't be 0"));
+      if (this.accelaration == 0.0 && (!this.useTime) && (!this.useDeceleration))
+        Debug.LogError("Accelaration of " + this.gameObject.name + " can't be 0");
     }
 
     public void Update()
@@ -46,7 +46,7 @@ namespace Assets.MiniScripts.MagicForfest
         return;
       if (this.moveTo != null)
       {
-        if (this.InBounds(this.bounds) || (double) this.curTime > (double) this.time)
+        if (this.InBounds(this.bounds) || this.curTime > this.time)
         {
           if (this.onlyOnce)
             this.happened = true;
@@ -66,11 +66,11 @@ namespace Assets.MiniScripts.MagicForfest
           }
           else
           {
-            if ((double) this.accelaration == 0.0 && !this.useDeceleration)
+            if (this.accelaration == 0.0 && !this.useDeceleration)
               return;
             this.invoked = false;
             this.spd += this.useDeceleration ? -1f * this.deceleration : this.speed / this.accelaration;
-            if ((double) this.spd <= (double) this.minimumSpeed)
+            if (this.spd <= this.minimumSpeed)
               this.spd = this.minimumSpeed;
             this.gameObject.transform.position = Vector3.MoveTowards(this.gameObject.transform.position, this.moveTo.position, this.spd * Time.deltaTime);
           }

@@ -28,7 +28,7 @@ namespace Assets.MiniScripts.MagicForfest
       Vector2 force = new Vector2(Random.Range(this.movementFrom.x, this.movementTo.x), Random.Range(this.movementFrom.y, this.movementTo.y));
       float torque = Random.Range(this.torqueFrom, this.torqueTo);
       this.rBody.AddForce(force, ForceMode2D.Impulse);
-      if ((double) torque == 0.0)
+      if (torque == 0.0)
         return;
       this.rBody.AddTorque(torque, ForceMode2D.Impulse);
     }

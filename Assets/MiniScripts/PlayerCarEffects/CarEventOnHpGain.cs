@@ -23,7 +23,7 @@ namespace Assets.MiniScripts.PlayerCarEffects
       }
       else
       {
-        if ((long) newHp > (long) this.lastHp && System.Array.IndexOf(this.notOnHp, (int) newHp) < 0)
+        if (newHp > this.lastHp && System.Array.IndexOf(this.notOnHp, (int) newHp) < 0)
           this.events.invoke();
         this.lastHp = newHp;
       }

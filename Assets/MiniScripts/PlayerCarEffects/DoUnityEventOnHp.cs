@@ -11,7 +11,7 @@ namespace Assets.MiniScripts.PlayerCarEffects
 
     public override void onHpChanged(uint newHp)
     {
-      if (this.onHp != (long) newHp)
+      if (this.onHp != newHp)
         return;
       this.evt?.Invoke();
     }

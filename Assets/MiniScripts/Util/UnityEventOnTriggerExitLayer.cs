@@ -19,8 +19,7 @@ namespace Assets.MiniScripts.Util {
       if (!enabled) return;
       if (unityEvent == null && !codeEvents.isSet()) return;
       if (onlyOnce && triggered) return;
-      var go = collision.gameObject;
-      int layer = go.layer;
+      int layer = collision.gameObject.layer;
       if ((1 << layer & layerMask) == 0) return;
 			triggered = true;
       codeEvents.invoke();

@@ -19,18 +19,18 @@ namespace Assets.modules.code_events_fkr.Triggers {
 
       if (!collision.rigidbody) return;
 
-      Rigidbody2D go = collision.rigidbody;
+      Rigidbody2D body = collision.rigidbody;
       GameObject collGO = collision.gameObject;
 
       var isBody = collGO.layer == (int) SRLayers.Body;
 
       if (collGO.layer == (int) SRLayers.Wheel) {
         if (!findCarBody(ref collGO)) return;
-        go = collGO.GetComponent<Rigidbody2D>();
+        body = collGO.GetComponent<Rigidbody2D>();
         isBody = true;
       }
 
-      if (!go) return;
+      if (!body) return;
       if (!onlyCar || isBody) {
         if (isBody) {
           foreach (var i in PlayScreen.instance) i.gotForce();
@@ -39,8 +39,8 @@ namespace Assets.modules.code_events_fkr.Triggers {
         }
 
         lastTrigger = time;
-        go.AddForce(force, ForceMode2D.Impulse);
-        if (torque != 0) go.AddTorque(torque, ForceMode2D.Impulse);
+        body.AddForce(force, ForceMode2D.Impulse);
+        if (torque != 0) body.AddTorque(torque, ForceMode2D.Impulse);
       }
     }
 
