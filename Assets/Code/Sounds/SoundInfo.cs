@@ -101,12 +101,12 @@ namespace Assets.Code.Sounds {
     void playSequence() {
       if (queue.Count <= 0) return;
       var sound = queue.Dequeue();
-      var clip = sound.play();
+      var source = sound.play();
 
-      current = clip.some();
+      current = source.some();
 
       ASync.EveryFrame(() => {
-        bool isPlaying = clip && clip.isPlaying;
+        bool isPlaying = source && source.isPlaying;
         if (!isPlaying) {
           current = current.none;
           playSequence();

@@ -37,9 +37,9 @@ namespace Assets.Code.Spine {
     public static Material convertMaterial(
       [NotNull] Material originalMaterial, [NotNull] Material materialPrototype
     ) {
-      var originalTexId = originalMaterial.GetInstanceID();
+      var originalMaterialId = originalMaterial.GetInstanceID();
 
-      var nMat = matCache.add(materialPrototype, originalTexId);
+      var nMat = matCache.add(materialPrototype, originalMaterialId);
       
       nMat.mainTexture = originalMaterial.mainTexture;
       return nMat;

@@ -92,12 +92,12 @@ namespace Assets.Code.Triggers {
         textBubble.gameObject.SetActive(true);
         textBubble.popupAnim.DOPlay();
 
-        foreach (var body in PlayScreen.carInstance) {
+        foreach (var car in PlayScreen.carInstance) {
           triggered = true;
           if (turnOffControlsDuringText) {
             foreach (var screen in playScreenOpt) screen.setControlsActive(false);
           }
-          breakCorOpt = F.some(StartCoroutine(body.body.breakRoutineV2(breakingDuration)));
+          breakCorOpt = F.some(StartCoroutine(car.body.breakRoutineV2(breakingDuration)));
           
           ASync.WithDelay(breakingDuration, () => {
             state = State.Ongoing;

@@ -88,11 +88,11 @@ namespace Assets.Code.Utils {
     }
 
     static void debugDrawSideBounds(Bounds bounds, LineRenderer[] lines) {
-      var size = bounds.center;
+      var center = bounds.center;
       var extent = bounds.extents;
       var extent2 = new Vector3(extent.x, -extent.y, extent.z);
-      setLinePos(lines.get(0), size + extent, size + extent2);
-      setLinePos(lines.get(1), size - extent, size - extent2);
+      setLinePos(lines.get(0), center + extent, center + extent2);
+      setLinePos(lines.get(1), center - extent, center - extent2);
     }
 
     static void setLinePos(Option<LineRenderer> lineOpt, Vector3 start, Vector3 end) {

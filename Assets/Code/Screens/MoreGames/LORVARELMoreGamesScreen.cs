@@ -133,11 +133,10 @@ namespace Assets.Code.Screens.MoreGames {
       ) {
         var tpl = buttonSettingToTpl(sharedConfig, appStatefulSettings.gridButtonSettings);
         var iconF = tpl._2;
-        var enqueProcess = tpl;
         var cloneIsNew = appStatefulSettings.isNew;
         var cloneName = appStatefulSettings.gridButtonSettings.name;
         gamePlaceSpot.gameObject.SetActive(true);
-        texture2dQueue.enqueue(enqueProcess);
+        texture2dQueue.enqueue(tpl);
         return new GamePlaceBinding.Init(gamePlaceSpot, iconF, cloneName, cloneIsNew);
       }
 

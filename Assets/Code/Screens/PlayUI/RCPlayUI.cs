@@ -79,11 +79,11 @@ namespace Assets.Code.Screens.PlayUI {
           });
 
         playState.subscribeWhileAlive(ui.gameObject, state => {
-            if (state == PlayScreen.PlayState.FINISHED) {
-              _onRCFinished.push(new FinishPlace(place));
-              place = 1;
-            }
-          });
+          if (state == PlayScreen.PlayState.FINISHED) {
+            _onRCFinished.push(new FinishPlace(place));
+            place = 1;
+          }
+        });
 
         ui.turbo.onClick.subscribeWhileAlive(ui.gameObject, _ => {
           if (cooldownLeft <= 0) {

@@ -117,8 +117,8 @@ namespace Assets.Code.Screens.PlayUI {
 
         // Handle pause sounds
         pauseState.subscribeWhileAlive(backing.gameObject, isPaused => {
-            skateboardCar.pauseSounds(isPaused == PlayUI.PauseState.PAUSED);
-          });
+          skateboardCar.pauseSounds(isPaused == PlayUI.PauseState.PAUSED);
+        });
 
         // Initialize tilt module
         new DualButtonModule.Init(

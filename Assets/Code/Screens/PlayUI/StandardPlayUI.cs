@@ -190,21 +190,21 @@ namespace Assets.Code.Screens.PlayUI {
                        .toRxVal(false);
         }
 
-          // Tilt
-          var tilt = tiltInitOpt
-                       .map(i => i.outputRx)
-                       .getOrElse(RxRef.a(0f));
+        // Tilt
+        var tilt = tiltInitOpt
+                     .map(i => i.outputRx)
+                     .getOrElse(RxRef.a(0f));
 
-          var inputObs =
-            goForward
-              .zip(goBack)
-              .zip(tilt);
-          inputObs.subscribeWhileAlive(backing.gameObject, setCarInput);
+        var inputObs =
+          goForward
+            .zip(goBack)
+            .zip(tilt);
+        inputObs.subscribeWhileAlive(backing.gameObject, setCarInput);
 
         if (parameters.hpOpt.isSome) {
-          var hpOpt = parameters.hpOpt.get;
+          var hp = parameters.hpOpt.get;
           if (backing.healthBar.isSome) {
-            backing.healthBar.value.get.init(hpOpt);
+            backing.healthBar.value.get.init(hp);
           }
           else {
             if (Log.isError) Log.error(initErrorMsg("healthBar"));

@@ -129,9 +129,9 @@ namespace Assets.Code.Screens.PlayUI {
       }
 
       public static void shootProjectile(CarProjectileBinding binding, BaseCar car) {
-        var cachedUpVector = binding.shotPosition.right;
+        var shotDirection = binding.shotPosition.right;
 
-        car.body.AddForce(-cachedUpVector * binding.pushBackForce, ForceMode2D.Impulse);
+        car.body.AddForce(-shotDirection * binding.pushBackForce, ForceMode2D.Impulse);
 
         var projectile = Instantiate(binding.projectilePrefab);
         projectile.transform.position = binding.shotPosition.position;
@@ -141,7 +141,7 @@ namespace Assets.Code.Screens.PlayUI {
           projectile.body.velocity = car.body.velocity;
         }
 
-        projectile.body.AddForce(cachedUpVector * binding.fireForce, ForceMode2D.Impulse);
+        projectile.body.AddForce(shotDirection * binding.fireForce, ForceMode2D.Impulse);
       }
     }
   }

@@ -1,5 +1,4 @@
 namespace Assets.Code.Screens.PlayUI {
-  using Bindings;
   using DG.Tweening;
   using JetBrains.Annotations;
   using Screens.Bindings;
