@@ -25,14 +25,14 @@ namespace Assets.Code {
 
         public override void updatePhysicsInner(DriveMode driveMode, float tilt, bool wheelsInAir) {
 
-            var verticalVelocity = calcForwardVelocity();
+            var forwardVelocity = calcForwardVelocity();
             if(wheelsInAir) {
                 ponyAnimation.timeScale = 1f;
                 ponyAnimation.AnimationName = jumpAnimation;
             }
             else {
-                if(Mathf.Abs(verticalVelocity) > idleanimationMaxSpeed || driveMode == DriveMode.AccelerateForward) {
-                    ponyAnimation.timeScale = verticalVelocity * velocityAnimationScale;
+                if(Mathf.Abs(forwardVelocity) > idleanimationMaxSpeed || driveMode == DriveMode.AccelerateForward) {
+                    ponyAnimation.timeScale = forwardVelocity * velocityAnimationScale;
                     ponyAnimation.AnimationName = runAnimation;
                 }
                 else {

@@ -118,11 +118,10 @@ namespace Assets.Code.Cars {
 
       var maxSpeed = isHolding ? wagonMaxSpeedWhileHolding : wagonFullMaxSpeed;
       foreach (var w in wagons) {
-        var localVelocity = w.velocity;
         var forceFB = Vector2.right * wagonForce;
-        var cross = Vector2.Dot(localVelocity, Vector2.right);
+        var wagonSpeed = Vector2.Dot(w.velocity, Vector2.right);
         Debug.DrawRay(w.position, w.transform.TransformDirection(forceFB), Color.magenta);
-        if (cross < maxSpeed && modDriveMode == DriveMode.AccelerateForward) {
+        if (wagonSpeed < maxSpeed && modDriveMode == DriveMode.AccelerateForward) {
           w.AddRelativeForce(forceFB);
         }
       }
