@@ -25,7 +25,6 @@ using com.beltelor.ObroVia.Components.MouseCursor;
 using com.beltelor.ObroVia.Configuration;
 using com.beltelor.ObroVia.Init;
 using com.beltelor.ObroVia.Purchases;
-using com.beltelor.ObroVia.Purchases.sweet_pricing;
 using com.beltelor.ObroVia.tlpiab;
 using com.beltelor.LORVARELLib.Components;
 using com.beltelor.LORVARELLib.Concurrent;
@@ -560,35 +559,5 @@ namespace Assets.Code.Init {
     }
     
     BaseCar carPhysics => selectedWorld.value.binding.carPhysics;
-  }
-
-  public struct StageReporting<A> {
-    public Act<A> start;
-    public Act<A> finish;
-
-    public StageReporting(Act<A> start, Act<A> finish) {
-      this.start = start;
-      this.finish = finish;
-    }
-  }
-
-  public struct SweetPricingInit {
-    public readonly ISweetPricing agent;
-    public readonly StoreId storeId;
-    public readonly Future<Variant> variant;
-
-    public SweetPricingInit(ISweetPricing agent, StoreId storeId) {
-      this.agent = agent;
-      this.storeId = storeId;
-
-      variant = agent.fetch(storeId);
-    }
-
-    public Option<SweetPricingInitialized> toInitialized(IEnumerable<IAP> iaps) {
-      var agent = this.agent;
-      return variant.value.map(v => 
-        new SweetPricingInitialized(agent, v, iaps.toSweetPricingProperties(v))
-      );
-    }
   }
 }
