@@ -125,12 +125,11 @@ namespace Assets.Code.Daily {
         backing.transform.localScale = originalTransformScale;
 
         var currentDays = dailyRewardsModel.streakLength;
-        const int amtOfDays = 5;
         var coinTierIndex = System.Math.Max((int) currentDays, 0);
         var c = coinTierIndex;
         var boxTierIndex = 0;
 
-        for (var index = 0; index < amtOfDays; index++) {
+        for (var index = 0; index < SHOWN_DAYS; index++) {
           var clone = backing.bindings.clone(null, null, backing.horizontalLine);
           days.Add(clone);
 

@@ -328,11 +328,11 @@ namespace Assets.Code.Init {
       get {
         switch (FKRsGeneratedBuildInfo.flavor) {
           case GameFlavor.withSpeedAds:
-            return new CfgVer($"advanced-{2u}").some();
+            return new CfgVer($"advanced-{AdvancedMotoGameConfig.version}").some();
           case GameFlavor.noSpeedAds:
             return Option<CfgVer>.None;
           default:
-            return new CfgVer($"fkrs-{4u}").some();
+            return new CfgVer($"fkrs-{FKRsGameConfig.version}").some();
         }
       }
     }
@@ -462,7 +462,7 @@ namespace Assets.Code.Init {
       var urls = LORVARELSettings.configurationUrls;
       var immediateConfigsData = new ImmediateConfigsData<ImmediateConfigData>(
         new ImmediateConfigData(
-          "game-common", urls.gameCommon, new CfgVer($"game-common-{1}")
+          "game-common", urls.gameCommon, new CfgVer($"game-common-{GameConfigCommon.version}")
         ).some(),
         gameCfgVer.map(ver => new ImmediateConfigData("game", urls.game, ver))
       );

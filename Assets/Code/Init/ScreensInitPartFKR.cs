@@ -57,8 +57,7 @@ namespace Assets.Code.Init {
       get {
         if (!dailyRewardsModel.isDailyRewardAvailable || disableDailyRewards)
           return base.onStartClickChangeScreen;
-        var res = dailyRewards.updateForChangeScreen(base.onStartClickChangeScreen);
-        return res;
+        return dailyRewards.updateForChangeScreen(base.onStartClickChangeScreen);
       }
     }
 
@@ -133,10 +132,10 @@ namespace Assets.Code.Init {
             }
           });
           lfs.onBoxOpened.subscribe(_ => {
-            var wonCarSound = 
+            var wonSound = 
               _.fold(__ => sounds.wonCarSound, __ => sounds.wonCoinsSound);
             foreach (
-              var sound in wonCarSound
+              var sound in wonSound
             ) { sequence.play(sound); }
           });
         }
@@ -180,18 +179,18 @@ namespace Assets.Code.Init {
         screen.screenType == ScreensEnum.WorldUnlock
       );
 
-      foreach (var dailyRewardsSoundModule in gameData.voiceOver) {
+      foreach (var sounds in gameData.voiceOver) {
         switch (screen.screenType) {
           case ScreensEnum.Start:
-            ASync.WithDelay(dailyRewardsSoundModule.startSoundDelay, () => 
-              stopAndPlaySound(dailyRewardsSoundModule.startScreenSound, true)
+            ASync.WithDelay(sounds.startSoundDelay, () => 
+              stopAndPlaySound(sounds.startScreenSound, true)
             );
             break;
           case ScreensEnum.CarSelect:
-            stopAndPlaySound(dailyRewardsSoundModule.carScreenSound, false);
+            stopAndPlaySound(sounds.carScreenSound, false);
             break;
           case ScreensEnum.LevelSelect:
-            stopAndPlaySound(dailyRewardsSoundModule.levelScreenSound, false);
+            stopAndPlaySound(sounds.levelScreenSound, false);
             break;
         }
       }

@@ -254,7 +254,6 @@ namespace Assets.Code.Models {
       }
 
       onLoadCallbacks = binding.GetComponents<IOnLevelLoad>();
-      this.binding = binding;
       this.isAdvanced = binding.advancedMode;
 
       levelsCompleted = PrefVal.player.integer("completed|" + binding.prefix, 0).toRxRef();
