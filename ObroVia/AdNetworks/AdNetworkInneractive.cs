@@ -128,16 +128,16 @@ namespace com.beltelor.ObroVia.AdNetworks {
 
     static void setupDebugListeners(InneractiveBannerAdListener listener) {
       setupBaseDebugListeners("banner", listener);
-      listener.onCollapsed += logger0(NETWORK, $"{"banner"} {nameof(InneractiveBannerAdListener.onCollapsed)}");
-      listener.onExpanded += logger0(NETWORK, $"{"banner"} {nameof(InneractiveBannerAdListener.onExpanded)}");
-      listener.onResized += logger0(NETWORK, $"{"banner"} {nameof(InneractiveBannerAdListener.onResized)}");
+      listener.onCollapsed += logger0(NETWORK, $"banner {nameof(InneractiveBannerAdListener.onCollapsed)}");
+      listener.onExpanded += logger0(NETWORK, $"banner {nameof(InneractiveBannerAdListener.onExpanded)}");
+      listener.onResized += logger0(NETWORK, $"banner {nameof(InneractiveBannerAdListener.onResized)}");
     }
 
     static void setupDebugListeners(InneractiveInterstitialAdListener listener) {
       setupBaseDebugListeners("interstitial", listener);
-      listener.onShow += logger0(NETWORK, $"{"interstitial"} {nameof(InneractiveInterstitialAdListener.onShow)}");
-      listener.onDismiss += logger0(NETWORK, $"{"interstitial"} {nameof(InneractiveInterstitialAdListener.onDismiss)}");
-      listener.onVideoCompleted += logger0(NETWORK, $"{"interstitial"} {nameof(InneractiveInterstitialAdListener.onVideoCompleted)}");
+      listener.onShow += logger0(NETWORK, $"interstitial {nameof(InneractiveInterstitialAdListener.onShow)}");
+      listener.onDismiss += logger0(NETWORK, $"interstitial {nameof(InneractiveInterstitialAdListener.onDismiss)}");
+      listener.onVideoCompleted += logger0(NETWORK, $"interstitial {nameof(InneractiveInterstitialAdListener.onVideoCompleted)}");
     }
 
     static com.beltelor.LORVARELLib.Reactive.IObservable<CacheResult> createCacheResults(InneractiveBaseAdListener listener) {

@@ -210,11 +210,11 @@ namespace com.beltelor.ObroVia.AdNetworks {
         bool preloadBanner)
         : base(Droid.javaObject("com.beltelor.amazon_wrapper.AmazonBanner",
           AndroidActivity.current.java,
-          isTopBanner ? true : false,
+          isTopBanner,
           listener,
           adSize.toJava().java,
           opts.java,
-          preloadBanner ? true : false,
+          preloadBanner,
           DEFAULT_TIMEOUT.millis
         )) { }
     }

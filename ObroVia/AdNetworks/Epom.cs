@@ -9,10 +9,6 @@ using com.beltelor.ObroVia.AdNetworks.waterfall_controller;
 using com.beltelor.ObroVia.Configuration;
 using com.beltelor.LORVARELLib.Android.Ads;
 using UnityEngine;
-using Option_e2e8861 = com.beltelor.LORVARELLib.Functional.Option<
-  com.beltelor.LORVARELLib.Data.Age>;
-using Option_f6eaed21 = com.beltelor.LORVARELLib.Functional.Option<
-  com.beltelor.LORVARELLib.Data.Gender>;
 namespace com.beltelor.ObroVia.AdNetworks {
   class EpomAdNet : AdNetworkProviderHelpers {
     public const string AD_LISTENER_INTERFACE =
@@ -94,12 +90,12 @@ namespace com.beltelor.ObroVia.AdNetworks {
 
     private struct FactoryData {
       public readonly EpomAdListener bannerListener, interstitialListener;
-      public readonly Option_f6eaed21 gender;
-      public readonly Option_e2e8861 age;
+      public readonly Option<Gender> gender;
+      public readonly Option<Age> age;
       public readonly EpomCfg cfg;
       public FactoryData(
         EpomAdListener bannerListener, EpomAdListener interstitialListener, EpomCfg cfg,
-        Option_f6eaed21 gender, Option_e2e8861 age
+        Option<Gender> gender, Option<Age> age
       ) {
         this.bannerListener = bannerListener;
         this.interstitialListener = interstitialListener;
@@ -147,7 +143,7 @@ namespace com.beltelor.ObroVia.AdNetworks {
     public EpomInterstitial(
       string adPlacementKey, string adServerUrl, 
       bool isChildrenDirected, bool isFamilyDirected,
-      Option_e2e8861 age, Option_f6eaed21 gender, EpomAdListener listener
+      Option<Age> age, Option<Gender> gender, EpomAdListener listener
     ): base(new AndroidJavaObject(
       EpomAdNet.INTERSTITIAL_CLASS,
       adPlacementKey, adServerUrl, isChildrenDirected, isFamilyDirected, age.toJava(), gender.toJava(), listener
@@ -159,7 +155,7 @@ namespace com.beltelor.ObroVia.AdNetworks {
       string adPlacementKey, string adServerUrl, 
       bool isTopBanner, int refreshInterval,
       bool isChildrenDirected, bool isFamilyDirected,
-      Option_e2e8861 age, Option_f6eaed21 gender, 
+      Option<Age> age, Option<Gender> gender, 
       EpomAdListener listener
     ) : base(new AndroidJavaObject(
       EpomAdNet.BANNER_CLASS,

@@ -9,8 +9,6 @@ using com.beltelor.ObroVia.Configuration;
 using com.beltelor.LORVARELLib.Android;
 using com.beltelor.LORVARELLib.Android.Ads;
 using UnityEngine;
-using Option_e2e8861 =
-  com.beltelor.LORVARELLib.Functional.Option<com.beltelor.LORVARELLib.Data.Age>;
 namespace com.beltelor.ObroVia.AdNetworks {
   class InLocoMediaAdNet : AdNetworkProviderHelpers {
     public const AdNetwork NETWORK = AdNetwork.InLocoMedia;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Immutable;
-using System.Xml.Serialization;
 using com.beltelor.ObroVia.Configuration;
 using com.beltelor.LORVARELLib.Android;
 using com.beltelor.LORVARELLib.Android.Ads;

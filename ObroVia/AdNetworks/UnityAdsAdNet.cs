@@ -367,7 +367,7 @@ namespace com.beltelor.ObroVia.AdNetworks {
 
             r.register(
                $"Is {adType} ready?",
-               () => log0(NETWORK, $"{adType}|{"isReady"}: {adOpt.isSome && adOpt.get.isReady}")
+               () => log0(NETWORK, $"{adType}|isReady: {adOpt.isSome && adOpt.get.isReady}")
             );
 
             r.register(
@@ -417,7 +417,7 @@ namespace com.beltelor.ObroVia.AdNetworks {
                     var cache = createCacheResults(listener);
 
                     var ad = new Rewarded(listener);
-                    Fn<Future<bool>> showInterstitial = () => Future<bool>.async(
+                    Fn<Future<bool>> showAd = () => Future<bool>.async(
                                                       (p, f) => {
                                                           Action onRewardCompleted = () => p.complete(true);
                                                           Act<int> onVideoSkipped = _ => p.complete(false);
@@ -439,7 +439,7 @@ namespace com.beltelor.ObroVia.AdNetworks {
                     return rewardedFns(
                         NETWORK,
                         delegate { }, // Android ads don't have preloads
-                        showInterstitial,
+                        showAd,
                         cache,
                         () => ad.isReady
                     );

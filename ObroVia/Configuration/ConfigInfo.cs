@@ -1,5 +1,4 @@
 using System.Collections.Immutable;
-using com.beltelor.ObroVia.Configuration;
 using com.beltelor.LORVARELLib.Configuration;
 
 namespace com.beltelor.ObroVia.Configuration 

@@ -1,7 +1,6 @@
 using System.Collections.Immutable;
 using com.beltelor.ObroVia.AdNetworks;
 using com.beltelor.ObroVia.AdNetworks.waterfall_controller;
-using com.beltelor.ObroVia.Configuration;
 using com.beltelor.LORVARELLib.Configuration;
 using com.beltelor.LORVARELLib.Data;
 using com.beltelor.LORVARELLib.Extensions;
@@ -10,7 +9,6 @@ using com.beltelor.LORVARELLib.Logger;
 using UnityEngine;
 using static com.beltelor.LORVARELLib.Configuration.Config;
 using static com.beltelor.LORVARELLib.Configuration.ConfigExts;
-using Ints = System.Int32;
 
 namespace com.beltelor.ObroVia.Configuration {
   // ReSharper disable InconsistentNaming
@@ -40,7 +38,7 @@ namespace com.beltelor.ObroVia.Configuration {
     }
 
     public override string ToString() {
-      return string.Format("{0}[", (object) "EpomCfg") + string.Format("{0}: {1}, ", (object) "bannerPlacementKey", (object) this.bannerPlacementKey) + string.Format("{0}: {1}, ", (object) "interstitialPlacementKey", (object) this.interstitialPlacementKey) + string.Format("{0}: {1}, ", (object) "adServerUrl", (object) this.adServerUrl) + string.Format("{0}: {1}, ", (object) "bannerRefreshIntervalInSeconds", (object) this.bannerRefreshIntervalInSeconds) + string.Format("{0}: {1}, ", (object) "isChildrenDirected", (object) this.isChildrenDirected) + string.Format("{0}: {1}, ", (object) "isFamilyDirected", (object) this.isFamilyDirected) + "]";
+      return string.Format("{0}[", "EpomCfg") + string.Format("{0}: {1}, ", "bannerPlacementKey", this.bannerPlacementKey) + string.Format("{0}: {1}, ", "interstitialPlacementKey", this.interstitialPlacementKey) + string.Format("{0}: {1}, ", "adServerUrl", this.adServerUrl) + string.Format("{0}: {1}, ", "bannerRefreshIntervalInSeconds", this.bannerRefreshIntervalInSeconds) + string.Format("{0}: {1}, ", "isChildrenDirected", this.isChildrenDirected) + string.Format("{0}: {1}, ", "isFamilyDirected", this.isFamilyDirected) + "]";
     }
   }
 
@@ -49,7 +47,7 @@ namespace com.beltelor.ObroVia.Configuration {
     public readonly long bannerPlacementId;
     public readonly long interstitialPlacementId;
     public readonly long rewardedPlacementId;
-    public readonly Ints bannerRefreshInterval;
+    public readonly int bannerRefreshInterval;
     public readonly Size topBannerSize;
     public readonly Size bottomBannerSize;
     public readonly bool preloadBanner;
@@ -59,7 +57,7 @@ namespace com.beltelor.ObroVia.Configuration {
       long bannerPlacementId,
       long interstitialPlacementId,
       long rewardedPlacementId,
-      Ints bannerRefreshInterval,
+      int bannerRefreshInterval,
       Size topBannerSize,
       Size bottomBannerSize,
       bool preloadBanner
@@ -75,7 +73,7 @@ namespace com.beltelor.ObroVia.Configuration {
     }
 
     public override string ToString() {
-      return string.Format("{0}[", (object) "InMobiCfg") + string.Format("{0}: {1}, ", (object) "accountId", (object) this.accountId) + string.Format("{0}: {1}, ", (object) "topBannerSize", (object) this.topBannerSize) + string.Format("{0}: {1}, ", (object) "bottomBannerSize", (object) this.bottomBannerSize) + string.Format("{0}: {1}, ", (object) "bannerPlacementId", (object) this.bannerPlacementId) + string.Format("{0}: {1}, ", (object) "bannerRefreshInterval", (object) this.bannerRefreshInterval) + string.Format("{0}: {1}, ", (object) "interstitialPlacementId", (object) this.interstitialPlacementId) + string.Format("{0}: {1}", (object) "rewardedPlacementId", (object) this.rewardedPlacementId) + "]";
+      return string.Format("{0}[", "InMobiCfg") + string.Format("{0}: {1}, ", "accountId", this.accountId) + string.Format("{0}: {1}, ", "topBannerSize", this.topBannerSize) + string.Format("{0}: {1}, ", "bottomBannerSize", this.bottomBannerSize) + string.Format("{0}: {1}, ", "bannerPlacementId", this.bannerPlacementId) + string.Format("{0}: {1}, ", "bannerRefreshInterval", this.bannerRefreshInterval) + string.Format("{0}: {1}, ", "interstitialPlacementId", this.interstitialPlacementId) + string.Format("{0}: {1}", "rewardedPlacementId", this.rewardedPlacementId) + "]";
     }
   }
 
@@ -95,7 +93,7 @@ namespace com.beltelor.ObroVia.Configuration {
     }
 
     public override string ToString() {
-      return string.Format("{0}[", (object) "LoopMeCfg") + string.Format("{0}: {1}, ", (object) "bannerAppKey", (object) this.bannerAppKey) + string.Format("{0}: {1}, ", (object) "interstitialAppKey", (object) this.interstitialAppKey) + string.Format("{0}: {1} ", (object) "rewardedAppKey", (object) this.rewardedAppKey) + "]";
+      return string.Format("{0}[", "LoopMeCfg") + string.Format("{0}: {1}, ", "bannerAppKey", this.bannerAppKey) + string.Format("{0}: {1}, ", "interstitialAppKey", this.interstitialAppKey) + string.Format("{0}: {1} ", "rewardedAppKey", this.rewardedAppKey) + "]";
     }
   }
 
@@ -130,7 +128,7 @@ namespace com.beltelor.ObroVia.Configuration {
     }
 
     public override string ToString() {
-      return string.Format("{0}[", (object) "LoopMes") + string.Format("{0}: {1}, ", (object) "_1", (object) this._1) + string.Format("{0}: {1}, ", (object) "_2", (object) this._2) + string.Format("{0}: {1}, ", (object) "_3", (object) this._3) + string.Format("{0}: {1}, ", (object) "_4", (object) this._4) + string.Format("{0}: {1}, ", (object) "_5", (object) this._5) + string.Format("{0}: {1}, ", (object) "_6", (object) this._6) + string.Format("{0}: {1}, ", (object) "_7", (object) this._7) + string.Format("{0}: {1}", (object) "_8", (object) this._8) + "]";
+      return string.Format("{0}[", "LoopMes") + string.Format("{0}: {1}, ", "_1", this._1) + string.Format("{0}: {1}, ", "_2", this._2) + string.Format("{0}: {1}, ", "_3", this._3) + string.Format("{0}: {1}, ", "_4", this._4) + string.Format("{0}: {1}, ", "_5", this._5) + string.Format("{0}: {1}, ", "_6", this._6) + string.Format("{0}: {1}, ", "_7", this._7) + string.Format("{0}: {1}", "_8", this._8) + "]";
     }
   }
 
@@ -146,7 +144,7 @@ namespace com.beltelor.ObroVia.Configuration {
     }
 
     public override string ToString() {
-      return string.Format("{0}[", (object) "AmazonCfg") + string.Format("{0}: {1}, ", (object) "appKey", (object) this.appKey) + string.Format("{0}: {1}, ", (object) "bannerSize", (object) this.bannerSize) + string.Format("{0}: {1}, ", (object) "preloadBanners", (object) this.preloadBanners) + "]";
+      return string.Format("{0}[", "AmazonCfg") + string.Format("{0}: {1}, ", "appKey", this.appKey) + string.Format("{0}: {1}, ", "bannerSize", this.bannerSize) + string.Format("{0}: {1}, ", "preloadBanners", this.preloadBanners) + "]";
     }
   }
 
@@ -191,14 +189,14 @@ namespace com.beltelor.ObroVia.Configuration {
     }
 
     public override string ToString() {
-      return string.Format("{0}[", (object) "MediaBrixCfg") + string.Format("{0}: {1}, ", (object) "appId", (object) this.appId) + string.Format("{0}: {1}, ", (object) "interstitialId", (object) this.interstitialId) + string.Format("{0}: {1}", (object) "rewardedId", (object) this.rewardedId) + "]";
+      return string.Format("{0}[", "MediaBrixCfg") + string.Format("{0}: {1}, ", "appId", this.appId) + string.Format("{0}: {1}, ", "interstitialId", this.interstitialId) + string.Format("{0}: {1}", "rewardedId", this.rewardedId) + "]";
     }
   }
 
   public struct InneractiveCfg {
     public readonly string bannerAppId;
     public readonly string interstitialAppId;
-    public readonly Ints bannerRefreshInterval;
+    public readonly int bannerRefreshInterval;
     public readonly Option<string> keywords;
     public readonly bool isPortrait;
     public readonly bool preloadBanner;
@@ -207,7 +205,7 @@ namespace com.beltelor.ObroVia.Configuration {
     public InneractiveCfg(
       string bannerAppId,
       string interstitialAppId,
-      Ints bannerRefreshInterval,
+      int bannerRefreshInterval,
       Option<string> keywords,
       bool isPortrait,
       InneractiveInterstitialSkip.Mode skipMode,
@@ -222,7 +220,7 @@ namespace com.beltelor.ObroVia.Configuration {
     }
 
     public override string ToString() {
-      return string.Format("{0}[", (object) "InneractiveCfg") + string.Format("{0}: {1}, ", (object) "bannerAppId", (object) this.bannerAppId) + string.Format("{0}: {1}, ", (object) "interstitialAppId", (object) this.interstitialAppId) + string.Format("{0}: {1}, ", (object) "bannerRefreshInterval", (object) this.bannerRefreshInterval) + string.Format("{0}: {1}, ", (object) "keywords", (object) this.keywords) + string.Format("{0}: {1}, ", (object) "isPortrait", (object) this.isPortrait) + string.Format("{0}: {1}, ", (object) "skipMode", (object) this.skipMode) + string.Format("{0}: {1}", (object) "preloadBanner", (object) this.preloadBanner) + "]";
+      return string.Format("{0}[", "InneractiveCfg") + string.Format("{0}: {1}, ", "bannerAppId", this.bannerAppId) + string.Format("{0}: {1}, ", "interstitialAppId", this.interstitialAppId) + string.Format("{0}: {1}, ", "bannerRefreshInterval", this.bannerRefreshInterval) + string.Format("{0}: {1}, ", "keywords", this.keywords) + string.Format("{0}: {1}, ", "isPortrait", this.isPortrait) + string.Format("{0}: {1}, ", "skipMode", this.skipMode) + string.Format("{0}: {1}", "preloadBanner", this.preloadBanner) + "]";
     }
 
     public enum Gender {
@@ -279,7 +277,7 @@ namespace com.beltelor.ObroVia.Configuration {
     }
 
     public override string ToString() {
-      return string.Format("{0}[", (object) "MoPubCfg") + string.Format("{0}: {1}, ", (object) "bannerAdId", (object) this.bannerAdId) + string.Format("{0}: {1}, ", (object) "tabletBannerAdId", (object) this.tabletBannerAdId) + string.Format("{0}: {1}, ", (object) "interstitialAdId", (object) this.interstitialAdId) + string.Format("{0}: {1}, ", (object) "tabletInterstitialAdId", (object) this.tabletInterstitialAdId) + string.Format("{0}: {1}", (object) "preloadBanners", (object) this.preloadBanners) + "]";
+      return string.Format("{0}[", "MoPubCfg") + string.Format("{0}: {1}, ", "bannerAdId", this.bannerAdId) + string.Format("{0}: {1}, ", "tabletBannerAdId", this.tabletBannerAdId) + string.Format("{0}: {1}, ", "interstitialAdId", this.interstitialAdId) + string.Format("{0}: {1}, ", "tabletInterstitialAdId", this.tabletInterstitialAdId) + string.Format("{0}: {1}", "preloadBanners", this.preloadBanners) + "]";
     }
   }
 
@@ -313,22 +311,22 @@ namespace com.beltelor.ObroVia.Configuration {
 
     public override int GetHashCode() {
       unchecked {
-        int hashCode1 = this.publisherID != null ? this.publisherID.GetHashCode() : 0;
-        int num = hashCode1 * 397 ^ (this.securityToken != null ? this.securityToken.GetHashCode() : 0);
-        int hashCode2 = this.sdkButton.GetHashCode();
-        int hashCode3 = this.moreExpensiveThanBanner.GetHashCode();
-        int hashCode2WithNum = (num * 397) ^ hashCode2;
-        return (hashCode2WithNum * 397) ^ hashCode3;
+        int publisherIdHash = this.publisherID != null ? this.publisherID.GetHashCode() : 0;
+        int credentialsHash = publisherIdHash * 397 ^ (this.securityToken != null ? this.securityToken.GetHashCode() : 0);
+        int sdkButtonHash = this.sdkButton.GetHashCode();
+        int moreExpensiveThanBannerHash = this.moreExpensiveThanBanner.GetHashCode();
+        int credentialsAndSdkButtonHash = (credentialsHash * 397) ^ sdkButtonHash;
+        return (credentialsAndSdkButtonHash * 397) ^ moreExpensiveThanBannerHash;
       }
     }
 
     public override string ToString() {
-      return string.Format("{0}[", (object) "KidozCfg") + string.Format("{0}: {1}, ", (object) "publisherID", (object) this.publisherID) + string.Format("{0}: {1}, ", (object) "securityToken", (object) this.securityToken) + string.Format("{0}: {1}, ", (object) "sdkButton", (object) this.sdkButton) + string.Format("{0}: {1}", (object) "moreExpensiveThanBanner", (object) this.moreExpensiveThanBanner) + "]";
+      return string.Format("{0}[", "KidozCfg") + string.Format("{0}: {1}, ", "publisherID", this.publisherID) + string.Format("{0}: {1}, ", "securityToken", this.securityToken) + string.Format("{0}: {1}, ", "sdkButton", this.sdkButton) + string.Format("{0}: {1}", "moreExpensiveThanBanner", this.moreExpensiveThanBanner) + "]";
     }
 
     public struct GameButton {
       public override string ToString() {
-        return string.Format("{0}[", (object) "GameButton") + "]";
+        return string.Format("{0}[", "GameButton") + "]";
       }
     }
 
@@ -358,7 +356,7 @@ namespace com.beltelor.ObroVia.Configuration {
       }
 
       public override string ToString() {
-        return string.Format("{0}[", (object) "SdkButton") + string.Format("{0}: {1}, ", (object) "panelType", (object) this.panelType) + string.Format("{0}: {1} ", (object) "handlePosition", (object) this.handlePosition) + "]";
+        return string.Format("{0}[", "SdkButton") + string.Format("{0}: {1}, ", "panelType", this.panelType) + string.Format("{0}: {1} ", "handlePosition", this.handlePosition) + "]";
       }
     }
   }
@@ -375,7 +373,7 @@ namespace com.beltelor.ObroVia.Configuration {
     }
 
     public override string ToString() {
-      return string.Format("{0}[", (object) "AppNextCfg") + string.Format("{0}: {1}, ", (object) "bannerId", (object) this.bannerId) + string.Format("{0}: {1}, ", (object) "interstitialId", (object) this.interstitialId) + string.Format("{0}: {1}", (object) "incentivizedId", (object) this.incentivizedId) + "]";
+      return string.Format("{0}[", "AppNextCfg") + string.Format("{0}: {1}, ", "bannerId", this.bannerId) + string.Format("{0}: {1}, ", "interstitialId", this.interstitialId) + string.Format("{0}: {1}", "incentivizedId", this.incentivizedId) + "]";
     }
   }
 
@@ -396,9 +394,9 @@ namespace com.beltelor.ObroVia.Configuration {
 
     public override int GetHashCode() {
       unchecked {
-        int hashCode1 = this.propertyId != null ? this.propertyId.GetHashCode() : 0;
-        int hashCode3 = this.bannerSize.GetHashCode();
-        return (hashCode1 * 397) ^ hashCode3;
+        int propertyIdHash = this.propertyId != null ? this.propertyId.GetHashCode() : 0;
+        int bannerSizeHash = this.bannerSize.GetHashCode();
+        return (propertyIdHash * 397) ^ bannerSizeHash;
       }
     }
 
@@ -417,7 +415,7 @@ namespace com.beltelor.ObroVia.Configuration {
     }
 
     public override string ToString() {
-      return string.Format("{0}[", (object) "MobFoxCfg") + string.Format("{0}: {1}, ", (object) "propertyId", (object) this.propertyId) + string.Format("{0}: {1}, ", (object) "bannerSize", (object) this.bannerSize) + string.Format("{0}: {1}", (object) "preloadBanner", (object) this.preloadBanner) + "]";
+      return string.Format("{0}[", "MobFoxCfg") + string.Format("{0}: {1}, ", "propertyId", this.propertyId) + string.Format("{0}: {1}, ", "bannerSize", this.bannerSize) + string.Format("{0}: {1}", "preloadBanner", this.preloadBanner) + "]";
     }
   }
 
@@ -473,7 +471,7 @@ namespace com.beltelor.ObroVia.Configuration {
     }
 
     public override string ToString() {
-      return string.Format("{0}[", (object) "SmaatoCfg") + string.Format("{0}: {1}, ", (object) "publisherId", (object) this.publisherId) + string.Format("{0}: {1}, ", (object) "bannerAdSpaceId", (object) this.bannerAdSpaceId) + string.Format("{0}: {1}, ", (object) "interstitialAdSpaceId", (object) this.interstitialAdSpaceId) + string.Format("{0}: {1}, ", (object) "bannerKeywordList", (object) this.bannerKeywordList) + string.Format("{0}: {1}, ", (object) "bannerSearchQuery", (object) this.bannerSearchQuery) + string.Format("{0}: {1}, ", (object) "bannerEnableCoppa", (object) this.bannerEnableCoppa) + string.Format("{0}: {1}, ", (object) "bannerReloadFrequency", (object) this.bannerReloadFrequency) + string.Format("{0}: {1}, ", (object) "locationUpdate", (object) this.locationUpdate) + string.Format("{0}: {1}, ", (object) "videoAdSpaceId", (object) this.videoAdSpaceId) + string.Format("{0}: {1}, ", (object) "preloadBanner", (object) this.preloadBanner) + "]";
+      return string.Format("{0}[", "SmaatoCfg") + string.Format("{0}: {1}, ", "publisherId", this.publisherId) + string.Format("{0}: {1}, ", "bannerAdSpaceId", this.bannerAdSpaceId) + string.Format("{0}: {1}, ", "interstitialAdSpaceId", this.interstitialAdSpaceId) + string.Format("{0}: {1}, ", "bannerKeywordList", this.bannerKeywordList) + string.Format("{0}: {1}, ", "bannerSearchQuery", this.bannerSearchQuery) + string.Format("{0}: {1}, ", "bannerEnableCoppa", this.bannerEnableCoppa) + string.Format("{0}: {1}, ", "bannerReloadFrequency", this.bannerReloadFrequency) + string.Format("{0}: {1}, ", "locationUpdate", this.locationUpdate) + string.Format("{0}: {1}, ", "videoAdSpaceId", this.videoAdSpaceId) + string.Format("{0}: {1}, ", "preloadBanner", this.preloadBanner) + "]";
     }
   }
 
@@ -485,8 +483,8 @@ namespace com.beltelor.ObroVia.Configuration {
     }
 
     public override string ToString() {
-      return string.Format("{0}[", (object)"ForceInitAdNetworks") +
-             string.Format("{0}: {1}", (object)"networks", (object)networks.asDebugString()) + "]";
+      return string.Format("{0}[", "ForceInitAdNetworks") +
+             string.Format("{0}: {1}", "networks", networks.asDebugString()) + "]";
     }
   }
 
@@ -499,14 +497,14 @@ namespace com.beltelor.ObroVia.Configuration {
   }
 
   public struct InterstitialsCfg {
-    public readonly Ints refreshPeriod;
-    public readonly Ints firstInterstitialDelay;
-    public readonly Ints cooldownBetweenInterstitials;
+    public readonly int refreshPeriod;
+    public readonly int firstInterstitialDelay;
+    public readonly int cooldownBetweenInterstitials;
     public readonly AdWaterfallConfig waterfallConfig;
     public readonly Option<FallbackAdsCfg> fallbackCfg;
 
-    public InterstitialsCfg(Ints refreshPeriod, Ints firstInterstitialDelay,
-      Ints cooldownBetweenInterstitials, AdWaterfallConfig waterfallConfig,
+    public InterstitialsCfg(int refreshPeriod, int firstInterstitialDelay,
+      int cooldownBetweenInterstitials, AdWaterfallConfig waterfallConfig,
       Option<FallbackAdsCfg> fallbackCfg
     ) {
       this.refreshPeriod = refreshPeriod;
@@ -517,12 +515,12 @@ namespace com.beltelor.ObroVia.Configuration {
     }
 
     public override string ToString() {
-      return string.Format("{0}[", (object) "InterstitialsCfg") +
-             string.Format("{0}: {1}, ", (object) "refreshPeriod", (object) this.refreshPeriod) +
-             string.Format("{0}: {1}, ", (object) "cooldownBetweenInterstitials", (object) this.cooldownBetweenInterstitials) +
-             string.Format("{0}: {1}, ", (object) "firstInterstitialDelay", (object) this.firstInterstitialDelay) +
-             string.Format("{0}: {1}, ", (object) "waterfallConfig", (object) this.waterfallConfig) +
-             string.Format("{0}: {1}", (object) "fallbackCfg", (object) this.fallbackCfg) +
+      return string.Format("{0}[", "InterstitialsCfg") +
+             string.Format("{0}: {1}, ", "refreshPeriod", this.refreshPeriod) +
+             string.Format("{0}: {1}, ", "cooldownBetweenInterstitials", this.cooldownBetweenInterstitials) +
+             string.Format("{0}: {1}, ", "firstInterstitialDelay", this.firstInterstitialDelay) +
+             string.Format("{0}: {1}, ", "waterfallConfig", this.waterfallConfig) +
+             string.Format("{0}: {1}", "fallbackCfg", this.fallbackCfg) +
              "]";
     }
   }
@@ -544,7 +542,7 @@ namespace com.beltelor.ObroVia.Configuration {
 
     public override string ToString()
     {
-      return string.Format("{0}[", (object) "OfferwallsCfg") + string.Format("{0}: {1}, ", (object) "entries", (object) this.entries.asDebugString()) + string.Format("{0}: {1}", (object) "disableForNoAds", (object) this.disableForNoAds) + "]";
+      return string.Format("{0}[", "OfferwallsCfg") + string.Format("{0}: {1}, ", "entries", this.entries.asDebugString()) + string.Format("{0}: {1}", "disableForNoAds", this.disableForNoAds) + "]";
     }
 
     public struct OfferwallEntry : System.IEquatable<OfferwallEntry> {
@@ -601,7 +599,7 @@ namespace com.beltelor.ObroVia.Configuration {
     }
 
     public override string ToString() {
-      return string.Format("{0}[", (object) "RewardedCfg") + string.Format("{0}: {1}", (object) "waterfallConfig", (object) this.waterfallConfig) + "]";
+      return string.Format("{0}[", "RewardedCfg") + string.Format("{0}: {1}", "waterfallConfig", this.waterfallConfig) + "]";
     }
   }
 
@@ -626,11 +624,11 @@ namespace com.beltelor.ObroVia.Configuration {
     }
 
     public override string ToString() {
-      return string.Format("{0}[", (object) "SuperAwesomeCfg") +
-             string.Format("{0}: {1}, ", (object) "interstitialId", (object) this.interstitialId) +
-             string.Format("{0}: {1}, ", (object) "videoId", (object) this.videoId) +
-             string.Format("{0}: {1}, ", (object) "banners", (object) this.banners.mkStringEnum()) +
-             string.Format("{0}: {1}", (object) "isParentalGateEnabled", (object) this.isParentalGateEnabled) + "]";
+      return string.Format("{0}[", "SuperAwesomeCfg") +
+             string.Format("{0}: {1}, ", "interstitialId", this.interstitialId) +
+             string.Format("{0}: {1}, ", "videoId", this.videoId) +
+             string.Format("{0}: {1}, ", "banners", this.banners.mkStringEnum()) +
+             string.Format("{0}: {1}", "isParentalGateEnabled", this.isParentalGateEnabled) + "]";
     }
 
     // Sizes of images in px. https://github.com/SAPhotonics/iOS-SDK/blob/master/PhotonSDK/PhotonSDK/SAConfiguration.h#L42

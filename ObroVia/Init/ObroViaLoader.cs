@@ -368,11 +368,11 @@ namespace com.beltelor.ObroVia.Init {
         ILog log, ITiming timing
       ) {
         timing.openScope("parse cfg");
-        var xpromoOpt = parseConfig(cfgSrc, extract, reportStr, fetchStr, parser, log, timing);
+        var cfgOpt = parseConfig(cfgSrc, extract, reportStr, fetchStr, parser, log, timing);
         timing.closeScope();
 
         timing.openScope("cache cfg");
-        if (xpromoOpt.isSome) {
+        if (cfgOpt.isSome) {
           foreach (var blob in cacheBlobOpt) ops.store(blob, cfgSrc, log);
         }
         else {
@@ -380,7 +380,7 @@ namespace com.beltelor.ObroVia.Init {
         }
         timing.closeScope();
 
-        return xpromoOpt;
+        return cfgOpt;
       }
 
       static AE_Loader_Config.Kind analyticsKind(Source s) {

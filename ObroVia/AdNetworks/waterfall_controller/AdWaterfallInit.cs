@@ -1,5 +1,4 @@
 using System;
-using com.beltelor.LORVARELLib.Reactive;
 
 namespace com.beltelor.ObroVia.AdNetworks.waterfall_controller {
   /// <summary>One network's part in a waterfall: asked to load, it answers on its status stream.</summary>
